@@ -1,0 +1,11 @@
+using System;
+using TheDawn;
+using UnityEngine;
+
+[Serializable]
+public class HitFXs
+{
+    public Vector2 m_vDamageDealt;
+    public eHitDirection m_eHitDirection = eHitDirection.AttackDirection;
+    public SpawnFX[] m_aoSpawnsFX;
+}

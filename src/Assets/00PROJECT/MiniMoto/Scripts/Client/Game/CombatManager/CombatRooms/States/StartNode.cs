@@ -1,0 +1,10 @@
+public class StartNode : Behavior
+{
+    public State m_oNextState;
+
+    public override void activate()
+    {
+        base.activate();
+        m_oNextState.changeToMe();
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ProjectileOriginModifier : MonoBehaviour
+{
+    public Vector3 m_vDelta;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class NumberOfRunComparisonCondition : ValueComparison
+{
+    public override float getRealValue()
+    {
+        return DataManager.SaveDataProgression.m_iRunsPlayed;
+    }
+
+    public override object Clone()
+    {
+        return new NumberOfRunComparisonCondition();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rift.CombatTool
+{
+    using UnityEngine;
+    using static Battle;
+
+    public class CombatToolDragEntity : Behavior
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Rift.CombatTool.MenuEntitySelected.EditSkills.Crystal
+{
+    public class CombatToolEditCrystalRunes: CombatToolEditCrystalCommon
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Rift.NodeCommonTool
+{
+    public class NodeCommonTool : SceneSingleton<NodeCommonTool>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Rift.NonCombatTool.MainMenu
+{
+    public class NonCombatToolMainMenuUI : MonoBehaviour
+    {
+        [SerializeField]
+        private GameObject m_oUIRoot = null;
+    }
+}

@@ -1,0 +1,7 @@
+using Rewired;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UpdateInventory : MonoBehaviour
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TutorialPopupCursorTarget : MonoBehaviour
+{
+    public CursorTarget m_oCursorTarget;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class PlayMainMenuSong : TimedEvent 
+{
+    public override void play()
+    {
+		base.play();
+
+		SceneSingleton<SoundManager>.Instance.playMainMenuSong();
+	}
+}

@@ -1,0 +1,50 @@
+using UnityEngine;
+
+public class PauseManager : StateMachineSingleton<PauseManager>
+{
+	private bool m_bCanGameBePaused;
+	private bool m_bIsGamePaused;
+
+	public void pauseGame()
+	{
+		Utils.pause();
+
+		SceneSingleton<TimerManager>.Instance.pause();
+		SceneSingleton<CursorManager>.Instance.resetTargets();
+
+		SceneSingleton<PopUpManager>.Instance.hidePopUp();
+
+		m_bIsGamePaused = true;
+	}
+
+	public void unPauseGame()
+	{
+		Utils.unpause();
+
+		StateMachineSingleton<GameStateManager>.Instance.toPlaying();
+
+		SceneSingleton<TimerManager>.Instance.unpause();
+		
+		m_bIsGamePaused = false;
+	}
+
+	public void enablePause()
+	{
+		m_bCanGameBePaused = true;
+	}
+
+	public void disablePause()
+	{
+		m_bCanGameBePaused = false;
+	}
+
+	public bool canPause()
+	{
+		return m_bCanGameBePaused && !SceneSingleton<ManagementUI>.Instance.m_oPauseScreen.activeSelf;
+	}
+
+	public bool isGamePaused()
+	{
+		return m_bIsGamePaused;
+	}
+}

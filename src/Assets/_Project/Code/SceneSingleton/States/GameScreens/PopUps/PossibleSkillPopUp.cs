@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PossibleSkillPopUp : MonoBehaviour
+{
+	public Skill m_oSkill;
+}

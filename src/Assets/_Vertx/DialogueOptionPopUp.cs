@@ -1,0 +1,7 @@
+using TMPro;
+using UnityEngine;
+
+public class DialogueOptionPopUp : MonoBehaviour
+{
+    public TextMeshProUGUI m_oNumberOption;
+}

@@ -1,0 +1,7 @@
+public class UpdateWinDefeatCombat : State
+{	
+	public override void activate(bool _bActivateChildren=true)
+	{
+		base.activate(_bActivateChildren);
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class StoreButton : MonoBehaviour, SelectableTarget
+{
+    public void mouseClick()
+    {
+
+    }
+    public void mouseEnter()
+    {
+        
+    }
+    public void mouseExit()
+    {
+        
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AddedFloat : MonoBehaviour
+{
+    public float value = 0f;
+}

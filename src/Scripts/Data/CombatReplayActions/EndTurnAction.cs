@@ -1,0 +1,9 @@
+namespace RiftAnalytics {
+	[System.Serializable]
+	public class EndTurnAction : Action {
+		public override bool doAction() {
+			CombatManager.Instance.endTurnPressed();
+			return true;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using TMPro;
+
+public class UIOrder : MonoBehaviour {
+
+    public TextMeshPro m_oOrderNumber;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using Sirenix.OdinInspector;
+
+public class StartCurrentTeamTurn : TimedEvent
+{
+	public override void play()
+	{
+		base.play ();
+
+		StateMachineSingleton<CombatManager>.Instance.startCurrentTeamTurn ();
+	}
+}

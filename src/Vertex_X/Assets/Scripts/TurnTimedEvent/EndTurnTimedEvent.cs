@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class EndTurnTimedEvent : TimedEvent
+{
+    public override void play()
+    {
+        base.play();
+        StateMachineSingleton<CombatManager>.Instance.endTurnPressed();
+    }
+}

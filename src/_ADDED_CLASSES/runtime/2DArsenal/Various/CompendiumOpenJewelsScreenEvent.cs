@@ -1,0 +1,6 @@
+public class CompendiumOpenJewelsScreenEvent : CompendiumJewelsAndRunesEvent {
+    public override void play() {
+        base.play();
+        m_oJewelsAndRunesComponent.openJewelScreen();
+    }
+}

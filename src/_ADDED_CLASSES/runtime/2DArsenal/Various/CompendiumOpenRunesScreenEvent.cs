@@ -1,0 +1,6 @@
+public class CompendiumOpenRunesScreenEvent : CompendiumJewelsAndRunesEvent {
+    public override void play() {
+        base.play();
+        m_oJewelsAndRunesComponent.openRunesScreen();
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CompendiumExitButton : MonoBehaviour, SelectableTarget {
+	public virtual void mouseClick() {
+		SceneSingleton<CompendiumManager>.Instance.NavigationButtonsManager.exitCompendium();
+	}
+}

@@ -1,0 +1,7 @@
+public class CrystalFromCombat : IGameEntity
+{
+    public GameEntity[] getGameEntities()
+    {
+        return new GameEntity[] { StateMachineSingleton<CombatManager>.Instance.getCrystal() };
+    }
+}

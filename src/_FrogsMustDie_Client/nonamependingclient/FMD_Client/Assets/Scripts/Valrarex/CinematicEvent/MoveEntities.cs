@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class MoveEntities : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class CharacterInfoInTowerPopUp : MonoBehaviour
+{
+	void Start()
+	{
+		
+	}
+
+	void Update()
+	{
+		
+	}
+}
