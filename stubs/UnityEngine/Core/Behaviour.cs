@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.Behaviour.
+namespace UnityEngine
+{
+    public class Behaviour : Component
+    {
+    }
+}

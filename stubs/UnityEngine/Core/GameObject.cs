@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.GameObject.
+namespace UnityEngine
+{
+    public class GameObject : Object
+    {
+    }
+}

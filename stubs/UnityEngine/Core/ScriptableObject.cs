@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.ScriptableObject.
+namespace UnityEngine
+{
+    public class ScriptableObject : Object
+    {
+    }
+}
