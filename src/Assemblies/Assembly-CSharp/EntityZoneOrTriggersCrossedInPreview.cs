@@ -1,5 +1,4 @@
 using System;
-using TheDawn;
 
 [Serializable]
 public class EntityZoneOrTriggersCrossedInPreview

@@ -1,5 +1,4 @@
 using System;
-using TheDawn;
 using UnityEngine;
 
 [Serializable]

@@ -215,7 +215,7 @@ public class AIManager : SceneSingleton<AIManager>
 
             m_oAIMainEntity.setPreviewPosition(_vMovedPosition);
 
-            if (m_oAIMainEntity.m_oCombat.m_oAICalculationType == AICalculationType.Default)
+            if (m_oAIMainEntity.m_oCombat.m_oAICalculationType == eAICalculationType.Default)
             {
                 List<Skill> aoActiveSkills = m_oAIMainEntity.m_oSkills.getSkills(false);
 

@@ -1,7 +1,40 @@
-// Stand-in for UnityEngine.ScriptableObject.
+// Stand-in for UnityEngine.ScriptableObject: a data object; CreateInstance runs Awake and OnEnable.
+using System;
+
 namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
+        public static ScriptableObject CreateInstance(Type _oType)
+        {
+            if (_oType == null || !typeof(ScriptableObject).IsAssignableFrom(_oType) || _oType.IsAbstract)
+            {
+                return null;
+            }
+            ScriptableObject l_oInstance = (ScriptableObject)Activator.CreateInstance(_oType, true);
+            EngineLoop.callMessage(l_oInstance, "Awake");
+            EngineLoop.callMessage(l_oInstance, "OnEnable");
+            return l_oInstance;
+        }
+
+        public static ScriptableObject CreateInstance(string _sClassName)
+        {
+            foreach (System.Reflection.Assembly l_oAssembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                foreach (Type l_oType in l_oAssembly.GetTypes())
+                {
+                    if (l_oType.Name == _sClassName && typeof(ScriptableObject).IsAssignableFrom(l_oType))
+                    {
+                        return CreateInstance(l_oType);
+                    }
+                }
+            }
+            return null;
+        }
+
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            return (T)CreateInstance(typeof(T));
+        }
     }
 }

@@ -1,7 +1,6 @@
 namespace Rift.CombatTool
 {
     using UnityEngine;
-    using static Battle;
 
     public class CombatToolDragEntity : Behavior
     {

@@ -134,11 +134,11 @@ public class MapNode : MonoBehaviour, SelectableTarget {
 
         eBiome eMinBiome;
         if (StateMachineSingleton<MapManager>.Instance.isFirstPart) {
-            eMinBiome = eBiome.Moor;
+            eMinBiome = global::eBiome.Moor;
         } else if (StateMachineSingleton<MapManager>.Instance.isSecondPart) {
-            eMinBiome = eBiome.Desert;
+            eMinBiome = global::eBiome.Desert;
         } else {
-            return eBiome.Corruption;
+            return global::eBiome.Corruption;
         }
             eBiome eBiome = eBiome.None;
         for (int i = 0; i < aoColliders.Length; i++) {

@@ -2,13 +2,10 @@ using UnityEngine;
 using System.Collections.Generic;
 using TMPro;
 using System;
-using AssetPack.LevelSystem;
 using Sirenix.OdinInspector;
 using System.Text;
 using RiftAnalytics;
 using System.Linq;
-using assetpack.reviewsystem;
-using assetpack.library.extensions.ext;
 using UnityEngine.UI;
 
 public class PopUpManager : SceneSingleton<PopUpManager>

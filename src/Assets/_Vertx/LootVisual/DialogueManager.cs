@@ -1,4 +1,3 @@
-using Gameplay.Audio;
 using Gameplay.Loot;
 using GeneralConsts.Translations;
 using System;

@@ -5,7 +5,6 @@ using I2.Loc;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
-using FTRuntime;
 
 
 public class ManagementUI : SceneSingleton<ManagementUI>

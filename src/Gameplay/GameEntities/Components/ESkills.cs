@@ -584,7 +584,7 @@ public class ESkills : EComponent
             initializeSkillList(m_aoInitialCampfireSkills.getRewards(), _bCampfire, false);
             if (GameEntity.m_oCharacter != null)
             {
-                if (GameEntity.m_oCharacter.m_eStatusIllness != eIllnessStatusType.None)
+                if (GameEntity.m_oCharacter.m_eStatusIllness != eStatusIllness.OK)
                 {
                     initializeSkill(SceneSingleton<Campfire>.Instance.m_oEatExtraSkill, GameEntity, true );
                 }

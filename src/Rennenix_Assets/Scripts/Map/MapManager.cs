@@ -7,9 +7,7 @@ using Rewired.UI.ControlMapper;
 using RiftAnalytics;
 using Rewired;
 using TMPro;
-using Debugger;
 using static UnityEngine.GraphicsBuffer;
-using AC;
 using UnityEngine.U2D.Animation;
 #if UNITY_EDITOR
 using Wayfarer.GameData;

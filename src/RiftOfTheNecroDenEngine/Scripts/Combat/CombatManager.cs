@@ -1799,7 +1799,7 @@ public class CombatManager : StateMachineSingleton<CombatManager>
             {
                 if (!_bExceptDead || m_aoAllEntities[oE].m_oCombat.isAlive())
                 {
-                    if (!_bSameTeam || GameUtils.getTeamTypeWith(m_aoAllEntities[oE], _oOwner) == eTeamType.SAME_TEAM)
+                    if (!_bSameTeam || GameUtils.getTeamTypeWith(m_aoAllEntities[oE], _oOwner) == eTeam.ALLY)
                     {
                         return true;
                     }

@@ -249,7 +249,7 @@ public class PartyCharacterData : IIdentifiable
   {
     if (this.canEquipItems() && (UnityEngine.Object) _oItem != (UnityEngine.Object) null && _oItem is Equipment equipment)
     {
-      eAdventurerClassFlags iRestriction = equipment.m_iRestriction;
+      eAdventurerClass iRestriction = equipment.m_iRestriction;
       return (uint) iRestriction == 0U || (UnityEngine.Object) this.m_oEntityPrefab.m_oHero != (UnityEngine.Object) null && iRestriction.HasFlag((System.Enum) this.m_oEntityPrefab.m_oHero.m_eAdventurerClass);
     }
     return false;

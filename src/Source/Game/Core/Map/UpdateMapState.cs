@@ -1,5 +1,4 @@
 using UnityEngine;
-using Com.Sytera;
 using Rewired;
 
 public class UpdateMapState : Behavior

@@ -241,7 +241,7 @@ public class UpdateTeamScreenInventory : Behavior
 			_oItemVisual.m_oItem.instantiateCannotUseMessage();
 			return;
 		}
-		if (_oItemVisual.m_oItem.getSelectionTarget() != Item.eSelectionTarget.NONE)
+		if (_oItemVisual.m_oItem.getSelectionTarget() != eSelectionTarget.NONE)
 		{
 			Singleton<EventManager>.Instance.TriggerEvent("start_inventory_target_selection");
 			this.m_oClickedItem = _oItemVisual;

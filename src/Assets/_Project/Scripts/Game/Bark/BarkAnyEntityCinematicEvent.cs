@@ -1,4 +1,3 @@
-using WelmeRio.Gameflow.Graph;
 using UnityEngine;
 using UnityEngine.Serialization;
 

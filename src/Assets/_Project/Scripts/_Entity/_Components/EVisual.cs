@@ -1,4 +1,3 @@
-using Rewired.Utils.Attributes;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -65,7 +65,7 @@ public class DialogueEvent : TimedEvent
     private void gainBlight()
     {
         //Blight
-        List<GameEntity> aoItems = m_oGameEntity.getGameEntities();
+        List<GameEntity> aoItems = new List<GameEntity>(m_oGameEntity.getGameEntities());
         for (int i = 0; i < aoItems.Count; i++)
         {
             if(aoItems[i].canBeBlighted())
@@ -78,7 +78,7 @@ public class DialogueEvent : TimedEvent
     private void applyEffect()
     {
         //Effect
-        List<GameEntity> aoItems = m_oGameEntity.getGameEntities();
+        List<GameEntity> aoItems = new List<GameEntity>(m_oGameEntity.getGameEntities());
 
         for (int i = 0; i < aoItems.Count; i++)
         {    

@@ -151,7 +151,7 @@ public class UpdateCampfireEvents : SequentialBehavior
 	{
 		base.activate();
 
-		List<ProbabilityUtils.ProbabilityPair<int>>	m_aeEventTypes	= new List<ProbabilityUtils.ProbabilityPair<int>>();
+		List<ProbabilityPair<int>>	m_aeEventTypes	= new List<ProbabilityPair<int>>();
 		m_oCurrentEvent = null;
 		m_oCurrentSkill = null;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using static ElementSources;
 
 public class SourceCondition : GameEntityCondition
 {

@@ -462,7 +462,7 @@ public class EntityStatePlanHuman : EntityBehavior
 				m_oEntityStatePathfinding.planMove(m_avFullPath);
 
 				StateMachineSingleton<CombatManager>.Instance.setAllEntitiesCursorTarget(true);
-				StateMachineSingleton<CombatManager>.Instance.showAllEntityTypeCursorTarget(false, CursorTarget.eEntityType.SOURCE);
+				StateMachineSingleton<CombatManager>.Instance.showAllEntityTypeCursorTarget(false, eEntityType.SOURCE);
 				Entity.m_oCombat.m_oTeam.setCharacterUnselected(false, true, true);
 
 				//so COMBAT STATE MACHINE SWITCHES TO ENTITY POSITION STATE
@@ -482,7 +482,7 @@ public class EntityStatePlanHuman : EntityBehavior
 			getUILinePool().resetPos();
 
 			StateMachineSingleton<CombatManager>.Instance.setAllEntitiesCursorTarget(true);
-			StateMachineSingleton<CombatManager>.Instance.showAllEntityTypeCursorTarget(false, CursorTarget.eEntityType.SOURCE);
+			StateMachineSingleton<CombatManager>.Instance.showAllEntityTypeCursorTarget(false, eEntityType.SOURCE);
 			SceneSingleton<CombatUI>.Instance.showActions(true);
 			Entity.m_oCombat.resetPointsSpending();
 			Entity.m_oCombat.resetScaleAps();

@@ -2,8 +2,6 @@ using RiftAnalytics;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using RiftLogRedirector;
-using Logger = RiftAnalytics.Logger;
 
 public class EntityStatePlanAI : EntityBehavior
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using HOC.ActionResult;
 using Rewired;
 using Rewired.Integration.UnityUI;
 using Sirenix.OdinInspector;
@@ -1386,7 +1385,7 @@ public class Move
                                 m_aoSkillActions[i].setNotCalculated();
                             }
                             
-                            if (eActionResult == HOC.ActionResult.eActionResult.HIT)
+                            if (eActionResult == eActionResult.HIT)
                             {
                                 GameEntity oTarget = oHitted;
                                 if (m_bStumbles && canStumble(getOwnerIfProjectile(), oTarget, m_aoSkillActions[i], false))

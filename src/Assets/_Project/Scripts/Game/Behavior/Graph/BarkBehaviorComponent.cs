@@ -1,4 +1,3 @@
-using WelmeRio.Gameflow.Graph;
 using UnityEngine;
 
 public class BarkBehaviorComponent : Behavior

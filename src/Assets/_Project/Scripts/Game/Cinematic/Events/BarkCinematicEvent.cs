@@ -1,4 +1,3 @@
-using WelmeRio.Gameflow.Graph;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,0 +1,7 @@
+namespace Instructions
+{
+    [System.Serializable]
+    public class Component
+    {
+    }
+}

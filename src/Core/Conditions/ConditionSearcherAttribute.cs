@@ -1,0 +1,4 @@
+[System.AttributeUsage(System.AttributeTargets.Field)]
+public class ConditionSearcherAttribute : System.Attribute
+{
+}

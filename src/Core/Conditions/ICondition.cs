@@ -1,0 +1,4 @@
+public interface ICondition
+{
+    bool isMet(ICondition iC = null);
+}

@@ -1,0 +1,4 @@
+public interface IEntityCondition
+{
+    GameEntity Entity { get; set; }
+}

@@ -1,0 +1,4 @@
+public interface IGameEntity
+{
+    GameEntity[] getGameEntities();
+}

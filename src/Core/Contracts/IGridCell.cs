@@ -1,0 +1,5 @@
+public interface IGridCell<T>
+{
+    void setup(T _oElement);
+    void setInvisible();
+}

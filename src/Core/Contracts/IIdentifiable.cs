@@ -1,0 +1,4 @@
+public interface IIdentifiable
+{
+    string ID { get; set; }
+}

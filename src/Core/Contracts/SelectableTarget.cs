@@ -1,0 +1,8 @@
+public interface SelectableTarget
+{
+    void mouseEnter() { }
+    void mouseExit() { }
+    void mouseClick() { }
+    void mouseUp() { }
+    void resetHitPoints() { }
+}

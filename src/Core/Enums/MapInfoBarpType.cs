@@ -1,0 +1,5 @@
+public enum MapInfoBarpType
+{
+    First,
+    Second
+}

@@ -1,0 +1,9 @@
+public enum ScoreType
+{
+    Damage,
+    Heal,
+    Modifiers,
+    Grabbing,
+    Corruption,
+    Extra
+}

@@ -1,0 +1,8 @@
+public enum eActionResult
+{
+    NOT_CALCULATED,
+    NONE,
+    HIT,
+    MISS,
+    DODGE
+}

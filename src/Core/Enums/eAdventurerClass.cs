@@ -1,0 +1,6 @@
+[System.Flags]
+public enum eAdventurerClass
+{
+    None = 0,
+    Null = 0
+}

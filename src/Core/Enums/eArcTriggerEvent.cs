@@ -1,0 +1,7 @@
+public enum eArcTriggerEvent
+{
+    onDefeatAdventurers,
+    onDefeatCrystal,
+    onEnterNode,
+    onWin
+}

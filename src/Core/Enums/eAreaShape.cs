@@ -1,0 +1,5 @@
+public enum eAreaShape
+{
+    CIRCLE,
+    CONE
+}

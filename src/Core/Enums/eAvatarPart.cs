@@ -1,0 +1,5 @@
+public enum eAvatarPart
+{
+    ROBES,
+    WEAPON
+}

@@ -1,0 +1,5 @@
+public enum eBarkEvent
+{
+    OnEndCombat,
+    OnStartCombat
+}

@@ -1,0 +1,6 @@
+public enum eBarkEvents
+{
+    ADVENTURER_ON_RECEIVE_BUFF,
+    ON_HEAL_DETRIMENT,
+    ON_RECEIVE_HEAL
+}

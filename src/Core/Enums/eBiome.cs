@@ -1,0 +1,11 @@
+public enum eBiome
+{
+    None,
+    Moor,
+    Forest,
+    Mountain,
+    Desert,
+    Fields,
+    Water,
+    Corruption
+}

@@ -1,0 +1,5 @@
+public enum eCinematic
+{
+    None,
+    StartAct1
+}

@@ -1,0 +1,6 @@
+public enum eCinematicGroup
+{
+    None,
+    Intro,
+    StartRun
+}

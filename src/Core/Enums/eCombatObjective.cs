@@ -1,0 +1,9 @@
+public enum eCombatObjective
+{
+    DECREASE_HEALTH,
+    KILL_ALL_ENEMIES,
+    KILL_TARGETS,
+    PROTECT_TARGETS,
+    SURVIVE_N_ROUNDS,
+    TESTING_GROUNDS
+}

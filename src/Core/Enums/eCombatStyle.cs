@@ -1,0 +1,7 @@
+public enum eCombatStyle
+{
+    NEUTRAL,
+    MELEE,
+    RANGED,
+    CUSTOM
+}

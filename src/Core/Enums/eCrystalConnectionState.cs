@@ -1,0 +1,5 @@
+public enum eCrystalConnectionState
+{
+    Filled,
+    Unfilled
+}

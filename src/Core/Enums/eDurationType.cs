@@ -1,0 +1,10 @@
+public enum eDurationType
+{
+    Permanent,
+    Turns,
+    NodeAndTurns,
+    DaysStart,
+    DaysEnd,
+    SkillUses,
+    Uses
+}

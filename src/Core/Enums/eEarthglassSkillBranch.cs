@@ -1,0 +1,7 @@
+public enum eEarthglassSkillBranch
+{
+    Assault,
+    Bastion,
+    Harmony,
+    None
+}

@@ -1,0 +1,5 @@
+public enum eEarthglassSkillType
+{
+    Circle,
+    Square
+}

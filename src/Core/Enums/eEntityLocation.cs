@@ -1,0 +1,8 @@
+public enum eEntityLocation
+{
+    None,
+    Ground,
+    Underground,
+    Air,
+    Glider
+}

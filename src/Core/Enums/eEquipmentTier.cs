@@ -1,0 +1,7 @@
+public enum eEquipmentTier
+{
+    Common,
+    Rare,
+    Epic,
+    Legendary
+}

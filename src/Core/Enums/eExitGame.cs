@@ -1,0 +1,5 @@
+public enum eExitGame
+{
+    AbandonRun,
+    SaveAndExit
+}

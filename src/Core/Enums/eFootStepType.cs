@@ -1,0 +1,8 @@
+public enum eFootStepType
+{
+    Dirt,
+    Grass,
+    Rock,
+    Sand,
+    Water
+}

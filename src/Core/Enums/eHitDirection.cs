@@ -1,0 +1,5 @@
+public enum eHitDirection
+{
+    AttackDirection,
+    Zero
+}

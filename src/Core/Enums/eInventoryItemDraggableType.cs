@@ -1,0 +1,6 @@
+public enum eInventoryItemDraggableType
+{
+    Equipped,
+    Inventory,
+    NonEquipment
+}

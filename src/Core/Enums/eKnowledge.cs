@@ -1,0 +1,7 @@
+public enum eKnowledge
+{
+    Apprentice,
+    Proficient,
+    Expert,
+    Master
+}

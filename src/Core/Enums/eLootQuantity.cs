@@ -1,0 +1,11 @@
+public enum eLootQuantity
+{
+    VeryLow,
+    Low,
+    Mid,
+    High,
+    VeryHigh,
+    Infinite,
+    Probability,
+    Custom
+}

@@ -1,0 +1,11 @@
+public enum eMapInfo
+{
+    Campfire,
+    Extra,
+    HiddenNode,
+    ItemHint,
+    NodeInfo,
+    Quest,
+    Shortcut,
+    TreasureMap
+}

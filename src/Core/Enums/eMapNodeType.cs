@@ -1,0 +1,26 @@
+public enum eMapNodeType
+{
+    None,
+    Anomalous,
+    Arc,
+    Campfire,
+    Campfire_Tutorial,
+    Combat,
+    Combat_First_Boss,
+    Combat_Mini_Boss,
+    Combat_Second_Boss,
+    Event,
+    Final_Boss,
+    Hidden,
+    Non_Combat_Event,
+    Optional_Combat,
+    Quest,
+    Quest_Objective,
+    Recruitment,
+    Rift,
+    Scene_Tutorial,
+    Scene_Tutorial_2,
+    Start_Node,
+    Store,
+    Unknown
+}

@@ -1,0 +1,6 @@
+public enum eMapPart
+{
+    First,
+    Second,
+    Third
+}

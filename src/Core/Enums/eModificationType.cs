@@ -1,0 +1,5 @@
+public enum eModificationType
+{
+    Generic,
+    Specific
+}

@@ -1,0 +1,7 @@
+public enum eModifierType
+{
+    Stat,
+    Passive,
+    AddSkill,
+    SkillVariant
+}

@@ -1,0 +1,6 @@
+public enum eMultiturnAction
+{
+    NONE,
+    CANCEL,
+    EXECUTE
+}

@@ -1,0 +1,11 @@
+public enum eNodePrize
+{
+    EarthglassPiecesChest,
+    EquipmentCache,
+    NewCrystalSkill,
+    NewHeroSkill,
+    ResourcesChest,
+    UpgradeCrystalSkill,
+    UpgradeHeroSkill,
+    UpgradeHeroStat
+}

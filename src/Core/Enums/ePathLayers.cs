@@ -1,0 +1,6 @@
+public enum ePathLayers
+{
+    Default,
+    Teleport,
+    Zones
+}

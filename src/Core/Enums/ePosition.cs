@@ -1,0 +1,7 @@
+public enum ePosition
+{
+    FixedColumn,
+    FixedRange,
+    GameEntity,
+    Reference
+}

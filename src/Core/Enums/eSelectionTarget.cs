@@ -1,0 +1,10 @@
+public enum eSelectionTarget
+{
+    NONE,
+    Adventurer,
+    AdventurerCrystal,
+    Crystal,
+    Equipment,
+    EquipmentAdventurer,
+    WeaponRobe
+}

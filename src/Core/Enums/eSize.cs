@@ -1,0 +1,5 @@
+public enum eSize
+{
+    Small,
+    Big
+}

@@ -1,0 +1,8 @@
+public enum eSkillRarity
+{
+    Common,
+    Rare,
+    Epic,
+    Heroic,
+    Legendary
+}

@@ -1,0 +1,10 @@
+public enum eStatusAddingType
+{
+    None,
+    Add,
+    Default,
+    DontAddIfAny,
+    Greater,
+    IncreaseLevel,
+    StackIfEqualTurn
+}

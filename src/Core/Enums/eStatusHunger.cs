@@ -1,0 +1,6 @@
+public enum eStatusHunger
+{
+    OK,
+    HUNGRY,
+    STARVING
+}

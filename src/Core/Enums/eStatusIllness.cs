@@ -1,0 +1,7 @@
+public enum eStatusIllness
+{
+    OK,
+    SICK,
+    ILL,
+    DELIRIUM
+}

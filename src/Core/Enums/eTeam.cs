@@ -1,0 +1,8 @@
+public enum eTeam
+{
+    PLAYER,
+    OPPONENT,
+    ALLY,
+    FRIEND = ALLY,
+    ELSE
+}

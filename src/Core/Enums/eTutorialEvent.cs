@@ -1,0 +1,10 @@
+public enum eTutorialEvent
+{
+    Continue,
+    EntityTarget,
+    Pathfinding,
+    Position,
+    Skill,
+    SkillCustomPath,
+    WoodButton
+}

@@ -1,0 +1,8 @@
+public enum eTutorialWaitFor
+{
+    EntityDeath,
+    NotActingNorCalculatingPathfinding,
+    Pathfinding,
+    SkillsCalculated,
+    StateActive
+}

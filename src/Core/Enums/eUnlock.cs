@@ -1,0 +1,5 @@
+public enum eUnlock
+{
+    CRYSTAL_SKILL,
+    HERO
+}

@@ -1,0 +1,6 @@
+public enum eVisualState
+{
+    Normal,
+    Hidden,
+    XRAY
+}

@@ -1,0 +1,6 @@
+public enum eVisualType
+{
+    Hero,
+    Monster,
+    Xander
+}

@@ -1,0 +1,7 @@
+public enum eWeather
+{
+    Clear,
+    Foggy,
+    Rainy,
+    Windy
+}

@@ -1,0 +1,8 @@
+public enum eZoneState
+{
+    Normal,
+    Ignited,
+    Burning,
+    Destroyed,
+    Activated
+}

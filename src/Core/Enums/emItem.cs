@@ -1,0 +1,30 @@
+[System.Flags]
+public enum emItem
+{
+    None = 0,
+    Gold = 1 << 0,
+    Food = 1 << 1,
+    Booze = 1 << 2,
+    Wood = 1 << 3,
+    Herbs = 1 << 4,
+    Scrap = 1 << 5,
+    EarthglassPieces = 1 << 6,
+    StrandsOfTime = 1 << 7,
+    Weapon = 1 << 8,
+    Robes = 1 << 9,
+    Artifact = 1 << 10,
+    Character = 1 << 11,
+    Compendium = 1 << 12,
+    EquipmentCache = 1 << 13,
+    FateStone = 1 << 14,
+    Gem = 1 << 15,
+    HeroElixir = 1 << 16,
+    MapInfo = 1 << 17,
+    Skill = 1 << 18,
+    SkillElixir = 1 << 19,
+    SkillTome = 1 << 20,
+    StatCore = 1 << 21,
+    TransmutationStone = 1 << 22,
+    UpgradeJewel = 1 << 23,
+    UpgradeStone = 1 << 24
+}

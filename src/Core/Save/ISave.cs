@@ -1,0 +1,4 @@
+public interface ISave
+{
+    string Version { get; set; }
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+
+public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
+{
+    private static T ms_oInstance;
+
+    public static T Instance
+    {
+        get
+        {
+            if (ms_oInstance == null)
+            {
+                ms_oInstance = FindObjectOfType<T>(true);
+                if (ms_oInstance == null)
+                {
+                    GameObject l_oObject = new GameObject(typeof(T).Name);
+                    DontDestroyOnLoad(l_oObject);
+                    ms_oInstance = l_oObject.AddComponent<T>();
+                }
+            }
+            return ms_oInstance;
+        }
+    }
+
+    public static bool isNull()
+    {
+        return ms_oInstance == null;
+    }
+
+    protected virtual void Awake()
+    {
+        if (ms_oInstance == null || ms_oInstance == this)
+        {
+            ms_oInstance = this as T;
+        }
+    }
+
+    public virtual void update()
+    {
+    }
+}

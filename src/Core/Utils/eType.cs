@@ -1,0 +1,5 @@
+public enum eType
+{
+    Normal,
+    StopWhenPaused,
+}

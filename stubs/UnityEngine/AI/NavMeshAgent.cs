@@ -1,0 +1,85 @@
+// Stand-in for UnityEngine.AI.NavMeshAgent: keeps its settings and destination; its path goes straight from its position to the destination (it does not steer itself).
+namespace UnityEngine.AI
+{
+    public enum ObstacleAvoidanceType { NoObstacleAvoidance, LowQualityObstacleAvoidance, MedQualityObstacleAvoidance, GoodQualityObstacleAvoidance, HighQualityObstacleAvoidance }
+
+    public class NavMeshAgent : Behaviour
+    {
+        private Vector3 m_vDestination;
+        private NavMeshPath m_oPath = new NavMeshPath();
+
+        public float speed { get; set; } = 3.5f;
+        public float angularSpeed { get; set; } = 120f;
+        public float acceleration { get; set; } = 8f;
+        public float stoppingDistance { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public float baseOffset { get; set; }
+        public int areaMask { get; set; } = NavMesh.AllAreas;
+        public int agentTypeID { get; set; }
+        public int avoidancePriority { get; set; } = 50;
+        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
+        public bool autoBraking { get; set; } = true;
+        public bool autoRepath { get; set; } = true;
+        public bool updatePosition { get; set; } = true;
+        public bool updateRotation { get; set; } = true;
+        public bool updateUpAxis { get; set; } = true;
+        public bool isStopped { get; set; }
+        public Vector3 velocity { get; set; }
+        public Vector3 nextPosition { get => transform.position; set => transform.position = value; }
+        public bool pathPending => false;
+        public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
+        public bool hasPath => m_oPath.status != NavMeshPathStatus.PathInvalid;
+        public NavMeshPathStatus pathStatus => m_oPath.status;
+        public Vector3 steeringTarget => hasPath ? m_vDestination : transform.position;
+        public float remainingDistance => hasPath ? Vector3.Distance(transform.position, m_vDestination) : 0f;
+
+        public Vector3 destination
+        {
+            get => hasPath ? m_vDestination : transform.position;
+            set => SetDestination(value);
+        }
+
+        public NavMeshPath path
+        {
+            get => m_oPath;
+            set => SetPath(value);
+        }
+
+        public bool SetDestination(Vector3 target)
+        {
+            m_vDestination = target;
+            return NavMesh.CalculatePath(transform.position, target, areaMask, m_oPath);
+        }
+
+        public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(transform.position, targetPosition, areaMask, path);
+
+        public bool SetPath(NavMeshPath path)
+        {
+            Vector3[] l_avCorners = path.corners;
+            if (l_avCorners.Length == 0) { ResetPath(); return false; }
+            m_vDestination = l_avCorners[l_avCorners.Length - 1];
+            return NavMesh.CalculatePath(transform.position, m_vDestination, areaMask, m_oPath);
+        }
+
+        public void ResetPath() => m_oPath.ClearCorners();
+
+        public bool Warp(Vector3 newPosition)
+        {
+            transform.position = newPosition;
+            ResetPath();
+            return true;
+        }
+
+        public void Move(Vector3 offset) => transform.position += offset;
+
+        public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit)
+        {
+            Vector3 l_vFrom = transform.position;
+            float l_fDistance = Mathf.Min(maxDistance, remainingDistance);
+            Vector3 l_vPoint = hasPath ? Vector3.MoveTowards(l_vFrom, m_vDestination, l_fDistance) : l_vFrom;
+            hit = new NavMeshHit { position = l_vPoint, normal = Vector3.up, distance = l_fDistance, mask = 1, hit = false };
+            return false;
+        }
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for UnityEngine.AI.NavMeshPath and NavMeshPathStatus: the corners of a computed path.
+namespace UnityEngine.AI
+{
+    public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
+
+    public class NavMeshPath
+    {
+        private Vector3[] m_avCorners = new Vector3[0];
+
+        public Vector3[] corners => (Vector3[])m_avCorners.Clone();
+        public NavMeshPathStatus status { get; private set; } = NavMeshPathStatus.PathInvalid;
+
+        public int GetCornersNonAlloc(Vector3[] results)
+        {
+            int l_iCount = System.Math.Min(results.Length, m_avCorners.Length);
+            System.Array.Copy(m_avCorners, results, l_iCount);
+            return l_iCount;
+        }
+
+        public void ClearCorners()
+        {
+            m_avCorners = new Vector3[0];
+            status = NavMeshPathStatus.PathInvalid;
+        }
+
+        internal void setStraight(Vector3 _vFrom, Vector3 _vTo)
+        {
+            m_avCorners = _vFrom == _vTo ? new[] { _vFrom } : new[] { _vFrom, _vTo };
+            status = NavMeshPathStatus.PathComplete;
+        }
+    }
+}

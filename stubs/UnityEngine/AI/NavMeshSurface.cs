@@ -1,0 +1,61 @@
+// Stand-in for Unity.AI.Navigation.NavMeshSurface: "building" makes a NavMeshData handle and loads it into the NavMesh state; no geometry is baked.
+using UnityEngine;
+using UnityEngine.AI;
+
+namespace Unity.AI.Navigation
+{
+    public enum CollectObjects { All, Volume, Children, MarkedWithModifier }
+
+    public class NavMeshSurface : MonoBehaviour
+    {
+        private NavMeshDataInstance m_oInstance;
+
+        public int agentTypeID { get; set; }
+        public CollectObjects collectObjects { get; set; } = CollectObjects.All;
+        public Vector3 size { get; set; } = new Vector3(10f, 10f, 10f);
+        public Vector3 center { get; set; } = new Vector3(0f, 2f, 0f);
+        public LayerMask layerMask { get; set; } = -1;
+        public int defaultArea { get; set; }
+        public bool ignoreNavMeshAgent { get; set; } = true;
+        public bool ignoreNavMeshObstacle { get; set; } = true;
+        public bool overrideTileSize { get; set; }
+        public int tileSize { get; set; } = 256;
+        public bool overrideVoxelSize { get; set; }
+        public float voxelSize { get; set; }
+        public bool buildHeightMesh { get; set; }
+        public NavMeshData navMeshData { get; set; }
+
+        private void OnEnable() => AddData();
+
+        private void OnDisable() => RemoveData();
+
+        public void BuildNavMesh()
+        {
+            RemoveData();
+            navMeshData = new NavMeshData(agentTypeID) { name = gameObject.name, position = transform.position, rotation = transform.rotation };
+            AddData();
+        }
+
+        public AsyncOperation UpdateNavMesh(NavMeshData data)
+        {
+            data.position = transform.position;
+            data.rotation = transform.rotation;
+            AsyncOperation l_oOperation = new AsyncOperation();
+            l_oOperation.finish();
+            return l_oOperation;
+        }
+
+        public void AddData()
+        {
+            if (navMeshData == null || m_oInstance.valid) return;
+            m_oInstance = NavMesh.AddNavMeshData(navMeshData);
+            m_oInstance.owner = this;
+        }
+
+        public void RemoveData()
+        {
+            m_oInstance.Remove();
+            m_oInstance = default;
+        }
+    }
+}

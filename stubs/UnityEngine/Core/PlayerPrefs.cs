@@ -1,0 +1,79 @@
+// Stand-in for UnityEngine.PlayerPrefs: key/value store kept in a JSON file in Application.persistentDataPath.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public class PlayerPrefsException : Exception
+    {
+        public PlayerPrefsException(string _sError) : base(_sError) { }
+    }
+
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, string> ms_dValues;
+        static string ms_sLoadedPath;
+
+        static string path => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+
+        static Dictionary<string, string> values
+        {
+            get
+            {
+                string l_sPath = path;
+                if (ms_dValues == null || ms_sLoadedPath != l_sPath)
+                {
+                    ms_sLoadedPath = l_sPath;
+                    ms_dValues = File.Exists(l_sPath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(l_sPath)) ?? new Dictionary<string, string>() : new Dictionary<string, string>();
+                }
+                return ms_dValues;
+            }
+        }
+
+        static void set(string _sKey, string _sValue)
+        {
+            values[_sKey] = _sValue;
+            Save();
+        }
+
+        public static void SetInt(string _sKey, int _iValue) => set(_sKey, "i" + _iValue.ToString(CultureInfo.InvariantCulture));
+        public static void SetFloat(string _sKey, float _fValue) => set(_sKey, "f" + _fValue.ToString("R", CultureInfo.InvariantCulture));
+        public static void SetString(string _sKey, string _sValue) => set(_sKey, "s" + _sValue);
+
+        static bool get(string _sKey, char _cKind, out string _sValue)
+        {
+            _sValue = null;
+            if (values.TryGetValue(_sKey, out string l_sStored) && l_sStored.Length > 0 && l_sStored[0] == _cKind)
+            {
+                _sValue = l_sStored.Substring(1);
+                return true;
+            }
+            return false;
+        }
+
+        public static int GetInt(string _sKey, int _iDefault = 0) => get(_sKey, 'i', out string l_sValue) ? int.Parse(l_sValue, CultureInfo.InvariantCulture) : _iDefault;
+        public static float GetFloat(string _sKey, float _fDefault = 0f) => get(_sKey, 'f', out string l_sValue) ? float.Parse(l_sValue, CultureInfo.InvariantCulture) : _fDefault;
+        public static string GetString(string _sKey, string _sDefault = "") => get(_sKey, 's', out string l_sValue) ? l_sValue : _sDefault;
+        public static bool HasKey(string _sKey) => values.ContainsKey(_sKey);
+
+        public static void DeleteKey(string _sKey)
+        {
+            values.Remove(_sKey);
+            Save();
+        }
+
+        public static void DeleteAll()
+        {
+            values.Clear();
+            Save();
+        }
+
+        public static void Save()
+        {
+            File.WriteAllText(path, JsonSerializer.Serialize(values));
+        }
+    }
+}

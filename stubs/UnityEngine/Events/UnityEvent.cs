@@ -1,0 +1,108 @@
+// Stand-in for UnityEngine.Events (UnityAction, UnityEvent and its generic forms): plain listener lists.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 _oArg0);
+    public delegate void UnityAction<T0, T1>(T0 _oArg0, T1 _oArg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 _oArg0, T1 _oArg1, T2 _oArg2);
+    public delegate void UnityAction<T0, T1, T2, T3>(T0 _oArg0, T1 _oArg1, T2 _oArg2, T3 _oArg3);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        [NonSerialized] internal List<Delegate> m_aoListeners = new List<Delegate>();
+
+        protected void add(Delegate _oListener)
+        {
+            if (_oListener != null)
+            {
+                listeners.Add(_oListener);
+            }
+        }
+
+        protected void remove(Delegate _oListener)
+        {
+            int l_iIndex = listeners.LastIndexOf(_oListener);
+            if (l_iIndex >= 0)
+            {
+                listeners.RemoveAt(l_iIndex);
+            }
+        }
+
+        protected List<Delegate> listeners => m_aoListeners ?? (m_aoListeners = new List<Delegate>());
+
+        protected Delegate[] snapshot() => listeners.ToArray();
+
+        public void RemoveAllListeners() => listeners.Clear();
+        public int GetPersistentEventCount() => 0;
+        public string GetPersistentMethodName(int _iIndex) => "";
+        public Object GetPersistentTarget(int _iIndex) => null;
+        public void SetPersistentListenerState(int _iIndex, UnityEventCallState _eState) { }
+        internal int listenerCount => listeners.Count;
+    }
+
+    public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction _oCall) => add(_oCall);
+        public void RemoveListener(UnityAction _oCall) => remove(_oCall);
+
+        public void Invoke()
+        {
+            foreach (Delegate l_oListener in snapshot()) ((UnityAction)l_oListener)();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> _oCall) => add(_oCall);
+        public void RemoveListener(UnityAction<T0> _oCall) => remove(_oCall);
+
+        public void Invoke(T0 _oArg0)
+        {
+            foreach (Delegate l_oListener in snapshot()) ((UnityAction<T0>)l_oListener)(_oArg0);
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> _oCall) => add(_oCall);
+        public void RemoveListener(UnityAction<T0, T1> _oCall) => remove(_oCall);
+
+        public void Invoke(T0 _oArg0, T1 _oArg1)
+        {
+            foreach (Delegate l_oListener in snapshot()) ((UnityAction<T0, T1>)l_oListener)(_oArg0, _oArg1);
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2> _oCall) => add(_oCall);
+        public void RemoveListener(UnityAction<T0, T1, T2> _oCall) => remove(_oCall);
+
+        public void Invoke(T0 _oArg0, T1 _oArg1, T2 _oArg2)
+        {
+            foreach (Delegate l_oListener in snapshot()) ((UnityAction<T0, T1, T2>)l_oListener)(_oArg0, _oArg1, _oArg2);
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2, T3> _oCall) => add(_oCall);
+        public void RemoveListener(UnityAction<T0, T1, T2, T3> _oCall) => remove(_oCall);
+
+        public void Invoke(T0 _oArg0, T1 _oArg1, T2 _oArg2, T3 _oArg3)
+        {
+            foreach (Delegate l_oListener in snapshot()) ((UnityAction<T0, T1, T2, T3>)l_oListener)(_oArg0, _oArg1, _oArg2, _oArg3);
+        }
+    }
+}

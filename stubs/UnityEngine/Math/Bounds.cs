@@ -1,0 +1,48 @@
+// Stand-in for UnityEngine.Bounds: axis-aligned box (center, extents).
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Bounds : IEquatable<Bounds>
+    {
+        [SerializeField] private Vector3 m_Center;
+        [SerializeField] private Vector3 m_Extents;
+
+        public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
+
+        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
+        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
+        public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
+        public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
+
+        public void SetMinMax(Vector3 min, Vector3 max) { m_Extents = (max - min) * 0.5f; m_Center = min + m_Extents; }
+        public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+        public void Encapsulate(Bounds bounds) { Encapsulate(bounds.min); Encapsulate(bounds.max); }
+        public void Expand(float amount) { m_Extents += new Vector3(amount, amount, amount) * 0.5f; }
+        public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
+
+        public bool Contains(Vector3 point)
+        {
+            Vector3 l_vMin = min, l_vMax = max;
+            return point.x >= l_vMin.x && point.x <= l_vMax.x && point.y >= l_vMin.y && point.y <= l_vMax.y && point.z >= l_vMin.z && point.z <= l_vMax.z;
+        }
+
+        public bool Intersects(Bounds bounds)
+        {
+            Vector3 a0 = min, a1 = max, b0 = bounds.min, b1 = bounds.max;
+            return a0.x <= b1.x && a1.x >= b0.x && a0.y <= b1.y && a1.y >= b0.y && a0.z <= b1.z && a1.z >= b0.z;
+        }
+
+        public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
+        public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
+
+        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
+        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
+        public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
+        public override bool Equals(object other) => other is Bounds l_o && Equals(l_o);
+        public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
+        public override string ToString() => "Center: " + m_Center + ", Extents: " + m_Extents;
+    }
+}

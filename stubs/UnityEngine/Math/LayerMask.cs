@@ -1,0 +1,51 @@
+// Stand-in for UnityEngine.LayerMask: a bit mask of layers, with a layer-name table (Unity's built-in names, then the game's own as asked).
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LayerMask
+    {
+        private static readonly string[] ms_asNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+            "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
+
+        [SerializeField] private int m_Mask;
+
+        public int value { get => m_Mask; set => m_Mask = value; }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+
+        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? ms_asNames[layer] : "";
+
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName)) return -1;
+            lock (ms_asNames)
+            {
+                int l_iIndex = Array.IndexOf(ms_asNames, layerName);
+                if (l_iIndex >= 0) return l_iIndex;
+                for (int i = 8; i < 32; i++)
+                {
+                    if (ms_asNames[i] == "")
+                    {
+                        ms_asNames[i] = layerName;
+                        return i;
+                    }
+                }
+                return -1;
+            }
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int l_iMask = 0;
+            foreach (string l_sName in layerNames)
+            {
+                int l_iLayer = NameToLayer(l_sName);
+                if (l_iLayer >= 0) l_iMask |= 1 << l_iLayer;
+            }
+            return l_iMask;
+        }
+    }
+}

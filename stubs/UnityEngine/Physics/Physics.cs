@@ -1,0 +1,84 @@
+// Stand-in for UnityEngine.Physics: no simulation; every query reports the colliders the host says are under the pointer (standInHits) that pass the layer mask, else nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = -5;
+        public const int AllLayers = -1;
+        public const int IgnoreRaycastLayer = 4;
+
+        public static List<Collider> standInHits = new List<Collider>();
+        public static bool queriesHitTriggers = true;
+        public static bool autoSyncTransforms;
+        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+
+        public static void SyncTransforms() { }
+
+        private static RaycastHit[] query(Vector3 _vOrigin, Vector3 _vDirection, float _fMaxDistance, int _iMask, QueryTriggerInteraction _eTriggers)
+        {
+            List<RaycastHit> l_aoHits = new List<RaycastHit>();
+            bool l_bTriggers = _eTriggers == QueryTriggerInteraction.Collide || (_eTriggers == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            foreach (Collider l_oCollider in standInHits)
+            {
+                if (l_oCollider == null || !l_oCollider.enabled || !l_oCollider.gameObject.activeInHierarchy) continue;
+                if ((_iMask & (1 << l_oCollider.gameObject.layer)) == 0 || (l_oCollider.isTrigger && !l_bTriggers)) continue;
+                Vector3 l_vPoint = l_oCollider.ClosestPoint(_vOrigin);
+                Vector3 l_vDelta = _vOrigin - l_vPoint;
+                float l_fDistance = l_vDelta.magnitude;
+                if (l_fDistance > _fMaxDistance) continue;
+                Vector3 l_vNormal = l_fDistance > 0f ? l_vDelta / l_fDistance : -_vDirection.normalized;
+                l_aoHits.Add(new RaycastHit { collider = l_oCollider, point = l_vPoint, normal = l_vNormal, distance = l_fDistance });
+            }
+            l_aoHits.Sort((_oA, _oB) => _oA.distance.CompareTo(_oB.distance));
+            return l_aoHits.ToArray();
+        }
+
+        private static Collider[] colliders(RaycastHit[] _aoHits)
+        {
+            Collider[] l_aoColliders = new Collider[_aoHits.Length];
+            for (int i = 0; i < _aoHits.Length; i++) l_aoColliders[i] = _aoHits[i].collider;
+            return l_aoColliders;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => query(origin, direction, maxDistance, layerMask, queryTriggerInteraction).Length > 0;
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            RaycastHit[] l_aoHits = query(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
+            hitInfo = l_aoHits.Length > 0 ? l_aoHits[0] : default;
+            return l_aoHits.Length > 0;
+        }
+
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => query(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => query(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
+
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => query(origin, direction, maxDistance + radius, layerMask, queryTriggerInteraction);
+
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => query(ray.origin, ray.direction, maxDistance + radius, layerMask, queryTriggerInteraction);
+
+        public static RaycastHit[] CapsuleCastAll(Vector3 point1, Vector3 point2, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => query(point1, direction, maxDistance + radius, layerMask, queryTriggerInteraction);
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => colliders(query(position, Vector3.zero, radius, layerMask, queryTriggerInteraction));
+
+        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => colliders(query(point0, point1 - point0, (point1 - point0).magnitude + radius, layerMask, queryTriggerInteraction));
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.RaycastHit2D: the result of a 2D query (true when it hit something).
+namespace UnityEngine
+{
+    public struct RaycastHit2D
+    {
+        public Vector2 point { get; set; }
+        public Vector2 normal { get; set; }
+        public float distance { get; set; }
+        public float fraction { get; set; }
+        public Collider2D collider { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
+
+        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
+    }
+}

@@ -1,0 +1,245 @@
+// Stand-in for UnityEngine.Texture, Texture2D, RenderTexture and Graphics: textures hold real pixel arrays (no GPU).
+using System;
+using UnityEngine.Experimental.Rendering;
+
+namespace UnityEngine
+{
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RFloat = 18, RGBAFloat = 20 }
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RFloat = 14, BGRA32 = 20, DefaultHDR = 9 }
+
+    public class Texture : Object
+    {
+        internal Color[] m_aoPixels = new Color[0];
+        internal int m_iWidth;
+        internal int m_iHeight;
+        public FilterMode filterMode = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
+        public int anisoLevel = 1;
+        public GraphicsFormat graphicsFormat { get; protected set; } = GraphicsFormat.R8G8B8A8_UNorm;
+
+        public virtual int width { get => m_iWidth; set => resize(value, m_iHeight); }
+        public virtual int height { get => m_iHeight; set => resize(m_iWidth, value); }
+        public Vector2 texelSize => new Vector2(m_iWidth > 0 ? 1f / m_iWidth : 0f, m_iHeight > 0 ? 1f / m_iHeight : 0f);
+        public virtual bool isReadable => true;
+
+        internal void resize(int _iWidth, int _iHeight)
+        {
+            Color[] l_aoPixels = new Color[Math.Max(0, _iWidth) * Math.Max(0, _iHeight)];
+            for (int y = 0; y < Math.Min(_iHeight, m_iHeight); y++)
+            {
+                for (int x = 0; x < Math.Min(_iWidth, m_iWidth); x++) l_aoPixels[y * _iWidth + x] = m_aoPixels[y * m_iWidth + x];
+            }
+            m_aoPixels = l_aoPixels;
+            m_iWidth = _iWidth;
+            m_iHeight = _iHeight;
+        }
+
+        internal int index(int _iX, int _iY)
+        {
+            if (wrapMode == TextureWrapMode.Repeat)
+            {
+                _iX = ((_iX % m_iWidth) + m_iWidth) % m_iWidth;
+                _iY = ((_iY % m_iHeight) + m_iHeight) % m_iHeight;
+            }
+            else
+            {
+                _iX = Mathf.Clamp(_iX, 0, m_iWidth - 1);
+                _iY = Mathf.Clamp(_iY, 0, m_iHeight - 1);
+            }
+            return _iY * m_iWidth + _iX;
+        }
+    }
+
+    public class Texture2D : Texture
+    {
+        private bool m_bReadable = true;
+        public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
+        public int mipmapCount { get; private set; } = 1;
+        public override bool isReadable => m_bReadable;
+
+        public Texture2D(int _iWidth, int _iHeight) : this(_iWidth, _iHeight, TextureFormat.RGBA32, true) { }
+
+        public Texture2D(int _iWidth, int _iHeight, TextureFormat _eFormat, bool _bMipChain)
+        {
+            format = _eFormat;
+            resize(_iWidth, _iHeight);
+        }
+
+        public Texture2D(int _iWidth, int _iHeight, GraphicsFormat _eFormat, TextureCreationFlags _eFlags)
+        {
+            graphicsFormat = _eFormat;
+            format = _eFormat == GraphicsFormat.R32_SFloat ? TextureFormat.RFloat : _eFormat == GraphicsFormat.B8G8R8A8_UNorm ? TextureFormat.BGRA32 : TextureFormat.RGBA32;
+            resize(_iWidth, _iHeight);
+        }
+
+        public Color GetPixel(int _iX, int _iY) { return m_iWidth == 0 || m_iHeight == 0 ? default(Color) : m_aoPixels[index(_iX, _iY)]; }
+        public void SetPixel(int _iX, int _iY, Color _oColor) { if (_iX >= 0 && _iY >= 0 && _iX < m_iWidth && _iY < m_iHeight) m_aoPixels[_iY * m_iWidth + _iX] = _oColor; }
+
+        public Color GetPixelBilinear(float _fU, float _fV)
+        {
+            float l_fX = _fU * m_iWidth - 0.5f, l_fY = _fV * m_iHeight - 0.5f;
+            int l_iX = Mathf.FloorToInt(l_fX), l_iY = Mathf.FloorToInt(l_fY);
+            float l_fTx = l_fX - l_iX, l_fTy = l_fY - l_iY;
+            Color l_oBottom = Color.Lerp(GetPixel(l_iX, l_iY), GetPixel(l_iX + 1, l_iY), l_fTx);
+            Color l_oTop = Color.Lerp(GetPixel(l_iX, l_iY + 1), GetPixel(l_iX + 1, l_iY + 1), l_fTx);
+            return Color.Lerp(l_oBottom, l_oTop, l_fTy);
+        }
+
+        public Color[] GetPixels() { return (Color[])m_aoPixels.Clone(); }
+
+        public Color[] GetPixels(int _iX, int _iY, int _iWidth, int _iHeight)
+        {
+            Color[] l_aoResult = new Color[_iWidth * _iHeight];
+            for (int y = 0; y < _iHeight; y++)
+            {
+                for (int x = 0; x < _iWidth; x++) l_aoResult[y * _iWidth + x] = GetPixel(_iX + x, _iY + y);
+            }
+            return l_aoResult;
+        }
+
+        public void SetPixels(Color[] _aoColors) { Array.Copy(_aoColors, m_aoPixels, Math.Min(_aoColors.Length, m_aoPixels.Length)); }
+
+        public void SetPixels(int _iX, int _iY, int _iWidth, int _iHeight, Color[] _aoColors)
+        {
+            for (int y = 0; y < _iHeight; y++)
+            {
+                for (int x = 0; x < _iWidth; x++) SetPixel(_iX + x, _iY + y, _aoColors[y * _iWidth + x]);
+            }
+        }
+
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
+        {
+            if (makeNoLongerReadable) m_bReadable = false;
+        }
+
+        public bool Reinitialize(int _iWidth, int _iHeight)
+        {
+            m_aoPixels = new Color[0];
+            m_iWidth = 0;
+            m_iHeight = 0;
+            resize(_iWidth, _iHeight);
+            return true;
+        }
+
+        public bool Resize(int _iWidth, int _iHeight) { return Reinitialize(_iWidth, _iHeight); }
+
+        public void ReadPixels(Rect _oSource, int _iDestX, int _iDestY, bool _bRecalculateMipMaps = true)
+        {
+            RenderTexture l_oSource = RenderTexture.active;
+            if (l_oSource == null) return;
+            int l_iX = (int)_oSource.x, l_iY = (int)_oSource.y;
+            for (int y = 0; y < (int)_oSource.height; y++)
+            {
+                for (int x = 0; x < (int)_oSource.width; x++)
+                {
+                    int l_iSx = l_iX + x, l_iSy = l_iY + y;
+                    if (l_iSx < 0 || l_iSy < 0 || l_iSx >= l_oSource.width || l_iSy >= l_oSource.height) continue;
+                    SetPixel(_iDestX + x, _iDestY + y, l_oSource.m_aoPixels[l_iSy * l_oSource.width + l_iSx]);
+                }
+            }
+        }
+
+        public void LoadRawTextureData(byte[] _abData)
+        {
+            int l_iCount = m_aoPixels.Length;
+            for (int i = 0; i < l_iCount; i++)
+            {
+                if (format == TextureFormat.RFloat)
+                {
+                    if ((i + 1) * 4 > _abData.Length) break;
+                    m_aoPixels[i] = new Color(BitConverter.ToSingle(_abData, i * 4), 0f, 0f, 1f);
+                }
+                else
+                {
+                    if ((i + 1) * 4 > _abData.Length) break;
+                    float l_fA = _abData[i * 4] / 255f, l_fB = _abData[i * 4 + 1] / 255f, l_fC = _abData[i * 4 + 2] / 255f, l_fD = _abData[i * 4 + 3] / 255f;
+                    m_aoPixels[i] = format == TextureFormat.BGRA32 ? new Color(l_fC, l_fB, l_fA, l_fD) : format == TextureFormat.ARGB32 ? new Color(l_fB, l_fC, l_fD, l_fA) : new Color(l_fA, l_fB, l_fC, l_fD);
+                }
+            }
+        }
+    }
+
+    public class RenderTexture : Texture
+    {
+        private static RenderTexture ms_oActive;
+        public int depth;
+        public RenderTextureFormat format = RenderTextureFormat.ARGB32;
+
+        public static RenderTexture active { get => ms_oActive; set => ms_oActive = value; }
+
+        public RenderTexture(int _iWidth, int _iHeight, int _iDepth)
+        {
+            depth = _iDepth;
+            resize(_iWidth, _iHeight);
+        }
+
+        public RenderTexture(int _iWidth, int _iHeight, int _iDepth, GraphicsFormat _eFormat) : this(_iWidth, _iHeight, _iDepth)
+        {
+            graphicsFormat = _eFormat;
+            format = GraphicsFormatUtility.GetRenderTextureFormat(_eFormat);
+        }
+
+        public static RenderTexture GetTemporary(int _iWidth, int _iHeight, int _iDepth = 0) { return new RenderTexture(_iWidth, _iHeight, _iDepth); }
+        public static RenderTexture GetTemporary(int _iWidth, int _iHeight, int _iDepth, GraphicsFormat _eFormat) { return new RenderTexture(_iWidth, _iHeight, _iDepth, _eFormat); }
+        public static void ReleaseTemporary(RenderTexture _oTexture) { _oTexture?.Release(); }
+        public bool Create() { return true; }
+        public void Release() { if (ms_oActive == this) ms_oActive = null; }
+    }
+
+    public static class Graphics
+    {
+        public static void CopyTexture(Texture _oSource, int _iSrcElement, int _iSrcMip, int _iSrcX, int _iSrcY, int _iSrcWidth, int _iSrcHeight, Texture _oDest, int _iDstElement, int _iDstMip, int _iDstX, int _iDstY)
+        {
+            for (int y = 0; y < _iSrcHeight; y++)
+            {
+                for (int x = 0; x < _iSrcWidth; x++)
+                {
+                    int l_iSx = _iSrcX + x, l_iSy = _iSrcY + y, l_iDx = _iDstX + x, l_iDy = _iDstY + y;
+                    if (l_iSx < 0 || l_iSy < 0 || l_iSx >= _oSource.width || l_iSy >= _oSource.height) continue;
+                    if (l_iDx < 0 || l_iDy < 0 || l_iDx >= _oDest.width || l_iDy >= _oDest.height) continue;
+                    _oDest.m_aoPixels[l_iDy * _oDest.width + l_iDx] = _oSource.m_aoPixels[l_iSy * _oSource.width + l_iSx];
+                }
+            }
+        }
+
+        public static void CopyTexture(Texture _oSource, Texture _oDest)
+        {
+            CopyTexture(_oSource, 0, 0, 0, 0, _oSource.width, _oSource.height, _oDest, 0, 0, 0, 0);
+        }
+    }
+}
+
+namespace UnityEngine.Experimental.Rendering
+{
+    public enum GraphicsFormat { None = 0, R8G8B8A8_SRGB = 8, R8G8B8A8_UNorm = 4, B8G8R8A8_SRGB = 56, B8G8R8A8_UNorm = 88, R32_SFloat = 49, R16G16B16A16_SFloat = 48 }
+
+    [System.Flags]
+    public enum TextureCreationFlags { None = 0, MipChain = 1, DontInitializePixels = 4, Crunch = 64, DontUploadUponCreate = 1024 }
+
+    public static class GraphicsFormatUtility
+    {
+        public static GraphicsFormat GetGraphicsFormat(RenderTextureFormat _eFormat, bool _bIsSRGB)
+        {
+            switch (_eFormat)
+            {
+                case RenderTextureFormat.RFloat: return GraphicsFormat.R32_SFloat;
+                case RenderTextureFormat.ARGBHalf: case RenderTextureFormat.DefaultHDR: return GraphicsFormat.R16G16B16A16_SFloat;
+                case RenderTextureFormat.BGRA32: return _bIsSRGB ? GraphicsFormat.B8G8R8A8_SRGB : GraphicsFormat.B8G8R8A8_UNorm;
+                default: return _bIsSRGB ? GraphicsFormat.R8G8B8A8_SRGB : GraphicsFormat.R8G8B8A8_UNorm;
+            }
+        }
+
+        public static RenderTextureFormat GetRenderTextureFormat(GraphicsFormat _eFormat)
+        {
+            switch (_eFormat)
+            {
+                case GraphicsFormat.R32_SFloat: return RenderTextureFormat.RFloat;
+                case GraphicsFormat.R16G16B16A16_SFloat: return RenderTextureFormat.ARGBHalf;
+                case GraphicsFormat.B8G8R8A8_SRGB: case GraphicsFormat.B8G8R8A8_UNorm: return RenderTextureFormat.BGRA32;
+                default: return RenderTextureFormat.ARGB32;
+            }
+        }
+    }
+}

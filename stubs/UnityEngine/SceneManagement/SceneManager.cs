@@ -1,0 +1,179 @@
+// Stand-in for UnityEngine.SceneManagement (Scene, SceneManager, LoadSceneMode): scenes have names but no content; loading destroys the old scene's objects.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
+
+    public struct LoadSceneParameters
+    {
+        public LoadSceneMode loadSceneMode;
+        public LoadSceneParameters(LoadSceneMode _eMode) { loadSceneMode = _eMode; }
+    }
+
+    public struct Scene : IEquatable<Scene>
+    {
+        internal int m_iHandle;
+        internal string m_sName;
+
+        public int handle => m_iHandle;
+        public string name => m_sName;
+        public string path => m_sName == null ? null : "Assets/Scenes/" + m_sName + ".unity";
+        public int buildIndex => m_sName == null ? -1 : SceneManager.buildScenes.IndexOf(m_sName);
+        public bool isLoaded => IsValid() && (m_iHandle == SceneManager.ms_oDontDestroyScene.m_iHandle || SceneManager.ms_aoScenes.Contains(this));
+        public bool isDirty => false;
+        public int rootCount => GetRootGameObjects().Length;
+        public bool IsValid() => m_iHandle != 0;
+
+        public GameObject[] GetRootGameObjects()
+        {
+            Scene l_oThis = this;
+            return EngineLoop.rootTransforms().Select(t => t.gameObject).Where(g => g.scene == l_oThis).ToArray();
+        }
+
+        public void GetRootGameObjects(List<GameObject> _aoResults)
+        {
+            _aoResults.Clear();
+            _aoResults.AddRange(GetRootGameObjects());
+        }
+
+        public bool Equals(Scene _oOther) => m_iHandle == _oOther.m_iHandle;
+        public override bool Equals(object _oOther) => _oOther is Scene l_oScene && Equals(l_oScene);
+        public override int GetHashCode() => m_iHandle;
+        public static bool operator ==(Scene _oA, Scene _oB) => _oA.m_iHandle == _oB.m_iHandle;
+        public static bool operator !=(Scene _oA, Scene _oB) => _oA.m_iHandle != _oB.m_iHandle;
+    }
+
+    public static class SceneManager
+    {
+        public const string FIRST_SCENE = "Main";
+        public static List<string> buildScenes = new List<string>();
+        internal static List<Scene> ms_aoScenes = new List<Scene>();
+        internal static Scene ms_oDontDestroyScene = new Scene { m_iHandle = -1, m_sName = "DontDestroyOnLoad" };
+        static Scene ms_oActive;
+        static int ms_iNextHandle;
+        static List<(string, LoadSceneMode, AsyncOperation)> ms_aoPending = new List<(string, LoadSceneMode, AsyncOperation)>();
+
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event Action<Scene> sceneUnloaded;
+        public static event Action<Scene, Scene> activeSceneChanged;
+
+        static SceneManager()
+        {
+            reset();
+        }
+
+        internal static void reset()
+        {
+            ms_aoPending.Clear();
+            ms_aoScenes.Clear();
+            ms_oActive = new Scene { m_iHandle = ++ms_iNextHandle, m_sName = FIRST_SCENE };
+            ms_aoScenes.Add(ms_oActive);
+        }
+
+        public static int sceneCount => ms_aoScenes.Count;
+        public static int loadedSceneCount => ms_aoScenes.Count;
+        public static int sceneCountInBuildSettings => buildScenes.Count;
+        public static Scene GetActiveScene() => ms_oActive;
+        public static Scene GetSceneAt(int _iIndex) => ms_aoScenes[_iIndex];
+        public static Scene GetSceneByName(string _sName) => ms_aoScenes.FirstOrDefault(s => s.m_sName == _sName);
+        public static Scene GetSceneByBuildIndex(int _iIndex) => ms_aoScenes.FirstOrDefault(s => s.buildIndex == _iIndex && _iIndex >= 0);
+
+        public static bool SetActiveScene(Scene _oScene)
+        {
+            if (!ms_aoScenes.Contains(_oScene))
+            {
+                return false;
+            }
+            Scene l_oPrevious = ms_oActive;
+            ms_oActive = _oScene;
+            activeSceneChanged?.Invoke(l_oPrevious, _oScene);
+            return true;
+        }
+
+        static string nameOf(int _iBuildIndex) => _iBuildIndex >= 0 && _iBuildIndex < buildScenes.Count ? buildScenes[_iBuildIndex] : throw new ArgumentException("Scene with build index " + _iBuildIndex + " is not in the build settings");
+
+        public static void LoadScene(string _sName) => LoadSceneAsync(_sName, LoadSceneMode.Single);
+        public static void LoadScene(string _sName, LoadSceneMode _eMode) => LoadSceneAsync(_sName, _eMode);
+        public static void LoadScene(int _iBuildIndex) => LoadSceneAsync(nameOf(_iBuildIndex), LoadSceneMode.Single);
+        public static void LoadScene(int _iBuildIndex, LoadSceneMode _eMode) => LoadSceneAsync(nameOf(_iBuildIndex), _eMode);
+        public static AsyncOperation LoadSceneAsync(int _iBuildIndex, LoadSceneMode _eMode = LoadSceneMode.Single) => LoadSceneAsync(nameOf(_iBuildIndex), _eMode);
+        public static AsyncOperation LoadSceneAsync(string _sName, LoadSceneParameters _oParameters) => LoadSceneAsync(_sName, _oParameters.loadSceneMode);
+
+        public static AsyncOperation LoadSceneAsync(string _sName, LoadSceneMode _eMode = LoadSceneMode.Single)
+        {
+            AsyncOperation l_oOperation = new AsyncOperation();
+            ms_aoPending.Add((System.IO.Path.GetFileNameWithoutExtension(_sName), _eMode, l_oOperation));
+            return l_oOperation;
+        }
+
+        public static AsyncOperation UnloadSceneAsync(string _sName) => UnloadSceneAsync(GetSceneByName(_sName));
+        public static AsyncOperation UnloadSceneAsync(int _iBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(_iBuildIndex));
+        public static AsyncOperation UnloadSceneAsync(Scene _oScene, UnloadSceneOptions _eOptions) => UnloadSceneAsync(_oScene);
+
+        public static AsyncOperation UnloadSceneAsync(Scene _oScene)
+        {
+            if (!ms_aoScenes.Contains(_oScene) || ms_aoScenes.Count == 1)
+            {
+                return null;
+            }
+            AsyncOperation l_oOperation = new AsyncOperation();
+            unload(_oScene);
+            if (ms_oActive == _oScene)
+            {
+                SetActiveScene(ms_aoScenes[0]);
+            }
+            l_oOperation.finish();
+            return l_oOperation;
+        }
+
+        static void unload(Scene _oScene)
+        {
+            foreach (GameObject l_oRoot in _oScene.GetRootGameObjects())
+            {
+                EngineLoop.destroyNow(l_oRoot);
+            }
+            ms_aoScenes.Remove(_oScene);
+            sceneUnloaded?.Invoke(_oScene);
+        }
+
+        internal static int activeHandle => ms_oActive.m_iHandle;
+
+        internal static void processPending()
+        {
+            while (ms_aoPending.Count > 0)
+            {
+                (string l_sName, LoadSceneMode l_eMode, AsyncOperation l_oOperation) = ms_aoPending[0];
+                ms_aoPending.RemoveAt(0);
+                if (!l_oOperation.allowSceneActivation)
+                {
+                    ms_aoPending.Add((l_sName, l_eMode, l_oOperation));
+                    return;
+                }
+                Scene l_oScene = new Scene { m_iHandle = ++ms_iNextHandle, m_sName = l_sName };
+                if (l_eMode == LoadSceneMode.Single)
+                {
+                    foreach (Scene l_oOld in ms_aoScenes.ToArray())
+                    {
+                        unload(l_oOld);
+                    }
+                    EngineLoop.destroySceneObjects();
+                    ms_aoScenes.Add(l_oScene);
+                    Scene l_oPrevious = ms_oActive;
+                    ms_oActive = l_oScene;
+                    Time.ms_fLevelLoadTime = Time.time;
+                    activeSceneChanged?.Invoke(l_oPrevious, l_oScene);
+                }
+                else
+                {
+                    ms_aoScenes.Add(l_oScene);
+                }
+                sceneLoaded?.Invoke(l_oScene, l_eMode);
+                l_oOperation.finish();
+            }
+        }
+    }
+}

@@ -1,0 +1,80 @@
+// Stand-in for TMPro.TMP_Dropdown: option list, selected value and its event; no popup list is built.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_Dropdown : Selectable
+    {
+        public class DropdownEvent : UnityEvent<int> { }
+
+        public class OptionData
+        {
+            public string text;
+            public Sprite image;
+
+            public OptionData() { }
+            public OptionData(string _sText) { text = _sText; }
+            public OptionData(Sprite _oImage) { image = _oImage; }
+            public OptionData(string _sText, Sprite _oImage) { text = _sText; image = _oImage; }
+        }
+
+        private int m_iValue;
+        private bool m_bExpanded;
+        public List<OptionData> options = new List<OptionData>();
+        public TMP_Text captionText;
+        public Image captionImage;
+        public TMP_Text itemText;
+        public DropdownEvent onValueChanged = new DropdownEvent();
+
+        public int value { get => m_iValue; set => set(value, true); }
+        public bool IsExpanded => m_bExpanded;
+
+        public void SetValueWithoutNotify(int _iValue) { set(_iValue, false); }
+
+        private void set(int _iValue, bool _bNotify)
+        {
+            if (options.Count == 0 || _iValue == m_iValue) return;
+            m_iValue = Mathf.Clamp(_iValue, 0, options.Count - 1);
+            RefreshShownValue();
+            if (_bNotify) onValueChanged.Invoke(m_iValue);
+        }
+
+        public void RefreshShownValue()
+        {
+            OptionData l_oOption = m_iValue >= 0 && m_iValue < options.Count ? options[m_iValue] : null;
+            if (captionText != null) captionText.text = l_oOption != null ? l_oOption.text ?? "" : "";
+            if (captionImage != null)
+            {
+                captionImage.sprite = l_oOption?.image;
+                captionImage.enabled = captionImage.sprite != null;
+            }
+        }
+
+        public void AddOptions(List<OptionData> _aoOptions) { options.AddRange(_aoOptions); RefreshShownValue(); }
+
+        public void AddOptions(List<string> _asOptions)
+        {
+            foreach (string l_sOption in _asOptions) options.Add(new OptionData(l_sOption));
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<Sprite> _aoOptions)
+        {
+            foreach (Sprite l_oOption in _aoOptions) options.Add(new OptionData(l_oOption));
+            RefreshShownValue();
+        }
+
+        public void ClearOptions()
+        {
+            options.Clear();
+            m_iValue = 0;
+            RefreshShownValue();
+        }
+
+        public void Show() { if (IsActive() && IsInteractable()) m_bExpanded = true; }
+        public void Hide() { m_bExpanded = false; }
+    }
+}

@@ -1,0 +1,111 @@
+// Stand-in for UnityEngine.RectTransform: anchors, pivot and size relative to the parent rect; localPosition follows anchoredPosition.
+namespace UnityEngine
+{
+    public class RectTransform : Transform
+    {
+        public enum Axis { Horizontal, Vertical }
+        public enum Edge { Left, Right, Top, Bottom }
+
+        private Vector2 m_vAnchorMin = new Vector2(0.5f, 0.5f);
+        private Vector2 m_vAnchorMax = new Vector2(0.5f, 0.5f);
+        private Vector2 m_vPivot = new Vector2(0.5f, 0.5f);
+        private Vector2 m_vSizeDelta = new Vector2(100f, 100f);
+        private Vector2 m_vAnchoredPosition;
+        private float m_fZ;
+
+        public Vector2 anchorMin { get => m_vAnchorMin; set => m_vAnchorMin = value; }
+        public Vector2 anchorMax { get => m_vAnchorMax; set => m_vAnchorMax = value; }
+        public Vector2 pivot { get => m_vPivot; set => m_vPivot = value; }
+        public Vector2 sizeDelta { get => m_vSizeDelta; set => m_vSizeDelta = value; }
+        public Vector2 anchoredPosition { get => m_vAnchoredPosition; set { m_vAnchoredPosition = value; hasChanged = true; } }
+
+        public Vector3 anchoredPosition3D
+        {
+            get => new Vector3(m_vAnchoredPosition.x, m_vAnchoredPosition.y, m_fZ);
+            set { m_vAnchoredPosition = new Vector2(value.x, value.y); m_fZ = value.z; hasChanged = true; }
+        }
+
+        private Rect parentRect => parent is RectTransform l_oParent ? l_oParent.rect : new Rect(0f, 0f, 0f, 0f);
+
+        private Vector2 anchorReference
+        {
+            get
+            {
+                Rect l_oParent = parentRect;
+                Vector2 l_vAnchor = m_vAnchorMin + Vector2.Scale(m_vAnchorMax - m_vAnchorMin, m_vPivot);
+                return l_oParent.position + Vector2.Scale(l_oParent.size, l_vAnchor);
+            }
+        }
+
+        public override Vector3 localPosition
+        {
+            get
+            {
+                Vector2 l_v = anchorReference + m_vAnchoredPosition;
+                return new Vector3(l_v.x, l_v.y, m_fZ);
+            }
+            set
+            {
+                m_vAnchoredPosition = new Vector2(value.x, value.y) - anchorReference;
+                m_fZ = value.z;
+                hasChanged = true;
+            }
+        }
+
+        public Rect rect
+        {
+            get
+            {
+                Vector2 l_vSize = Vector2.Scale(parentRect.size, m_vAnchorMax - m_vAnchorMin) + m_vSizeDelta;
+                return new Rect(-Vector2.Scale(m_vPivot, l_vSize), l_vSize);
+            }
+        }
+
+        public Vector2 offsetMin
+        {
+            get => m_vAnchoredPosition - Vector2.Scale(m_vSizeDelta, m_vPivot);
+            set
+            {
+                Vector2 l_vOffset = value - offsetMin;
+                m_vSizeDelta -= l_vOffset;
+                m_vAnchoredPosition += Vector2.Scale(l_vOffset, Vector2.one - m_vPivot);
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get => m_vAnchoredPosition + Vector2.Scale(m_vSizeDelta, Vector2.one - m_vPivot);
+            set
+            {
+                Vector2 l_vOffset = value - offsetMax;
+                m_vSizeDelta += l_vOffset;
+                m_vAnchoredPosition += Vector2.Scale(l_vOffset, m_vPivot);
+            }
+        }
+
+        public void SetSizeWithCurrentAnchors(Axis _eAxis, float _fSize)
+        {
+            int i = (int)_eAxis;
+            Vector2 l_vSizeDelta = m_vSizeDelta;
+            l_vSizeDelta[i] = _fSize - parentRect.size[i] * (m_vAnchorMax[i] - m_vAnchorMin[i]);
+            m_vSizeDelta = l_vSizeDelta;
+        }
+
+        public void GetLocalCorners(Vector3[] _avCorners)
+        {
+            Rect l_oRect = rect;
+            _avCorners[0] = new Vector3(l_oRect.xMin, l_oRect.yMin, 0f);
+            _avCorners[1] = new Vector3(l_oRect.xMin, l_oRect.yMax, 0f);
+            _avCorners[2] = new Vector3(l_oRect.xMax, l_oRect.yMax, 0f);
+            _avCorners[3] = new Vector3(l_oRect.xMax, l_oRect.yMin, 0f);
+        }
+
+        public void GetWorldCorners(Vector3[] _avCorners)
+        {
+            GetLocalCorners(_avCorners);
+            for (int i = 0; i < 4; i++) _avCorners[i] = TransformPoint(_avCorners[i]);
+        }
+
+        public void ForceUpdateRectTransforms() { }
+    }
+}

@@ -1,0 +1,136 @@
+// Stand-in for UnityEngine.UI.Selectable, Button, Toggle, Slider and Scrollbar: values, interactable state and their UnityEvents.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+        public Graphic targetGraphic;
+
+        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
+
+        public virtual bool IsInteractable()
+        {
+            if (!interactable) return false;
+            foreach (CanvasGroup l_oGroup in GetComponentsInParent<CanvasGroup>())
+            {
+                if (!l_oGroup.enabled) continue;
+                if (!l_oGroup.interactable) return false;
+                if (l_oGroup.ignoreParentGroups) break;
+            }
+            return true;
+        }
+
+        public virtual void Select()
+        {
+            EventSystem l_oSystem = EventSystem.current;
+            if (l_oSystem != null) l_oSystem.SetSelectedGameObject(gameObject);
+            else OnSelect(null);
+        }
+
+        public virtual void OnSelect(BaseEventData _oData) { }
+        public virtual void OnDeselect(BaseEventData _oData) { }
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+        public virtual void OnPointerClick(PointerEventData _oData) { press(); }
+        public virtual void OnSubmit(BaseEventData _oData) { press(); }
+
+        private void press()
+        {
+            if (IsActive() && IsInteractable()) onClick.Invoke();
+        }
+    }
+
+    public class Toggle : Selectable
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        private bool m_bIsOn;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+
+        public bool isOn { get => m_bIsOn; set => set(value, true); }
+
+        public void SetIsOnWithoutNotify(bool _bValue) { set(_bValue, false); }
+
+        private void set(bool _bValue, bool _bNotify)
+        {
+            if (m_bIsOn == _bValue) return;
+            m_bIsOn = _bValue;
+            if (_bNotify) onValueChanged.Invoke(m_bIsOn);
+        }
+
+        public virtual void OnPointerClick(PointerEventData _oData)
+        {
+            if (IsActive() && IsInteractable()) isOn = !isOn;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float> { }
+
+        private float m_fMinValue;
+        private float m_fMaxValue = 1f;
+        private bool m_bWholeNumbers;
+        private float m_fValue;
+        public SliderEvent onValueChanged = new SliderEvent();
+
+        public float minValue { get => m_fMinValue; set { m_fMinValue = value; set(m_fValue, true); } }
+        public float maxValue { get => m_fMaxValue; set { m_fMaxValue = value; set(m_fValue, true); } }
+        public bool wholeNumbers { get => m_bWholeNumbers; set { m_bWholeNumbers = value; set(m_fValue, true); } }
+        public float value { get => m_bWholeNumbers ? Mathf.Round(m_fValue) : m_fValue; set => set(value, true); }
+
+        public float normalizedValue
+        {
+            get => Mathf.Approximately(m_fMinValue, m_fMaxValue) ? 0f : Mathf.InverseLerp(m_fMinValue, m_fMaxValue, value);
+            set => this.value = Mathf.Lerp(m_fMinValue, m_fMaxValue, value);
+        }
+
+        public void SetValueWithoutNotify(float _fValue) { set(_fValue, false); }
+
+        private void set(float _fValue, bool _bNotify)
+        {
+            float l_fValue = Mathf.Clamp(_fValue, Mathf.Min(m_fMinValue, m_fMaxValue), Mathf.Max(m_fMinValue, m_fMaxValue));
+            if (m_bWholeNumbers) l_fValue = Mathf.Round(l_fValue);
+            if (m_fValue == l_fValue) return;
+            m_fValue = l_fValue;
+            if (_bNotify) onValueChanged.Invoke(l_fValue);
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        public class ScrollEvent : UnityEvent<float> { }
+
+        private float m_fValue;
+        private float m_fSize = 0.2f;
+        public int numberOfSteps;
+        public ScrollEvent onValueChanged = new ScrollEvent();
+
+        public float size { get => m_fSize; set => m_fSize = Mathf.Clamp01(value); }
+        public float value { get => stepped(m_fValue); set => set(value, true); }
+
+        public void SetValueWithoutNotify(float _fValue) { set(_fValue, false); }
+
+        private float stepped(float _fValue)
+        {
+            return numberOfSteps > 1 ? Mathf.Round(_fValue * (numberOfSteps - 1)) / (numberOfSteps - 1) : _fValue;
+        }
+
+        private void set(float _fValue, bool _bNotify)
+        {
+            float l_fValue = stepped(Mathf.Clamp01(_fValue));
+            if (m_fValue == l_fValue) return;
+            m_fValue = l_fValue;
+            if (_bNotify) onValueChanged.Invoke(l_fValue);
+        }
+    }
+}
