@@ -1,4 +1,12 @@
 public enum eGameLocation
 {
-    Loading
+    Loading,
+    MainMenu,
+    XanderTower,
+    Map,
+    Node,
+    Combat,
+    Store,
+    Campfire,
+    Inventory
 }

@@ -1,4 +1,10 @@
 public enum eSceneMusicPlaying
 {
-    COMBAT
+    COMBAT,
+    BOSS,
+    SCENE,
+    MAP,
+    CAMPFIRE,
+    MAIN_MENU,
+    NONE
 }

@@ -87,6 +87,10 @@ public class DataManager : SceneSingleton<DataManager>
         SaveDataOptions = read<SaveDataOptions>(OPTIONS_FILE) ?? SaveDataOptions;
         SaveDataProgression = read<SaveDataProgression>(PROGRESSION_FILE) ?? SaveDataProgression;
         SaveDataRun = read<SaveDataRun>(RUN_FILE) ?? SaveDataRun;
+        if (SceneSingleton<GameCommon>.Instance != null)
+        {
+            SceneSingleton<GameCommon>.Instance.initProgressionSystems();
+        }
         m_bLoadDone = true;
     }
 

@@ -22,11 +22,6 @@ public class SystemManager : MonoBehaviour
         getOrCreate<global::DataManager>().load();
     }
 
-    private void Start()
-    {
-        SceneSingleton<GameCommon>.Instance.initProgressionSystems();
-    }
-
     private T getOrCreate<T>() where T : Component
     {
         T l_oManager = FindObjectOfType<T>();

@@ -15,6 +15,8 @@ public static class GameUtils
         public float m_fCoverage;
         public bool m_bCovered;
         public bool m_bLessHit;
+        public float m_fHitChance = 1f;
+        public Transform m_oTransform;
     }
 
     private static readonly string[] ms_asPreGameScenes = { "Boot", "Splash", "Loading", "MainMenu", "Intro" };
@@ -524,7 +526,7 @@ public static class GameUtils
         _oLine.setWidth(_fWidth);
     }
 
-    public static void updateLinePath(PathLine _oLine, Vector2 _vOrigin, float _fEndRadius, List<Vector2> _avPath, float _fLengthPerMarker, float _fEndMargin = 0f, bool _bLinePerSegment = false)
+    public static void updateLinePath(PathLine _oLine, Vector2 _vOrigin, float _fEndRadius, List<Vector2> _avPath, float _fLengthPerMarker = 300f, float _fEndMargin = 0f, bool _bLinePerSegment = false)
     {
         if (_oLine == null || _avPath == null)
         {
@@ -1017,5 +1019,544 @@ public static class GameUtils
             l_fAccuracy -= _oTarget.m_oModifiers.getEffectValue(eModifierStat.Dodge100, false, _bPreview);
         }
         return Mathf.Clamp01(l_fAccuracy);
+    }
+    public static void setActive(GameObject _oObject, bool _bActive, bool _bAnimated, bool _bInstant = false)
+    {
+        setActive(_oObject, _bActive);
+    }
+
+    // FX and UI refresh
+    public static List<GameObject> setFXOnEntity(GameEntity _oEntity, IEnumerable<SpawnFX> _aoFXs, eHitDirection _eDirection, Vector2 _vDirection = default(Vector2))
+    {
+        List<GameObject> l_aoResult = new List<GameObject>();
+        if (_oEntity == null || _aoFXs == null)
+        {
+            return l_aoResult;
+        }
+        foreach (SpawnFX l_oFX in _aoFXs)
+        {
+            if (l_oFX == null || l_oFX.m_oParticleSystem == null)
+            {
+                continue;
+            }
+            GameObject l_oInstance = UnityEngine.Object.Instantiate(l_oFX.m_oParticleSystem, l_oFX.m_bWorldParent ? null : _oEntity.transform);
+            l_oInstance.transform.position = _oEntity.transform.position + l_oFX.m_vOffset;
+            if (_vDirection != Vector2.zero)
+            {
+                l_oInstance.transform.rotation = Quaternion.LookRotation(_vDirection.toVector3xz(), Vector3.up);
+            }
+            l_aoResult.Add(l_oInstance);
+        }
+        return l_aoResult;
+    }
+
+    public static void updateStatusModifiersUIEntities(bool _bPreview = false)
+    {
+        if (CombatManager.isNull())
+        {
+            return;
+        }
+        foreach (GameEntity l_oEntity in CombatManager.Instance.getAllEntities())
+        {
+            if (l_oEntity != null && l_oEntity.m_oModifiers != null)
+            {
+                l_oEntity.m_oModifiers.updateModifiersUI();
+            }
+        }
+    }
+
+    public static void checkEntityChangesOnScene()
+    {
+        updateStatusModifiersUIEntities(false);
+    }
+
+    public static void resetPreviewAffectedEntities(bool _bResetPosition)
+    {
+        if (CombatManager.isNull())
+        {
+            return;
+        }
+        foreach (GameEntity l_oEntity in CombatManager.Instance.getAllEntities())
+        {
+            if (l_oEntity != null)
+            {
+                l_oEntity.resetPreviewPosition();
+                l_oEntity.resetPreviews(_bResetPosition);
+            }
+        }
+    }
+
+    public static void setTotalActionPoints(GameEntityUI _oUI, EVisual _oVisual, int _iActionPoints, int _iConditioned, int _iSwift)
+    {
+        if (_oUI != null)
+        {
+            fillActionPoints(Utils.getChild(_oUI.transform, "actionPoints"), _iActionPoints);
+            fillActionPoints(Utils.getChild(_oUI.transform, "genericActionPoints"), _iConditioned);
+            fillActionPoints(Utils.getChild(_oUI.transform, "swiftActionPoints"), _iSwift);
+        }
+    }
+
+    public static void setLeftActionPoints(GameEntityUI _oUI, EVisual _oVisual, int _iActionPoints, int _iConditioned, int _iSwift)
+    {
+        if (_oUI != null)
+        {
+            markActionPointsLeft(Utils.getChild(_oUI.transform, "actionPoints"), _iActionPoints);
+            markActionPointsLeft(Utils.getChild(_oUI.transform, "genericActionPoints"), _iConditioned);
+            markActionPointsLeft(Utils.getChild(_oUI.transform, "swiftActionPoints"), _iSwift);
+        }
+    }
+
+    private static void fillActionPoints(Transform _oContainer, int _iAmount)
+    {
+        if (_oContainer == null)
+        {
+            return;
+        }
+        for (int i = 0; i < Mathf.Max(_iAmount, _oContainer.childCount); i++)
+        {
+            GameObject l_oPoint = i < _iAmount ? Utils.getOrCreateChild(_oContainer, i) : _oContainer.GetChild(i).gameObject;
+            l_oPoint.SetActive(i < _iAmount);
+        }
+    }
+
+    private static void markActionPointsLeft(Transform _oContainer, int _iLeft)
+    {
+        if (_oContainer == null)
+        {
+            return;
+        }
+        for (int i = 0; i < _oContainer.childCount; i++)
+        {
+            Graphic l_oGraphic = _oContainer.GetChild(i).GetComponent<Graphic>();
+            Utils.setAlpha(l_oGraphic, i < _iLeft ? 1f : 0.3f);
+        }
+    }
+
+    public static bool updateAndCheckTimelineStateFinished(State _oState)
+    {
+        if (_oState == null)
+        {
+            return true;
+        }
+        if (!_oState.gameObject.activeInHierarchy)
+        {
+            return true;
+        }
+        _oState.update();
+        return _oState.m_iTimedEventsLeft <= 0;
+    }
+
+    // status lists
+    public static void checkDuplicatedStatus(List<ImpassStatus> _aoStatus)
+    {
+        HashSet<eStatus> l_aeSeen = new HashSet<eStatus>();
+        _aoStatus.RemoveAll(s => s == null || !l_aeSeen.Add(s.m_eStatus));
+    }
+
+    public static void checkNonShowableStatusOnSkills(List<ImpassStatus> _aoStatus)
+    {
+        _aoStatus.RemoveAll(s => s == null || !s.isShownInUI());
+    }
+
+    public static bool areEntityItemsStatusUsedForAttack(Skill _oSkill)
+    {
+        return _oSkill != null && !_oSkill.m_bCampfireSkill;
+    }
+
+    public static void calculateAvailabilityOfSkills(List<Skill> _aoSkills)
+    {
+        if (_aoSkills == null)
+        {
+            return;
+        }
+        foreach (Skill l_oSkill in _aoSkills)
+        {
+            if (l_oSkill != null)
+            {
+                l_oSkill.calculateIfAvailable();
+            }
+        }
+    }
+
+    // ownership and equipment
+    public static void setSkillOwner(ILevelUpReward _oReward, GameEntity _oPerformer, GameEntity _oOwner)
+    {
+        Skill l_oSkill = _oReward as Skill;
+        if (l_oSkill != null)
+        {
+            l_oSkill.setSkillOwner(_oPerformer, _oOwner, true);
+        }
+    }
+
+    public static void setPerksSkillOwner(GameEntity _oPerformer, GameEntity _oOwner, List<ImpassModifier> _aoModifiers, bool _bValue)
+    {
+        if (_aoModifiers == null)
+        {
+            return;
+        }
+        foreach (ImpassModifier l_oModifier in _aoModifiers)
+        {
+            ImpassOnEventSkill l_oOnEvent = l_oModifier as ImpassOnEventSkill;
+            if (l_oOnEvent != null && l_oOnEvent.getSkill() != null)
+            {
+                l_oOnEvent.getSkill().setSkillOwner(_oPerformer, _oOwner, _bValue);
+            }
+        }
+    }
+
+    public static void equipItemFromCharacter(PartyCharacterData _oCharacter, ItemData _oItemData)
+    {
+        GameEntity l_oEntity = findEntityOf(_oCharacter);
+        if (l_oEntity != null)
+        {
+            l_oEntity.updateInfoFromCharacter(false, true);
+        }
+    }
+
+    public static void unequipItemFromCharacter(PartyCharacterData _oCharacter, emItem _eSlot)
+    {
+        GameEntity l_oEntity = findEntityOf(_oCharacter);
+        if (l_oEntity != null)
+        {
+            l_oEntity.updateInfoFromCharacter(false, true);
+        }
+    }
+
+    private static GameEntity findEntityOf(PartyCharacterData _oCharacter)
+    {
+        if (_oCharacter == null)
+        {
+            return null;
+        }
+        foreach (GameEntity l_oEntity in UnityEngine.Object.FindObjectsOfType<GameEntity>())
+        {
+            if (l_oEntity.InstanceID == _oCharacter.InstanceID)
+            {
+                return l_oEntity;
+            }
+        }
+        return null;
+    }
+
+    public static void resetEntity(GameEntity _oEntity)
+    {
+        if (_oEntity != null)
+        {
+            _oEntity.resetPreviewPosition();
+            _oEntity.resetPreviews(true);
+        }
+    }
+
+    public static void removeEntityFromAllZonesAndTriggers(GameEntity _oEntity)
+    {
+        if (_oEntity != null && !SceneSingleton<ZoneManager>.isNull())
+        {
+            SceneSingleton<ZoneManager>.Instance.removeEntityFromAllZones(_oEntity);
+        }
+    }
+
+    public static bool isAnyTeamCharacterSinkingInZone(GameEntity _oEntity)
+    {
+        if (_oEntity == null || _oEntity.getTeam() == null)
+        {
+            return false;
+        }
+        return _oEntity.getTeam().m_aoMembers.Any(e => e != null && e.m_oModifiers != null && e.m_oModifiers.hasStatus(eStatus.Sinking));
+    }
+
+    public static bool isAnyIDFromEntityInTrigger(string _sID, GameEntity _oEntity)
+    {
+        if (_oEntity == null || CombatManager.isNull())
+        {
+            return false;
+        }
+        foreach (GameEntity l_oEntity in CombatManager.Instance.getAllEntities())
+        {
+            if (l_oEntity == null || l_oEntity.m_oSkills == null)
+            {
+                continue;
+            }
+            foreach (Skill l_oSkill in l_oEntity.m_oSkills.m_aoAllSkills)
+            {
+                StepTrigger l_oTrigger = l_oSkill != null ? l_oSkill.getStepTrigger() : null;
+                if (l_oTrigger != null && l_oTrigger.m_sTriggerID == _sID && l_oTrigger.m_aoTriggeredEntities.Contains(_oEntity))
+                {
+                    return true;
+                }
+            }
+        }
+        return false;
+    }
+
+    public static void applyConditionalFiltersToTargets(List<GameEntity> _aoTargets, GameEntity _oPerformer, Target _oTarget = null, Skill _oSkill = null)
+    {
+        if (_aoTargets == null)
+        {
+            return;
+        }
+        _aoTargets.RemoveAll(e => e == null || e == _oPerformer || (e.m_oCombat != null && !e.m_oCombat.isAlive()));
+        if (_oTarget != null && _oTarget.m_aoFilters != null)
+        {
+            checkListWithLambda(_aoTargets, e => checkEntityInFilter(_oTarget.m_aoFilters, e, _oPerformer, _oPerformer, _oSkill));
+        }
+    }
+
+    public static bool areThereTooManyPeople()
+    {
+        return !CombatManager.isNull() && CombatManager.Instance.getAllEntities().Count(e => e != null && e.isCharacter()) > MAX_CHARACTERS_IN_COMBAT;
+    }
+
+    public const int MAX_CHARACTERS_IN_COMBAT = 24;
+
+    public static void destroyShapePolygonUnusedStuff(ShapePolygon _oShape)
+    {
+        if (_oShape != null && _oShape.m_oMesh2D != null)
+        {
+            foreach (Collider2D l_oCollider in _oShape.m_oMesh2D.GetComponentsInChildren<Collider2D>(true))
+            {
+                UnityEngine.Object.Destroy(l_oCollider);
+            }
+        }
+    }
+
+    // colliders and teams for projectiles
+    public static bool isAColliderFromSameTeamForProjectiles(GameEntity _oPerformer, Collider _oCollider, GameEntity _oHit)
+    {
+        return _oPerformer != null && _oHit != null && _oPerformer.isProjectile() && getTeamTypeWith(_oPerformer, _oHit) == eTeam.ALLY;
+    }
+
+    public static bool isTriggerFromSameTeamForProjectiles(GameEntity _oPerformer, Collider _oCollider)
+    {
+        GameEntity l_oOwner = _oCollider != null ? _oCollider.GetComponentInParent<GameEntity>() : null;
+        return _oCollider != null && _oCollider.isTrigger && l_oOwner != null && isAColliderFromSameTeamForProjectiles(_oPerformer, _oCollider, l_oOwner);
+    }
+
+    public static bool isTriggerACollider(GameEntity _oPerformer, Collider _oCollider)
+    {
+        return _oCollider != null && _oCollider.gameObject.layer == Layers.ms_iLayerTrigger && !_oCollider.isTrigger;
+    }
+
+    // shadows
+    public static bool isEntityInShadow(GameEntity _oEntity)
+    {
+        return _oEntity != null && isEntityInShadowInPreviewPos(_oEntity, _oEntity.getPosition(false));
+    }
+
+    public static bool isEntityInShadowInPreviewPos(GameEntity _oEntity, Vector2 _vPosition)
+    {
+        Light l_oSun = SceneSingleton<GameplayManager>.isNull() ? null : SceneSingleton<GameplayManager>.Instance.getSun();
+        if (l_oSun == null)
+        {
+            return false;
+        }
+        Vector3 l_vOrigin = _vPosition.toVector3xz(0.5f);
+        return Physics.Raycast(l_vOrigin, -l_oSun.transform.forward, 100f, Layers.ms_maskCombatColliders);
+    }
+
+    // movement previews
+    public static void calculateMovingBySteps(GameEntity _oEntity, List<Vector2> _avPath)
+    {
+        if (_oEntity == null || _avPath == null || _avPath.Count == 0)
+        {
+            return;
+        }
+        for (int i = 1; i < _avPath.Count; i++)
+        {
+            checkTriggersOrZonesNew(_oEntity, _avPath[i - 1], _avPath[i], true, i == _avPath.Count - 1);
+        }
+    }
+
+    public static void calculateMovingBySteps(GameEntity _oEntity, Vector2 _vFrom, Vector2 _vTo, bool _bPreview, bool _bArrived, bool _bTeleport)
+    {
+        if (_oEntity != null)
+        {
+            checkTriggersOrZonesNew(_oEntity, _vFrom, _vTo, _bPreview, _bArrived, _bTeleport);
+        }
+    }
+
+    public static void previewMovingBySteps(GameEntity _oEntity, List<Vector2> _avPath, List<Move.CollisionedTarget> _aoCollisioned = null, List<SkillAction> _aoActions = null, bool _bUndodgeable = false, List<GameObject> _aoTempUI = null)
+    {
+        calculateMovingBySteps(_oEntity, _avPath);
+        if (_oEntity != null && _avPath != null && _avPath.Count > 0)
+        {
+            _oEntity.setPreviewPosition(_avPath[_avPath.Count - 1]);
+        }
+    }
+
+    public static void checkTriggersOrZonesNew(GameEntity _oEntity, Vector2 _vFrom, Vector2 _vTo, bool _bPreview, bool _bArrived, bool _bTeleport = false)
+    {
+        if (_oEntity == null || SceneSingleton<ZoneManager>.isNull())
+        {
+            return;
+        }
+        if (_bPreview)
+        {
+            _oEntity.setPreviewPosition(_vTo);
+            _oEntity.previewTriggersAndZonesSteps();
+        }
+        else if (_bArrived || _bTeleport)
+        {
+            SceneSingleton<ZoneManager>.Instance.checkEntities();
+        }
+    }
+
+    public static void calculateOrExecuteCoveredCollision(Vector2 _vPosition, GameEntity _oEntity, bool _bPreview)
+    {
+        if (_oEntity != null && _oEntity.m_oModifiers != null)
+        {
+            SceneSingleton<ZoneManager>.Instance.checkZonesPropagating(_oEntity, _bPreview);
+        }
+    }
+
+    // ranged rays
+    public static float checkRayHits(Vector2 _vOrigin, Vector2 _vTarget, GameEntity _oShooter, GameEntity _oTarget, List<ObstacleHit> _aoObstacles, float _fWeight, object _oDebug = null)
+    {
+        Vector2 l_vDirection = _vTarget - _vOrigin;
+        float l_fDistance = l_vDirection.magnitude;
+        if (l_fDistance <= Mathf.Epsilon)
+        {
+            return _fWeight;
+        }
+        foreach (RaycastHit l_oHit in Physics.RaycastAll(_vOrigin.toVector3xz(0.01f), l_vDirection.toVector3xz().normalized, l_fDistance, Layers.ms_maskCombatColliders))
+        {
+            GameEntity l_oEntity = l_oHit.collider != null ? l_oHit.collider.GetComponentInParent<GameEntity>() : null;
+            if (l_oEntity == null || l_oEntity == _oShooter || l_oEntity == _oTarget)
+            {
+                continue;
+            }
+            if (_aoObstacles != null && !_aoObstacles.Any(o => o.m_oEntity == l_oEntity))
+            {
+                _aoObstacles.Add(new ObstacleHit { m_oEntity = l_oEntity, m_vHitPoint = l_oHit.point.xz(), m_fCoverage = _fWeight, m_oTransform = l_oHit.transform });
+            }
+            return 0f;
+        }
+        return _fWeight;
+    }
+
+    public static void checkTargetHits(Vector2 _vOrigin, (GameEntity, GameEntity) _oShooters, GameEntity _oTarget, List<ObstacleHit> _aoObstacles)
+    {
+        if (_oTarget != null)
+        {
+            checkRayHits(_vOrigin, _oTarget.getPosition(), _oShooters.Item2, _oTarget, _aoObstacles, 1f);
+        }
+    }
+
+    public static void checkCovered(GameEntity _oTarget, List<ObstacleHit> _aoObstacles)
+    {
+        foreach (ObstacleHit l_oHit in _aoObstacles)
+        {
+            l_oHit.m_bCovered = _oTarget != null && Vector2.Distance(l_oHit.m_vHitPoint, _oTarget.getPosition()) <= _oTarget.getRadius(false) + 1f;
+        }
+    }
+
+    public static void setAroundCollisionedLessHit(GameEntity _oTarget, List<ObstacleHit> _aoObstacles)
+    {
+        foreach (ObstacleHit l_oHit in _aoObstacles)
+        {
+            l_oHit.m_bLessHit = l_oHit.m_bCovered;
+            l_oHit.m_fHitChance = l_oHit.m_bCovered ? 0.5f : 1f;
+        }
+    }
+
+    public static (float, float) calculateRangedProbabilities(int _iHitsNeeded, float _fHitProbability, GameEntity _oTarget, List<ObstacleHit> _aoObstacles, bool _bUndodgeable)
+    {
+        float l_fChance = _bUndodgeable ? 1f : Mathf.Pow(Mathf.Clamp01(_fHitProbability), Mathf.Max(1, _iHitsNeeded));
+        foreach (ObstacleHit l_oHit in _aoObstacles)
+        {
+            l_fChance *= 1f - l_oHit.m_fCoverage * (l_oHit.m_bLessHit ? 0.5f : 1f);
+        }
+        return (Mathf.Clamp01(l_fChance), Mathf.Clamp01(l_fChance * _fHitProbability));
+    }
+
+    public static (float, float) calculate3RaysProbabilities(float _fHitProbability, GameEntity _oTarget, List<ObstacleHit> _aoObstacles, float _fCoverage, bool _bUndodgeable)
+    {
+        float l_fChance = Mathf.Clamp01(_fCoverage) * (_bUndodgeable ? 1f : Mathf.Clamp01(_fHitProbability));
+        return (l_fChance, l_fChance * Mathf.Clamp01(_fHitProbability));
+    }
+
+    public static void preview3RaysHit(Skill _oSkill, Vector2 _vOrigin, Vector2 _vHitPoint, Vector2 _vTargetPosition, bool _bRadius, List<ObstacleHit> _aoObstacles)
+    {
+        if (!SceneSingleton<Deb>.isNull())
+        {
+            SceneSingleton<Deb>.Instance.draw2DArrow(_vOrigin, _vHitPoint, _aoObstacles != null && _aoObstacles.Count > 0 ? Color.red : Color.green);
+        }
+    }
+
+    // AI positions
+    public static List<Vector2> getRandomPositionsFromFreePosition(StepTarget _oStepTarget, GameEntity _oPerformer)
+    {
+        float l_fRadius = _oStepTarget.m_aoIndividualTargets.Length > 0 ? _oStepTarget.m_aoIndividualTargets[0].m_oRadius.getLastRadius() : 5f;
+        return Utils.generatePointsInCircleEqualDistribution(_oPerformer.getPosition(false), 0f, l_fRadius, 1f)
+            .Where(v => !isOverlappingObstacle(v, _oPerformer.getRadius(false), new List<GameEntity> { _oPerformer })).ToList();
+    }
+
+    public static Dictionary<GameEntity, List<Vector2>> getRandomPositionsFromOpponentsOf(GameEntity _oPerformer, Target _oTarget, Skill _oSkill)
+    {
+        Dictionary<GameEntity, List<Vector2>> l_dResult = new Dictionary<GameEntity, List<Vector2>>();
+        foreach (GameEntity l_oOpponent in CombatManager.Instance.getAllEntities())
+        {
+            if (l_oOpponent != null && getTeamTypeWith(_oPerformer, l_oOpponent) == eTeam.OPPONENT)
+            {
+                l_dResult[l_oOpponent] = getAvailablePositionsAround(l_oOpponent.m_oShapeC.m_oShape, l_oOpponent.getPosition(false), _oPerformer.getRadius(true) + l_oOpponent.getRadius(true), null, true);
+            }
+        }
+        return l_dResult;
+    }
+
+    private static float distanceToClosestOpponent(Vector2 _vPosition, GameEntity _oPerformer)
+    {
+        float l_fMin = float.MaxValue;
+        foreach (GameEntity l_oOther in CombatManager.Instance.getAllEntities())
+        {
+            if (l_oOther != null && getTeamTypeWith(_oPerformer, l_oOther) == eTeam.OPPONENT)
+            {
+                l_fMin = Mathf.Min(l_fMin, Vector2.Distance(_vPosition, l_oOther.getPosition(false)));
+            }
+        }
+        return l_fMin;
+    }
+
+    public static List<Vector2> sortPositionsToFarthestOpponent(List<Vector2> _avPositions, GameEntity _oPerformer, Target _oTarget, Skill _oSkill)
+    {
+        return _avPositions.OrderByDescending(v => distanceToClosestOpponent(v, _oPerformer)).ToList();
+    }
+
+    public static void sortPositionsToFarthestOpponent(List<ProbabilityPair<AIManager.AIScores>> _aoScores, GameEntity _oPerformer, Target _oTarget, Skill _oSkill)
+    {
+        _aoScores.Sort((a, b) => distanceToClosestOpponent(b.value.m_vPos, _oPerformer).CompareTo(distanceToClosestOpponent(a.value.m_vPos, _oPerformer)));
+    }
+
+    public static void sortPositionsToCenteredToOriginWithEntityAngle(List<ProbabilityPair<AIManager.AIScores>> _aoScores, GameEntity _oPerformer)
+    {
+        Vector2 l_vOrigin = _oPerformer.getPosition(false);
+        _aoScores.Sort((a, b) => Vector2.Distance(a.value.m_vPos, l_vOrigin).CompareTo(Vector2.Distance(b.value.m_vPos, l_vOrigin)));
+    }
+
+    public static void removeFarthestScoresPositionsFrom(List<ProbabilityPair<AIManager.AIScores>> _aoScores, Vector2 _vOrigin)
+    {
+        if (_aoScores == null || _aoScores.Count == 0)
+        {
+            return;
+        }
+        float l_fMin = _aoScores.Min(s => Vector2.Distance(s.value.m_vPos, _vOrigin));
+        _aoScores.RemoveAll(s => Vector2.Distance(s.value.m_vPos, _vOrigin) > l_fMin + 0.01f);
+    }
+
+    public static Vector2 sampleCircularNavMeshPoint(Vector2 _vCenter, List<GameEntity> _aoEntities, float _fRadius, float _fProximity, Vector2 _vOrigin)
+    {
+        Vector2 l_vBest = _vCenter;
+        float l_fBest = float.MaxValue;
+        foreach (Vector2 l_vPoint in getCircularPoints(_vCenter, Mathf.Max(_fProximity, 0.1f), 0f, 1, 24))
+        {
+            Vector2 l_vCandidate = getPositionInNavmesh(l_vPoint, 1f, null);
+            bool l_bFree = _aoEntities == null || _aoEntities.All(e => e == null || Vector2.Distance(e.getPosition(false), l_vCandidate) >= e.getRadius(false) + _fRadius);
+            float l_fDistance = Vector2.Distance(l_vCandidate, _vOrigin);
+            if (l_bFree && l_fDistance < l_fBest)
+            {
+                l_fBest = l_fDistance;
+                l_vBest = l_vCandidate;
+            }
+        }
+        return l_vBest;
     }
 }

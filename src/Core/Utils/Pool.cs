@@ -67,6 +67,19 @@ public class Pool : MonoBehaviour
         return l_oFree.gameObject;
     }
 
+    public List<GameObject> getAllInstantiatedObjects()
+    {
+        List<GameObject> l_aoObjects = new List<GameObject>();
+        foreach (PooledObject l_oPooled in m_aoPool)
+        {
+            if (l_oPooled != null)
+            {
+                l_aoObjects.Add(l_oPooled.gameObject);
+            }
+        }
+        return l_aoObjects;
+    }
+
     public void resetPool()
     {
         for (int i = 0; i < m_aoPool.Count; i++)

@@ -161,7 +161,7 @@ public static class RandomUtils
         return _aoList == null || _aoList.Count == 0 ? -1 : get(_sName).range(0, _aoList.Count);
     }
 
-    public static T getRandomElement<T>(IList<T> _aoList, string _sName = null, string _sLogReason = null)
+    public static T getRandomElement<T>(this IList<T> _aoList, string _sName = null, string _sLogReason = null)
     {
         if (_aoList == null || _aoList.Count == 0)
         {
@@ -170,7 +170,7 @@ public static class RandomUtils
         return _aoList[get(_sName).range(0, _aoList.Count)];
     }
 
-    public static T getRandomElement<T>(IEnumerable<T> _aoList, string _sName = null, string _sLogReason = null)
+    public static T getRandomElement<T>(this IEnumerable<T> _aoList, string _sName = null, string _sLogReason = null)
     {
         return getRandomElement<T>(_aoList == null ? null : _aoList.ToList(), _sName, _sLogReason);
     }

@@ -275,6 +275,11 @@ public static class Utils
         return Mathf.Approximately(_fA, _fB);
     }
 
+    public static bool approximately(float _fA, float _fB, float _fEpsilon)
+    {
+        return Mathf.Abs(_fA - _fB) <= _fEpsilon;
+    }
+
     public static float abs(float _fValue)
     {
         return Mathf.Abs(_fValue);
@@ -388,11 +393,6 @@ public static class Utils
     public static float signedAngle(Vector2 _vFrom, Vector2 _vTo)
     {
         return Vector2.SignedAngle(_vFrom, _vTo);
-    }
-
-    public static float signedAngle(Vector3 _vFrom, Vector3 _vTo)
-    {
-        return Vector2.SignedAngle(new Vector2(_vFrom.x, _vFrom.y), new Vector2(_vTo.x, _vTo.y));
     }
 
     // geometry

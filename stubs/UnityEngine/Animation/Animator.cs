@@ -173,7 +173,7 @@ namespace UnityEngine
             float l_fNow = Time.time;
             if (m_fLastTime >= 0f && isActiveAndEnabled)
             {
-                m_fNormalizedTime += (l_fNow - m_fLastTime) * speed / stateLength(m_iStateHash);
+                m_fNormalizedTime += Mathf.Max(0f, l_fNow - m_fLastTime) * speed / stateLength(m_iStateHash);
             }
             m_fLastTime = l_fNow;
         }

@@ -115,6 +115,48 @@ namespace UnityEngine
             return l_oClone;
         }
 
+        // What Unity's serializer does to a new component or asset: serialized lists, arrays, strings and [Serializable] classes are never null.
+        internal static void fillSerializedDefaults(object _oTarget, int _iDepth = 0)
+        {
+            if (_iDepth > 7)
+            {
+                return;
+            }
+            for (Type l_oType = _oTarget.GetType(); l_oType != null && !ms_aoCoreTypes.Contains(l_oType) && l_oType != typeof(object); l_oType = l_oType.BaseType)
+            {
+                foreach (FieldInfo l_oField in l_oType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!isSerialized(l_oField) || l_oField.IsDefined(typeof(SerializeReference), true) || l_oField.IsInitOnly || l_oField.GetValue(_oTarget) != null)
+                    {
+                        continue;
+                    }
+                    Type l_oFieldType = l_oField.FieldType;
+                    object l_oValue = null;
+                    if (l_oFieldType == typeof(string))
+                    {
+                        l_oValue = "";
+                    }
+                    else if (l_oFieldType.IsArray && l_oFieldType.GetArrayRank() == 1)
+                    {
+                        l_oValue = Array.CreateInstance(l_oFieldType.GetElementType(), 0);
+                    }
+                    else if (l_oFieldType.IsGenericType && l_oFieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        l_oValue = Activator.CreateInstance(l_oFieldType);
+                    }
+                    else if (l_oFieldType.IsClass && !l_oFieldType.IsAbstract && !typeof(Object).IsAssignableFrom(l_oFieldType) && l_oFieldType.IsSerializable && !typeof(Delegate).IsAssignableFrom(l_oFieldType) && l_oFieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    {
+                        l_oValue = Activator.CreateInstance(l_oFieldType, true);
+                        fillSerializedDefaults(l_oValue, _iDepth + 1);
+                    }
+                    if (l_oValue != null)
+                    {
+                        l_oField.SetValue(_oTarget, l_oValue);
+                    }
+                }
+            }
+        }
+
         static bool isSerialized(FieldInfo _oField)
         {
             return !_oField.IsDefined(typeof(NonSerializedAttribute), false) && (_oField.IsPublic || _oField.IsDefined(typeof(SerializeField), true) || _oField.IsDefined(typeof(SerializeReference), true));
@@ -230,7 +272,10 @@ namespace UnityEngine
             {
                 foreach (FieldInfo l_oField in l_oType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    l_oField.SetValue(_oTarget, copyValue(l_oField.GetValue(_oSource), _dMap, _bDeep));
+                    if (!typeof(Delegate).IsAssignableFrom(l_oField.FieldType) && !l_oField.IsDefined(typeof(NonSerializedAttribute), false))
+                    {
+                        l_oField.SetValue(_oTarget, copyValue(l_oField.GetValue(_oSource), _dMap, _bDeep));
+                    }
                 }
             }
         }

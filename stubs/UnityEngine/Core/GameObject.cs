@@ -116,6 +116,7 @@ namespace UnityEngine
                 }
             }
             Component l_oComponent = (Component)Activator.CreateInstance(_oType, true);
+            Cloner.fillSerializedDefaults(l_oComponent);
             l_oComponent.m_oGameObject = this;
             m_aoComponents.Add(l_oComponent);
             EngineLoop.componentAdded(l_oComponent);

@@ -74,9 +74,14 @@ namespace UnityEngine
             return _sName.Replace(" ", "");
         }
 
-        public static bool GetKey(KeyCode _eKey) => isHeld(_eKey.ToString());
-        public static bool GetKeyDown(KeyCode _eKey) => isDown(_eKey.ToString());
-        public static bool GetKeyUp(KeyCode _eKey) => isUp(_eKey.ToString());
+        static bool contains(HashSet<string> _asNames, KeyCode _eKey)
+        {
+            return _asNames.Contains(_eKey.ToString()) || _asNames.Any(n => Enum.TryParse(n, true, out KeyCode l_eKey) && l_eKey == _eKey && !int.TryParse(n, out _));
+        }
+
+        public static bool GetKey(KeyCode _eKey) => contains(ms_asHeld, _eKey);
+        public static bool GetKeyDown(KeyCode _eKey) => contains(ms_asHeld, _eKey) && !contains(ms_asPrevious, _eKey);
+        public static bool GetKeyUp(KeyCode _eKey) => !contains(ms_asHeld, _eKey) && contains(ms_asPrevious, _eKey);
         public static bool GetKey(string _sName) => isHeld(keyName(_sName));
         public static bool GetKeyDown(string _sName) => isDown(keyName(_sName));
         public static bool GetKeyUp(string _sName) => isUp(keyName(_sName));

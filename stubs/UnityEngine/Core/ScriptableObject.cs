@@ -12,6 +12,7 @@ namespace UnityEngine
                 return null;
             }
             ScriptableObject l_oInstance = (ScriptableObject)Activator.CreateInstance(_oType, true);
+            Cloner.fillSerializedDefaults(l_oInstance);
             EngineLoop.callMessage(l_oInstance, "Awake");
             EngineLoop.callMessage(l_oInstance, "OnEnable");
             return l_oInstance;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.LayerMask: a bit mask of layers, with a layer-name table (Unity's built-in names, then the game's own as asked).
+// Stand-in for UnityEngine.LayerMask: a bit mask of layers; layer names are Unity's built-in ones and the game's (numbered as in Layers), unknown names take a free slot.
 using System;
 
 namespace UnityEngine
@@ -6,8 +6,9 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        private static readonly string[] ms_asNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
-            "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
+        private static readonly string[] ms_asNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Menu3D", "CharactersStatic",
+            "Trigger", "CombatColliders", "CombatCollidersProjectiles", "2DColliders", "Scene", "Selectable", "XRay", "XRayUI",
+            "Hidden", "UI_dont_overlap", "UI_SpriteMergeCache", "", "", "", "", "", "", "", "", "", "", "", "", "" };
 
         [SerializeField] private int m_Mask;
 

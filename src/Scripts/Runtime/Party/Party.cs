@@ -108,7 +108,7 @@ public class Party
         for (int index = 0; index < gameEntityArray.Length; ++index)
         {
           GameEntity gameEntity = gameEntityArray[index];
-          size += gameEntity.m_oModifiers.getEffectValueAsInt(eModifierStat.MaxPartySize);
+          size += gameEntity.m_oModifiers.getEffectValueAsInt(eModifierStat.MaxPartySize, false, false);
         }
       }
       else

@@ -314,7 +314,7 @@ public class SetAmplitudeNick : ConsoleCommand
 {
 	public override void execute()
 	{
-		string sKey = Encryption.generateKeyFromString("Veltezo");
+		byte[] sKey = Encryption.generateKeyFromString("Veltezo", 32);
 		SceneSingleton<AnalyticsManager>.Instance.setGUID(m_asInput[2]);
 		writeLine("Amplitude nick set to " + m_asInput[2]);
 	}
@@ -422,7 +422,7 @@ public class GenerateNewMapCommand : ConsoleCommand
 	public override void execute()
 	{
 		// Generate the map.
-		StateMachineSingleton<MapManager>.Instance.generateMap();
+		StateMachineSingleton<MapManager>.Instance.generateMap(true);
 		// Log.
 		writeLine(string.Format("New map generated with seed: {0}", RandomUtils.getRandoms()["MAP"].m_iSeed));
 	}
@@ -899,7 +899,7 @@ public class AddStatus : ConsoleCommand
         oStatus.m_eDurationType = eDurationType;
         oStatus.setLevel(iLevel);
 		// Apply status.
-		oTarget.m_oModifiers.addStatus(oStatus);
+		oTarget.m_oModifiers.addStatus(oStatus, false);
 		// Log.
 		writeLine(eStatus.ToString() + " applied to " + sTargetName);
 	}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WeatherInfo : MonoBehaviour
+{
+    public eWeather m_eWeather;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class StepTriggerMarker : MonoBehaviour
+{
+    public StepTrigger m_oSteptrigger;
+}

@@ -1,0 +1,5 @@
+public class MainMenuManager : SceneSingleton<MainMenuManager>
+{
+    public MirrorOfNight CurrentMirrorOfNight { get; set; }
+    public JewelScreenController CurrentJewelScreenController { get; set; }
+}
