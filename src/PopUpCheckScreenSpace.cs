@@ -107,7 +107,7 @@ public class PopUpCheckScreenSpace : MonoBehaviour
 		base.transform.position += vector5;
 	}
 
-	public void setInitialPos(bool _bMoveFar)
+	public void setInitialPos(bool _bMoveFar = false)
 	{
 		base.transform.localPosition = new Vector3(base.transform.localPosition.x, 0f, base.transform.localPosition.z);
 		m_vInitialPosition = base.transform.position + m_vOffset;

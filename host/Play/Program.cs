@@ -1,6 +1,9 @@
 // The engine's part: boots the game, runs the frame loop and turns typed lines into input.
 using System;
+using System.Reflection;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -27,9 +30,10 @@ public static class Program
             }
             else
             {
-                TMPro.TMP_InputField.typeLine(l_sLine);
+                typeLine(l_sLine);
                 EngineLoop.runFrame();
             }
+            showConsoleText();
         }
         if (!Application.isQuitting)
         {
@@ -38,8 +42,64 @@ public static class Program
         return 0;
     }
 
-    // The game's bootstrap object is created here (SystemManager, once it exists); until then the scene stays empty.
+    static TMP_Text ms_oConsoleText;
+    static string ms_sShownText = "";
+
+    // The first scene: the bootstrap (managers, save) and the debug console with its text, input field, scrollbar and visual parent.
     static void boot()
     {
+        new GameObject("SystemManager").AddComponent<SystemManager>();
+        GameObject l_oConsole = new GameObject("Console");
+        l_oConsole.SetActive(false);
+        GameObject l_oVisual = child(l_oConsole, "Visual");
+        ms_oConsoleText = child(l_oVisual, "Text").AddComponent<TextMeshProUGUI>();
+        Rift.Console l_oComponent = l_oConsole.AddComponent<Rift.Console>();
+        l_oComponent.m_oInfoDisplayTMP = (TextMeshProUGUI)ms_oConsoleText;
+        l_oComponent.m_oInputField = child(l_oVisual, "InputField").AddComponent<TMP_InputField>();
+        l_oComponent.m_oScrollbar = child(l_oVisual, "Scrollbar").AddComponent<Scrollbar>();
+        serialize(l_oComponent, "m_oVisualParent", l_oVisual);
+        serialize(l_oComponent, "m_oStatusPrefab", new ImpassStatus());
+        l_oConsole.SetActive(true);
+        showConsoleText();
+        EngineLoop.runFrame();
+        showConsoleText();
+    }
+
+    static GameObject child(GameObject _oParent, string _sName)
+    {
+        GameObject l_oChild = new GameObject(_sName);
+        l_oChild.transform.SetParent(_oParent.transform, false);
+        return l_oChild;
+    }
+
+    static void serialize(object _oTarget, string _sField, object _oValue)
+    {
+        _oTarget.GetType().GetField(_sField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_oTarget, _oValue);
+    }
+
+    // Typing replaces the field's selection (or inserts at the caret) with the line, then submits it.
+    static void typeLine(string _sLine)
+    {
+        TMP_InputField l_oField = TMP_InputField.focused;
+        if (l_oField != null)
+        {
+            int l_iStart = Math.Min(l_oField.selectionAnchorPosition, l_oField.selectionFocusPosition);
+            int l_iEnd = Math.Max(l_oField.selectionAnchorPosition, l_oField.selectionFocusPosition);
+            _sLine = l_oField.text.Substring(0, l_iStart) + _sLine + l_oField.text.Substring(l_iEnd);
+        }
+        TMP_InputField.typeLine(_sLine);
+    }
+
+    // Prints what the console's text gained since last shown (all of it when it was cleared).
+    static void showConsoleText()
+    {
+        string l_sText = ms_oConsoleText != null && ms_oConsoleText ? ms_oConsoleText.text ?? "" : "";
+        if (l_sText == ms_sShownText)
+        {
+            return;
+        }
+        string l_sNew = l_sText.StartsWith(ms_sShownText) ? l_sText.Substring(ms_sShownText.Length) : l_sText;
+        ms_sShownText = l_sText;
+        Console.WriteLine(l_sNew.TrimStart('\n'));
     }
 }

@@ -68,7 +68,7 @@ public class DragFormationComponent : DragComponent
 			if (!m_bIsOutsideOutterRing)
 			{
 				m_bIsOutsideOutterRing = true;
-				Deb.log(m_vInitialPosition);
+				Deb.log(m_vInitialPosition.ToString());
 			}
 			UnityEngine.Vector3 vWorldPosition = SceneSingleton<CursorManager>.Instance.getScreenCursorPosition();
 			if (m_oFormationComponent.IsInUi())
@@ -136,7 +136,7 @@ public class DragFormationComponent : DragComponent
 			else
 			{
 				aoIgnored.Add(collidingActor);
-				float fMinDistance = (collidingActor.getRadius() + m_oEntityDragged.getRadius(forceTransform: true) + FormationComponent.ExtraDistanceBetweenCharacters) * m_oEntityDragged.transform.localScale.x;
+				float fMinDistance = (collidingActor.getRadius() + m_oEntityDragged.getRadius(true) + FormationComponent.ExtraDistanceBetweenCharacters) * m_oEntityDragged.transform.localScale.x;
 				UnityEngine.Vector2 vOffset = position - Utils.xz(collidingActor.transform.localPosition);
 				position = Utils.xz(collidingActor.transform.localPosition) + vOffset.normalized * fMinDistance;
 			}

@@ -49,7 +49,7 @@ public class DragTowerComponent : DragComponent
 	public override void onStartDrag()
 	{
 		m_oEntity.m_oVisual.activateXRay();
-		m_oEntity.m_oVisual.setShadowsTo(_bOn: false);
+		m_oEntity.m_oVisual.setShadowsTo(false);
 		m_oEntity.m_oVisual.setEntitySpecificVisualsToLayer(HubScreenState.ENTITIES_RENDERING_LAYER_ON_DRAG);
 		m_vInitialPosition = m_oEntity.transform.position;
 	}
@@ -57,7 +57,7 @@ public class DragTowerComponent : DragComponent
 	protected override void onEndDrag()
 	{
 		m_oEntity.m_oVisual.disableXRAY();
-		m_oEntity.m_oVisual.setShadowsTo(_bOn: true);
+		m_oEntity.m_oVisual.setShadowsTo(true);
 		m_oEntity.m_oVisual.setEntitySpecificVisualsToLayer(HubScreenState.ENTITIES_RENDERING_LAYER_DEFAULT);
 		GameEntity target = getTarget();
 		if (target != null)

@@ -79,7 +79,7 @@ public class Attack
         }
     }
 
-    public Attack(GameEntity _oAttacker, GameEntity _oTarget, Damage _oDamage, bool _bApplyEffects, bool _bIsPreview, bool _bUseArmor, float _fExtraCritChance, bool _bIsMelee, bool _bDirectHitting, Skill _oSkill, eHitImpactType eHitImpactType = eHitImpactType.None)
+    public Attack(GameEntity _oAttacker, GameEntity _oTarget, Damage _oDamage, bool _bApplyEffects, bool _bIsPreview, bool _bUseArmor = true, float _fExtraCritChance = 0f, bool _bIsMelee = false, bool _bDirectHitting = false, Skill _oSkill = null, eHitImpactType eHitImpactType = eHitImpactType.None)
     {
         m_oAttacker = _oAttacker;
         m_oTarget = _oTarget;

@@ -208,7 +208,7 @@ public class EquipmentManager : SceneSingleton<EquipmentManager>
             oNewItem.showIconEquipped(oCharacter.EntityPrefab, oCharacter);
         else
         {
-            oNewItem.showIconEquipped();
+            oNewItem.showIconEquipped(null, null);
         }
 
         oNewItem.gameObject.SetActive(true);

@@ -38,12 +38,24 @@ public class GameStateManager : StateMachineSingleton<GameStateManager>
         State l_oParent = m_oPlayingState != null ? m_oPlayingState : this;
         foreach (State l_oState in FindObjectsOfType<State>(true))
         {
-            if (l_oState != this && l_oState.transform.parent == null && l_oState.m_oParentState == null && l_oState.gameObject.scene.name != "DontDestroyOnLoad" && !m_aoLinkedStates.Contains(l_oState))
+            if (l_oState != this && l_oState.transform.parent == null && l_oState.m_oParentState == null && l_oState.gameObject.scene.name != "DontDestroyOnLoad" && !isSingleton(l_oState) && !m_aoLinkedStates.Contains(l_oState))
             {
                 l_oParent.addState(l_oState);
                 m_aoLinkedStates.Add(l_oState);
             }
         }
+    }
+
+    private static bool isSingleton(State _oState)
+    {
+        for (System.Type l_oType = _oState.GetType(); l_oType != null; l_oType = l_oType.BaseType)
+        {
+            if (l_oType.IsGenericType && l_oType.GetGenericTypeDefinition() == typeof(StateMachineSingleton<>))
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     public void unlinkSceneStates()

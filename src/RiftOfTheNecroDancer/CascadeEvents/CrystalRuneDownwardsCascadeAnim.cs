@@ -35,7 +35,7 @@ public class CrystalRuneDownwardsCascadeAnim : CascadeAnim
             for (int i = 0; i < l_oItem.Connections.Length; i++)
             {
                 CrystalRuneConnection l_oConnection = l_oItem.Connections[i];
-                if (l_oConnection.State == eCrystalRuneConnectionStatus.Unequip)
+                if (l_oConnection.State == eCrystalConnectionState.Unfilled)
                 {
                     AnimatedObject l_oObjectConnection = new AnimatedObject(l_oConnection.OnUnequipEvent, l_iLevel);
                     addAnimatedObject(l_oObjectConnection);
@@ -62,7 +62,7 @@ public class CrystalRuneDownwardsCascadeAnim : CascadeAnim
             CrystalRuneConnection l_oConnection = getConnection(l_oChildItem, l_oItem, false);
 
             // Only if it is disabled by the item we clicked on
-            if (l_oChildItem.isEquipped() && m_aoDisabledNodes.Contains(l_oConnection.RuneComesFrom) && l_oConnection.State == eCrystalRuneConnectionStatus.Unequip)
+            if (l_oChildItem.isEquipped() && m_aoDisabledNodes.Contains(l_oConnection.RuneComesFrom) && l_oConnection.State == eCrystalConnectionState.Unfilled)
             {
                 AnimatedObject l_oObjectConnection = new AnimatedObject(l_oConnection.OnUnequipEvent, l_iLevel);
                 addAnimatedObject(l_oObjectConnection);

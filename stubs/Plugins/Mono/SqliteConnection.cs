@@ -10,6 +10,16 @@ namespace Mono.Data.Sqlite
 
         public SqliteConnection(string _sConnectionString) : base(_sConnectionString) { }
 
+        // Mono's SQLite takes double-quoted string literals and leaves foreign keys off unless asked; the served SQLite does not
+        public override void Open()
+        {
+            base.Open();
+            SQLitePCL.raw.sqlite3_db_config(Handle, 1013, 1, out int _);
+            SQLitePCL.raw.sqlite3_db_config(Handle, 1014, 1, out int _);
+            if (new Microsoft.Data.Sqlite.SqliteConnectionStringBuilder(ConnectionString).ForeignKeys == null)
+                SQLitePCL.raw.sqlite3_db_config(Handle, 1002, 0, out int _);
+        }
+
         public override string ConnectionString
         {
             get { return base.ConnectionString; }

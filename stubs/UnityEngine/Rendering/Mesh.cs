@@ -25,6 +25,9 @@ namespace UnityEngine
         }
 
         public int vertexCount => m_avVertices.Length;
+        public bool isReadable { get; private set; } = true;
+
+        public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) isReadable = false; }
 
         public void Clear()
         {

@@ -53,7 +53,7 @@ namespace TMPro
         public virtual string text
         {
             get => m_sText;
-            set => m_sText = value ?? "";
+            set { string l_sOld = m_sText; m_sText = value ?? ""; if (l_sOld != m_sText) TMPro_EventManager.TEXT_CHANGED_EVENT.Call(this); }
         }
 
         public TMP_TextInfo textInfo

@@ -156,7 +156,7 @@ public class EModifiers : EComponent
 		return true;
 	}
 
-	public List<GameEntity> getLinkedEntities(bool _bPreview, eStatus _eStatus)
+	public List<GameEntity> getLinkedEntities(bool _bPreview = false, eStatus _eStatus = eStatus.VitalLink)
 	{
 		List<GameEntity> list = new List<GameEntity>();
 		List<ImpassStatus> addedStatusOnGameplayOfType = this.getAddedStatusOnGameplayOfType(_eStatus, _bPreview);
@@ -184,7 +184,7 @@ public class EModifiers : EComponent
 		}
 	}
 
-	public ImpassStatus getLinkStatusFromEntity(GameEntity _oLinkedEntity, bool _bPreview, eStatus _eLinkStatus)
+	public ImpassStatus getLinkStatusFromEntity(GameEntity _oLinkedEntity, bool _bPreview = false, eStatus _eLinkStatus = eStatus.VitalLink)
 	{
 		List<ImpassStatus> list = new List<ImpassStatus>();
 		list.AddRange(this.getAddedStatusOnGameplayOfType(_eLinkStatus, _bPreview));
@@ -198,7 +198,7 @@ public class EModifiers : EComponent
 		return null;
 	}
 
-	public void deleteStatus(eStatus _eStatus, bool _bPreview, bool _bDeleteFromChar = true)
+	public void deleteStatus(eStatus _eStatus, bool _bPreview = false, bool _bDeleteFromChar = true)
 	{
 		if (this.hasStatus(_eStatus, _bPreview))
 		{
@@ -206,7 +206,7 @@ public class EModifiers : EComponent
 		}
 	}
 
-	public void deleteStatus(ImpassStatus _oStatus, bool _bPreview, bool _bDeleteFromChar = true)
+	public void deleteStatus(ImpassStatus _oStatus, bool _bPreview = false, bool _bDeleteFromChar = true)
 	{
 		if (_bPreview)
 		{
@@ -260,7 +260,7 @@ public class EModifiers : EComponent
 		return num;
 	}
 
-	public void checkStatus(ImpassStatus _oStatus, bool _bPreview, bool _bAdding)
+	public void checkStatus(ImpassStatus _oStatus, bool _bPreview, bool _bAdding = false)
 	{
 		if (_bAdding)
 		{
@@ -404,7 +404,7 @@ public class EModifiers : EComponent
 		}
 	}
 
-	public ImpassStatus addStatus(ImpassStatus _oStatusToAdd, bool _bPreview, bool _bFromZone = false, eStatusAddingType _eForceAddingType = eStatusAddingType.Default, List<ImpassModifier> _oContainer = null)
+	public ImpassStatus addStatus(ImpassStatus _oStatusToAdd, bool _bPreview = false, bool _bFromZone = false, eStatusAddingType _eForceAddingType = eStatusAddingType.Default, List<ImpassModifier> _oContainer = null)
 	{
 		if (!this.canStatusBeAdded(_oStatusToAdd, _bPreview, _oStatusToAdd.m_bIsFromZone))
 		{
@@ -629,7 +629,7 @@ public class EModifiers : EComponent
 					List<ImpassStatus> addedStatusOnGameplayOfType = this.getAddedStatusOnGameplayOfType(eStatus.Wet, _bPreview);
 					for (int i = 0; i < addedStatusOnGameplayOfType.Count; i++)
 					{
-						if (!addedStatusOnGameplayOfType[i].isStatusFromEntityInZone(this.GameEntity))
+						if (!SceneSingleton<ZoneManager>.Instance.isAnyIDFromEntityInZone(addedStatusOnGameplayOfType[i].m_sID, this.GameEntity))
 						{
 							this.deleteStatus(addedStatusOnGameplayOfType[i], _bPreview, true);
 						}
@@ -643,7 +643,7 @@ public class EModifiers : EComponent
 			List<ImpassStatus> addedStatusOnGameplayOfType2 = this.getAddedStatusOnGameplayOfType(eStatus.Burning, _bPreview);
 			for (int j = 0; j < addedStatusOnGameplayOfType2.Count; j++)
 			{
-				if (!addedStatusOnGameplayOfType2[j].isStatusFromEntityInZone(this.GameEntity))
+				if (!SceneSingleton<ZoneManager>.Instance.isAnyIDFromEntityInZone(addedStatusOnGameplayOfType2[j].m_sID, this.GameEntity))
 				{
 					this.deleteStatus(addedStatusOnGameplayOfType2[j], _bPreview, true);
 				}
@@ -655,7 +655,7 @@ public class EModifiers : EComponent
 			List<ImpassStatus> addedStatusOnGameplayOfType3 = this.getAddedStatusOnGameplayOfType(eStatus.Oiled, _bPreview);
 			for (int k = 0; k < addedStatusOnGameplayOfType3.Count; k++)
 			{
-				if (!addedStatusOnGameplayOfType3[k].isStatusFromEntityInZone(this.GameEntity))
+				if (!SceneSingleton<ZoneManager>.Instance.isAnyIDFromEntityInZone(addedStatusOnGameplayOfType3[k].m_sID, this.GameEntity))
 				{
 					this.deleteStatus(addedStatusOnGameplayOfType3[k], _bPreview, true);
 				}
@@ -736,7 +736,7 @@ public class EModifiers : EComponent
 		return false;
 	}
 
-	public bool isImmuneTo(eStatus _eStatus, bool _bPreview)
+	public bool isImmuneTo(eStatus _eStatus, bool _bPreview = false)
 	{
 		return this.isImmuneTo(new List<eStatus>(1)
 			{
@@ -842,7 +842,7 @@ public class EModifiers : EComponent
 		return (base.GameEntity.m_eEntityAttributes & eEntityAttributes.UNMODIFIABLE) != eEntityAttributes.UNMODIFIABLE;
 	}
 
-	public void checkEffect(ImpassEffect _oEffect, bool _bPreview, bool _bAdding)
+	public void checkEffect(ImpassEffect _oEffect, bool _bPreview, bool _bAdding = false)
 	{
 		if (_bPreview)
 		{
@@ -1023,7 +1023,7 @@ public class EModifiers : EComponent
 			}
 			else if (!_oEffect.isSkillVariant() && _oEffect.addsSkill())
 			{
-				this.GameEntity.m_oSkills.removeSkill(this.GameEntity.getSkillByID(_oEffect.m_oSkill.ID));
+				this.GameEntity.m_oSkills.removeSkill(GameUtils.getSkillByID(this.GameEntity, _oEffect.m_oSkill.ID));
 			}
 		}
 	}
@@ -1055,7 +1055,7 @@ public class EModifiers : EComponent
 		return impassEffect;
 	}
 
-	public void deleteEffect(ImpassEffect _oEffect, bool _bPreview, bool _bDeleteFromChar = true)
+	public void deleteEffect(ImpassEffect _oEffect, bool _bPreview = false, bool _bDeleteFromChar = true)
 	{
 		this.checkEffect(_oEffect, _bPreview, false);
 		if (_bPreview)
@@ -1089,7 +1089,7 @@ public class EModifiers : EComponent
 		}
 	}
 
-	public float getEffectValue(eModifierStat _eType, bool _bAffectOthers, bool _bPreview, bool _bOnlyEnabled = true)
+	public float getEffectValue(eModifierStat _eType, bool _bAffectOthers = false, bool _bPreview = false, bool _bOnlyEnabled = true)
 	{
 		float num = 0f;
 		List<ImpassEffect> effectsOfType = this.getEffectsOfType(_eType, _bAffectOthers, _bPreview, _bOnlyEnabled);
@@ -1111,7 +1111,7 @@ public class EModifiers : EComponent
 		return num;
 	}
 
-	public bool hasEffectOfType(eModifierStat _eType, bool _bAffectOthers, bool _bPreview)
+	public bool hasEffectOfType(eModifierStat _eType, bool _bAffectOthers = false, bool _bPreview = false)
 	{
 		return this.getEffectsOfType(_eType, _bAffectOthers, _bPreview, true).Count > 0;
 	}
@@ -1141,7 +1141,7 @@ public class EModifiers : EComponent
 		return eDamageType;
 	}
 
-	public eDamageType getExtraEffectsDamageType(eDamageType _eDmgType, bool _bAffectOthers, bool _bPreview)
+	public eDamageType getExtraEffectsDamageType(eDamageType _eDmgType, bool _bAffectOthers = false, bool _bPreview = false)
 	{
 		eDamageType eDamageType = eDamageType.NONE;
 		List<ImpassEffect> effectsOfType = this.getEffectsOfType(eModifierStat.AddDamageType, _bAffectOthers, _bPreview, true);
@@ -1161,7 +1161,7 @@ public class EModifiers : EComponent
 		return eDamageType;
 	}
 
-	public List<ImpassEffect> getEffectsOfType(eModifierStat _eType, bool _bAffectOthers, bool _bPreview, bool _bOnlyEnabled = true)
+	public List<ImpassEffect> getEffectsOfType(eModifierStat _eType, bool _bAffectOthers = false, bool _bPreview = false, bool _bOnlyEnabled = true)
 	{
 		return GameUtils.mixWithLamba<ImpassEffect>(this.getStatEffects(_bPreview).ToArray(), (ImpassEffect effect) => effect.m_eStat == _eType && effect.m_bAffectOthers == _bAffectOthers && effect.conditionsMet(false));
 	}
@@ -1216,7 +1216,7 @@ public class EModifiers : EComponent
 		return this.getAllDeletedModifiersOfType<ImpassEffect>(_bIncludePreviewModifiers);
 	}
 
-	public ImpassModifier addModifier(ImpassModifier _oModifier, bool _bPreview, bool _bCheck = true, List<ImpassModifier> _oContainer = null)
+	public ImpassModifier addModifier(ImpassModifier _oModifier, bool _bPreview = false, bool _bCheck = true, List<ImpassModifier> _oContainer = null)
 	{
 		ImpassModifier impassModifier = null;
 		ImpassStatus impassStatus = _oModifier as ImpassStatus;
@@ -1252,7 +1252,7 @@ public class EModifiers : EComponent
 		_aoModifiers.Clear();
 	}
 
-	public void deleteModifier(ImpassModifier _oModifier, bool _bPreview, string _sID = "", bool _bDeleteFromChar = false)
+	public void deleteModifier(ImpassModifier _oModifier, bool _bPreview = false, string _sID = "", bool _bDeleteFromChar = false)
 	{
 		if (!Utils.isNullOrEmpty(_sID) && !_oModifier.hasTheSameID(_sID))
 		{
@@ -1277,7 +1277,7 @@ public class EModifiers : EComponent
 		}
 	}
 
-	public void checkModifier(ImpassModifier _oModifier, bool _bPreview, bool _bAddingOrDeleting, string _sID = "")
+	public void checkModifier(ImpassModifier _oModifier, bool _bPreview, bool _bAddingOrDeleting = false, string _sID = "")
 	{
 		if (!Utils.isNullOrEmpty(_sID) && !_oModifier.hasTheSameID(_sID))
 		{

@@ -763,7 +763,7 @@ public class Skill : SequencedState, ILevelUpReward, IIdentifiable
         m_aoUITempInstancesPreviews.Clear();
     }
 
-    public void cleanUIs(bool _bTrace, bool _bJustTempUIs = false)
+    public void cleanUIs(bool _bTrace = true, bool _bJustTempUIs = false)
     {
         if (_bTrace)
         {

@@ -290,7 +290,7 @@ public class ECombat : EComponent
         updateAPs();
     }
 
-    public void consumeAllAPs(bool _bPreview)
+    public void consumeAllAPs(bool _bPreview = false)
     {
         if (_bPreview)
             setPointsSpending(99, 99, 99, true);
@@ -303,7 +303,7 @@ public class ECombat : EComponent
         }
     }
 
-    public void consumeAP(bool _bPreview, int _iActionPoints, int _iSwiftPoints, bool _bUseConditioned = true)
+    public void consumeAP(bool _bPreview, int _iActionPoints, int _iSwiftPoints = 0, bool _bUseConditioned = true)
     {
         int iConditionedAPsLeft = getConditionedActionPointsLeft();
         int iConditionedAPsToUse = iConditionedAPsLeft;
@@ -334,7 +334,7 @@ public class ECombat : EComponent
         }
     }
     /////////////
-    public void showActionPoints(bool _bValue)
+    public void showActionPoints(bool _bValue = true)
     {
         GameEntityUI.m_oActionPoints.setActiveDelayed(_bValue);
     }
@@ -374,7 +374,7 @@ public class ECombat : EComponent
         GameEntityUI.m_oActionPoints.transform.localScale = Vector3.one;
     }
     /////////////
-    public void addArmor(int _iExtraArmor, bool _bPreview)
+    public void addArmor(int _iExtraArmor, bool _bPreview = false)
     {
         if (_bPreview)
         {
@@ -400,7 +400,7 @@ public class ECombat : EComponent
         }
         updateArmor();
     }
-    public void addTemporaryArmor(int _iExtraArmor, bool _bPreview)
+    public void addTemporaryArmor(int _iExtraArmor, bool _bPreview = false)
     {
         if (_bPreview)
         {
@@ -417,21 +417,21 @@ public class ECombat : EComponent
     {
         return Mathf.Min(SceneSingleton<CommonStats>.Instance.m_iMaxArmorUsable, (getArmor(_bPreview) + getUnshredabbleArmor(_bPreview))) + getTemporaryArmor(_bPreview);
     }
-    public int getArmor(bool _bPreview)
+    public int getArmor(bool _bPreview = false)
     {
         if (!_bPreview)
             return m_iArmor;
         else
             return m_iTentativeArmor;
     }
-    public int getTemporaryArmor(bool _bPreview)
+    public int getTemporaryArmor(bool _bPreview = false)
     {
         if (!_bPreview)
             return m_iTemporaryArmor;
         else
             return m_iTentativeTemporaryArmor;
     }
-    public int getUnshredabbleArmor(bool _bPreview)
+    public int getUnshredabbleArmor(bool _bPreview = false)
     {
         if (!_bPreview)
             return m_iUnshredabbleArmor;
@@ -670,7 +670,7 @@ public class ECombat : EComponent
     {
         return m_fCurrentLife > 0;
     }
-    public bool isDead(bool _bPreview)
+    public bool isDead(bool _bPreview = false)
     {
         if (!_bPreview)
             return !isAlive();
@@ -1097,7 +1097,7 @@ public class ECombat : EComponent
         m_fCriticalChance = -1;
     }
 
-    public float getDodge(bool _bAffectOthers, bool _bPreview)
+    public float getDodge(bool _bAffectOthers = false, bool _bPreview = false)
     {
         if(!GameEntity.m_oCombat.isGrabbingOrGrabbed())
             return m_fDodge + GameEntity.m_oModifiers.getEffectValue(eModifierStat.Dodge100, _bAffectOthers, _bPreview);

@@ -21,8 +21,32 @@ public class PopupContainers : MonoBehaviour
 
     private void Awake()
     {
+        buildMissing(ref m_oPopUpRight, "popUpRight");
+        buildMissing(ref m_oPopUpLeft, "popUpLeft");
         if (m_oPopUpCurrent == null)
-            m_oPopUpCurrent = m_oPopUpRight;
+            setCurrent(m_oPopUpRight);
+    }
+
+    private void buildMissing(ref PopUpContainer _oPopUp, string _sName)
+    {
+        if (_oPopUp == null)
+            _oPopUp = new PopUpContainer();
+        if (_oPopUp.m_oRoot == null)
+        {
+            _oPopUp.m_oRoot = new GameObject(_sName).AddComponent<RectTransform>();
+            _oPopUp.m_oRoot.SetParent(transform, false);
+        }
+        if (_oPopUp.m_oContainer == null)
+            _oPopUp.m_oContainer = makeChild(_oPopUp.m_oRoot, "container");
+        if (_oPopUp.m_oContainerExtra == null)
+            _oPopUp.m_oContainerExtra = makeChild(_oPopUp.m_oRoot, "containerExtra");
+    }
+
+    private static Transform makeChild(Transform _oParent, string _sName)
+    {
+        Transform l_oChild = new GameObject(_sName).AddComponent<RectTransform>();
+        l_oChild.SetParent(_oParent, false);
+        return l_oChild;
     }
 
     public void reset()

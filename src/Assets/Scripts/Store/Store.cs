@@ -87,7 +87,7 @@ public class Store : StateMachine
         CombatManager.Instance.showStoreUI(true);
     }
 
-    public void exit(bool _bForceQuit)
+    public void exit(bool _bForceQuit = false)
     {
         CombatManager.Instance.showStoreUI(false);
         m_oCurrent = null;

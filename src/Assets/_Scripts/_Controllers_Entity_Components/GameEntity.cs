@@ -808,7 +808,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
         }
     }
 
-    public bool isSelectable(bool _bAutonomous, bool _bCheckSkillsAndMove, bool _bCheckMultiTurn = true)
+    public bool isSelectable(bool _bAutonomous, bool _bCheckSkillsAndMove = true, bool _bCheckMultiTurn = true)
     {
         if (isInHole())
         {
@@ -1042,7 +1042,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
     /// <summary>
     /// Dont set height into position, if you need to do that you have to recalculate the shapeC raise!!!
     /// </summary>
-    public void setPosition(Vector2 _vPosition, bool _bEndPos, bool _bIsLocal = false)
+    public void setPosition(Vector2 _vPosition, bool _bEndPos = false, bool _bIsLocal = false)
     {
         if (_bIsLocal)
         {
@@ -1116,7 +1116,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
         setSelected(true, false, true);
     }
 
-    public void resetControl(bool _bCancel)
+    public void resetControl(bool _bCancel = true)
     {
         m_oStepControl = null;
 
@@ -1128,7 +1128,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
         }
     }
 
-    public void triggerConsumeAPIfAnyController(bool _bPreview)
+    public void triggerConsumeAPIfAnyController(bool _bPreview = false)
     {
         if (m_oStepControl != null)
         {
@@ -2433,7 +2433,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
                !hasLimit(StepControl.eControlLimits.EXCLUDE_PATHFINDING);
     }
 
-    public bool canMove(bool _bCheckAPs, bool _bDontCheckGrabbing = false, bool _bCheckPathfindingMove = false,
+    public bool canMove(bool _bCheckAPs = false, bool _bDontCheckGrabbing = false, bool _bCheckPathfindingMove = false,
         bool _bForceUsingPathfinding = false, params eStatus[] _aeStatusToCheck)
     {
         //[NewStepRootedStatus]

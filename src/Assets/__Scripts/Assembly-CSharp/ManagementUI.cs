@@ -577,7 +577,7 @@ public class ManagementUI : SceneSingleton<ManagementUI>
         m_oTeamButton.enabled = false;
     }
 
-    void enableButtons()
+    public void enableButtons()
     {
         m_oTeamButton.enabled = true;
     }
@@ -725,7 +725,7 @@ public class ManagementUI : SceneSingleton<ManagementUI>
                || (eSave == eTimeOfDay.Night && eShow == eTimeOfDay.Evening);
     }
 
-    public void startMovingDayTimeModule(bool _bInstant)
+    public void startMovingDayTimeModule(bool _bInstant = false)
     {
         m_bMovingTime = true;
         m_fMovingTime_Time = _bInstant ? 1.0f : StateMachineSingleton<MapManager>.Instance.m_oMapParty.m_fProgress;

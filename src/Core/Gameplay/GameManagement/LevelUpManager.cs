@@ -233,7 +233,7 @@ public class LevelUpManager : SceneSingleton<LevelUpManager>
 
         List<ILevelUpReward> ownSkillupgrades = new List<ILevelUpReward>(m_oGameEntityCharacter.getObtainedRewards());
         ownSkillupgrades.AddRange(m_oGameEntityCharacter.getInitialRewards());
-        ownSkillupgrades.RemoveAll(x => (int)x.getRarity() > (int)_eMaxRarity || x.getUpgradedVersion() == null || Array.Exists(SceneSingleton<CommonStats>.Instance.m_aoStatUpgrades, s => s.Equals(x)));
+        ownSkillupgrades.RemoveAll(x => (int)x.getRarity() > (int)_eMaxRarity || x.getUpgradedVersion() == null || SceneSingleton<CommonStats>.Instance.m_aoStatUpgrades.Exists(s => s.Equals(x)));
         ownSkillupgrades.shuffle("NODE", "[LevelUpManager] Upgrade skills selection");
         int iNumSkillsToShow = Mathf.Min(m_iSkillsBaseToShow, ownSkillupgrades.Count);
         for (int i = 0; i < iNumSkillsToShow; i++)

@@ -97,7 +97,7 @@ public class FormationComponent : Behavior
             {
                 if (!isClassInFormation(oEntityTemp.m_oHero.m_eAdventurerClass))
                 {
-                    setUpCharacter(PartyCharacterData.createCharacter(oEntityTemp), 0).gameObject.SetActive(false);
+                    setUpCharacter(PartyCharacterData.createCharacter(oEntityTemp, true, false), 0).gameObject.SetActive(false);
                 }
             }
         }

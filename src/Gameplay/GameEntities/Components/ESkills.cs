@@ -31,7 +31,7 @@ public class ESkills : EComponent
     public Transform                                      m_oOnEventSkillsTransform;
     public Transform                                      m_oTriggerSkillsTransform;
     #region MultiTurn
-    public void setMultiturn(Skill _oMultiturn, bool _bPlayIdleAnim = true)
+    public void setMultiturn(Skill _oMultiturn = null, bool _bPlayIdleAnim = true)
     {
         m_oMultiturnSkill = _oMultiturn;
         StateMachineSingleton<CombatManager>.Instance.checkMultiturnFrom(GameEntity);
@@ -111,7 +111,7 @@ public class ESkills : EComponent
         return false;
     }
 
-    public void clearPassives(bool _bCrystalRunes)
+    public void clearPassives(bool _bCrystalRunes = false)
     {
         for (int i = 0; i < m_aoAllPassiveSkills.Count; i++)
         {
@@ -238,7 +238,7 @@ public class ESkills : EComponent
         return aoInitializedModifiers;
     }
     
-    public Skill initializeSkill(Skill _oSkill, GameEntity _oOwner, bool _bAddToSkillsList)
+    public Skill initializeSkill(Skill _oSkill, GameEntity _oOwner, bool _bAddToSkillsList = true)
     {
         GameObject oGo = GameObject.Instantiate(_oSkill.gameObject);
             
@@ -287,7 +287,7 @@ public class ESkills : EComponent
         return m_oSkillsTransform.GetComponentsInChildren<Skill>().ToList();
     }
     
-    public List<Skill> getSkills(bool _bShowUI)
+    public List<Skill> getSkills(bool _bShowUI = false)
     {
         List<Skill> aoSkills = new List<Skill>();
         if (GameEntity.m_oCombat?.isGrabbed() == true)
@@ -537,7 +537,7 @@ public class ESkills : EComponent
     {
         for (int i = 0; i < m_aoInitialSkills.m_aaoRewards.Count; i++)
         {
-            if (m_aoInitialSkills.m_aaoRewards[i].value.ID.Equals(_oSkill.ID))
+            if (((IIdentifiable)m_aoInitialSkills.m_aaoRewards[i].value).ID.Equals(_oSkill.ID))
             {
                 return m_aoInitialSkills.m_aaoRewards[i].p.m_fWeight;
             }

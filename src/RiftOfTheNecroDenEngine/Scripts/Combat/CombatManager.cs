@@ -371,7 +371,7 @@ public class CombatManager : StateMachineSingleton<CombatManager>
         for (int i = 0; i < aoAllies.Count; i++)
         {
             GameEntity oAlly = aoAllies[i];
-            int iEntityID = oAlly.InstanceID;
+            string iEntityID = oAlly.InstanceID;
             m_iTotalLifeTeamStart += (int)oAlly.m_oCombat.m_fCurrentLife;
         }
 
@@ -764,7 +764,7 @@ public class CombatManager : StateMachineSingleton<CombatManager>
         }
     }
 
-    public void reCalculateCovers(bool _bPreview, bool _bForce = false)
+    public void reCalculateCovers(bool _bPreview = false, bool _bForce = false)
     {
         if (m_bInCombat || _bForce)
         {
@@ -1165,8 +1165,8 @@ public class CombatManager : StateMachineSingleton<CombatManager>
         m_bInCombat = false;
 
         SceneSingleton<CursorManager>.Instance.resetTargets();
-        SceneSingleton<CombatUI>.Instance.hideActions(_bShow: true);
-        getCurrentTeam()?.setCharacterUnselected(_bSelectNext: true, _bTerminateTurn: true, _bCheckIfOneAuto: true);
+        SceneSingleton<CombatUI>.Instance.hideActions(true);
+        getCurrentTeam()?.setCharacterUnselected(true, true, true);
         SceneSingleton<CombatUI>.Instance.resetAIMarkers();
 
         var entities = getAllEntities().copy();
@@ -1334,7 +1334,7 @@ public class CombatManager : StateMachineSingleton<CombatManager>
         m_oCombatData.m_aoCombatObjectives.Clear();
     }
 
-    public List<GameEntity> getAllTypeTargets(eEntityType _eEntityType, bool _bAlive)
+    public List<GameEntity> getAllTypeTargets(eEntityType _eEntityType, bool _bAlive = true)
     {
         return GameUtils.mixWithLamba(m_aoAllEntities, (target) => target.m_eEntityType.HasFlag(_eEntityType) && target.hasCombat() && !target.isInHole() && (!_bAlive || target.m_oCombat.isAlive()));
     }
@@ -1619,7 +1619,7 @@ public class CombatManager : StateMachineSingleton<CombatManager>
         {
             if (m_aoAllEntities[i].m_oCharacter != null && m_aoAllEntities[i].m_oCharacter == _oCharacter)
             {
-                m_aoAllEntities[i].destroyGameEntity(_bDestroyElement: true, _bCheckFollowers: false);
+                m_aoAllEntities[i].destroyGameEntity(true, false);
                 return;
             }
         }
@@ -1717,7 +1717,7 @@ public class CombatManager : StateMachineSingleton<CombatManager>
         }
     }
 
-    public List<Skill> getActiveSkills(GameEntity _oE, bool _bCountEvents, bool _bCountTriggers, bool _bCountMultiturn, bool _bCountNormal, bool _bCountStumbles)
+    public List<Skill> getActiveSkills(GameEntity _oE, bool _bCountEvents = true, bool _bCountTriggers = true, bool _bCountMultiturn = true, bool _bCountNormal = true, bool _bCountStumbles = true)
     {
         List<Skill> aoSkills = new List<Skill>();
 
@@ -1923,7 +1923,7 @@ public class CombatManager : StateMachineSingleton<CombatManager>
         m_aoToCancelSkill.Clear();
     }
 
-    public void resetCombatSkillsPreviews(bool _bClean)
+    public void resetCombatSkillsPreviews(bool _bClean = false)
     {
         for (int i = 0; i < m_aoPreviewedEventSkill.Count; i++)
         {
@@ -2016,7 +2016,7 @@ public class CombatManager : StateMachineSingleton<CombatManager>
         return m_aoMaterials[0];
     }
 
-    public void removeEntitiesLinkedWith(GameEntity _oE, bool _bPreview)
+    public void removeEntitiesLinkedWith(GameEntity _oE, bool _bPreview = false)
     {
         List<GameEntity> aoEntities = getAllEntities();
         for (int i = 0; i < aoEntities.Count; i++)

@@ -28,7 +28,7 @@ public class ImpassOnEventSkill  : ImpassModifier
     }
     public ImpassOnEventSkill createEventSkill(GameEntity _oActor, 
     GameEntity _oOwner, 
-    bool _bSetPool, 
+    bool _bSetPool = true, 
     List<ImpassModifier> _oContainer = null 
     )
     {

@@ -155,7 +155,7 @@ public class EHero : EComponent
         return finalValue;
     }
 
-    public void addBlight(float _fValue, bool _bPreview)
+    public void addBlight(float _fValue, bool _bPreview = false)
     {
 		if (!GameEntity.canBeBlighted())
 		{

@@ -28,6 +28,7 @@ namespace RiftAnalytics
         private string m_sGUID;
         private string m_sSessionID;
         private int m_iSessionRunID;
+        private string m_sSessionUser;
         private bool m_bSendErrors;
         private bool m_bSendingError;
 
@@ -85,7 +86,7 @@ namespace RiftAnalytics
             PlayerPrefs.Save();
         }
 
-        // Writes the event when the player has consented; every session (one per run) is announced first with a new_session event
+        // Writes the event when the player has consented; each session (one per run and user) is announced first with a new_session event
         public bool handleRiftEvent(rift_event _oEntry)
         {
             if (_oEntry == null || !isConsentGiven())
@@ -97,10 +98,11 @@ namespace RiftAnalytics
             {
                 m_sSessionID = l_oSession.Session_GUID;
                 m_iSessionRunID = _oEntry.RunID;
+                m_sSessionUser = _oEntry.UserGUID;
             }
-            else if (m_sSessionID == null || _oEntry.SessionGUID != m_sSessionID || _oEntry.RunID != m_iSessionRunID)
+            else if (m_sSessionID == null || _oEntry.SessionGUID != m_sSessionID || _oEntry.RunID != m_iSessionRunID || _oEntry.UserGUID != m_sSessionUser)
             {
-                if (m_sSessionID != null && _oEntry.SessionGUID == m_sSessionID)
+                if (_oEntry.SessionGUID == m_sSessionID)
                 {
                     SceneSingleton<GameplayManager>.Instance.initSessionID(true);
                     _oEntry.SessionGUID = SceneSingleton<GameplayManager>.Instance.getSessionID();
@@ -120,7 +122,7 @@ namespace RiftAnalytics
             m_bSendingError = true;
             try
             {
-                handleRiftEvent(new error(_eType.ToString(), (_sCondition + "\n" + _sStackTrace).Replace('"', '\'')));
+                handleRiftEvent(new error(_eType.ToString(), (_sCondition + "\n" + _sStackTrace).Replace('"', '`')));
             }
             catch (Exception l_oException)
             {

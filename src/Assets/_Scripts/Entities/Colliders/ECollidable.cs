@@ -276,7 +276,7 @@ public class ECollidable : EComponent
         }
     }
     //////////////////////////////////////////////////
-    public void setObstacles( bool _bEndTurn)
+    public void setObstacles( bool _bEndTurn = false)
     {
         for (int i = 0; i < m_aoObstacles.Length; i++)
         {

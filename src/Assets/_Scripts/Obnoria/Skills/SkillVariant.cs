@@ -29,7 +29,7 @@ public class SkillVariant : MonoBehaviour
     {
         for (int i = 0; i < m_aoChanges.Count; i++)
         {
-            if (m_aoChanges[i].m_eObject == SkillVariantChange.eObject.Skill && m_aoChanges[i].m_eSkillType == SkillVariantChange.eSkillType.String)
+            if (m_aoChanges[i].m_eObject == SkillVariantChange.eObject.Skill && m_aoChanges[i].m_eSkillType == SkillVariantChange.eSkillType.Name)
             {
                 var key = getI2Key(m_aoChanges[i].m_sI2NewKey);
                 return Utils.getTranslation("skill_title_" + key, "skills");

@@ -378,11 +378,11 @@ public class StepTrigger : Step
                 {
                     if (m_aoModifiers[i] is ImpassStatus)
                     {
-                        _oTarget.m_oModifiers.addStatus(m_aoModifiers[i] as ImpassStatus, true, loop: false);
+                        _oTarget.m_oModifiers.addStatus(m_aoModifiers[i] as ImpassStatus, true, false);
                     }
                     else if (m_aoModifiers[i] is ImpassEffect)
                     {
-                        _oTarget.m_oModifiers.addEffect(m_aoModifiers[i] as ImpassEffect, true, allowDuplicates: true);
+                        _oTarget.m_oModifiers.addEffect(m_aoModifiers[i] as ImpassEffect, true, true);
                     }
                     else if (m_aoModifiers[i] is ImpassOnEventSkill)
                     {
@@ -434,12 +434,12 @@ public class StepTrigger : Step
             {
                 if (m_aoModifiers[i] is ImpassStatus)
                 {
-                    _oEntity.m_oModifiers.addStatus(m_aoModifiers[i] as ImpassStatus, false, loop: false);
+                    _oEntity.m_oModifiers.addStatus(m_aoModifiers[i] as ImpassStatus, false, false);
                 }
                 else if (m_aoModifiers[i] is ImpassEffect)
                 {
                     SceneSingleton<DamageManager>.Instance.setModifiersNumbers(m_aoModifiers[i] as ImpassEffect, _oEntity, true);
-                    _oEntity.m_oModifiers.addEffect(m_aoModifiers[i] as ImpassEffect, allowDuplicates: true);
+                    _oEntity.m_oModifiers.addEffect(m_aoModifiers[i] as ImpassEffect, false, true);
                 }
                 else if (m_aoModifiers[i] is ImpassOnEventSkill)
                 {
@@ -455,7 +455,7 @@ public class StepTrigger : Step
         addTimesTriggered(false);
     }
     //-----------------------------------------------------------------------------
-    public void removeEntitiesFromTrigger(bool _bPreview, bool _bForce = false, GameEntity _oExcept = null)
+    public void removeEntitiesFromTrigger(bool _bPreview = false, bool _bForce = false, GameEntity _oExcept = null)
     {
         if (m_bDeletePerksWhenCancelled)
             removeEntityFromTrigger(m_aoTriggeredEntities, _bPreview, _bForce, _oExcept);

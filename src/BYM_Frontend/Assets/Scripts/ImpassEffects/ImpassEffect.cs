@@ -54,7 +54,7 @@ public class ImpassEffect : ImpassModifier
         m_eStatus.AddRange((eStatus[])Enum.GetValues(typeof(eStatus)));
     }
 
-    public override ImpassModifier duplicate(GameObject _oObj)
+    public override ImpassModifier duplicate(GameObject _oObj = null)
     {
         ImpassEffect oEffect = new ImpassEffect();
 

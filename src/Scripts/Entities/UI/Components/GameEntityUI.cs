@@ -131,6 +131,115 @@ public class GameEntityUI : MonoBehaviour
     public float FadeAmount => m_fFadeAmount;
     public string Name => m_sName;
 
+    protected virtual void Awake()
+    {
+        buildMissingWidgets();
+    }
+
+    private GameObject makeObject(ref GameObject _oField, string _sName, Transform _oParent = null, bool _bActive = true)
+    {
+        if (_oField == null)
+        {
+            _oField = new GameObject(_sName);
+            _oField.transform.SetParent(_oParent != null ? _oParent : transform, false);
+            _oField.SetActive(_bActive);
+        }
+        return _oField;
+    }
+
+    private T makeComponent<T>(ref T _oField, string _sName, Transform _oParent = null) where T : Component
+    {
+        if (_oField == null)
+        {
+            GameObject l_oObject = null;
+            _oField = makeObject(ref l_oObject, _sName, _oParent).AddComponent<T>();
+        }
+        return _oField;
+    }
+
+    private GameObject makeArmorRoot(ref GameObject _oField, string _sName)
+    {
+        if (_oField == null)
+        {
+            makeObject(ref _oField, _sName, null, false);
+            GameObject l_oSlot = null;
+            makeObject(ref l_oSlot, "armorSlot", _oField.transform).AddComponent<ArmorUI>();
+        }
+        return _oField;
+    }
+
+    private GameObject makeMarker(GameObject _oMarker, string _sName, Transform _oParent)
+    {
+        if (_oMarker == null)
+            makeObject(ref _oMarker, _sName, _oParent, false).AddComponent<LineRenderer>();
+        return _oMarker;
+    }
+
+    private void buildMissingWidgets()
+    {
+        Transform l_oMarkers = makeObject(ref m_oMarkersContainer, "markers").transform;
+        m_oDefault = makeMarker(m_oDefault, "default", l_oMarkers);
+        m_oTargeteable = makeMarker(m_oTargeteable, "targeteable", l_oMarkers);
+        m_oHover = makeMarker(m_oHover, "hover", l_oMarkers);
+        m_oSelected = makeMarker(m_oSelected, "selected", l_oMarkers);
+        m_oTarget = makeMarker(m_oTarget, "target", l_oMarkers);
+        m_oPossibleTarget = makeMarker(m_oPossibleTarget, "possibleTarget", l_oMarkers);
+        m_oNextTurnTarget = makeMarker(m_oNextTurnTarget, "nextTurnTarget", l_oMarkers);
+        makeObject(ref m_oHighLightedMark, "highlighted", l_oMarkers, false);
+        makeObject(ref m_oXanderTowerPossibleTarget, "xanderTowerTarget", l_oMarkers, false);
+        Transform l_oScreen = makeObject(ref m_oUIScreenDependant, "screenDependant").transform;
+        makeObject(ref m_oInfoAboveLifebar, "infoAboveLifebar", l_oScreen);
+        makeObject(ref m_oDeadIcon, "deadIcon", l_oScreen, false);
+        makeObject(ref m_oHideUI, "hideUI", l_oScreen);
+        makeComponent(ref m_oNameText, "name", l_oScreen);
+        Transform l_oLife = makeObject(ref m_oLife, "life", l_oScreen).transform;
+        makeComponent(ref m_oLifeFrame, "lifeFrame", l_oLife);
+        makeComponent(ref m_oLifeBarTransform, "lifeBar", l_oLife);
+        makeComponent(ref m_oLifeBarNumbers, "lifeBarNumbers", l_oLife);
+        makeComponent(ref m_oLifeInfo, "lifeInfo", l_oLife);
+        makeComponent(ref m_oLifeGreenFill, "lifeGreen", l_oLife);
+        makeComponent(ref m_oLifeRedFill, "lifeRed", l_oLife);
+        if (m_aoLifesCurrentFills == null || m_aoLifesCurrentFills.Length == 0)
+        {
+            Slider l_oFill = null, l_oFillPreview = null;
+            m_aoLifesCurrentFills = new[] { makeComponent(ref l_oFill, "lifeCurrent", l_oLife), makeComponent(ref l_oFillPreview, "lifeCurrentPreview", l_oLife) };
+        }
+        makeObject(ref m_oBlightBar, "blightBar", l_oScreen, false);
+        makeComponent(ref m_oBlightSlider, "blightSlider", m_oBlightBar.transform);
+        makeComponent(ref m_oBlightNumber, "blightNumber", m_oBlightBar.transform);
+        Transform l_oDamage = makeObject(ref m_oDamageData, "damageData", l_oScreen, false).transform;
+        makeComponent(ref m_oDamageDataAnimator, "damageAnimator", l_oDamage);
+        makeObject(ref m_oHitNot100, "hitNot100", l_oDamage, false);
+        makeComponent(ref m_oHitChance, "hitChance", l_oDamage);
+        makeObject(ref m_oCritTextParent, "crit", l_oDamage, false);
+        makeComponent(ref m_oCritChance, "critChance", m_oCritTextParent.transform);
+        makeObject(ref m_oDamageDoneParent, "damageDone", l_oDamage, false);
+        makeComponent(ref m_oDamageDone, "damageDoneText", m_oDamageDoneParent.transform);
+        makeObject(ref m_oHealDoneParent, "healDone", l_oDamage, false);
+        makeComponent(ref m_oHealDone, "healDoneText", m_oHealDoneParent.transform);
+        makeArmorRoot(ref m_oArmorRoot, "armor");
+        makeArmorRoot(ref m_oArmorRootPreview, "armorPreview");
+        makeArmorRoot(ref m_oTemporaryArmorRoot, "temporaryArmor");
+        makeArmorRoot(ref m_oTemporaryArmorRootPreview, "temporaryArmorPreview");
+        makeArmorRoot(ref m_oUnshredabbleArmorRoot, "unshredabbleArmor");
+        makeArmorRoot(ref m_oUnshredabbleArmorRootPreview, "unshredabbleArmorPreview");
+        makeObject(ref m_oActionPoints, "actionPoints", l_oScreen, false);
+        if (m_oStatusIconsContainer == null)
+        {
+            GameObject l_oStatus = null;
+            m_oStatusIconsContainer = makeObject(ref l_oStatus, "status", l_oScreen).transform;
+        }
+        if (m_oPopupEntity == null)
+            m_oPopupEntity = new PopupEntity();
+        if (m_oPopupEntity.m_oPopupEntity == null)
+        {
+            Transform l_oPopup = makeObject(ref m_oPopupEntity.m_oPopupEntity, "popupEntity", l_oScreen, false).transform;
+            GameObject l_oStatusContainer = null, l_oModifierContainer = null;
+            m_oPopupEntity.m_oStatusContainer = makeObject(ref l_oStatusContainer, "statusContainer", l_oPopup, false).transform;
+            m_oPopupEntity.m_oModifierContainer = makeObject(ref l_oModifierContainer, "modifierContainer", l_oPopup, false).transform;
+        }
+    }
+
     public void initializeUI(GameEntity _oEntity)
     {
         m_oEntity = _oEntity;
@@ -168,10 +277,11 @@ public class GameEntityUI : MonoBehaviour
     {
         if (_oStatus == null)
             return;
-        (bool, object) l_oKey = (_bPreview, _bSeparate ? (object)_oStatus : _oStatus.m_eStatus);
+        (bool, object) l_oObjectKey = (_bPreview, _oStatus);
+        (bool, object) l_oKey = _bSeparate || m_dStatusIcons.ContainsKey(l_oObjectKey) ? l_oObjectKey : (_bPreview, _oStatus.m_eStatus);
         if (!_bShow)
         {
-            removeStatusIcon((_bPreview, _oStatus));
+            removeStatusIcon(l_oObjectKey);
             removeStatusIcon((_bPreview, _oStatus.m_eStatus));
             return;
         }
@@ -191,11 +301,20 @@ public class GameEntityUI : MonoBehaviour
 
     private EntityStatusIconsUI createStatusIcon()
     {
-        if (m_oStatusIconTemplate == null)
-            return null;
-        Transform l_oParent = m_oStatusIconsContainer != null ? m_oStatusIconsContainer : m_oStatusIconTemplate.transform.parent;
-        EntityStatusIconsUI l_oIcon = Instantiate(m_oStatusIconTemplate, l_oParent);
-        l_oIcon.gameObject.SetActive(true);
+        Transform l_oParent = m_oStatusIconsContainer != null ? m_oStatusIconsContainer : transform;
+        if (m_oStatusIconTemplate != null)
+        {
+            EntityStatusIconsUI l_oCopy = Instantiate(m_oStatusIconTemplate, l_oParent);
+            l_oCopy.gameObject.SetActive(true);
+            return l_oCopy;
+        }
+        GameObject l_oRoot = null, l_oContainer = null, l_oImage = null;
+        EntityStatusIconsUI l_oIcon = makeObject(ref l_oRoot, "statusIcon", l_oParent).AddComponent<EntityStatusIconsUI>();
+        l_oIcon.m_oIconContainer = makeObject(ref l_oContainer, "icons", l_oRoot.transform).transform;
+        makeObject(ref l_oImage, "icon", l_oIcon.m_oIconContainer).AddComponent<Image>();
+        makeComponent(ref l_oIcon.m_oDurationText, "duration", l_oRoot.transform);
+        makeComponent(ref l_oIcon.m_oStackNumberText, "stack", l_oRoot.transform);
+        makeComponent(ref l_oIcon.m_oChanceText, "chance", l_oRoot.transform);
         return l_oIcon;
     }
 

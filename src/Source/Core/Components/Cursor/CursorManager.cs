@@ -521,7 +521,7 @@ public class CursorManager : SceneSingleton<CursorManager>
 		return vPosition.xz();
 	}
 
-	public Vector3 getCameraCursorPosition(bool _bCombatCamera)
+	public Vector3 getCameraCursorPosition(bool _bCombatCamera = false)
 	{
 		Vector3 vScreenPosition = getScreenCursorPosition();
 		if(_bCombatCamera)

@@ -65,7 +65,7 @@ public class DamageManager : SceneSingleton<DamageManager>
         bool bCanShowDamageEffects = !_oAttack.m_oTarget.hasSkills() || !_oAttack.m_oTarget.m_oSkills.hasImminentMultiturnedSkill();
         if (bCanShowDamageEffects)
         {
-            if (DEBUG_IMPACT_WHEN_HIT && _oAttack.m_eAttackType == global::Attack.eAttackType.Normal)
+            if (DEBUG_IMPACT_WHEN_HIT && _oAttack.m_eAttackType == global::Attack.eHitType.Normal)
             {
                 _oAttack.m_oTarget.m_oVisual.impactAnimation(vRelative);
             }
@@ -111,7 +111,7 @@ public class DamageManager : SceneSingleton<DamageManager>
         }
     }
 
-    public void clearDamage(bool _bPreview)
+    public void clearDamage(bool _bPreview = false)
     {
         if (_bPreview)
         {
@@ -179,7 +179,7 @@ public class DamageManager : SceneSingleton<DamageManager>
         return oText;
     }
 
-    public void setModifiersNumbers(ImpassEffect _oModifier, GameEntity _oT, bool _bAddingModifier)
+    public void setModifiersNumbers(ImpassEffect _oModifier, GameEntity _oT, bool _bAddingModifier = true)
     {
         string sText = (_bAddingModifier ? _oModifier.isPositive() : !_oModifier.isPositive()) ? " + " : " - ";
         sText += _oModifier.getValueString(1, -1);
@@ -217,7 +217,7 @@ public class DamageManager : SceneSingleton<DamageManager>
         StateMachineSingleton<CombatManager>.Instance.addEntityNumbers(_oTarget, oHeal);
     }
 
-    public void doStatus(GameEntity _oTarget, float _fNumber, eStatus _eStatus, int _iLevel, bool _bShowStatusWord)
+    public void doStatus(GameEntity _oTarget, float _fNumber, eStatus _eStatus, int _iLevel = 1, bool _bShowStatusWord = true)
     {
         if (!_oTarget.ShowNumbers)
         {

@@ -108,7 +108,7 @@ public class ZoneManager : SceneSingleton<ZoneManager>
         for (int i = 0; i < m_aoZones.Count; ++i)
             m_aoZones[i].resetZonePreviews();
     }
-    public void checkZonesPropagating(GameEntity _oEntity, bool _bPreview)
+    public void checkZonesPropagating(GameEntity _oEntity, bool _bPreview = false)
     {
         List<Zone> aoZones = getZonesFromEntity(_oEntity);
         for (int i = 0; i < aoZones.Count; ++i)

@@ -243,7 +243,7 @@ public class CombatUI : SceneSingleton<CombatUI>
 	{
 		GameUtils.setActive(getLastActivePopupCombat().m_oActionInfo.gameObject, false, _bDoFadeAnimation);
 	}
-	public void hideAllPopUpCombat(bool _bDoFadeAnimation)
+	public void hideAllPopUpCombat(bool _bDoFadeAnimation = true)
 	{
 		for (int i=m_aoCombatSkillPopup.Count-1;i>=0;i--)
 		{
@@ -257,7 +257,7 @@ public class CombatUI : SceneSingleton<CombatUI>
 	{
 		highLightEndTurn(false);
 	}
-    public void highLightEndTurn(bool _bValue)
+    public void highLightEndTurn(bool _bValue = true)
 	{
 		m_oEndTurnHighLight.SetActive(_bValue);
 	}
@@ -366,7 +366,7 @@ public class CombatUI : SceneSingleton<CombatUI>
 			return 0; 
 	}
 
-	public void showActions(List<Skill> _aoSkills, int _iAPLeft, int _iSPLeft, bool _bOtherSkills)
+	public void showActions(List<Skill> _aoSkills, int _iAPLeft, int _iSPLeft, bool _bOtherSkills = false)
 	{
 		m_oSkillAndPassivesSeparator.SetActive(false);
 		m_aoAllActionsUI.Clear();
@@ -805,7 +805,7 @@ public class CombatUI : SceneSingleton<CombatUI>
 		return _bTrace ? m_aoTraceLinesPool.getPoolObject() : m_aoPreviewLinesPool.getPoolObject();
 	}
 
-	public GameObject getPolygonLineFromPool(bool _bTrace)
+	public GameObject getPolygonLineFromPool(bool _bTrace = false)
 	{
 		return _bTrace ? m_aoTracePolygonPool.getPoolObject() : m_aoPreviewPolygonPool.getPoolObject();
 	}

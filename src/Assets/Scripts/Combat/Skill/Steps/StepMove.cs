@@ -344,7 +344,7 @@ public class StepMove : Step
                 }
                 else
                 {
-                    SceneSingleton<PopUpManager>.Instance.setCursorPop(Utils.getTranslation("target_tooBig", "combat"));
+                    SceneSingleton<PopUpManager>.Instance.setCursorPop(Utils.getTranslation("target_tooBig", "combat"), false);
                 }
             }
             else

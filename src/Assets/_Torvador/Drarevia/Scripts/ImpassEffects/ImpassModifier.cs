@@ -30,7 +30,7 @@ public class ImpassModifier
         resetDuration();
     }
 
-    public virtual ImpassModifier duplicate(GameObject _o)
+    public virtual ImpassModifier duplicate(GameObject _o = null)
     {
         return null;
     }
@@ -64,7 +64,7 @@ public class ImpassModifier
         return !_bCheckRandom || fChance == 1 || RandomUtils.value("NODE", "[EModifier] Condition met check") <= fChance;
     }
 
-    public float getChance(bool _bPreview)
+    public float getChance(bool _bPreview = false)
     {
         return m_fChance * (_bPreview ? m_fPreviewMultiplierChance : 1);
     }

@@ -385,7 +385,7 @@ public class Move
         bool bTarget1Valid = false;
         if (m_oRepel != null &&
             m_oRepel.m_oRepelSkillAction != null && 
-            m_oRepel.m_oRepelSkillAction.getPushDistance(getOwnerIfProjectile()) > 0)
+            m_oRepel.m_oRepelSkillAction.getPushDistance(getOwnerIfProjectile(), m_oPerformer) > 0)
         {
             
             if(!Utils.isNullOrEmpty(m_oRepel.m_sRepelFromTarget))
@@ -419,7 +419,7 @@ public class Move
     private void executeRepel(bool _bPreview)
     {
         GameEntity oTarget;
-        float fPushDistance = m_oRepel.m_oRepelSkillAction.getPushDistance(getOwnerIfProjectile());
+        float fPushDistance = m_oRepel.m_oRepelSkillAction.getPushDistance(getOwnerIfProjectile(), m_oPerformer);
         if (m_oRepel.m_sRepelPerformer[0] != 't')
             oTarget = GameUtils.parseEntity(m_oRepel.m_sRepelPerformer, m_oSkill, m_oPerformer, getOwnerIfProjectile());
         else
@@ -652,7 +652,7 @@ public class Move
                 m_oPerformer.setPreviewPosition((Vector2)aoRaycastHitsCast[i].m_oHit.point);
                 if(!oEntity.m_oCombat.isDead(true))
                 {
-                    m_oSphereCast.m_oSkillActionOnSphereCast.calculateTarget(m_oPerformer, oEntity);
+                    m_oSphereCast.m_oSkillActionOnSphereCast.calculateTarget(m_oPerformer, oEntity, isUndodgeable());
                     m_aoSphereCastedTargets.Add(new SphereCastTarget(oEntity, m_iMoveCalculations, aoRaycastHitsCast[i].m_oHit.distance, (Vector2)aoRaycastHitsCast[i].m_oHit.point));
                 }
             }

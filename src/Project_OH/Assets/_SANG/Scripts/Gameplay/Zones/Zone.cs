@@ -994,7 +994,7 @@ public class Zone : MonoBehaviour, ITriggerOrZone
         }
     }
 
-    public void propagateFire(GameEntity _oPropagator, bool _bPreview, bool _bPropagate = false)
+    public void propagateFire(GameEntity _oPropagator = null, bool _bPreview = false, bool _bPropagate = false)
     {
         if (m_bFirePropagated == false  && SceneSingleton<WeatherManager>.Instance.isRainy() == false)
         {        

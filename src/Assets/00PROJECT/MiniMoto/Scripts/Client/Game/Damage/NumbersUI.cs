@@ -51,7 +51,7 @@ public class NumbersUI : MonoBehaviour
         }
     }
 
-    public void setNumbers(string _sNumber, string _sWord)
+    public void setNumbers(string _sNumber, string _sWord = "")
     {
         m_sNumber = _sNumber;
         m_sWord = _sWord;

@@ -766,7 +766,7 @@ public class Target
 	}
 	
 	public void calculateAvailableTargets(int _iActionPoints, bool _bPathFinding, bool _bFreeMove,
-		StepTarget.eDefaultTargetMethod _oTargetMethod, bool _bSetDefaultTarget)
+		StepTarget.eDefaultTargetMethod _oTargetMethod, bool _bSetDefaultTarget = false)
 	{
 		m_aoTargeteable.Clear();
 		m_aoTargeteable.AddRange(m_aoTargetsAvailable);

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BoundModifiersCrystalPopup : MonoBehaviour
+{
+    public bool m_bIsNegative;
+}

@@ -1,0 +1,193 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.VFX;
+
+public class Avatar : VisualEntity
+{
+    public Transform m_oUnflipRoot;
+    public Transform m_oFXsWithMovementRoot;
+    public Transform m_oBodyRoot;
+    public Transform m_oHeadRoot;
+    public Transform m_oRobesRoot;
+    public Transform m_oWeaponRoot;
+    public SpriteRenderer m_oEmitterSprite;
+
+    private readonly Dictionary<eAvatarPart, GameObject> m_dEquippedVisuals = new Dictionary<eAvatarPart, GameObject>();
+    private readonly Dictionary<eAvatarPart, Equipment> m_dEquippedItems = new Dictionary<eAvatarPart, Equipment>();
+    private int? m_iLayer;
+    private uint? m_uRenderingLayerMask;
+    private bool m_bMergePending;
+
+    private SpriteMerger.SpriteMerger Merger => GetComponent<SpriteMerger.SpriteMerger>();
+
+    public Equipment getEquippedItem(eAvatarPart _ePart)
+    {
+        return m_dEquippedItems.TryGetValue(_ePart, out Equipment l_oItem) ? l_oItem : null;
+    }
+
+    public GameObject getEquippedVisual(eAvatarPart _ePart)
+    {
+        return m_dEquippedVisuals.TryGetValue(_ePart, out GameObject l_oVisual) ? l_oVisual : null;
+    }
+
+    public Transform getPartRoot(eAvatarPart _ePart)
+    {
+        Transform l_oRoot = _ePart == eAvatarPart.WEAPON ? m_oWeaponRoot : m_oRobesRoot;
+        return l_oRoot != null ? l_oRoot : transform;
+    }
+
+    public void equipItem(eAvatarPart _ePart, Equipment _oItem, PartyCharacterData _oCharacter = null, bool bTryMerge = true)
+    {
+        if (m_dEquippedVisuals.TryGetValue(_ePart, out GameObject l_oPrevious) && l_oPrevious != null)
+        {
+            l_oPrevious.SetActive(false);
+            Destroy(l_oPrevious);
+        }
+        m_dEquippedVisuals.Remove(_ePart);
+        m_dEquippedItems.Remove(_ePart);
+        if (_oItem != null)
+        {
+            m_dEquippedItems[_ePart] = _oItem;
+            if (_oItem.m_oVisual != null)
+            {
+                GameObject l_oVisual = Instantiate(_oItem.m_oVisual, getPartRoot(_ePart));
+                l_oVisual.transform.localPosition = Vector3.zero;
+                l_oVisual.transform.localRotation = Quaternion.identity;
+                m_dEquippedVisuals[_ePart] = l_oVisual;
+            }
+        }
+        if (m_oLastVisualSaveData == null)
+            m_oLastVisualSaveData = new SaveData();
+        while (m_oLastVisualSaveData.m_asEquipment.Count <= (int)_ePart)
+            m_oLastVisualSaveData.m_asEquipment.Add(null);
+        m_oLastVisualSaveData.m_asEquipment[(int)_ePart] = _oItem != null ? _oItem.ID : null;
+        if (_oCharacter != null)
+            _oCharacter.m_oAvatarSaveData = m_oLastVisualSaveData;
+        updateLayers();
+        updateFacing(m_bFacingRight);
+        if (bTryMerge)
+            tryMergeSprite(GetComponentInParent<GameEntity>());
+    }
+
+    public void updateVisuals(bool _bTryMergeSprites)
+    {
+        if (m_oLastVisualSaveData != null)
+            setData(m_oLastVisualSaveData);
+        updateLayers();
+        if (_bTryMergeSprites)
+            tryMergeSprite(GetComponentInParent<GameEntity>());
+    }
+
+    public void setLayers(int _iLayer, uint _uRenderingLayerMask = 1u)
+    {
+        m_iLayer = _iLayer;
+        m_uRenderingLayerMask = _uRenderingLayerMask;
+        updateLayers();
+    }
+
+    public void updateLayers()
+    {
+        if (m_iLayer == null)
+            return;
+        GameUtils.setLayer(transform, m_iLayer.Value);
+        foreach (Renderer l_oRenderer in GetComponentsInChildren<Renderer>(true))
+            l_oRenderer.renderingLayerMask = m_uRenderingLayerMask ?? 1u;
+    }
+
+    public void tryMergeSprite(GameEntity _oGameEntity = null, bool _bMergeEvenIfDisabled = false, bool _bReactivateDisabledPartsRenderers = false)
+    {
+        SpriteMerger.SpriteMerger l_oMerger = Merger;
+        if (l_oMerger == null || !l_oMerger.Merge)
+            return;
+        if (!gameObject.activeInHierarchy && !_bMergeEvenIfDisabled)
+        {
+            m_bMergePending = true;
+            return;
+        }
+        m_bMergePending = false;
+        if (_bReactivateDisabledPartsRenderers)
+            l_oMerger.unmerge();
+        l_oMerger.updateMergedSprite(_oGameEntity != null ? _oGameEntity : GetComponentInParent<GameEntity>(), this);
+    }
+
+    public void updateMergedSprite(GameEntity _oGameEntity)
+    {
+        SpriteMerger.SpriteMerger l_oMerger = Merger;
+        if (l_oMerger != null && l_oMerger.Merge)
+        {
+            l_oMerger.unmerge();
+            l_oMerger.updateMergedSprite(_oGameEntity, this);
+        }
+    }
+
+    private void OnEnable()
+    {
+        if (m_bMergePending)
+            tryMergeSprite();
+    }
+
+    public Bounds? getBounds()
+    {
+        SpriteMerger.SpriteMerger l_oMerger = Merger;
+        SpriteRenderer l_oMerged = l_oMerger != null ? l_oMerger.MergedSprite : null;
+        Bounds? l_oBounds = null;
+        foreach (SpriteRenderer l_oRenderer in GetComponentsInChildren<SpriteRenderer>(false))
+        {
+            if (l_oRenderer == l_oMerged || l_oRenderer.sprite == null)
+                continue;
+            if (m_oFXsWithMovementRoot != null && l_oRenderer.transform.IsChildOf(m_oFXsWithMovementRoot))
+                continue;
+            if (l_oBounds == null)
+                l_oBounds = l_oRenderer.bounds;
+            else
+            {
+                Bounds l_oValue = l_oBounds.Value;
+                l_oValue.Encapsulate(l_oRenderer.bounds);
+                l_oBounds = l_oValue;
+            }
+        }
+        return l_oBounds;
+    }
+
+    public List<Animator> stopAnimation()
+    {
+        List<Animator> l_aoStopped = new List<Animator>();
+        foreach (Animator l_oAnimator in GetComponentsInChildren<Animator>(true))
+        {
+            if (l_oAnimator.enabled)
+            {
+                l_oAnimator.enabled = false;
+                l_aoStopped.Add(l_oAnimator);
+            }
+        }
+        return l_aoStopped;
+    }
+
+    public List<ParticleSystem> stopParticles()
+    {
+        List<ParticleSystem> l_aoStopped = new List<ParticleSystem>();
+        foreach (ParticleSystem l_oParticles in GetComponentsInChildren<ParticleSystem>(true))
+        {
+            if (l_oParticles.isPlaying)
+            {
+                l_oParticles.Stop();
+                l_aoStopped.Add(l_oParticles);
+            }
+        }
+        return l_aoStopped;
+    }
+
+    public List<VisualEffect> stopVisualEffects()
+    {
+        List<VisualEffect> l_aoStopped = new List<VisualEffect>();
+        foreach (VisualEffect l_oEffect in GetComponentsInChildren<VisualEffect>(true))
+        {
+            if (l_oEffect.enabled)
+            {
+                l_oEffect.enabled = false;
+                l_aoStopped.Add(l_oEffect);
+            }
+        }
+        return l_aoStopped;
+    }
+}

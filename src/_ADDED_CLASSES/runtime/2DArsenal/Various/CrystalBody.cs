@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class CrystalBody : MonoBehaviour
+{
+    public SpriteRenderer m_oRender;
+    [SerializeField] private Light m_oLight;
+
+    public Light Light => m_oLight != null ? m_oLight : (m_oLight = GetComponentInChildren<Light>(true));
+
+    public List<Material> getMaterials()
+    {
+        List<Material> l_aoMaterials = new List<Material>();
+        foreach (Renderer l_oRenderer in GetComponentsInChildren<Renderer>(true))
+            l_aoMaterials.AddRange(l_oRenderer.materials);
+        return l_aoMaterials;
+    }
+
+    public Bounds? getBounds()
+    {
+        Bounds? l_oBounds = null;
+        foreach (SpriteRenderer l_oRenderer in GetComponentsInChildren<SpriteRenderer>(false))
+        {
+            if (!l_oRenderer.enabled || l_oRenderer.sprite == null)
+                continue;
+            if (l_oBounds == null)
+                l_oBounds = l_oRenderer.bounds;
+            else
+            {
+                Bounds l_oValue = l_oBounds.Value;
+                l_oValue.Encapsulate(l_oRenderer.bounds);
+                l_oBounds = l_oValue;
+            }
+        }
+        return l_oBounds;
+    }
+
+    public List<Animator> stopAnimation()
+    {
+        List<Animator> l_aoStopped = new List<Animator>();
+        foreach (Animator l_oAnimator in GetComponentsInChildren<Animator>(true))
+        {
+            if (l_oAnimator.enabled)
+            {
+                l_oAnimator.enabled = false;
+                l_aoStopped.Add(l_oAnimator);
+            }
+        }
+        return l_aoStopped;
+    }
+
+    public List<ParticleSystem> stopParticles()
+    {
+        List<ParticleSystem> l_aoStopped = new List<ParticleSystem>();
+        foreach (ParticleSystem l_oParticles in GetComponentsInChildren<ParticleSystem>(true))
+        {
+            if (l_oParticles.isPlaying)
+            {
+                l_oParticles.Stop();
+                l_aoStopped.Add(l_oParticles);
+            }
+        }
+        return l_aoStopped;
+    }
+}
