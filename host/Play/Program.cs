@@ -3,6 +3,7 @@ using System;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class Program
@@ -45,23 +46,31 @@ public static class Program
     static TMP_Text ms_oConsoleText;
     static string ms_sShownText = "";
 
-    // The first scene: the bootstrap (managers, save) and the debug console with its text, input field, scrollbar and visual parent.
+    // Every scene holds the bootstrap (SystemManager: managers and save) and the debug console with its text, input field, scrollbar and visual parent.
     static void boot()
     {
+        SceneManager.sceneLoaded += (_oScene, _eMode) => { if (_eMode == LoadSceneMode.Single) createSceneObjects(); };
+        createSceneObjects();
+        EngineLoop.runFrame();
+        showConsoleText();
+    }
+
+    static void createSceneObjects()
+    {
         new GameObject("SystemManager").AddComponent<SystemManager>();
+        new GameObject("GameStateManager").AddComponent<GameStateManager>();
         GameObject l_oConsole = new GameObject("Console");
         l_oConsole.SetActive(false);
         GameObject l_oVisual = child(l_oConsole, "Visual");
-        ms_oConsoleText = child(l_oVisual, "Text").AddComponent<TextMeshProUGUI>();
         Rift.Console l_oComponent = l_oConsole.AddComponent<Rift.Console>();
-        l_oComponent.m_oInfoDisplayTMP = (TextMeshProUGUI)ms_oConsoleText;
+        l_oComponent.m_oInfoDisplayTMP = child(l_oVisual, "Text").AddComponent<TextMeshProUGUI>();
         l_oComponent.m_oInputField = child(l_oVisual, "InputField").AddComponent<TMP_InputField>();
         l_oComponent.m_oScrollbar = child(l_oVisual, "Scrollbar").AddComponent<Scrollbar>();
         serialize(l_oComponent, "m_oVisualParent", l_oVisual);
         serialize(l_oComponent, "m_oStatusPrefab", new ImpassStatus());
         l_oConsole.SetActive(true);
-        showConsoleText();
-        EngineLoop.runFrame();
+        ms_oConsoleText = l_oComponent.m_oInfoDisplayTMP;
+        ms_sShownText = "";
         showConsoleText();
     }
 
@@ -93,7 +102,7 @@ public static class Program
     // Prints what the console's text gained since last shown (all of it when it was cleared).
     static void showConsoleText()
     {
-        string l_sText = ms_oConsoleText != null && ms_oConsoleText ? ms_oConsoleText.text ?? "" : "";
+        string l_sText = ms_oConsoleText != null ? ms_oConsoleText.text ?? "" : "";
         if (l_sText == ms_sShownText)
         {
             return;

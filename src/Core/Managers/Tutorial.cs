@@ -155,7 +155,7 @@ public class Tutorial : MonoBehaviour
         }
         CursorTarget l_oClicked = CursorManager.Instance == null ? null : CursorManager.TargetClicked;
         bool l_bShortcut = m_oChecker.m_iShortcut > 0 && SceneSingleton<RewiredManager>.Instance != null && SceneSingleton<RewiredManager>.Instance.GetActionDownAnyPlayer("UINum" + m_oChecker.m_iShortcut, true);
-        bool l_bAccept = m_oChecker.m_bEnableAcceptKey && GameUtils.acceptButton(true, true);
+        bool l_bAccept = m_oChecker.m_bEnableAcceptKey && GameUtils.acceptButton(false, true, true);
         if (m_oChecker.contains(l_oClicked) || l_bShortcut || l_bAccept)
         {
             if (l_oClicked != null && m_oChecker.contains(l_oClicked))

@@ -32,12 +32,13 @@ public static class GameUtils
         return mixWithLamba(_aoEntities, _oCondition);
     }
 
-    public static void checkListWithLambda<T>(List<T> _aoList, Predicate<T> _oKeep)
+    public static List<T> checkListWithLambda<T>(List<T> _aoList, Predicate<T> _oKeep)
     {
         if (_aoList != null)
         {
             _aoList.RemoveAll(x => !_oKeep(x));
         }
+        return _aoList;
     }
 
     public static void add<K>(Dictionary<K, int> _dValues, K _oKey, int _iAmount)
@@ -238,18 +239,18 @@ public static class GameUtils
         return SceneSingleton<RewiredManager>.isNull() ? Input.isDown(_sAction) : SceneSingleton<RewiredManager>.Instance.GetActionDownAnyPlayer(_sAction);
     }
 
-    public static bool acceptButton(bool _bIncludeKeyboard = true, bool _bIgnoreLock = false)
+    public static bool acceptButton(bool _bIncludeMouse = true, bool _bIncludeKeyboard = true, bool _bIgnoreLock = false)
     {
         if (!_bIgnoreLock && areInputsLocked())
         {
             return false;
         }
-        return actionDown("UISubmit") || (_bIncludeKeyboard && Input.GetKeyDown(KeyCode.Return));
+        return actionDown("UISubmit") || (_bIncludeMouse && Input.GetMouseButtonDown(0)) || (_bIncludeKeyboard && Input.GetKeyDown(KeyCode.Return));
     }
 
-    public static bool acceptButtonIgnoringLock(bool _bIncludeKeyboard = true)
+    public static bool acceptButtonIgnoringLock(bool _bIncludeMouse = true)
     {
-        return acceptButton(_bIncludeKeyboard, true);
+        return acceptButton(_bIncludeMouse, true, true);
     }
 
     public static bool cancelButton(bool _bIgnoreLock = false)
@@ -290,19 +291,19 @@ public static class GameUtils
         return Input.isUp("AddIntermediatePoint") || Input.GetKeyUp(KeyCode.LeftShift);
     }
 
-    public static void setGamepadPosition(ref Vector2 _vScreenPosition)
+    public static void setGamepadPosition(ref Vector3 _vScreenPosition)
     {
         if (!SceneSingleton<RewiredManager>.isNull())
         {
             RewiredManager l_oRewired = SceneSingleton<RewiredManager>.Instance;
-            _vScreenPosition += l_oRewired.getControllerCursorMovement(l_oRewired.m_fLSMovementAmountTeamScreen, l_oRewired.m_fLSMovementAmountTeamScreen) * Time.unscaledDeltaTime;
+            _vScreenPosition += (Vector3)(l_oRewired.getControllerCursorMovement(l_oRewired.m_fLSMovementAmountTeamScreen, l_oRewired.m_fLSMovementAmountTeamScreen) * Time.unscaledDeltaTime);
         }
         _vScreenPosition.x = Mathf.Clamp(_vScreenPosition.x, 0f, Screen.width);
         _vScreenPosition.y = Mathf.Clamp(_vScreenPosition.y, 0f, Screen.height);
     }
 
     // objects and UI
-    public static void setActive(GameObject _oObject, bool _bActive)
+    public static void setActive(this GameObject _oObject, bool _bActive)
     {
         if (_oObject != null && _oObject.activeSelf != _bActive)
         {
@@ -858,9 +859,9 @@ public static class GameUtils
         return _aoSkills != null && _aoSkills.Any(s => s != null && s.ID == _sID);
     }
 
-    public static bool isSkillNull(Skill _oSkill)
+    public static bool isSkillNull(AIManager.AICalculation _oCalculation)
     {
-        return _oSkill == null;
+        return _oCalculation == null || _oCalculation.m_oBestSkill == null;
     }
 
     public static void returnToPool(Skill _oSkill)
@@ -1020,7 +1021,7 @@ public static class GameUtils
         }
         return Mathf.Clamp01(l_fAccuracy);
     }
-    public static void setActive(GameObject _oObject, bool _bActive, bool _bAnimated, bool _bInstant = false)
+    public static void setActive(this GameObject _oObject, bool _bActive, bool _bAnimated, bool _bInstant = false)
     {
         setActive(_oObject, _bActive);
     }

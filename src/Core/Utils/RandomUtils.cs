@@ -136,12 +136,12 @@ public static class RandomUtils
         return rangeInt(_sName, Mathf.RoundToInt(_fMin), Mathf.RoundToInt(_fMax), _sLogReason, _fLuck);
     }
 
-    public static int rangeInt(Vector2 _vRange, string _sName = null, string _sLogReason = null, float _fLuck = 0f)
+    public static int rangeInt(this Vector2 _vRange, string _sName = null, string _sLogReason = null, float _fLuck = 0f)
     {
         return rangeInt(_sName, _vRange.x, _vRange.y, _sLogReason, _fLuck);
     }
 
-    public static int rangeInt(Vector2Int _vRange, string _sName = null, string _sLogReason = null, float _fLuck = 0f)
+    public static int rangeInt(this Vector2Int _vRange, string _sName = null, string _sLogReason = null, float _fLuck = 0f)
     {
         return rangeInt(_sName, _vRange.x, _vRange.y, _sLogReason, _fLuck);
     }

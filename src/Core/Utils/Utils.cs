@@ -17,7 +17,7 @@ public static class Utils
     private static float ms_fTimeScaleBeforePause = 1f;
 
     // translations
-    public static string getTranslation(string _sKey, string _sCategory = null, bool _bWarnIfMissing = true)
+    public static string getTranslation(this string _sKey, string _sCategory = null, bool _bWarnIfMissing = true)
     {
         if (string.IsNullOrEmpty(_sKey))
         {
@@ -81,7 +81,7 @@ public static class Utils
     }
 
     // null checks
-    public static bool isNull(object _oObject)
+    public static bool isNull(this object _oObject)
     {
         if (_oObject is UnityEngine.Object l_oUnityObject)
         {
@@ -90,9 +90,9 @@ public static class Utils
         return _oObject == null;
     }
 
-    public static bool isNullOrDestroyed(this UnityEngine.Object _oObject)
+    public static bool isNullOrDestroyed(this object _oObject)
     {
-        return _oObject == null;
+        return isNull(_oObject);
     }
 
     public static bool isNullOrEmpty(this string _sText)
@@ -686,7 +686,7 @@ public static class Utils
         _oTransform.position = new Vector3(l_v.x, l_v.y, _fZ);
     }
 
-    public static void setPositionXY(Transform _oTransform, Vector2 _vPosition)
+    public static void setPositionXY(this Transform _oTransform, Vector2 _vPosition)
     {
         _oTransform.position = new Vector3(_vPosition.x, _vPosition.y, _oTransform.position.z);
     }
@@ -844,6 +844,11 @@ public static class Utils
                 addComponentsInChildrenToList(l_oChild, ref _aoList, _iDepth - 1);
             }
         }
+    }
+
+    public static T[] GetComponentsInChildrenActiveAndEnabled<T>(this Component _oParent) where T : Component
+    {
+        return _oParent.GetComponentsInChildren<T>().Where(c => !(c is Behaviour l_oBehaviour) || l_oBehaviour.isActiveAndEnabled).ToArray();
     }
 
     public static T getComponentInParents<T>(Transform _oTransform) where T : Component
@@ -1020,9 +1025,9 @@ public static class Utils
     }
 
     // files
-    public static string readFile(string _sPath)
+    public static string[] readFile(string _sPath)
     {
-        return File.Exists(_sPath) ? File.ReadAllText(_sPath) : "";
+        return File.Exists(_sPath) ? File.ReadAllLines(_sPath) : new string[0];
     }
 
     public static void writeToFile(IEnumerable<string> _asLines, string _sPath)

@@ -3,28 +3,21 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
-
     public struct AnimatorStateInfo
     {
         public int fullPathHash { get; internal set; }
         public int shortNameHash { get; internal set; }
-        public int nameHash => fullPathHash;
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
         public float speed { get; internal set; }
         public float speedMultiplier { get; internal set; }
         public bool loop { get; internal set; }
-        public int tagHash { get; internal set; }
 
         public bool IsName(string _sName)
         {
             int l_iHash = Animator.StringToHash(_sName);
             return l_iHash == shortNameHash || l_iHash == fullPathHash;
         }
-
-        public bool IsTag(string _sTag) { return Animator.StringToHash(_sTag) == tagHash; }
     }
 
     public class Animator : Behaviour
@@ -40,10 +33,6 @@ namespace UnityEngine
         private float m_fLastTime = -1f;
         public float speed = 1f;
         public bool keepAnimatorStateOnDisable;
-        public bool applyRootMotion;
-        public bool fireEvents = true;
-        public AnimatorCullingMode cullingMode;
-        public AnimatorUpdateMode updateMode;
         public RuntimeAnimatorController runtimeAnimatorController;
 
         public static int StringToHash(string _sName)
@@ -56,28 +45,16 @@ namespace UnityEngine
             }
         }
 
-        public bool isInitialized => runtimeAnimatorController != null;
-        public bool hasBoundPlayables => runtimeAnimatorController != null;
-        public int layerCount => runtimeAnimatorController != null ? 1 : 0;
-        public string currentStateName => m_dStateNames.TryGetValue(m_iStateHash, out string l_s) ? l_s : "";
+        private string currentStateName => m_dStateNames.TryGetValue(m_iStateHash, out string l_s) ? l_s : "";
 
         public void SetFloat(string _sName, float _fValue) { m_dFloats[StringToHash(_sName)] = _fValue; }
-        public void SetFloat(int _iId, float _fValue) { m_dFloats[_iId] = _fValue; }
-        public float GetFloat(string _sName) { return GetFloat(StringToHash(_sName)); }
-        public float GetFloat(int _iId) { return m_dFloats.TryGetValue(_iId, out float l_f) ? l_f : 0f; }
+        public float GetFloat(string _sName) { return m_dFloats.TryGetValue(StringToHash(_sName), out float l_f) ? l_f : 0f; }
         public void SetInteger(string _sName, int _iValue) { m_dInts[StringToHash(_sName)] = _iValue; }
-        public void SetInteger(int _iId, int _iValue) { m_dInts[_iId] = _iValue; }
-        public int GetInteger(string _sName) { return GetInteger(StringToHash(_sName)); }
-        public int GetInteger(int _iId) { return m_dInts.TryGetValue(_iId, out int l_i) ? l_i : 0; }
+        public int GetInteger(string _sName) { return m_dInts.TryGetValue(StringToHash(_sName), out int l_i) ? l_i : 0; }
         public void SetBool(string _sName, bool _bValue) { m_dBools[StringToHash(_sName)] = _bValue; }
-        public void SetBool(int _iId, bool _bValue) { m_dBools[_iId] = _bValue; }
-        public bool GetBool(string _sName) { return GetBool(StringToHash(_sName)); }
-        public bool GetBool(int _iId) { return m_dBools.TryGetValue(_iId, out bool l_b) && l_b; }
+        public bool GetBool(string _sName) { return m_dBools.TryGetValue(StringToHash(_sName), out bool l_b) && l_b; }
         public void SetTrigger(string _sName) { m_aiTriggers.Add(StringToHash(_sName)); }
-        public void SetTrigger(int _iId) { m_aiTriggers.Add(_iId); }
         public void ResetTrigger(string _sName) { m_aiTriggers.Remove(StringToHash(_sName)); }
-        public void ResetTrigger(int _iId) { m_aiTriggers.Remove(_iId); }
-        public bool isTriggerSet(string _sName) { return m_aiTriggers.Contains(StringToHash(_sName)); }
 
         public void Play(string _sStateName, int _iLayer = -1, float _fNormalizedTime = float.NegativeInfinity)
         {
@@ -95,15 +72,6 @@ namespace UnityEngine
             if (!float.IsNegativeInfinity(_fNormalizedTime)) m_fNormalizedTime = _fNormalizedTime;
             else if (!l_bSame) m_fNormalizedTime = 0f;
         }
-
-        public void PlayInFixedTime(string _sStateName, int _iLayer = -1, float _fFixedTime = 0f)
-        {
-            Play(_sStateName, _iLayer, 0f);
-            m_fNormalizedTime = _fFixedTime / stateLength(m_iStateHash);
-        }
-
-        public void CrossFade(string _sStateName, float _fDuration, int _iLayer = -1, float _fNormalizedTime = float.NegativeInfinity) { Play(_sStateName, _iLayer, _fNormalizedTime); }
-        public void CrossFadeInFixedTime(string _sStateName, float _fDuration, int _iLayer = -1, float _fFixedTime = 0f) { PlayInFixedTime(_sStateName, _iLayer, _fFixedTime); }
 
         public bool HasState(int _iLayer, int _iStateHash)
         {
@@ -136,21 +104,6 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetNextAnimatorStateInfo(int _iLayer) { return default(AnimatorStateInfo); }
 
-        public void Rebind()
-        {
-            m_dFloats.Clear();
-            m_dInts.Clear();
-            m_dBools.Clear();
-            m_aiTriggers.Clear();
-            m_iStateHash = 0;
-            m_fNormalizedTime = 0f;
-        }
-
-        public void Update(float _fDeltaTime)
-        {
-            advance();
-            m_fNormalizedTime += _fDeltaTime * speed / stateLength(m_iStateHash);
-        }
 
         private AnimationClip clipFor(int _iStateHash)
         {
@@ -187,7 +140,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length = 1f;
-        public float frameRate = 60f;
         public bool isLooping;
     }
 }
@@ -202,17 +154,5 @@ namespace UnityEngine.U2D.Animation
 {
     public class SpriteResolver : Behaviour
     {
-        private string m_sCategory = "";
-        private string m_sLabel = "";
-
-        public bool SetCategoryAndLabel(string _sCategory, string _sLabel)
-        {
-            m_sCategory = _sCategory;
-            m_sLabel = _sLabel;
-            return true;
-        }
-
-        public string GetCategory() { return m_sCategory; }
-        public string GetLabel() { return m_sLabel; }
     }
 }

@@ -7,7 +7,7 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, int> ms_dIds = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> ms_dShaders = new Dictionary<string, Shader>();
-        internal static readonly Dictionary<int, object> ms_dGlobals = new Dictionary<int, object>();
+        private static readonly Dictionary<int, object> ms_dGlobals = new Dictionary<int, object>();
 
         public static int PropertyToID(string _sName)
         {
@@ -30,40 +30,21 @@ namespace UnityEngine
         }
 
         public static void SetGlobalInteger(string _sName, int _iValue) { ms_dGlobals[PropertyToID(_sName)] = _iValue; }
-        public static void SetGlobalFloat(string _sName, float _fValue) { ms_dGlobals[PropertyToID(_sName)] = _fValue; }
-        public static void SetGlobalColor(string _sName, Color _oValue) { ms_dGlobals[PropertyToID(_sName)] = _oValue; }
-        public static void SetGlobalVector(string _sName, Vector4 _vValue) { ms_dGlobals[PropertyToID(_sName)] = _vValue; }
         public static void SetGlobalTexture(string _sName, Texture _oValue) { ms_dGlobals[PropertyToID(_sName)] = _oValue; }
-        public static int GetGlobalInteger(string _sName) { return ms_dGlobals.TryGetValue(PropertyToID(_sName), out object l_o) ? System.Convert.ToInt32(l_o) : 0; }
-        public static float GetGlobalFloat(string _sName) { return ms_dGlobals.TryGetValue(PropertyToID(_sName), out object l_o) ? System.Convert.ToSingle(l_o) : 0f; }
-        public static Texture GetGlobalTexture(string _sName) { return ms_dGlobals.TryGetValue(PropertyToID(_sName), out object l_o) ? l_o as Texture : null; }
+        public static object getGlobal(string _sName) { return ms_dGlobals.TryGetValue(PropertyToID(_sName), out object l_o) ? l_o : null; }
     }
 
     public class MaterialPropertyBlock
     {
         internal readonly Dictionary<int, object> m_dValues = new Dictionary<int, object>();
 
-        public bool isEmpty => m_dValues.Count == 0;
         public void Clear() { m_dValues.Clear(); }
-        public void SetFloat(string _sName, float _fValue) { m_dValues[Shader.PropertyToID(_sName)] = _fValue; }
         public void SetFloat(int _iId, float _fValue) { m_dValues[_iId] = _fValue; }
-        public void SetInt(string _sName, int _iValue) { m_dValues[Shader.PropertyToID(_sName)] = (float)_iValue; }
-        public void SetInt(int _iId, int _iValue) { m_dValues[_iId] = (float)_iValue; }
-        public void SetColor(string _sName, Color _oValue) { m_dValues[Shader.PropertyToID(_sName)] = _oValue; }
         public void SetColor(int _iId, Color _oValue) { m_dValues[_iId] = _oValue; }
-        public void SetVector(string _sName, Vector4 _vValue) { m_dValues[Shader.PropertyToID(_sName)] = _vValue; }
         public void SetVector(int _iId, Vector4 _vValue) { m_dValues[_iId] = _vValue; }
-        public void SetTexture(string _sName, Texture _oValue) { m_dValues[Shader.PropertyToID(_sName)] = _oValue; }
-        public void SetTexture(int _iId, Texture _oValue) { m_dValues[_iId] = _oValue; }
-        public float GetFloat(string _sName) { return GetFloat(Shader.PropertyToID(_sName)); }
         public float GetFloat(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) && l_o is float l_f ? l_f : 0f; }
-        public Color GetColor(string _sName) { return GetColor(Shader.PropertyToID(_sName)); }
         public Color GetColor(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? Material.toColor(l_o) : default(Color); }
-        public Vector4 GetVector(string _sName) { return GetVector(Shader.PropertyToID(_sName)); }
         public Vector4 GetVector(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? Material.toVector(l_o) : default(Vector4); }
-        public Texture GetTexture(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? l_o as Texture : null; }
-        public bool HasProperty(int _iId) { return m_dValues.ContainsKey(_iId); }
-        public bool HasProperty(string _sName) { return HasProperty(Shader.PropertyToID(_sName)); }
     }
 
     public class Material : Object
@@ -72,7 +53,6 @@ namespace UnityEngine
         private readonly HashSet<string> m_asKeywords = new HashSet<string>();
         internal Renderer m_oOwner;
         public Shader shader;
-        public int renderQueue = -1;
 
         public Material(Shader _oShader)
         {
@@ -82,26 +62,11 @@ namespace UnityEngine
 
         public Material(Material _oSource)
         {
-            copyFrom(_oSource);
-            name = _oSource.name;
-        }
-
-        public Material() { }
-
-        internal void copyFrom(Material _oSource)
-        {
             shader = _oSource.shader;
-            renderQueue = _oSource.renderQueue;
-            m_dValues.Clear();
-            foreach (KeyValuePair<int, object> l_oPair in _oSource.m_dValues)
-            {
-                m_dValues[l_oPair.Key] = l_oPair.Value;
-            }
-            m_asKeywords.Clear();
+            name = _oSource.name;
+            foreach (KeyValuePair<int, object> l_oPair in _oSource.m_dValues) m_dValues[l_oPair.Key] = l_oPair.Value;
             m_asKeywords.UnionWith(_oSource.m_asKeywords);
         }
-
-        public void CopyPropertiesFromMaterial(Material _oSource) { copyFrom(_oSource); }
 
         internal static Color toColor(object _o)
         {
@@ -118,44 +83,24 @@ namespace UnityEngine
         }
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public string[] shaderKeywords
-        {
-            get { string[] l_as = new string[m_asKeywords.Count]; m_asKeywords.CopyTo(l_as); return l_as; }
-            set { m_asKeywords.Clear(); if (value != null) m_asKeywords.UnionWith(value); }
-        }
 
-        public bool HasProperty(string _sName) { return HasProperty(Shader.PropertyToID(_sName)); }
-        public bool HasProperty(int _iId) { return m_dValues.ContainsKey(_iId); }
-        public bool HasFloat(string _sName) { return m_dValues.TryGetValue(Shader.PropertyToID(_sName), out object l_o) && l_o is float; }
-        public bool HasColor(string _sName) { return m_dValues.TryGetValue(Shader.PropertyToID(_sName), out object l_o) && (l_o is Color || l_o is Vector4); }
+        public bool HasProperty(string _sName) { return m_dValues.ContainsKey(Shader.PropertyToID(_sName)); }
         public bool HasVector(string _sName) { return m_dValues.TryGetValue(Shader.PropertyToID(_sName), out object l_o) && (l_o is Vector4 || l_o is Color); }
-        public bool HasTexture(string _sName) { return m_dValues.TryGetValue(Shader.PropertyToID(_sName), out object l_o) && (l_o == null || l_o is Texture); }
         public void EnableKeyword(string _sKeyword) { m_asKeywords.Add(_sKeyword); }
         public void DisableKeyword(string _sKeyword) { m_asKeywords.Remove(_sKeyword); }
         public bool IsKeywordEnabled(string _sKeyword) { return m_asKeywords.Contains(_sKeyword); }
 
         public void SetFloat(string _sName, float _fValue) { m_dValues[Shader.PropertyToID(_sName)] = _fValue; }
-        public void SetFloat(int _iId, float _fValue) { m_dValues[_iId] = _fValue; }
         public void SetInt(string _sName, int _iValue) { m_dValues[Shader.PropertyToID(_sName)] = (float)_iValue; }
-        public void SetInt(int _iId, int _iValue) { m_dValues[_iId] = (float)_iValue; }
-        public void SetInteger(string _sName, int _iValue) { SetInt(_sName, _iValue); }
         public void SetColor(string _sName, Color _oValue) { m_dValues[Shader.PropertyToID(_sName)] = _oValue; }
-        public void SetColor(int _iId, Color _oValue) { m_dValues[_iId] = _oValue; }
         public void SetVector(string _sName, Vector4 _vValue) { m_dValues[Shader.PropertyToID(_sName)] = _vValue; }
-        public void SetVector(int _iId, Vector4 _vValue) { m_dValues[_iId] = _vValue; }
         public void SetTexture(string _sName, Texture _oValue) { m_dValues[Shader.PropertyToID(_sName)] = _oValue; }
-        public void SetTexture(int _iId, Texture _oValue) { m_dValues[_iId] = _oValue; }
 
-        public float GetFloat(string _sName) { return GetFloat(Shader.PropertyToID(_sName)); }
-        public float GetFloat(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) && l_o is float l_f ? l_f : 0f; }
+        public float GetFloat(string _sName) { return m_dValues.TryGetValue(Shader.PropertyToID(_sName), out object l_o) && l_o is float l_f ? l_f : 0f; }
         public int GetInt(string _sName) { return (int)GetFloat(_sName); }
-        public int GetInt(int _iId) { return (int)GetFloat(_iId); }
         public Color GetColor(string _sName) { return GetColor(Shader.PropertyToID(_sName)); }
         public Color GetColor(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? toColor(l_o) : default(Color); }
-        public Vector4 GetVector(string _sName) { return GetVector(Shader.PropertyToID(_sName)); }
-        public Vector4 GetVector(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? toVector(l_o) : default(Vector4); }
-        public Texture GetTexture(string _sName) { return GetTexture(Shader.PropertyToID(_sName)); }
-        public Texture GetTexture(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? l_o as Texture : null; }
+        public Vector4 GetVector(string _sName) { return m_dValues.TryGetValue(Shader.PropertyToID(_sName), out object l_o) ? toVector(l_o) : default(Vector4); }
+        public Texture GetTexture(string _sName) { return m_dValues.TryGetValue(Shader.PropertyToID(_sName), out object l_o) ? l_o as Texture : null; }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
         public Vector2[] uv = new Vector2[0];
         public Vector3[] normals = new Vector3[0];
         public Vector4[] tangents = new Vector4[0];
-        public Color[] colors = new Color[0];
         public Bounds bounds;
 
         public Vector3[] vertices
@@ -28,17 +27,6 @@ namespace UnityEngine
         public bool isReadable { get; private set; } = true;
 
         public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) isReadable = false; }
-
-        public void Clear()
-        {
-            m_avVertices = new Vector3[0];
-            m_aiTriangles = new int[0];
-            uv = new Vector2[0];
-            normals = new Vector3[0];
-            tangents = new Vector4[0];
-            colors = new Color[0];
-            bounds = default(Bounds);
-        }
 
         public void RecalculateBounds()
         {
@@ -74,9 +62,6 @@ namespace UnityEngine
             }
             tangents = l_avTangents;
         }
-
-        public void SetVertices(System.Collections.Generic.List<Vector3> _avVertices) { vertices = _avVertices.ToArray(); }
-        public void SetTriangles(int[] _aiTriangles, int _iSubmesh) { triangles = _aiTriangles; }
     }
 
     public class MeshFilter : Component
@@ -102,7 +87,6 @@ namespace UnityEngine
                     l_oCopy.uv = (Vector2[])m_oMesh.uv.Clone();
                     l_oCopy.normals = (Vector3[])m_oMesh.normals.Clone();
                     l_oCopy.tangents = (Vector4[])m_oMesh.tangents.Clone();
-                    l_oCopy.colors = (Color[])m_oMesh.colors.Clone();
                     l_oCopy.bounds = m_oMesh.bounds;
                     l_oCopy.m_oOwner = this;
                     m_oMesh = l_oCopy;

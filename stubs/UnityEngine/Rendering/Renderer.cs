@@ -15,7 +15,6 @@ namespace UnityEngine
         public uint renderingLayerMask = 1;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public bool receiveShadows = true;
-        public bool forceRenderingOff;
 
         public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
 
@@ -64,14 +63,6 @@ namespace UnityEngine
             return l_oCopy;
         }
 
-        public void GetSharedMaterials(List<Material> _aoMaterials)
-        {
-            _aoMaterials.Clear();
-            _aoMaterials.AddRange(m_aoMaterials);
-        }
-
-        public bool HasPropertyBlock() { return m_oPropertyBlock != null && !m_oPropertyBlock.isEmpty; }
-
         public void SetPropertyBlock(MaterialPropertyBlock _oBlock)
         {
             m_oPropertyBlock = null;
@@ -94,8 +85,6 @@ namespace UnityEngine
         }
 
         protected virtual Bounds getLocalBounds() { return new Bounds(Vector3.zero, Vector3.zero); }
-
-        public Bounds localBounds => getLocalBounds();
 
         public Bounds bounds
         {

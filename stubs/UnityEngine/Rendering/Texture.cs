@@ -4,9 +4,7 @@ using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RFloat = 18, RGBAFloat = 20 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RFloat = 18 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RFloat = 14, BGRA32 = 20, DefaultHDR = 9 }
 
     public class Texture : Object
@@ -14,10 +12,6 @@ namespace UnityEngine
         internal Color[] m_aoPixels = new Color[0];
         internal int m_iWidth;
         internal int m_iHeight;
-        public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-        public int anisoLevel = 1;
-        public GraphicsFormat graphicsFormat { get; protected set; } = GraphicsFormat.R8G8B8A8_UNorm;
 
         public virtual int width { get => m_iWidth; set => resize(value, m_iHeight); }
         public virtual int height { get => m_iHeight; set => resize(m_iWidth, value); }
@@ -38,17 +32,7 @@ namespace UnityEngine
 
         internal int index(int _iX, int _iY)
         {
-            if (wrapMode == TextureWrapMode.Repeat)
-            {
-                _iX = ((_iX % m_iWidth) + m_iWidth) % m_iWidth;
-                _iY = ((_iY % m_iHeight) + m_iHeight) % m_iHeight;
-            }
-            else
-            {
-                _iX = Mathf.Clamp(_iX, 0, m_iWidth - 1);
-                _iY = Mathf.Clamp(_iY, 0, m_iHeight - 1);
-            }
-            return _iY * m_iWidth + _iX;
+            return Mathf.Clamp(_iY, 0, m_iHeight - 1) * m_iWidth + Mathf.Clamp(_iX, 0, m_iWidth - 1);
         }
     }
 
@@ -56,7 +40,6 @@ namespace UnityEngine
     {
         private bool m_bReadable = true;
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-        public int mipmapCount { get; private set; } = 1;
         public override bool isReadable => m_bReadable;
 
         public Texture2D(int _iWidth, int _iHeight) : this(_iWidth, _iHeight, TextureFormat.RGBA32, true) { }
@@ -69,7 +52,6 @@ namespace UnityEngine
 
         public Texture2D(int _iWidth, int _iHeight, GraphicsFormat _eFormat, TextureCreationFlags _eFlags)
         {
-            graphicsFormat = _eFormat;
             format = _eFormat == GraphicsFormat.R32_SFloat ? TextureFormat.RFloat : _eFormat == GraphicsFormat.B8G8R8A8_UNorm ? TextureFormat.BGRA32 : TextureFormat.RGBA32;
             resize(_iWidth, _iHeight);
         }
@@ -77,44 +59,16 @@ namespace UnityEngine
         public Color GetPixel(int _iX, int _iY) { return m_iWidth == 0 || m_iHeight == 0 ? default(Color) : m_aoPixels[index(_iX, _iY)]; }
         public void SetPixel(int _iX, int _iY, Color _oColor) { if (_iX >= 0 && _iY >= 0 && _iX < m_iWidth && _iY < m_iHeight) m_aoPixels[_iY * m_iWidth + _iX] = _oColor; }
 
-        public Color GetPixelBilinear(float _fU, float _fV)
-        {
-            float l_fX = _fU * m_iWidth - 0.5f, l_fY = _fV * m_iHeight - 0.5f;
-            int l_iX = Mathf.FloorToInt(l_fX), l_iY = Mathf.FloorToInt(l_fY);
-            float l_fTx = l_fX - l_iX, l_fTy = l_fY - l_iY;
-            Color l_oBottom = Color.Lerp(GetPixel(l_iX, l_iY), GetPixel(l_iX + 1, l_iY), l_fTx);
-            Color l_oTop = Color.Lerp(GetPixel(l_iX, l_iY + 1), GetPixel(l_iX + 1, l_iY + 1), l_fTx);
-            return Color.Lerp(l_oBottom, l_oTop, l_fTy);
-        }
-
         public Color[] GetPixels() { return (Color[])m_aoPixels.Clone(); }
 
-        public Color[] GetPixels(int _iX, int _iY, int _iWidth, int _iHeight)
-        {
-            Color[] l_aoResult = new Color[_iWidth * _iHeight];
-            for (int y = 0; y < _iHeight; y++)
-            {
-                for (int x = 0; x < _iWidth; x++) l_aoResult[y * _iWidth + x] = GetPixel(_iX + x, _iY + y);
-            }
-            return l_aoResult;
-        }
-
         public void SetPixels(Color[] _aoColors) { Array.Copy(_aoColors, m_aoPixels, Math.Min(_aoColors.Length, m_aoPixels.Length)); }
-
-        public void SetPixels(int _iX, int _iY, int _iWidth, int _iHeight, Color[] _aoColors)
-        {
-            for (int y = 0; y < _iHeight; y++)
-            {
-                for (int x = 0; x < _iWidth; x++) SetPixel(_iX + x, _iY + y, _aoColors[y * _iWidth + x]);
-            }
-        }
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
             if (makeNoLongerReadable) m_bReadable = false;
         }
 
-        public bool Reinitialize(int _iWidth, int _iHeight)
+        public bool Resize(int _iWidth, int _iHeight)
         {
             m_aoPixels = new Color[0];
             m_iWidth = 0;
@@ -122,8 +76,6 @@ namespace UnityEngine
             resize(_iWidth, _iHeight);
             return true;
         }
-
-        public bool Resize(int _iWidth, int _iHeight) { return Reinitialize(_iWidth, _iHeight); }
 
         public void ReadPixels(Rect _oSource, int _iDestX, int _iDestY, bool _bRecalculateMipMaps = true)
         {
@@ -177,14 +129,12 @@ namespace UnityEngine
 
         public RenderTexture(int _iWidth, int _iHeight, int _iDepth, GraphicsFormat _eFormat) : this(_iWidth, _iHeight, _iDepth)
         {
-            graphicsFormat = _eFormat;
             format = GraphicsFormatUtility.GetRenderTextureFormat(_eFormat);
         }
 
         public static RenderTexture GetTemporary(int _iWidth, int _iHeight, int _iDepth = 0) { return new RenderTexture(_iWidth, _iHeight, _iDepth); }
         public static RenderTexture GetTemporary(int _iWidth, int _iHeight, int _iDepth, GraphicsFormat _eFormat) { return new RenderTexture(_iWidth, _iHeight, _iDepth, _eFormat); }
         public static void ReleaseTemporary(RenderTexture _oTexture) { _oTexture?.Release(); }
-        public bool Create() { return true; }
         public void Release() { if (ms_oActive == this) ms_oActive = null; }
     }
 
@@ -202,11 +152,6 @@ namespace UnityEngine
                     _oDest.m_aoPixels[l_iDy * _oDest.width + l_iDx] = _oSource.m_aoPixels[l_iSy * _oSource.width + l_iSx];
                 }
             }
-        }
-
-        public static void CopyTexture(Texture _oSource, Texture _oDest)
-        {
-            CopyTexture(_oSource, 0, 0, 0, 0, _oSource.width, _oSource.height, _oDest, 0, 0, 0, 0);
         }
     }
 }

@@ -172,7 +172,7 @@ public class BarkManager : SceneSingleton<BarkManager>
 
     private void Update()
     {
-        bool l_bClose = GameUtils.acceptButton(true, true) || Input.GetMouseButtonDown(0);
+        bool l_bClose = GameUtils.acceptButton(true, true, true);
         m_aoCurrentPopupsPlaying.RemoveAll(l_oEvent => l_oEvent.m_oBarkerEntity == null || (l_oEvent.isInteractable() ? l_bClose && l_oEvent.m_fEndTime < Time.time : !l_oEvent.isPlaying()));
     }
 }

@@ -46,6 +46,9 @@ public class Campfire : SceneSingleton<Campfire>
     public int m_iDeadPerDay = 0;
     [NonSerialized]
     public bool m_bDawnDone = false;
+    [NonSerialized]
+    public bool m_bInizializeCampfireDone = false;
+    private HashSet<Adventurer> m_aoSpokeHeal = new HashSet<Adventurer>();
     float m_fRisk = 1.0f;
     private Team m_oTeam;
     private Skill m_oCurrentSkill = null;
@@ -120,6 +123,8 @@ public class Campfire : SceneSingleton<Campfire>
         m_iTotalShortcutNumbers = 1;
 
         m_bDawnDone = false;
+        m_bInizializeCampfireDone = false;
+        m_aoSpokeHeal.Clear();
 
         SceneSingleton<GameplayManager>.Instance.startCampfire();
 
@@ -263,6 +268,12 @@ public class Campfire : SceneSingleton<Campfire>
             var e = m_aoMembers[i];
             setEntityForCampfireSkillPhase(e);
         }
+        m_bInizializeCampfireDone = true;
+    }
+
+    public bool checkSpeakHeal(Adventurer _oAdventurer)
+    {
+        return m_aoSpokeHeal.Add(_oAdventurer);
     }
 
     public void setGenericSkill(Skill _oSkill)

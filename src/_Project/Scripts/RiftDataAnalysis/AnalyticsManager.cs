@@ -109,7 +109,7 @@ namespace RiftAnalytics
                 }
                 handleRiftEvent(new new_session(true, true, _oEntry.SessionGUID));
             }
-            Deb.log("[Analytics] " + _oEntry.GetType().Name + " " + _oEntry.ToString(), eLogFlags.ANALYTICS);
+            Deb.log("[Analytics] Event " + _oEntry.GetType().Name, eLogFlags.ANALYTICS);
             return AmplitudeManager.sendEvent(_oEntry);
         }
 

@@ -85,7 +85,7 @@ public class run : database_entry
         var oCommand = _oDatabaseConnection.CreateCommand();
         oCommand.CommandText = $"UPDATE {TableName} "
                             + $"SET seed = {_iSeed} "
-                            + $"WHERE {IDFieldName} = runs.entry_id ";
+                            + $"WHERE {IDFieldName} = {ID} ";
 
         oCommand.ExecuteNonQuery();
     }
@@ -851,7 +851,7 @@ public class start_node : rift_event
 
     protected override string toString()
     {
-        return base.ToString() +
+        return base.toString() +
             $",scene_name: {m_scene_name}," +
             $"node_number: {m_node_number}," +
             $"seed: {m_seed}," +
