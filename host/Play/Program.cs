@@ -31,6 +31,7 @@ public static class Program
             }
             else
             {
+                EngineLoop.runFrame();
                 typeLine(l_sLine);
                 EngineLoop.runFrame();
             }
@@ -59,6 +60,12 @@ public static class Program
     {
         new GameObject("SystemManager").AddComponent<SystemManager>();
         new GameObject("GameStateManager").AddComponent<GameStateManager>();
+        GameObject l_oManagers = new GameObject("Managers");
+        l_oManagers.AddComponent<RiftAnalytics.AnalyticsManager>();
+        l_oManagers.AddComponent<GameplayManager>();
+        l_oManagers.AddComponent<LoadingManager>();
+        l_oManagers.AddComponent<CombatManager>();
+        l_oManagers.AddComponent<Campfire>();
         GameObject l_oConsole = new GameObject("Console");
         l_oConsole.SetActive(false);
         GameObject l_oVisual = child(l_oConsole, "Visual");
@@ -86,7 +93,7 @@ public static class Program
         _oTarget.GetType().GetField(_sField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_oTarget, _oValue);
     }
 
-    // Typing replaces the field's selection (or inserts at the caret) with the line, then submits it.
+    // Typing takes a frame, replaces the field's selection (or inserts at the caret) with the line, then submits it.
     static void typeLine(string _sLine)
     {
         TMP_InputField l_oField = TMP_InputField.focused;
@@ -96,13 +103,23 @@ public static class Program
             int l_iEnd = Math.Max(l_oField.selectionAnchorPosition, l_oField.selectionFocusPosition);
             _sLine = l_oField.text.Substring(0, l_iStart) + _sLine + l_oField.text.Substring(l_iEnd);
         }
-        TMP_InputField.typeLine(_sLine);
+        try
+        {
+            if (!TMP_InputField.typeLine(_sLine))
+            {
+                Console.WriteLine("(no input field has the focus: line ignored)");
+            }
+        }
+        catch (Exception l_oException)
+        {
+            Debug.LogException(l_oException);
+        }
     }
 
-    // Prints what the console's text gained since last shown (all of it when it was cleared).
+    // Prints what the console shows beyond what was printed last (all of it after a clear).
     static void showConsoleText()
     {
-        string l_sText = ms_oConsoleText != null ? ms_oConsoleText.text ?? "" : "";
+        string l_sText = ms_oConsoleText != null ? ms_oConsoleText.GetParsedText() : "";
         if (l_sText == ms_sShownText)
         {
             return;

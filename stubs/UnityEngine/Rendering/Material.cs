@@ -40,8 +40,14 @@ namespace UnityEngine
 
         public void Clear() { m_dValues.Clear(); }
         public void SetFloat(int _iId, float _fValue) { m_dValues[_iId] = _fValue; }
+        public void SetFloat(string _sName, float _fValue) { m_dValues[Shader.PropertyToID(_sName)] = _fValue; }
         public void SetColor(int _iId, Color _oValue) { m_dValues[_iId] = _oValue; }
+        public void SetColor(string _sName, Color _oValue) { m_dValues[Shader.PropertyToID(_sName)] = _oValue; }
         public void SetVector(int _iId, Vector4 _vValue) { m_dValues[_iId] = _vValue; }
+        public void SetVector(string _sName, Vector4 _vValue) { m_dValues[Shader.PropertyToID(_sName)] = _vValue; }
+        public void SetTexture(int _iId, Texture _oValue) { m_dValues[_iId] = _oValue; }
+        public void SetTexture(string _sName, Texture _oValue) { m_dValues[Shader.PropertyToID(_sName)] = _oValue; }
+        public Texture GetTexture(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? l_o as Texture : null; }
         public float GetFloat(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) && l_o is float l_f ? l_f : 0f; }
         public Color GetColor(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? Material.toColor(l_o) : default(Color); }
         public Vector4 GetVector(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? Material.toVector(l_o) : default(Vector4); }

@@ -126,7 +126,7 @@ namespace Rift
                 m_bHasInputChanged = true;
                 m_iLastCommandIndex = -1;
             }
-            checkIfInputContainsSOSPrefix();
+            if (m_eState == eState.OpenedSOS) checkIfInputContainsSOSPrefix();
 
             m_sInputLastFrame = m_oInputField.text;
         }
