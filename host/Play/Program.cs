@@ -32,7 +32,7 @@ public static class Program
             else
             {
                 EngineLoop.runFrame();
-                typeLine(l_sLine);
+                Keyboard.ms_sLine = l_sLine;
                 EngineLoop.runFrame();
             }
             showConsoleText();
@@ -50,10 +50,24 @@ public static class Program
     // Every scene holds the bootstrap (SystemManager: managers and save) and the debug console with its text, input field, scrollbar and visual parent.
     static void boot()
     {
-        SceneManager.sceneLoaded += (_oScene, _eMode) => { if (_eMode == LoadSceneMode.Single) createSceneObjects(); };
+        GameObject l_oEventSystem = new GameObject("EventSystem");
+        l_oEventSystem.AddComponent<Keyboard>();
+        Object.DontDestroyOnLoad(l_oEventSystem);
+        SceneManager.sceneLoaded += onSceneLoaded;
         createSceneObjects();
         EngineLoop.runFrame();
         showConsoleText();
+    }
+
+    // Scenes have no content here: a newly loaded scene gets the same bootstrap and console.
+    static void onSceneLoaded(Scene _oScene, LoadSceneMode _eMode)
+    {
+        if (_eMode == LoadSceneMode.Single)
+        {
+            showConsoleText();
+            Debug.Log("(scene " + _oScene.name + " loaded)");
+            createSceneObjects();
+        }
     }
 
     static void createSceneObjects()
@@ -93,33 +107,34 @@ public static class Program
         _oTarget.GetType().GetField(_sField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_oTarget, _oValue);
     }
 
-    // Typing takes a frame, replaces the field's selection (or inserts at the caret) with the line, then submits it.
-    static void typeLine(string _sLine)
+    // The event system's keyboard: a typed line reaches the focused input field during the frame's Update,
+    // replacing its selection (or going in at the caret), and is submitted.
+    class Keyboard : MonoBehaviour
     {
-        TMP_InputField l_oField = TMP_InputField.focused;
-        if (l_oField != null)
+        public static string ms_sLine;
+
+        void Update()
         {
-            int l_iStart = Math.Min(l_oField.selectionAnchorPosition, l_oField.selectionFocusPosition);
-            int l_iEnd = Math.Max(l_oField.selectionAnchorPosition, l_oField.selectionFocusPosition);
-            _sLine = l_oField.text.Substring(0, l_iStart) + _sLine + l_oField.text.Substring(l_iEnd);
-        }
-        try
-        {
-            if (!TMP_InputField.typeLine(_sLine))
+            TMP_InputField l_oField = TMP_InputField.focused;
+            string l_sLine = ms_sLine;
+            ms_sLine = null;
+            if (l_sLine != null && l_oField != null)
+            {
+                int l_iStart = Math.Min(l_oField.selectionAnchorPosition, l_oField.selectionFocusPosition);
+                int l_iEnd = Math.Max(l_oField.selectionAnchorPosition, l_oField.selectionFocusPosition);
+                TMP_InputField.typeLine(l_oField.text.Substring(0, l_iStart) + l_sLine + l_oField.text.Substring(l_iEnd));
+            }
+            else if (l_sLine != null)
             {
                 Console.WriteLine("(no input field has the focus: line ignored)");
             }
-        }
-        catch (Exception l_oException)
-        {
-            Debug.LogException(l_oException);
         }
     }
 
     // Prints what the console shows beyond what was printed last (all of it after a clear).
     static void showConsoleText()
     {
-        string l_sText = ms_oConsoleText != null ? ms_oConsoleText.GetParsedText() : "";
+        string l_sText = ReferenceEquals(ms_oConsoleText, null) ? "" : ms_oConsoleText.GetParsedText();
         if (l_sText == ms_sShownText)
         {
             return;

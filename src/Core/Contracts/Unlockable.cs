@@ -132,25 +132,29 @@ public class Unlockable : MonoBehaviour, ILevelUpReward, IIdentifiable
 
     public ILevelUpReward getUpgradedVersion()
     {
-        return null;
+        return Reward != null ? Reward.getUpgradedVersion() : null;
     }
 
     public ILevelUpReward getPreviousVersion()
     {
-        return null;
+        return Reward != null ? Reward.getPreviousVersion() : null;
     }
 
     public List<ILevelUpReward> getRemoveWhenObtained()
     {
-        return new List<ILevelUpReward>();
+        return Reward != null ? Reward.getRemoveWhenObtained() : new List<ILevelUpReward>();
     }
 
     public List<ILevelUpReward> getRequisites()
     {
-        return new List<ILevelUpReward>();
+        return Reward != null ? Reward.getRequisites() : new List<ILevelUpReward>();
     }
 
     public void resetDescription()
     {
+        if (Reward != null)
+        {
+            Reward.resetDescription();
+        }
     }
 }

@@ -8,18 +8,19 @@ public class PauseManagerTests : GameTest
         Utils.unpause();
     }
 
-    private static T addState<T>(Transform _oParent, string _sName) where T : State
+    private static State addState(Transform _oParent, string _sName)
     {
         GameObject l_oObject = new GameObject(_sName);
         l_oObject.transform.SetParent(_oParent, false);
-        return l_oObject.AddComponent<T>();
+        return l_oObject.AddComponent<State>();
     }
 
     [Fact]
-    public void pauseScreenPausesTimeAndEscapeResumesIt()
+    public void pauseStatePausesTimeEscapeResumesItAndOptionsKeepItPaused()
     {
         TimerManager l_oTimers = new GameObject("TimerManager").AddComponent<TimerManager>();
         new GameObject("GameStateManager").AddComponent<GameStateManager>();
+        // UI singletons the pause path only reads: found while asleep, as their Awake needs the whole UI.
         GameObject l_oUIRoot = new GameObject("UI");
         l_oUIRoot.SetActive(false);
         l_oUIRoot.AddComponent<CursorManager>();
@@ -34,11 +35,11 @@ public class PauseManagerTests : GameTest
         GameObject l_oRoot = new GameObject("PauseManager");
         l_oRoot.SetActive(false);
         PauseManager l_oPause = l_oRoot.AddComponent<PauseManager>();
-        State l_oRunning = addState<State>(l_oRoot.transform, "Running");
+        State l_oRunning = addState(l_oRoot.transform, "Running");
         l_oRunning.gameObject.AddComponent<PauseGame>().m_bPauseOrUnpause = false;
-        State l_oPaused = addState<State>(l_oRoot.transform, "Paused");
+        State l_oPaused = addState(l_oRoot.transform, "Paused");
         l_oPaused.gameObject.AddComponent<PauseGame>().m_bPauseOrUnpause = true;
-        State l_oOptions = addState<State>(l_oRoot.transform, "Options");
+        State l_oOptions = addState(l_oRoot.transform, "Options");
         UpdatePause l_oUpdatePause = l_oPaused.gameObject.AddComponent<UpdatePause>();
         l_oUpdatePause.m_oNextState = l_oRunning;
         typeof(UpdatePause).GetField("m_oOptionsState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(l_oUpdatePause, l_oOptions);

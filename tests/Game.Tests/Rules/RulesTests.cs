@@ -67,12 +67,12 @@ public class RulesTests : GameTest
         l_oStep.transform.SetParent(l_oSkill.transform);
         SkillAction l_oAction = l_oStep.AddComponent<SkillAction>();
         l_oAction.m_fAccuracy = 1.25f;
-        l_oAction.m_aoActions.Add(new SkillAction.Action { m_fValue = 12f });
+        l_oAction.m_aoActions.Add(new SkillAction.Action { m_fValue = 12.25f });
         l_oSkill.m_bRanked = true;
         l_oSkill.m_iRank = 1;
         l_oSkill.m_fSkillStrength = 3f;
         l_oSkill.m_sActionDescription = "Deals {damage0} damage ({acc0}), push {strength0}, then {damage1}.";
 
-        Assert.Equal("Deals 24 damage (+25%), push 3, then non.", l_oSkill.getSkillDescription());
+        Assert.Equal("Deals 25 damage (+25%), push 3, then non.", l_oSkill.getSkillDescription());
     }
 }

@@ -101,6 +101,7 @@ public class StateMachineTests : GameTest
         State l_oA1 = child<State>(l_oA, "A1");
         State l_oB = child<State>(l_oMachine, "B");
         State l_oB1 = child<State>(l_oB, "B1");
+        l_oB1.gameObject.AddComponent<RecordBehavior>().m_sName = "sibling";
         State l_oB2 = child<State>(l_oB, "B2");
         RecordBehavior l_oNew = l_oB2.gameObject.AddComponent<RecordBehavior>();
         l_oNew.m_sName = "new";
@@ -115,6 +116,7 @@ public class StateMachineTests : GameTest
         Assert.True(l_oB.enabled && l_oB2.enabled);
         Assert.False(l_oB1.enabled || l_oA.enabled || l_oA1.enabled);
         Assert.Contains("old.deactivate", ms_asLog);
+        Assert.DoesNotContain("sibling.activate", ms_asLog);
 
         EngineLoop.runFrames(5);
         Assert.Equal(2, l_oOld.m_iUpdates);
