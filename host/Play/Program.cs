@@ -52,7 +52,7 @@ public static class Program
     {
         GameObject l_oEventSystem = new GameObject("EventSystem");
         l_oEventSystem.AddComponent<Keyboard>();
-        Object.DontDestroyOnLoad(l_oEventSystem);
+        UnityEngine.Object.DontDestroyOnLoad(l_oEventSystem);
         SceneManager.sceneLoaded += onSceneLoaded;
         createSceneObjects();
         EngineLoop.runFrame();
@@ -79,7 +79,6 @@ public static class Program
         l_oManagers.AddComponent<GameplayManager>();
         l_oManagers.AddComponent<LoadingManager>();
         l_oManagers.AddComponent<CombatManager>();
-        l_oManagers.AddComponent<Campfire>();
         GameObject l_oConsole = new GameObject("Console");
         l_oConsole.SetActive(false);
         GameObject l_oVisual = child(l_oConsole, "Visual");

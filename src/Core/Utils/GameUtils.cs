@@ -659,21 +659,36 @@ public static class GameUtils
         return _oPath == null ? 0 : getPathCostInt(_oPath.GetPath(), _fDistancePerAP, _bRound, _fCourtesyDistance);
     }
 
+    // The closest navmesh point; with a radius, the closest one (ring by ring) where that circle overlaps no entity but the exceptions
     public static Vector2 getPositionInNavmesh(Vector2 _vPosition, float _fMaxDistance, List<GameEntity> _aoExceptions, float _fRadius = 0f)
     {
         NavMeshHit l_oHit;
-        if (NavMesh.SamplePosition(_vPosition.toVector3xz(), out l_oHit, _fMaxDistance, NavMesh.AllAreas))
+        Vector2 l_vResult = NavMesh.SamplePosition(_vPosition.toVector3xz(), out l_oHit, _fMaxDistance, NavMesh.AllAreas) ? l_oHit.position.xz() : _vPosition;
+        if (_fRadius <= 0f || CombatManager.isNull() || !isOverlappingObstacle(l_vResult, _fRadius, _aoExceptions))
         {
-            return l_oHit.position.xz();
+            return l_vResult;
         }
-        return _vPosition;
+        float l_fStep = Mathf.Max(_fRadius, 0.25f);
+        for (float l_fDistance = l_fStep; l_fDistance <= _fMaxDistance; l_fDistance += l_fStep)
+        {
+            List<Vector2> l_avRing = new List<Vector2>();
+            Utils.getPointsOnCircle(ref l_avRing, _vPosition, l_fDistance, Mathf.Max(8, Mathf.CeilToInt(2f * Mathf.PI * l_fDistance / l_fStep)));
+            foreach (Vector2 l_vPoint in l_avRing)
+            {
+                if (NavMesh.SamplePosition(l_vPoint.toVector3xz(), out l_oHit, l_fStep, NavMesh.AllAreas) && !isOverlappingObstacle(l_oHit.position.xz(), _fRadius, _aoExceptions))
+                {
+                    return l_oHit.position.xz();
+                }
+            }
+        }
+        return l_vResult;
     }
 
     public static void setPositionInNavMesh(GameEntity _oEntity, Vector2 _vPosition)
     {
         if (_oEntity != null)
         {
-            _oEntity.setPosition(getPositionInNavmesh(_vPosition, 20f, null, _oEntity.getRadius(false)), true);
+            _oEntity.setPosition(getPositionInNavmesh(_vPosition, 20f, new List<GameEntity> { _oEntity }, _oEntity.getRadius(false)), true);
         }
     }
 
@@ -681,7 +696,7 @@ public static class GameUtils
     {
         if (_oEntity != null)
         {
-            _oEntity.setPosition(getPositionInNavmesh(_oEntity.getPosition(false), _fMaxDistance, null, _oEntity.getRadius(false)), true);
+            _oEntity.setPosition(getPositionInNavmesh(_oEntity.getPosition(false), _fMaxDistance, new List<GameEntity> { _oEntity }, _oEntity.getRadius(false)), true);
         }
     }
 
@@ -716,10 +731,13 @@ public static class GameUtils
     {
         List<Vector2> l_avResult = new List<Vector2>();
         float l_fRadius = Mathf.Max(_fDistance, 0.1f);
+        GameEntity l_oOwner = _oShape != null ? _oShape.getGameEntity() : null;
+        List<GameEntity> l_aoExceptions = l_oOwner != null ? new List<GameEntity> { l_oOwner } : null;
+        float l_fClearance = _fDistance > 0f ? _fDistance * 0.5f : (l_oOwner != null ? l_oOwner.getRadius(false) : 0f);
         foreach (Vector2 l_vPoint in getCircularPoints(_vOrigin, l_fRadius, 0f, 1, 16))
         {
             Vector2 l_vCandidate = _bInNavMesh ? getPositionInNavmesh(l_vPoint, 1f, null) : l_vPoint;
-            if (!isOverlappingObstacle(l_vCandidate, Mathf.Max(0.01f, _fDistance * 0.5f)))
+            if (!isOverlappingObstacle(l_vCandidate, Mathf.Max(0.01f, l_fClearance), l_aoExceptions))
             {
                 l_avResult.Add(l_vCandidate);
             }
@@ -1021,9 +1039,27 @@ public static class GameUtils
         }
         return Mathf.Clamp01(l_fAccuracy);
     }
+    // Hiding an object with a CanvasAnimationComponent fades it out first (unless instant); showing it cancels a fade under way
     public static void setActive(this GameObject _oObject, bool _bActive, bool _bAnimated, bool _bInstant = false)
     {
-        setActive(_oObject, _bActive);
+        CanvasAnimationComponent l_oAnimation = _oObject != null ? _oObject.GetComponent<CanvasAnimationComponent>() : null;
+        if (l_oAnimation == null)
+        {
+            setActive(_oObject, _bActive);
+        }
+        else if (!_bActive)
+        {
+            l_oAnimation.disable(_bAnimated && !_bInstant);
+        }
+        else
+        {
+            if (l_oAnimation.IsBeingDisabled)
+            {
+                l_oAnimation.StopAllCoroutines();
+                _oObject.SetActive(false);
+            }
+            setActive(_oObject, true);
+        }
     }
 
     // FX and UI refresh

@@ -28,10 +28,12 @@ public class CanvasAnimationComponent : MonoBehaviour
 
     public void disable(bool _bAnimated = true)
     {
-        if (!gameObject.activeInHierarchy || m_bIsBeingDisabled)
+        if (m_bIsBeingDisabled && _bAnimated)
             return;
-        if (!_bAnimated || m_fDuration <= 0f)
+        if (!_bAnimated || m_fDuration <= 0f || !gameObject.activeInHierarchy)
         {
+            StopAllCoroutines();
+            m_bIsBeingDisabled = false;
             gameObject.SetActive(false);
             return;
         }
