@@ -79,6 +79,12 @@ public static class Program
         l_oManagers.AddComponent<GameplayManager>();
         l_oManagers.AddComponent<LoadingManager>();
         l_oManagers.AddComponent<CombatManager>();
+        l_oManagers.AddComponent<RewiredManager>();
+        l_oManagers.AddComponent<TimerManager>();
+        l_oManagers.AddComponent<FadeManager>();
+        l_oManagers.AddComponent<AudioManager>();
+        l_oManagers.AddComponent<SoundManager>();
+        l_oManagers.AddComponent<GameOptionsManager>();
         GameObject l_oConsole = new GameObject("Console");
         l_oConsole.SetActive(false);
         GameObject l_oVisual = child(l_oConsole, "Visual");

@@ -138,6 +138,7 @@ public class GameCommon : SceneSingleton<GameCommon>
         return l_aoModifiers;
     }
 
+    // The threads' conditions are checked for the owner asking
     public float getThreadEffectValue(eModifierStat _eStat, GameObject _oOwner)
     {
         float l_fValue = 0f;
@@ -145,7 +146,15 @@ public class GameCommon : SceneSingleton<GameCommon>
         {
             foreach (ImpassModifier l_oModifier in l_oThread.getModifiers())
             {
-                if (l_oModifier is ImpassEffect l_oEffect && l_oEffect.isStatType(_eStat) && (l_oEffect.m_oCondition == null || l_oEffect.conditionsMet()))
+                if (!(l_oModifier is ImpassEffect l_oEffect) || !l_oEffect.isStatType(_eStat))
+                {
+                    continue;
+                }
+                if (l_oEffect.m_oCondition != null && _oOwner != null)
+                {
+                    l_oEffect.m_oCondition.initialize(_oOwner);
+                }
+                if (l_oEffect.m_oCondition == null || l_oEffect.conditionsMet())
                 {
                     l_fValue += l_oEffect.m_fValue;
                 }

@@ -1411,12 +1411,48 @@ public static class GameUtils
         }
     }
 
+    // Steps through the path previewing triggers and zones; each collided target gets its action previewed once the step reaching it is done
     public static void previewMovingBySteps(GameEntity _oEntity, List<Vector2> _avPath, List<Move.CollisionedTarget> _aoCollisioned = null, List<SkillAction> _aoActions = null, bool _bUndodgeable = false, List<GameObject> _aoTempUI = null)
     {
-        calculateMovingBySteps(_oEntity, _avPath);
-        if (_oEntity != null && _avPath != null && _avPath.Count > 0)
+        if (_oEntity == null || _avPath == null || _avPath.Count == 0)
         {
-            _oEntity.setPreviewPosition(_avPath[_avPath.Count - 1]);
+            return;
+        }
+        int l_iTargets = _aoCollisioned == null || _aoActions == null ? 0 : Mathf.Min(_aoCollisioned.Count, _aoActions.Count);
+        int[] l_aiSegments = new int[l_iTargets];
+        for (int j = 0; j < l_iTargets; j++)
+        {
+            float l_fBest = float.MaxValue;
+            for (int i = 1; i < _avPath.Count; i++)
+            {
+                float l_fDistance = Utils.getDistancePointToSegment(_aoCollisioned[j].m_vCollisionedPosition, _avPath[i - 1], _avPath[i]);
+                if (l_fDistance < l_fBest)
+                {
+                    l_fBest = l_fDistance;
+                    l_aiSegments[j] = i;
+                }
+            }
+        }
+        for (int i = 1; i < _avPath.Count; i++)
+        {
+            checkTriggersOrZonesNew(_oEntity, _avPath[i - 1], _avPath[i], true, i == _avPath.Count - 1);
+            previewCollisioned(_oEntity, _aoCollisioned, _aoActions, l_aiSegments, i, _bUndodgeable);
+        }
+        if (_avPath.Count == 1)
+        {
+            previewCollisioned(_oEntity, _aoCollisioned, _aoActions, l_aiSegments, 0, _bUndodgeable);
+        }
+        _oEntity.setPreviewPosition(_avPath[_avPath.Count - 1]);
+    }
+
+    private static void previewCollisioned(GameEntity _oEntity, List<Move.CollisionedTarget> _aoCollisioned, List<SkillAction> _aoActions, int[] _aiSegments, int _iSegment, bool _bUndodgeable)
+    {
+        for (int j = 0; j < _aiSegments.Length; j++)
+        {
+            if (_aiSegments[j] == _iSegment && _aoCollisioned[j].m_oEntity != null && _aoActions[j] != null)
+            {
+                _aoActions[j].previewTarget(_oEntity, _aoCollisioned[j].m_oEntity, _bUndodgeable);
+            }
         }
     }
 

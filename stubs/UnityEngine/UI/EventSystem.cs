@@ -5,47 +5,19 @@ namespace UnityEngine.EventSystems
 {
     public class BaseEventData
     {
-        public bool used { get; private set; }
-        public GameObject selectedObject { get; set; }
-
-        public BaseEventData(EventSystem _oEventSystem)
-        {
-            selectedObject = _oEventSystem != null ? _oEventSystem.currentSelectedGameObject : null;
-        }
-
-        public void Use() { used = true; }
+        public BaseEventData(EventSystem _oEventSystem) { }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
         public int index;
-        public int depth;
-        public int sortingOrder;
-        public Vector3 worldPosition;
         public Vector2 screenPosition;
-        public bool isValid => gameObject != null;
-
-        public void Clear() { this = default(RaycastResult); }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public Vector2 position;
-        public Vector2 delta;
-        public Vector2 pressPosition;
-        public int pointerId = -1;
-        public int clickCount;
-        public InputButton button;
-        public GameObject pointerEnter;
-        public GameObject pointerPress;
-        public GameObject pointerDrag;
-        public RaycastResult pointerCurrentRaycast;
-        public RaycastResult pointerPressRaycast;
-        public bool dragging;
 
         public PointerEventData(EventSystem _oEventSystem) : base(_oEventSystem) { }
     }
@@ -55,9 +27,7 @@ namespace UnityEngine.EventSystems
         private static readonly List<EventSystem> ms_aoSystems = new List<EventSystem>();
         public static List<GameObject> standInHits = new List<GameObject>();
         private GameObject m_oSelected;
-        public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
+        private bool m_bSelecting;
 
         public static EventSystem current
         {
@@ -74,20 +44,15 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject currentSelectedGameObject => m_oSelected;
-        public bool alreadySelecting { get; private set; }
 
-        protected virtual void OnEnable()
-        {
-            current = this;
-            if (m_oSelected == null && firstSelectedGameObject != null) SetSelectedGameObject(firstSelectedGameObject);
-        }
+        protected virtual void OnEnable() { current = this; }
 
         protected virtual void OnDisable() { ms_aoSystems.Remove(this); }
 
         public void SetSelectedGameObject(GameObject _oSelected, BaseEventData _oData = null)
         {
-            if (alreadySelecting || _oSelected == m_oSelected) return;
-            alreadySelecting = true;
+            if (m_bSelecting || _oSelected == m_oSelected) return;
+            m_bSelecting = true;
             GameObject l_oPrevious = m_oSelected;
             m_oSelected = _oSelected;
             if (l_oPrevious != null)
@@ -98,7 +63,7 @@ namespace UnityEngine.EventSystems
             {
                 foreach (UI.Selectable l_oSelectable in _oSelected.GetComponents<UI.Selectable>()) l_oSelectable.OnSelect(_oData);
             }
-            alreadySelecting = false;
+            m_bSelecting = false;
         }
 
         private static List<GameObject> hits()
@@ -106,8 +71,7 @@ namespace UnityEngine.EventSystems
             return standInHits.FindAll(l_o => l_o != null && l_o.activeInHierarchy);
         }
 
-        public bool IsPointerOverGameObject() { return hits().Count > 0; }
-        public bool IsPointerOverGameObject(int _iPointerId) { return hits().Count > 0; }
+        public bool IsPointerOverGameObject(int _iPointerId = -1) { return hits().Count > 0; }
 
         public void RaycastAll(PointerEventData _oData, List<RaycastResult> _aoResults)
         {
@@ -115,7 +79,7 @@ namespace UnityEngine.EventSystems
             List<GameObject> l_aoHits = hits();
             for (int i = 0; i < l_aoHits.Count; i++)
             {
-                _aoResults.Add(new RaycastResult { gameObject = l_aoHits[i], index = i, depth = l_aoHits.Count - i, screenPosition = _oData != null ? _oData.position : Vector2.zero, worldPosition = l_aoHits[i].transform.position });
+                _aoResults.Add(new RaycastResult { gameObject = l_aoHits[i], index = i, screenPosition = _oData != null ? _oData.position : Vector2.zero });
             }
         }
     }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
 
         private Vector2 m_vAnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_vAnchorMax = new Vector2(0.5f, 0.5f);
@@ -18,12 +17,6 @@ namespace UnityEngine
         public Vector2 pivot { get => m_vPivot; set => m_vPivot = value; }
         public Vector2 sizeDelta { get => m_vSizeDelta; set => m_vSizeDelta = value; }
         public Vector2 anchoredPosition { get => m_vAnchoredPosition; set { m_vAnchoredPosition = value; hasChanged = true; } }
-
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(m_vAnchoredPosition.x, m_vAnchoredPosition.y, m_fZ);
-            set { m_vAnchoredPosition = new Vector2(value.x, value.y); m_fZ = value.z; hasChanged = true; }
-        }
 
         private Rect parentRect => parent is RectTransform l_oParent ? l_oParent.rect : new Rect(0f, 0f, 0f, 0f);
 
@@ -91,21 +84,14 @@ namespace UnityEngine
             m_vSizeDelta = l_vSizeDelta;
         }
 
-        public void GetLocalCorners(Vector3[] _avCorners)
+        public void GetWorldCorners(Vector3[] _avCorners)
         {
             Rect l_oRect = rect;
             _avCorners[0] = new Vector3(l_oRect.xMin, l_oRect.yMin, 0f);
             _avCorners[1] = new Vector3(l_oRect.xMin, l_oRect.yMax, 0f);
             _avCorners[2] = new Vector3(l_oRect.xMax, l_oRect.yMax, 0f);
             _avCorners[3] = new Vector3(l_oRect.xMax, l_oRect.yMin, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] _avCorners)
-        {
-            GetLocalCorners(_avCorners);
             for (int i = 0; i < 4; i++) _avCorners[i] = TransformPoint(_avCorners[i]);
         }
-
-        public void ForceUpdateRectTransforms() { }
     }
 }

@@ -10,13 +10,6 @@ namespace UnityEngine.UI
         private Vector2 m_vNormalizedPosition = new Vector2(0f, 1f);
         public RectTransform content;
         public RectTransform viewport;
-        public bool horizontal = true;
-        public bool vertical = true;
-        public bool inertia = true;
-        public float scrollSensitivity = 1f;
-        public Vector2 velocity;
-        public Scrollbar horizontalScrollbar;
-        public Scrollbar verticalScrollbar;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
         public Vector2 normalizedPosition
@@ -26,15 +19,11 @@ namespace UnityEngine.UI
             {
                 if (m_vNormalizedPosition == value) return;
                 m_vNormalizedPosition = value;
-                if (horizontalScrollbar != null) horizontalScrollbar.SetValueWithoutNotify(value.x);
-                if (verticalScrollbar != null) verticalScrollbar.SetValueWithoutNotify(value.y);
                 onValueChanged.Invoke(value);
             }
         }
 
         public float horizontalNormalizedPosition { get => m_vNormalizedPosition.x; set => normalizedPosition = new Vector2(value, m_vNormalizedPosition.y); }
         public float verticalNormalizedPosition { get => m_vNormalizedPosition.y; set => normalizedPosition = new Vector2(m_vNormalizedPosition.x, value); }
-
-        public void StopMovement() { velocity = Vector2.zero; }
     }
 }

@@ -7,9 +7,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
-
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 
         public virtual bool IsInteractable()
         {
@@ -40,10 +37,7 @@ namespace UnityEngine.UI
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
-        public virtual void OnPointerClick(PointerEventData _oData) { press(); }
-        public virtual void OnSubmit(BaseEventData _oData) { press(); }
-
-        private void press()
+        public void OnPointerClick(PointerEventData _oData)
         {
             if (IsActive() && IsInteractable()) onClick.Invoke();
         }
@@ -56,20 +50,15 @@ namespace UnityEngine.UI
         private bool m_bIsOn;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        public bool isOn { get => m_bIsOn; set => set(value, true); }
-
-        public void SetIsOnWithoutNotify(bool _bValue) { set(_bValue, false); }
-
-        private void set(bool _bValue, bool _bNotify)
+        public bool isOn
         {
-            if (m_bIsOn == _bValue) return;
-            m_bIsOn = _bValue;
-            if (_bNotify) onValueChanged.Invoke(m_bIsOn);
-        }
-
-        public virtual void OnPointerClick(PointerEventData _oData)
-        {
-            if (IsActive() && IsInteractable()) isOn = !isOn;
+            get => m_bIsOn;
+            set
+            {
+                if (m_bIsOn == value) return;
+                m_bIsOn = value;
+                onValueChanged.Invoke(m_bIsOn);
+            }
         }
     }
 
@@ -86,13 +75,7 @@ namespace UnityEngine.UI
         public float minValue { get => m_fMinValue; set { m_fMinValue = value; set(m_fValue, true); } }
         public float maxValue { get => m_fMaxValue; set { m_fMaxValue = value; set(m_fValue, true); } }
         public bool wholeNumbers { get => m_bWholeNumbers; set { m_bWholeNumbers = value; set(m_fValue, true); } }
-        public float value { get => m_bWholeNumbers ? Mathf.Round(m_fValue) : m_fValue; set => set(value, true); }
-
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_fMinValue, m_fMaxValue) ? 0f : Mathf.InverseLerp(m_fMinValue, m_fMaxValue, value);
-            set => this.value = Mathf.Lerp(m_fMinValue, m_fMaxValue, value);
-        }
+        public float value { get => m_fValue; set => set(value, true); }
 
         public void SetValueWithoutNotify(float _fValue) { set(_fValue, false); }
 
@@ -111,23 +94,15 @@ namespace UnityEngine.UI
         public class ScrollEvent : UnityEvent<float> { }
 
         private float m_fValue;
-        private float m_fSize = 0.2f;
-        public int numberOfSteps;
         public ScrollEvent onValueChanged = new ScrollEvent();
 
-        public float size { get => m_fSize; set => m_fSize = Mathf.Clamp01(value); }
-        public float value { get => stepped(m_fValue); set => set(value, true); }
+        public float value { get => m_fValue; set => set(value, true); }
 
         public void SetValueWithoutNotify(float _fValue) { set(_fValue, false); }
 
-        private float stepped(float _fValue)
-        {
-            return numberOfSteps > 1 ? Mathf.Round(_fValue * (numberOfSteps - 1)) / (numberOfSteps - 1) : _fValue;
-        }
-
         private void set(float _fValue, bool _bNotify)
         {
-            float l_fValue = stepped(Mathf.Clamp01(_fValue));
+            float l_fValue = Mathf.Clamp01(_fValue);
             if (m_fValue == l_fValue) return;
             m_fValue = l_fValue;
             if (_bNotify) onValueChanged.Invoke(l_fValue);
