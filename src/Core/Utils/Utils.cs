@@ -1079,4 +1079,19 @@ public static class Utils
             StateChangeCollapse.StateChangeCollapseContext.push(_oSlider, StateChangeCollapse.GameObjectStateContextUtils.VALUE, () => { if (_oSlider != null) _oSlider.value = _fValue; });
         }
     }
+
+    // Stops the running ones of a kind of component under _oRoot and returns them, to restart them later.
+    public static List<T> stopAll<T>(Component _oRoot, Func<T, bool> _oIsRunning, Action<T> _oStop) where T : Component
+    {
+        List<T> l_aoStopped = new List<T>();
+        foreach (T l_oComponent in _oRoot.GetComponentsInChildren<T>(true))
+        {
+            if (_oIsRunning(l_oComponent))
+            {
+                _oStop(l_oComponent);
+                l_aoStopped.Add(l_oComponent);
+            }
+        }
+        return l_aoStopped;
+    }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
         public int shortNameHash { get; internal set; }
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
-        public float speed { get; internal set; }
-        public float speedMultiplier { get; internal set; }
         public bool loop { get; internal set; }
 
         public bool IsName(string _sName)
@@ -96,8 +94,6 @@ namespace UnityEngine
                 fullPathHash = StringToHash("Base Layer." + currentStateName),
                 normalizedTime = m_fNormalizedTime,
                 length = stateLength(m_iStateHash),
-                speed = 1f,
-                speedMultiplier = speed,
                 loop = l_oClip != null && l_oClip.isLooping
             };
         }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         private static readonly List<Camera> ms_aoCameras = new List<Camera>();
@@ -14,11 +12,7 @@ namespace UnityEngine
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
         public float depth;
-        public int cullingMask = -1;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public RenderTexture targetTexture;
-        public int renderCount { get; private set; }
 
         public Camera()
         {
@@ -36,8 +30,6 @@ namespace UnityEngine
             }
         }
 
-        public static int allCamerasCount => allCameras.Length;
-
         public static Camera main
         {
             get
@@ -52,10 +44,9 @@ namespace UnityEngine
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public Rect pixelRect => new Rect(0, 0, pixelWidth, pixelHeight);
         public float aspect => pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
 
-        public void Render() { renderCount++; }
+        public void Render() { }
 
         private float halfHeightAt(float _fDistance)
         {

@@ -3,22 +3,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
-
     public class LineRenderer : Renderer
     {
         private readonly List<Vector3> m_avPositions = new List<Vector3>();
         public bool useWorldSpace = true;
-        public bool loop;
         public float startWidth = 1f;
         public float endWidth = 1f;
-        public float widthMultiplier = 1f;
         public Color startColor = Color.white;
         public Color endColor = Color.white;
-        public int numCapVertices;
-        public int numCornerVertices;
-        public LineTextureMode textureMode;
-        public AnimationCurve widthCurve;
 
         public int positionCount
         {
@@ -31,18 +23,10 @@ namespace UnityEngine
         }
 
         public void SetPosition(int _iIndex, Vector3 _vPosition) { m_avPositions[_iIndex] = _vPosition; }
-        public Vector3 GetPosition(int _iIndex) { return m_avPositions[_iIndex]; }
 
         public void SetPositions(Vector3[] _avPositions)
         {
             for (int i = 0; i < _avPositions.Length && i < m_avPositions.Count; i++) m_avPositions[i] = _avPositions[i];
-        }
-
-        public int GetPositions(Vector3[] _avPositions)
-        {
-            int l_iCount = System.Math.Min(_avPositions.Length, m_avPositions.Count);
-            m_avPositions.CopyTo(0, _avPositions, 0, l_iCount);
-            return l_iCount;
         }
 
         protected override Bounds getLocalBounds()

@@ -31,7 +31,6 @@ namespace UnityEngine
 
         public static void SetGlobalInteger(string _sName, int _iValue) { ms_dGlobals[PropertyToID(_sName)] = _iValue; }
         public static void SetGlobalTexture(string _sName, Texture _oValue) { ms_dGlobals[PropertyToID(_sName)] = _oValue; }
-        public static object getGlobal(string _sName) { return ms_dGlobals.TryGetValue(PropertyToID(_sName), out object l_o) ? l_o : null; }
     }
 
     public class MaterialPropertyBlock
@@ -103,7 +102,6 @@ namespace UnityEngine
         public void SetTexture(string _sName, Texture _oValue) { m_dValues[Shader.PropertyToID(_sName)] = _oValue; }
 
         public float GetFloat(string _sName) { return m_dValues.TryGetValue(Shader.PropertyToID(_sName), out object l_o) && l_o is float l_f ? l_f : 0f; }
-        public int GetInt(string _sName) { return (int)GetFloat(_sName); }
         public Color GetColor(string _sName) { return GetColor(Shader.PropertyToID(_sName)); }
         public Color GetColor(int _iId) { return m_dValues.TryGetValue(_iId, out object l_o) ? toColor(l_o) : default(Color); }
         public Vector4 GetVector(string _sName) { return m_dValues.TryGetValue(Shader.PropertyToID(_sName), out object l_o) ? toVector(l_o) : default(Vector4); }

@@ -14,9 +14,6 @@ namespace UnityEngine
         public string sortingLayerName = "Default";
         public uint renderingLayerMask = 1;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public bool receiveShadows = true;
-
-        public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
 
         public Material sharedMaterial
         {

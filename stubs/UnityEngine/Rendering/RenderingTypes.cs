@@ -7,9 +7,7 @@ namespace UnityEngine.Rendering
     public class SortingGroup : Behaviour
     {
         public int sortingOrder;
-        public int sortingLayerID;
         public string sortingLayerName = "Default";
-        public bool sortAtRoot;
     }
 }
 
@@ -17,8 +15,6 @@ namespace UnityEngine.Rendering.Universal
 {
     public class Light2D : Behaviour
     {
-        public Color color = Color.white;
-        public float intensity = 1f;
     }
 }
 
@@ -44,7 +40,5 @@ namespace UnityEngine.TextCore
 {
     public struct FaceInfo
     {
-        public float pointSize;
-        public float lineHeight;
     }
 }

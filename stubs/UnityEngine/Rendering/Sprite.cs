@@ -18,8 +18,6 @@ namespace UnityEngine
         public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Vector4 border { get; private set; }
-        public SpriteMeshType meshType { get; private set; }
 
         public Bounds bounds
         {
@@ -38,15 +36,11 @@ namespace UnityEngine
             l_oSprite.rect = _oRect;
             l_oSprite.pivot = new Vector2(_vPivot.x * _oRect.width, _vPivot.y * _oRect.height);
             l_oSprite.pixelsPerUnit = _fPixelsPerUnit;
-            l_oSprite.meshType = _eMeshType;
-            l_oSprite.border = _vBorder;
             l_oSprite.name = _oTexture != null ? _oTexture.name : "";
             return l_oSprite;
         }
 
         public void setSecondaryTextures(params SecondarySpriteTexture[] _aoTextures) { m_aoSecondary = _aoTextures ?? new SecondarySpriteTexture[0]; }
-
-        public int GetSecondaryTextureCount() { return m_aoSecondary.Length; }
 
         public int GetSecondaryTextures(SecondarySpriteTexture[] _aoTextures)
         {
@@ -64,7 +58,6 @@ namespace UnityEngine
         public bool flipX;
         public bool flipY;
         public SpriteDrawMode drawMode;
-        public SpriteMaskInteraction maskInteraction;
 
         public Vector2 size
         {
@@ -84,6 +77,4 @@ namespace UnityEngine
             return l_oBounds;
         }
     }
-
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
 }

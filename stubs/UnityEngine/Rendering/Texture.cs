@@ -13,8 +13,8 @@ namespace UnityEngine
         internal int m_iWidth;
         internal int m_iHeight;
 
-        public virtual int width { get => m_iWidth; set => resize(value, m_iHeight); }
-        public virtual int height { get => m_iHeight; set => resize(m_iWidth, value); }
+        public int width => m_iWidth;
+        public int height => m_iHeight;
         public Vector2 texelSize => new Vector2(m_iWidth > 0 ? 1f / m_iWidth : 0f, m_iHeight > 0 ? 1f / m_iHeight : 0f);
         public virtual bool isReadable => true;
 

@@ -13,24 +13,16 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public Sprite image;
 
-            public OptionData() { }
             public OptionData(string _sText) { text = _sText; }
-            public OptionData(Sprite _oImage) { image = _oImage; }
-            public OptionData(string _sText, Sprite _oImage) { text = _sText; image = _oImage; }
         }
 
         private int m_iValue;
-        private bool m_bExpanded;
         public List<OptionData> options = new List<OptionData>();
         public TMP_Text captionText;
-        public Image captionImage;
-        public TMP_Text itemText;
         public DropdownEvent onValueChanged = new DropdownEvent();
 
         public int value { get => m_iValue; set => set(value, true); }
-        public bool IsExpanded => m_bExpanded;
 
         public void SetValueWithoutNotify(int _iValue) { set(_iValue, false); }
 
@@ -46,24 +38,11 @@ namespace TMPro
         {
             OptionData l_oOption = m_iValue >= 0 && m_iValue < options.Count ? options[m_iValue] : null;
             if (captionText != null) captionText.text = l_oOption != null ? l_oOption.text ?? "" : "";
-            if (captionImage != null)
-            {
-                captionImage.sprite = l_oOption?.image;
-                captionImage.enabled = captionImage.sprite != null;
-            }
         }
-
-        public void AddOptions(List<OptionData> _aoOptions) { options.AddRange(_aoOptions); RefreshShownValue(); }
 
         public void AddOptions(List<string> _asOptions)
         {
             foreach (string l_sOption in _asOptions) options.Add(new OptionData(l_sOption));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> _aoOptions)
-        {
-            foreach (Sprite l_oOption in _aoOptions) options.Add(new OptionData(l_oOption));
             RefreshShownValue();
         }
 
@@ -73,8 +52,5 @@ namespace TMPro
             m_iValue = 0;
             RefreshShownValue();
         }
-
-        public void Show() { if (IsActive() && IsInteractable()) m_bExpanded = true; }
-        public void Hide() { m_bExpanded = false; }
     }
 }

@@ -10,59 +10,39 @@ namespace TMPro
     {
         public class SubmitEvent : UnityEvent<string> { }
         public class OnChangeEvent : UnityEvent<string> { }
-        public class SelectionEvent : UnityEvent<string> { }
-
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 
         private static TMP_InputField ms_oFocused;
         private static int ms_iActivations;
         private string m_sText = "";
         private int m_iCaret;
         private int m_iAnchor;
-        public int characterLimit;
-        public ContentType contentType;
-        public LineType lineType;
         public bool readOnly;
-        public bool resetOnDeActivation = true;
-        public bool restoreOriginalTextOnEscape = true;
         public TMP_Text textComponent;
-        public Graphic placeholder;
         public SubmitEvent onSubmit = new SubmitEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SelectionEvent onSelect = new SelectionEvent();
-        public SelectionEvent onDeselect = new SelectionEvent();
 
         public static TMP_InputField focused => ms_oFocused != null && ms_oFocused.isActiveAndEnabled ? ms_oFocused : null;
 
         public string text
         {
             get => m_sText;
-            set => setText(value, true);
-        }
-
-        public void SetTextWithoutNotify(string _sText) { setText(_sText, false); }
-
-        private void setText(string _sText, bool _bNotify)
-        {
-            string l_sText = _sText ?? "";
-            if (characterLimit > 0 && l_sText.Length > characterLimit) l_sText = l_sText.Substring(0, characterLimit);
-            if (l_sText == m_sText) return;
-            m_sText = l_sText;
-            m_iCaret = Mathf.Min(m_iCaret, m_sText.Length);
-            m_iAnchor = Mathf.Min(m_iAnchor, m_sText.Length);
-            if (textComponent != null) textComponent.text = m_sText;
-            if (_bNotify) onValueChanged.Invoke(m_sText);
+            set
+            {
+                string l_sText = value ?? "";
+                if (l_sText == m_sText) return;
+                m_sText = l_sText;
+                m_iCaret = Mathf.Min(m_iCaret, m_sText.Length);
+                m_iAnchor = Mathf.Min(m_iAnchor, m_sText.Length);
+                if (textComponent != null) textComponent.text = m_sText;
+                onValueChanged.Invoke(m_sText);
+            }
         }
 
         public bool isFocused => focused == this;
         public int caretPosition { get => m_iCaret; set { m_iCaret = Mathf.Clamp(value, 0, m_sText.Length); m_iAnchor = m_iCaret; } }
-        public int stringPosition { get => caretPosition; set => caretPosition = value; }
         public int selectionAnchorPosition { get => m_iAnchor; set => m_iAnchor = Mathf.Clamp(value, 0, m_sText.Length); }
         public int selectionFocusPosition { get => m_iCaret; set => m_iCaret = Mathf.Clamp(value, 0, m_sText.Length); }
-        public int selectionStringAnchorPosition { get => selectionAnchorPosition; set => selectionAnchorPosition = value; }
-        public int selectionStringFocusPosition { get => selectionFocusPosition; set => selectionFocusPosition = value; }
 
         public void ActivateInputField()
         {
@@ -73,7 +53,6 @@ namespace TMPro
             ms_oFocused = this;
             m_iCaret = m_sText.Length;
             m_iAnchor = 0;
-            onSelect.Invoke(m_sText);
         }
 
         public void DeactivateInputField(bool _bClearSelection = false)
@@ -81,7 +60,6 @@ namespace TMPro
             if (ms_oFocused != this) return;
             ms_oFocused = null;
             onEndEdit.Invoke(m_sText);
-            onDeselect.Invoke(m_sText);
         }
 
         public override void OnSelect(BaseEventData _oData) { ActivateInputField(); }

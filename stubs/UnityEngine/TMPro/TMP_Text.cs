@@ -1,31 +1,17 @@
 // Stand-in for TMPro.TMP_Text, TextMeshProUGUI and TextMeshPro: text and style state; sizes estimated from the text length (no glyph layout).
+using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264,
-        Left = 513, Center = 514, Right = 516, Justified = 520,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
-        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
-        CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196
-    }
-
-    [System.Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
-
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
+    public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516, BottomLeft = 1025, Bottom = 1026, BottomRight = 1028 }
 
     public class TMP_TextInfo
     {
         public int characterCount;
-        public int spaceCount;
-        public int wordCount;
         public int lineCount;
-        public int pageCount = 1;
     }
 
     public class TMP_Text : UnityEngine.UI.MaskableGraphic
@@ -34,21 +20,10 @@ namespace TMPro
         private string m_sText = "";
         private readonly TMP_TextInfo m_oTextInfo = new TMP_TextInfo();
         public float fontSize = 36f;
-        public bool enableAutoSizing;
-        public float fontSizeMin = 18f;
-        public float fontSizeMax = 72f;
-        public FontStyles fontStyle;
         public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
         public bool enableWordWrapping = true;
-        public TextOverflowModes overflowMode;
-        public bool richText = true;
-        public bool isRightToLeftText;
-        public float characterSpacing;
-        public float lineSpacing;
         public Vector4 margin;
         public int maxVisibleCharacters = 99999;
-        public int maxVisibleLines = 99999;
-        public int pageToDisplay = 1;
 
         public virtual string text
         {
@@ -60,8 +35,6 @@ namespace TMPro
         {
             get { ForceMeshUpdate(); return m_oTextInfo; }
         }
-
-        public string GetParsedText() { return richText ? ms_oTags.Replace(m_sText, "") : m_sText; }
 
         public void SetText(string _sText) { text = _sText; }
 
@@ -78,15 +51,13 @@ namespace TMPro
 
         public void ForceMeshUpdate(bool _bIgnoreActiveState = false, bool _bForceTextReparsing = false)
         {
-            string l_sParsed = GetParsedText();
+            string l_sParsed = ms_oTags.Replace(m_sText, "");
             m_oTextInfo.characterCount = l_sParsed.Length;
-            m_oTextInfo.spaceCount = l_sParsed.Split(' ').Length - 1;
-            m_oTextInfo.wordCount = l_sParsed.Split(new[] { ' ', '\n', '\t' }, System.StringSplitOptions.RemoveEmptyEntries).Length;
-            m_oTextInfo.lineCount = l_sParsed.Length == 0 ? 0 : lines(l_sParsed, wrapWidth).Length;
+            m_oTextInfo.lineCount = l_sParsed.Length == 0 ? 0 : lines(l_sParsed).Length;
         }
 
-        private float charWidth => fontSize * 0.5f + characterSpacing;
-        private float lineHeight => fontSize * 1.2f + lineSpacing;
+        private float charWidth => fontSize * 0.5f;
+        private float lineHeight => fontSize * 1.2f;
 
         private float wrapWidth
         {
@@ -97,10 +68,11 @@ namespace TMPro
             }
         }
 
-        private string[] lines(string _sText, float _fWidth)
+        private string[] lines(string _sText)
         {
-            System.Collections.Generic.List<string> l_asLines = new System.Collections.Generic.List<string>();
-            int l_iMaxChars = float.IsInfinity(_fWidth) ? int.MaxValue : Mathf.Max(1, (int)(_fWidth / Mathf.Max(charWidth, 0.01f)));
+            List<string> l_asLines = new List<string>();
+            float l_fWidth = wrapWidth;
+            int l_iMaxChars = float.IsInfinity(l_fWidth) ? int.MaxValue : Mathf.Max(1, (int)(l_fWidth / charWidth));
             foreach (string l_sLine in _sText.Split('\n'))
             {
                 string l_sRest = l_sLine;
@@ -116,33 +88,22 @@ namespace TMPro
             return l_asLines.ToArray();
         }
 
-        public Vector2 GetPreferredValues(string _sText, float _fWidth = float.PositiveInfinity, float _fHeight = float.PositiveInfinity)
-        {
-            string l_sParsed = richText ? ms_oTags.Replace(_sText ?? "", "") : (_sText ?? "");
-            if (l_sParsed.Length == 0) return new Vector2(margin.x + margin.z, margin.y + margin.w);
-            string[] l_asLines = lines(l_sParsed, _fWidth);
-            int l_iLongest = 0;
-            foreach (string l_sLine in l_asLines) l_iLongest = Mathf.Max(l_iLongest, l_sLine.Length);
-            return new Vector2(l_iLongest * charWidth + margin.x + margin.z, l_asLines.Length * lineHeight + margin.y + margin.w);
-        }
-
-        public Vector2 GetPreferredValues() { return GetPreferredValues(m_sText, wrapWidth); }
-        public float preferredWidth => GetPreferredValues().x;
-        public float preferredHeight => GetPreferredValues().y;
-        public float renderedWidth => Mathf.Min(preferredWidth, float.IsInfinity(wrapWidth) ? float.PositiveInfinity : wrapWidth + margin.x + margin.z);
-        public float renderedHeight => preferredHeight;
-
-        public bool isTextOverflowing
+        private Vector2 preferredValues
         {
             get
             {
-                RectTransform l_oRect = rectTransform;
-                return l_oRect != null && preferredHeight > l_oRect.rect.height;
+                string l_sParsed = ms_oTags.Replace(m_sText, "");
+                if (l_sParsed.Length == 0) return new Vector2(margin.x + margin.z, margin.y + margin.w);
+                string[] l_asLines = lines(l_sParsed);
+                int l_iLongest = 0;
+                foreach (string l_sLine in l_asLines) l_iLongest = Mathf.Max(l_iLongest, l_sLine.Length);
+                return new Vector2(l_iLongest * charWidth + margin.x + margin.z, l_asLines.Length * lineHeight + margin.y + margin.w);
             }
         }
 
-        public Bounds textBounds => new Bounds(Vector3.zero, new Vector3(renderedWidth, renderedHeight, 0f));
-        public Bounds bounds => textBounds;
+        public float preferredWidth => preferredValues.x;
+        public float preferredHeight => preferredValues.y;
+        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(preferredWidth, preferredHeight, 0f));
     }
 
     public class TextMeshProUGUI : TMP_Text
@@ -151,6 +112,5 @@ namespace TMPro
 
     public class TextMeshPro : TMP_Text
     {
-        public int sortingOrder;
     }
 }

@@ -37,29 +37,11 @@ public class CrystalBody : MonoBehaviour
 
     public List<Animator> stopAnimation()
     {
-        List<Animator> l_aoStopped = new List<Animator>();
-        foreach (Animator l_oAnimator in GetComponentsInChildren<Animator>(true))
-        {
-            if (l_oAnimator.enabled)
-            {
-                l_oAnimator.enabled = false;
-                l_aoStopped.Add(l_oAnimator);
-            }
-        }
-        return l_aoStopped;
+        return Utils.stopAll<Animator>(this, a => a.enabled, a => a.enabled = false);
     }
 
     public List<ParticleSystem> stopParticles()
     {
-        List<ParticleSystem> l_aoStopped = new List<ParticleSystem>();
-        foreach (ParticleSystem l_oParticles in GetComponentsInChildren<ParticleSystem>(true))
-        {
-            if (l_oParticles.isPlaying)
-            {
-                l_oParticles.Stop();
-                l_aoStopped.Add(l_oParticles);
-            }
-        }
-        return l_aoStopped;
+        return Utils.stopAll<ParticleSystem>(this, p => p.isPlaying, p => p.Stop());
     }
 }
