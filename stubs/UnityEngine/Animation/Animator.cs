@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Animator: parameters in dictionaries, the current state and its normalized time advance with Time; no poses are computed.
+// Stand-in for UnityEngine.Animator (with AnimatorStateInfo, RuntimeAnimatorController, AnimationClip) and the UnityEngine.Animations / U2D.Animation namespaces: parameters in dictionaries, the current state and its normalized time advance with Time; no poses are computed.
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -29,7 +29,7 @@ namespace UnityEngine
             }
         }
 
-        public static Sprite Create(Texture2D _oTexture, Rect _oRect, Vector2 _vPivot, float _fPixelsPerUnit = 100f, uint _uExtrude = 0, SpriteMeshType _eMeshType = SpriteMeshType.Tight, Vector4 _vBorder = default(Vector4))
+        public static Sprite Create(Texture2D _oTexture, Rect _oRect, Vector2 _vPivot, float _fPixelsPerUnit = 100f, uint _uExtrude = 0, SpriteMeshType _eMeshType = SpriteMeshType.Tight)
         {
             Sprite l_oSprite = new Sprite();
             l_oSprite.texture = _oTexture;

@@ -36,6 +36,8 @@ namespace TMPro
             get { ForceMeshUpdate(); return m_oTextInfo; }
         }
 
+        public string GetParsedText() { return ms_oTags.Replace(m_sText, ""); }
+
         public void SetText(string _sText) { text = _sText; }
 
         public void SetText(string _sFormat, float _fArg0, float _fArg1 = 0f, float _fArg2 = 0f)
@@ -51,7 +53,7 @@ namespace TMPro
 
         public void ForceMeshUpdate(bool _bIgnoreActiveState = false, bool _bForceTextReparsing = false)
         {
-            string l_sParsed = ms_oTags.Replace(m_sText, "");
+            string l_sParsed = GetParsedText();
             m_oTextInfo.characterCount = l_sParsed.Length;
             m_oTextInfo.lineCount = l_sParsed.Length == 0 ? 0 : lines(l_sParsed).Length;
         }
@@ -92,7 +94,7 @@ namespace TMPro
         {
             get
             {
-                string l_sParsed = ms_oTags.Replace(m_sText, "");
+                string l_sParsed = GetParsedText();
                 if (l_sParsed.Length == 0) return new Vector2(margin.x + margin.z, margin.y + margin.w);
                 string[] l_asLines = lines(l_sParsed);
                 int l_iLongest = 0;
