@@ -2,31 +2,16 @@ using UnityEngine;
 
 public class SceneSingleton<T> : MonoBehaviour where T : MonoBehaviour
 {
-    private static T ms_oInstance;
-
-    public static T Instance
-    {
-        get
-        {
-            if (ms_oInstance == null)
-            {
-                ms_oInstance = FindObjectOfType<T>(true);
-            }
-            return ms_oInstance;
-        }
-    }
+    public static T Instance => SingletonRegistry<T>.get();
 
     public static bool isNull()
     {
-        return ms_oInstance == null;
+        return SingletonRegistry<T>.isNull();
     }
 
     protected virtual void Awake()
     {
-        if (ms_oInstance == null || ms_oInstance == this)
-        {
-            ms_oInstance = this as T;
-        }
+        SingletonRegistry<T>.register(this);
     }
 
     public virtual void update()

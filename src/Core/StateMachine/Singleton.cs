@@ -2,37 +2,28 @@ using UnityEngine;
 
 public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 {
-    private static T ms_oInstance;
-
     public static T Instance
     {
         get
         {
-            if (ms_oInstance == null)
+            if (SingletonRegistry<T>.get() == null)
             {
-                ms_oInstance = FindObjectOfType<T>(true);
-                if (ms_oInstance == null)
-                {
-                    GameObject l_oObject = new GameObject(typeof(T).Name);
-                    DontDestroyOnLoad(l_oObject);
-                    ms_oInstance = l_oObject.AddComponent<T>();
-                }
+                GameObject l_oObject = new GameObject(typeof(T).Name);
+                DontDestroyOnLoad(l_oObject);
+                SingletonRegistry<T>.register(l_oObject.AddComponent<T>());
             }
-            return ms_oInstance;
+            return SingletonRegistry<T>.get();
         }
     }
 
     public static bool isNull()
     {
-        return ms_oInstance == null;
+        return SingletonRegistry<T>.isNull();
     }
 
     protected virtual void Awake()
     {
-        if (ms_oInstance == null || ms_oInstance == this)
-        {
-            ms_oInstance = this as T;
-        }
+        SingletonRegistry<T>.register(this);
     }
 
     public virtual void update()

@@ -2,31 +2,16 @@ using UnityEngine;
 
 public class StateMachineSingleton<T> : StateMachine where T : State
 {
-    private static T ms_oInstance;
-
-    public static T Instance
-    {
-        get
-        {
-            if (ms_oInstance == null)
-            {
-                ms_oInstance = FindObjectOfType<T>(true);
-            }
-            return ms_oInstance;
-        }
-    }
+    public static T Instance => SingletonRegistry<T>.get();
 
     public static bool isNull()
     {
-        return ms_oInstance == null;
+        return SingletonRegistry<T>.isNull();
     }
 
     public override void Awake()
     {
-        if (ms_oInstance == null || ms_oInstance == this)
-        {
-            ms_oInstance = this as T;
-        }
+        SingletonRegistry<T>.register(this);
         base.Awake();
     }
 }
