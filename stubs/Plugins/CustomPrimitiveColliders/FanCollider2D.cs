@@ -25,7 +25,7 @@ namespace CustomPrimitiveColliders
                 float l_fRad = (l_fStart + m_fAngle * i / m_iSegments) * Mathf.Deg2Rad;
                 l_avPoints[i + 1] = new Vector2(Mathf.Cos(l_fRad), Mathf.Sin(l_fRad)) * m_fRadius;
             }
-            l_oPolygon.points = l_avPoints;
+            l_oPolygon.SetPath(0, l_avPoints);
         }
     }
 }

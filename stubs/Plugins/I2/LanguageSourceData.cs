@@ -54,15 +54,6 @@ namespace I2.Loc
             return -1;
         }
 
-        public List<string> GetLanguages(bool _bSkipDisabled = true)
-        {
-            List<string> l_asNames = new List<string>();
-            foreach (LanguageData l_oLanguage in mLanguages)
-                if (!_bSkipDisabled || l_oLanguage.Enabled)
-                    l_asNames.Add(l_oLanguage.Name);
-            return l_asNames;
-        }
-
         public TermData AddTerm(string _sTerm)
         {
             TermData l_oTerm = GetTermData(_sTerm);
@@ -80,20 +71,6 @@ namespace I2.Loc
             if (string.IsNullOrEmpty(_sTerm) || !m_dTerms.TryGetValue(_sTerm, out l_oTerm))
                 return null;
             return l_oTerm;
-        }
-
-        public bool ContainsTerm(string _sTerm)
-        {
-            return GetTermData(_sTerm) != null;
-        }
-
-        public void RemoveTerm(string _sTerm)
-        {
-            TermData l_oTerm = GetTermData(_sTerm);
-            if (l_oTerm == null)
-                return;
-            mTerms.Remove(l_oTerm);
-            m_dTerms.Remove(_sTerm);
         }
 
         public bool TryGetTranslation(string _sTerm, out string _sTranslation, string _sOverrideLanguage = null)

@@ -20,20 +20,6 @@ namespace I2.Loc
             set { SetLanguageAndCode(value, null); }
         }
 
-        public static string CurrentLanguageCode
-        {
-            get
-            {
-                foreach (LanguageSourceData l_oSource in Sources)
-                {
-                    int l_iIndex = l_oSource.GetLanguageIndex(ms_sCurrentLanguage);
-                    if (l_iIndex >= 0)
-                        return l_oSource.mLanguages[l_iIndex].Code;
-                }
-                return null;
-            }
-        }
-
         public static void SetLanguageAndCode(string _sLanguage, string _sCode, bool _bRemember = true, bool _bForce = false)
         {
             if (string.IsNullOrEmpty(_sLanguage) || (_sLanguage == ms_sCurrentLanguage && !_bForce))
@@ -45,45 +31,6 @@ namespace I2.Loc
         public static void LocalizeAll(bool _bForce = false)
         {
             OnLocalizeEvent?.Invoke();
-        }
-
-        public static bool HasLanguage(string _sLanguage)
-        {
-            foreach (LanguageSourceData l_oSource in Sources)
-                if (l_oSource.GetLanguageIndex(_sLanguage) >= 0)
-                    return true;
-            return false;
-        }
-
-        public static List<string> GetAllLanguages(bool _bSkipDisabled = true)
-        {
-            List<string> l_asLanguages = new List<string>();
-            foreach (LanguageSourceData l_oSource in Sources)
-                foreach (string l_sLanguage in l_oSource.GetLanguages(_bSkipDisabled))
-                    if (!l_asLanguages.Contains(l_sLanguage))
-                        l_asLanguages.Add(l_sLanguage);
-            return l_asLanguages;
-        }
-
-        public static List<string> GetTermsList(string _sCategory = null)
-        {
-            List<string> l_asTerms = new List<string>();
-            foreach (LanguageSourceData l_oSource in Sources)
-                foreach (TermData l_oTerm in l_oSource.mTerms)
-                    if (!l_asTerms.Contains(l_oTerm.Term) && (_sCategory == null || l_oTerm.Term.StartsWith(_sCategory + "/")))
-                        l_asTerms.Add(l_oTerm.Term);
-            return l_asTerms;
-        }
-
-        public static TermData GetTermData(string _sTerm)
-        {
-            foreach (LanguageSourceData l_oSource in Sources)
-            {
-                TermData l_oTerm = l_oSource.GetTermData(_sTerm);
-                if (l_oTerm != null)
-                    return l_oTerm;
-            }
-            return null;
         }
 
         public static bool TryGetTranslation(string _sTerm, out string _sTranslation, bool _bFixForRTL = true, int _iMaxLineLengthForRTL = 0, bool _bIgnoreRTLnumbers = true, bool _bApplyParameters = false, string _sOverrideLanguage = null, bool _bAllowLocalizedParameters = true)
@@ -129,11 +76,6 @@ namespace I2.Loc
         public static void ApplyLocalizationParams(ref string _sTranslation, bool _bAllowLocalizedParameters = true)
         {
             ApplyLocalizationParams(ref _sTranslation, (string _sParam) => GetLocalizationParam(_sParam), _bAllowLocalizedParameters);
-        }
-
-        public static void ApplyLocalizationParams(ref string _sTranslation, Dictionary<string, object> _dParams, bool _bAllowLocalizedParameters = true)
-        {
-            ApplyLocalizationParams(ref _sTranslation, (string _sParam) => { object l_oValue; return _dParams != null && _dParams.TryGetValue(_sParam, out l_oValue) ? l_oValue : null; }, _bAllowLocalizedParameters);
         }
 
         public delegate object _GetParam(string _sParam);

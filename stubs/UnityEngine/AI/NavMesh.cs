@@ -7,10 +7,6 @@ namespace UnityEngine.AI
     {
         public const int AllAreas = -1;
         private static readonly List<NavMeshData> ms_aoData = new List<NavMeshData>();
-        private static readonly string[] ms_asAreas = { "Walkable", "Not Walkable", "Jump" };
-
-        public static float avoidancePredictionTime { get; set; } = 2f;
-        public static int pathfindingIterationsPerFrame { get; set; } = 100;
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
@@ -18,31 +14,11 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, NavMeshQueryFilter filter, NavMeshPath path)
-            => CalculatePath(sourcePosition, targetPosition, filter.areaMask, path);
-
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, mask = areaMask == AllAreas ? 1 : areaMask, hit = true };
             return true;
         }
-
-        public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, NavMeshQueryFilter filter)
-            => SamplePosition(sourcePosition, out hit, maxDistance, filter.areaMask);
-
-        public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
-        {
-            hit = new NavMeshHit { position = targetPosition, normal = Vector3.zero, distance = Vector3.Distance(sourcePosition, targetPosition), mask = areaMask, hit = false };
-            return false;
-        }
-
-        public static bool FindClosestEdge(Vector3 sourcePosition, out NavMeshHit hit, int areaMask)
-        {
-            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.zero, distance = float.PositiveInfinity, mask = areaMask, hit = false };
-            return false;
-        }
-
-        public static int GetAreaFromName(string areaName) => System.Array.IndexOf(ms_asAreas, areaName);
 
         public static NavMeshDataInstance AddNavMeshData(NavMeshData navMeshData)
         {
@@ -51,8 +27,6 @@ namespace UnityEngine.AI
         }
 
         public static void RemoveNavMeshData(NavMeshDataInstance handle) => ms_aoData.Remove(handle.data);
-
-        public static void RemoveAllNavMeshData() => ms_aoData.Clear();
 
         internal static bool isLoaded(NavMeshData _oData) => ms_aoData.Contains(_oData);
     }

@@ -10,13 +10,6 @@ namespace UnityEngine.AI
         public Vector3[] corners => (Vector3[])m_avCorners.Clone();
         public NavMeshPathStatus status { get; private set; } = NavMeshPathStatus.PathInvalid;
 
-        public int GetCornersNonAlloc(Vector3[] results)
-        {
-            int l_iCount = System.Math.Min(results.Length, m_avCorners.Length);
-            System.Array.Copy(m_avCorners, results, l_iCount);
-            return l_iCount;
-        }
-
         public void ClearCorners()
         {
             m_avCorners = new Vector3[0];

@@ -35,6 +35,7 @@ namespace UnityEngine
         internal static List<Invocation> ms_aoInvokes = new List<Invocation>();
         internal static int ms_iSuppressLifecycle;
         static Dictionary<Type, Messages> ms_dMessages = new Dictionary<Type, Messages>();
+        static Dictionary<(Type, string, bool), MethodInfo> ms_dMethods = new Dictionary<(Type, string, bool), MethodInfo>();
         static bool ms_bBehavioursSorted = true;
 
         public static List<Exception> exceptions { get; } = new List<Exception>();
@@ -129,17 +130,16 @@ namespace UnityEngine
 
         internal static MethodInfo findMethod(Type _oType, string _sName, bool _bWithArgument)
         {
-            for (Type l_oType = _oType; l_oType != null; l_oType = l_oType.BaseType)
+            if (ms_dMethods.TryGetValue((_oType, _sName, _bWithArgument), out MethodInfo l_oFound))
             {
-                foreach (MethodInfo l_oMethod in l_oType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (l_oMethod.Name == _sName && l_oMethod.GetParameters().Length == (_bWithArgument ? 1 : 0))
-                    {
-                        return l_oMethod;
-                    }
-                }
+                return l_oFound;
             }
-            return null;
+            for (Type l_oType = _oType; l_oType != null && l_oFound == null; l_oType = l_oType.BaseType)
+            {
+                l_oFound = l_oType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(m => m.Name == _sName && m.GetParameters().Length == (_bWithArgument ? 1 : 0));
+            }
+            return ms_dMethods[(_oType, _sName, _bWithArgument)] = l_oFound;
         }
 
         internal static void report(Exception _oException)

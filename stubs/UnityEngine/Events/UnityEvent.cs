@@ -37,14 +37,7 @@ namespace UnityEngine.Events
         protected Delegate[] snapshot() => listeners.ToArray();
 
         public void RemoveAllListeners() => listeners.Clear();
-        public int GetPersistentEventCount() => 0;
-        public string GetPersistentMethodName(int _iIndex) => "";
-        public Object GetPersistentTarget(int _iIndex) => null;
-        public void SetPersistentListenerState(int _iIndex, UnityEventCallState _eState) { }
-        internal int listenerCount => listeners.Count;
     }
-
-    public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
 
     [Serializable]
     public class UnityEvent : UnityEventBase

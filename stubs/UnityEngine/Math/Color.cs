@@ -36,8 +36,7 @@ namespace UnityEngine
         public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
         public float maxColorComponent => Mathf.Max(Mathf.Max(r, g), b);
 
-        public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+        public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
 
         public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Mathf: float maths helpers, computed for real.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -17,7 +18,6 @@ namespace UnityEngine
         public static float Tan(float f) => (float)Math.Tan(f);
         public static float Asin(float f) => (float)Math.Asin(f);
         public static float Acos(float f) => (float)Math.Acos(f);
-        public static float Atan(float f) => (float)Math.Atan(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Abs(float f) => Math.Abs(f);
@@ -27,43 +27,14 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
 
-        public static float Min(params float[] values)
-        {
-            if (values.Length == 0) return 0f;
-            float l_fMin = values[0];
-            for (int i = 1; i < values.Length; i++) if (values[i] < l_fMin) l_fMin = values[i];
-            return l_fMin;
-        }
-
-        public static int Min(params int[] values)
-        {
-            if (values.Length == 0) return 0;
-            int l_iMin = values[0];
-            for (int i = 1; i < values.Length; i++) if (values[i] < l_iMin) l_iMin = values[i];
-            return l_iMin;
-        }
-
-        public static float Max(params float[] values)
-        {
-            if (values.Length == 0) return 0f;
-            float l_fMax = values[0];
-            for (int i = 1; i < values.Length; i++) if (values[i] > l_fMax) l_fMax = values[i];
-            return l_fMax;
-        }
-
-        public static int Max(params int[] values)
-        {
-            if (values.Length == 0) return 0;
-            int l_iMax = values[0];
-            for (int i = 1; i < values.Length; i++) if (values[i] > l_iMax) l_iMax = values[i];
-            return l_iMax;
-        }
+        public static float Min(params float[] values) => values.Length == 0 ? 0f : values.Aggregate((m, v) => Min(v, m));
+        public static int Min(params int[] values) => values.Length == 0 ? 0 : values.Aggregate((m, v) => Min(v, m));
+        public static float Max(params float[] values) => values.Length == 0 ? 0f : values.Aggregate((m, v) => Max(v, m));
+        public static int Max(params int[] values) => values.Length == 0 ? 0 : values.Aggregate((m, v) => Max(v, m));
 
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Exp(float p) => (float)Math.Exp(p);
         public static float Log(float f, float p) => (float)Math.Log(f, p);
         public static float Log(float f) => (float)Math.Log(f);
-        public static float Log10(float f) => (float)Math.Log10(f);
         public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Round(float f) => (float)Math.Round(f);
@@ -77,26 +48,8 @@ namespace UnityEngine
         public static float Clamp01(float value) => value < 0f ? 0f : (value > 1f ? 1f : value);
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Abs(target - current) <= maxDelta) return target;
-            return current + Sign(target - current) * maxDelta;
-        }
-
-        public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
         public static bool Approximately(float a, float b)
             => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-
-        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-
-        public static float DeltaAngle(float current, float target)
-        {
-            float l_fDelta = Repeat(target - current, 360f);
-            if (l_fDelta > 180f) l_fDelta -= 360f;
-            return l_fDelta;
-        }
     }
 }

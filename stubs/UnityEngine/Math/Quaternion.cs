@@ -69,15 +69,6 @@ namespace UnityEngine
             return new Quaternion(axis.x * l_fSin, axis.y * l_fSin, axis.z * l_fSin, (float)Math.Cos(l_dHalf));
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion l_q = Normalize(this);
-            if (l_q.w < 0f) l_q = new Quaternion(-l_q.x, -l_q.y, -l_q.z, -l_q.w);
-            angle = 2f * (float)Math.Acos(Mathf.Clamp(l_q.w, -1f, 1f)) * Mathf.Rad2Deg;
-            float l_fSin = (float)Math.Sqrt(Math.Max(0f, 1f - l_q.w * l_q.w));
-            axis = l_fSin < 1E-05f ? Vector3.right : new Vector3(l_q.x / l_fSin, l_q.y / l_fSin, l_q.z / l_fSin);
-        }
-
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
@@ -147,35 +138,6 @@ namespace UnityEngine
         {
             float l_fDot = Math.Min(Math.Abs(Dot(a, b)), 1f);
             return l_fDot > 1f - kEpsilon ? 0f : (float)Math.Acos(l_fDot) * 2f * Mathf.Rad2Deg;
-        }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            float l_fDot = Dot(a, b);
-            if (l_fDot < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); l_fDot = -l_fDot; }
-            if (l_fDot > 0.9995f) return LerpUnclamped(a, b, t);
-            double l_dTheta = Math.Acos(l_fDot);
-            double l_dSin = Math.Sin(l_dTheta);
-            float l_fA = (float)(Math.Sin((1 - t) * l_dTheta) / l_dSin);
-            float l_fB = (float)(Math.Sin(t * l_dTheta) / l_dSin);
-            return Normalize(new Quaternion(a.x * l_fA + b.x * l_fB, a.y * l_fA + b.y * l_fB, a.z * l_fA + b.z * l_fB, a.w * l_fA + b.w * l_fB));
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float l_fAngle = Angle(from, to);
-            if (l_fAngle == 0f) return to;
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / l_fAngle));
         }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)

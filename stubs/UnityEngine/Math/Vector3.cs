@@ -29,8 +29,6 @@ namespace UnityEngine
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public static Vector3 back => new Vector3(0f, 0f, -1f);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
@@ -46,25 +44,13 @@ namespace UnityEngine
             return l_fMag > kEpsilon ? value / l_fMag : zero;
         }
 
-        public static float Magnitude(Vector3 vector) => vector.magnitude;
-        public static float SqrMagnitude(Vector3 vector) => vector.sqrMagnitude;
         public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
         public static Vector3 Cross(Vector3 lhs, Vector3 rhs) => new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t); }
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z));
         public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z));
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
-
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float l_fSqr = Dot(onNormal, onNormal);
-            return l_fSqr < Mathf.Epsilon ? zero : onNormal * Dot(vector, onNormal) / l_fSqr;
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) => vector - Project(vector, planeNormal);
 
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
@@ -73,23 +59,6 @@ namespace UnityEngine
             if (l_fDist == 0f || (maxDistanceDelta >= 0f && l_fDist <= maxDistanceDelta)) return target;
             return current + l_vDelta / l_fDist * maxDistanceDelta;
         }
-
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float l_fSqr = vector.sqrMagnitude;
-            if (l_fSqr > maxLength * maxLength) return vector / (float)Math.Sqrt(l_fSqr) * maxLength;
-            return vector;
-        }
-
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            float l_fDenominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (l_fDenominator < 1E-15f) return 0f;
-            float l_fDot = Mathf.Clamp(Dot(from, to) / l_fDenominator, -1f, 1f);
-            return (float)Math.Acos(l_fDot) * Mathf.Rad2Deg;
-        }
-
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) => Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);

@@ -12,8 +12,6 @@ namespace UnityEngine
 
         public virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
 
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
-
         protected Bounds worldBox(Vector3 _vCenter, Vector3 _vSize)
         {
             Transform l_oT = transform;

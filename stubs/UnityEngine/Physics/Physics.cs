@@ -9,19 +9,15 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
 
         public static List<Collider> standInHits = new List<Collider>();
-        public static bool queriesHitTriggers = true;
-        public static bool autoSyncTransforms;
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
         public static void SyncTransforms() { }
 
         private static RaycastHit[] query(Vector3 _vOrigin, Vector3 _vDirection, float _fMaxDistance, int _iMask, QueryTriggerInteraction _eTriggers)
         {
             List<RaycastHit> l_aoHits = new List<RaycastHit>();
-            bool l_bTriggers = _eTriggers == QueryTriggerInteraction.Collide || (_eTriggers == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            bool l_bTriggers = _eTriggers != QueryTriggerInteraction.Ignore;
             foreach (Collider l_oCollider in standInHits)
             {
                 if (l_oCollider == null || !l_oCollider.enabled || !l_oCollider.gameObject.activeInHierarchy) continue;
@@ -37,28 +33,15 @@ namespace UnityEngine
             return l_aoHits.ToArray();
         }
 
-        private static Collider[] colliders(RaycastHit[] _aoHits)
-        {
-            Collider[] l_aoColliders = new Collider[_aoHits.Length];
-            for (int i = 0; i < _aoHits.Length; i++) l_aoColliders[i] = _aoHits[i].collider;
-            return l_aoColliders;
-        }
-
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => query(origin, direction, maxDistance, layerMask, queryTriggerInteraction).Length > 0;
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            RaycastHit[] l_aoHits = query(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
+            RaycastHit[] l_aoHits = query(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
             hitInfo = l_aoHits.Length > 0 ? l_aoHits[0] : default;
             return l_aoHits.Length > 0;
         }
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => query(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
@@ -76,9 +59,9 @@ namespace UnityEngine
             => query(point1, direction, maxDistance + radius, layerMask, queryTriggerInteraction);
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => colliders(query(position, Vector3.zero, radius, layerMask, queryTriggerInteraction));
+            => System.Array.ConvertAll(query(position, Vector3.zero, radius, layerMask, queryTriggerInteraction), h => h.collider);
 
         public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => colliders(query(point0, point1 - point0, (point1 - point0).magnitude + radius, layerMask, queryTriggerInteraction));
+            => System.Array.ConvertAll(query(point0, point1 - point0, (point1 - point0).magnitude + radius, layerMask, queryTriggerInteraction), h => h.collider);
     }
 }

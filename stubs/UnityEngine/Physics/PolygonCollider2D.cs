@@ -7,44 +7,10 @@ namespace UnityEngine
     {
         private List<Vector2[]> m_aavPaths = new List<Vector2[]> { new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
 
-        public int pathCount
-        {
-            get => m_aavPaths.Count;
-            set
-            {
-                while (m_aavPaths.Count > value) m_aavPaths.RemoveAt(m_aavPaths.Count - 1);
-                while (m_aavPaths.Count < value) m_aavPaths.Add(new Vector2[0]);
-            }
-        }
-
-        public Vector2[] points
-        {
-            get => m_aavPaths.Count > 0 ? (Vector2[])m_aavPaths[0].Clone() : new Vector2[0];
-            set { m_aavPaths.Clear(); m_aavPaths.Add((Vector2[])(value ?? new Vector2[0]).Clone()); }
-        }
-
-        public Vector2[] GetPath(int index) => (Vector2[])m_aavPaths[index].Clone();
-
-        public int GetPath(int index, List<Vector2> points)
-        {
-            points.Clear();
-            points.AddRange(m_aavPaths[index]);
-            return points.Count;
-        }
-
         public void SetPath(int index, Vector2[] points)
         {
-            if (index >= m_aavPaths.Count) pathCount = index + 1;
+            while (m_aavPaths.Count <= index) m_aavPaths.Add(new Vector2[0]);
             m_aavPaths[index] = (Vector2[])(points ?? new Vector2[0]).Clone();
-        }
-
-        public void SetPath(int index, List<Vector2> points) => SetPath(index, points.ToArray());
-
-        public int GetTotalPointCount()
-        {
-            int l_iCount = 0;
-            foreach (Vector2[] l_avPath in m_aavPaths) l_iCount += l_avPath.Length;
-            return l_iCount;
         }
 
         public override Bounds bounds

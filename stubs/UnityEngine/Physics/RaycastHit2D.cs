@@ -6,7 +6,6 @@ namespace UnityEngine
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
         public float distance { get; set; }
-        public float fraction { get; set; }
         public Collider2D collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
 

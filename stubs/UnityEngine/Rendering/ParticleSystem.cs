@@ -10,8 +10,6 @@ namespace UnityEngine
         internal class MainData
         {
             public int m_iMaxParticles = 1000;
-            public float m_fDuration = 5f;
-            public bool m_bLoop = true;
         }
 
         internal class ShapeData
@@ -26,8 +24,6 @@ namespace UnityEngine
         {
             internal MainData m_oData;
             public int maxParticles { get => m_oData.m_iMaxParticles; set => m_oData.m_iMaxParticles = value; }
-            public float duration { get => m_oData.m_fDuration; set => m_oData.m_fDuration = value; }
-            public bool loop { get => m_oData.m_bLoop; set => m_oData.m_bLoop = value; }
         }
 
         public struct ShapeModule
@@ -43,7 +39,6 @@ namespace UnityEngine
         public ShapeModule shape => new ShapeModule { m_oData = m_oShape };
 
         public bool isPlaying => m_bPlaying;
-        public bool isStopped => !m_bPlaying;
 
         public void Play(bool withChildren = true)
         {

@@ -1,19 +1,14 @@
 // Stand-in for UnityEngine.Renderer and MeshRenderer: keeps materials, sorting and visibility state; bounds from the local shape.
-using System.Collections.Generic;
-using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
     public class Renderer : Component
     {
         private Material[] m_aoMaterials = new Material[1];
-        private MaterialPropertyBlock m_oPropertyBlock;
+        private readonly MaterialPropertyBlock m_oPropertyBlock = new MaterialPropertyBlock();
         public bool enabled = true;
         public int sortingOrder;
-        public int sortingLayerID;
-        public string sortingLayerName = "Default";
         public uint renderingLayerMask = 1;
-        public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
 
         public Material sharedMaterial
         {
@@ -60,26 +55,9 @@ namespace UnityEngine
             return l_oCopy;
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock _oBlock)
-        {
-            m_oPropertyBlock = null;
-            if (_oBlock == null) return;
-            m_oPropertyBlock = new MaterialPropertyBlock();
-            foreach (KeyValuePair<int, object> l_oPair in _oBlock.m_dValues)
-            {
-                m_oPropertyBlock.m_dValues[l_oPair.Key] = l_oPair.Value;
-            }
-        }
+        public void SetPropertyBlock(MaterialPropertyBlock _oBlock) { m_oPropertyBlock.copyFrom(_oBlock); }
 
-        public void GetPropertyBlock(MaterialPropertyBlock _oBlock)
-        {
-            _oBlock.m_dValues.Clear();
-            if (m_oPropertyBlock == null) return;
-            foreach (KeyValuePair<int, object> l_oPair in m_oPropertyBlock.m_dValues)
-            {
-                _oBlock.m_dValues[l_oPair.Key] = l_oPair.Value;
-            }
-        }
+        public void GetPropertyBlock(MaterialPropertyBlock _oBlock) { _oBlock.copyFrom(m_oPropertyBlock); }
 
         protected virtual Bounds getLocalBounds() { return new Bounds(Vector3.zero, Vector3.zero); }
 

@@ -2,7 +2,6 @@
 namespace UnityEngine
 {
     public enum SpriteMeshType { FullRect, Tight }
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
 
     public struct SecondarySpriteTexture
     {
@@ -55,26 +54,16 @@ namespace UnityEngine
         private Vector2 m_vSize;
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
-        public bool flipY;
-        public SpriteDrawMode drawMode;
 
         public Vector2 size
         {
-            get => drawMode == SpriteDrawMode.Simple && sprite != null ? (Vector2)sprite.bounds.size : m_vSize;
+            get => sprite != null ? (Vector2)sprite.bounds.size : m_vSize;
             set => m_vSize = value;
         }
 
         protected override Bounds getLocalBounds()
         {
-            if (sprite == null) return base.getLocalBounds();
-            Bounds l_oBounds = sprite.bounds;
-            if (drawMode != SpriteDrawMode.Simple) l_oBounds.size = new Vector3(m_vSize.x, m_vSize.y, 0f);
-            Vector3 l_vCenter = l_oBounds.center;
-            if (flipX) l_vCenter.x = -l_vCenter.x;
-            if (flipY) l_vCenter.y = -l_vCenter.y;
-            l_oBounds.center = l_vCenter;
-            return l_oBounds;
+            return sprite != null ? sprite.bounds : base.getLocalBounds();
         }
     }
 }

@@ -4,7 +4,7 @@ using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RFloat = 18 }
+    public enum TextureFormat { RGBA32 = 4, BGRA32 = 14, RFloat = 18 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RFloat = 14, BGRA32 = 20, DefaultHDR = 9 }
 
     public class Texture : Object
@@ -20,19 +20,23 @@ namespace UnityEngine
 
         internal void resize(int _iWidth, int _iHeight)
         {
-            Color[] l_aoPixels = new Color[Math.Max(0, _iWidth) * Math.Max(0, _iHeight)];
-            for (int y = 0; y < Math.Min(_iHeight, m_iHeight); y++)
-            {
-                for (int x = 0; x < Math.Min(_iWidth, m_iWidth); x++) l_aoPixels[y * _iWidth + x] = m_aoPixels[y * m_iWidth + x];
-            }
-            m_aoPixels = l_aoPixels;
+            m_aoPixels = new Color[Math.Max(0, _iWidth) * Math.Max(0, _iHeight)];
             m_iWidth = _iWidth;
             m_iHeight = _iHeight;
         }
 
-        internal int index(int _iX, int _iY)
+        internal static void copy(Texture _oSource, int _iSrcX, int _iSrcY, int _iWidth, int _iHeight, Texture _oDest, int _iDstX, int _iDstY)
         {
-            return Mathf.Clamp(_iY, 0, m_iHeight - 1) * m_iWidth + Mathf.Clamp(_iX, 0, m_iWidth - 1);
+            for (int y = 0; y < _iHeight; y++)
+            {
+                for (int x = 0; x < _iWidth; x++)
+                {
+                    int l_iSx = _iSrcX + x, l_iSy = _iSrcY + y, l_iDx = _iDstX + x, l_iDy = _iDstY + y;
+                    if (l_iSx < 0 || l_iSy < 0 || l_iSx >= _oSource.width || l_iSy >= _oSource.height) continue;
+                    if (l_iDx < 0 || l_iDy < 0 || l_iDx >= _oDest.width || l_iDy >= _oDest.height) continue;
+                    _oDest.m_aoPixels[l_iDy * _oDest.width + l_iDx] = _oSource.m_aoPixels[l_iSy * _oSource.width + l_iSx];
+                }
+            }
         }
     }
 
@@ -42,11 +46,8 @@ namespace UnityEngine
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
         public override bool isReadable => m_bReadable;
 
-        public Texture2D(int _iWidth, int _iHeight) : this(_iWidth, _iHeight, TextureFormat.RGBA32, true) { }
-
-        public Texture2D(int _iWidth, int _iHeight, TextureFormat _eFormat, bool _bMipChain)
+        public Texture2D(int _iWidth, int _iHeight)
         {
-            format = _eFormat;
             resize(_iWidth, _iHeight);
         }
 
@@ -56,58 +57,29 @@ namespace UnityEngine
             resize(_iWidth, _iHeight);
         }
 
-        public Color GetPixel(int _iX, int _iY) { return m_iWidth == 0 || m_iHeight == 0 ? default(Color) : m_aoPixels[index(_iX, _iY)]; }
-        public void SetPixel(int _iX, int _iY, Color _oColor) { if (_iX >= 0 && _iY >= 0 && _iX < m_iWidth && _iY < m_iHeight) m_aoPixels[_iY * m_iWidth + _iX] = _oColor; }
-
-        public Color[] GetPixels() { return (Color[])m_aoPixels.Clone(); }
-
-        public void SetPixels(Color[] _aoColors) { Array.Copy(_aoColors, m_aoPixels, Math.Min(_aoColors.Length, m_aoPixels.Length)); }
-
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
             if (makeNoLongerReadable) m_bReadable = false;
         }
 
-        public bool Resize(int _iWidth, int _iHeight)
-        {
-            m_aoPixels = new Color[0];
-            m_iWidth = 0;
-            m_iHeight = 0;
-            resize(_iWidth, _iHeight);
-            return true;
-        }
-
         public void ReadPixels(Rect _oSource, int _iDestX, int _iDestY, bool _bRecalculateMipMaps = true)
         {
-            RenderTexture l_oSource = RenderTexture.active;
-            if (l_oSource == null) return;
-            int l_iX = (int)_oSource.x, l_iY = (int)_oSource.y;
-            for (int y = 0; y < (int)_oSource.height; y++)
-            {
-                for (int x = 0; x < (int)_oSource.width; x++)
-                {
-                    int l_iSx = l_iX + x, l_iSy = l_iY + y;
-                    if (l_iSx < 0 || l_iSy < 0 || l_iSx >= l_oSource.width || l_iSy >= l_oSource.height) continue;
-                    SetPixel(_iDestX + x, _iDestY + y, l_oSource.m_aoPixels[l_iSy * l_oSource.width + l_iSx]);
-                }
-            }
+            if (RenderTexture.active != null) copy(RenderTexture.active, (int)_oSource.x, (int)_oSource.y, (int)_oSource.width, (int)_oSource.height, this, _iDestX, _iDestY);
         }
 
         public void LoadRawTextureData(byte[] _abData)
         {
-            int l_iCount = m_aoPixels.Length;
+            int l_iCount = Math.Min(m_aoPixels.Length, _abData.Length / 4);
             for (int i = 0; i < l_iCount; i++)
             {
                 if (format == TextureFormat.RFloat)
                 {
-                    if ((i + 1) * 4 > _abData.Length) break;
                     m_aoPixels[i] = new Color(BitConverter.ToSingle(_abData, i * 4), 0f, 0f, 1f);
                 }
                 else
                 {
-                    if ((i + 1) * 4 > _abData.Length) break;
                     float l_fA = _abData[i * 4] / 255f, l_fB = _abData[i * 4 + 1] / 255f, l_fC = _abData[i * 4 + 2] / 255f, l_fD = _abData[i * 4 + 3] / 255f;
-                    m_aoPixels[i] = format == TextureFormat.BGRA32 ? new Color(l_fC, l_fB, l_fA, l_fD) : format == TextureFormat.ARGB32 ? new Color(l_fB, l_fC, l_fD, l_fA) : new Color(l_fA, l_fB, l_fC, l_fD);
+                    m_aoPixels[i] = format == TextureFormat.BGRA32 ? new Color(l_fC, l_fB, l_fA, l_fD) : new Color(l_fA, l_fB, l_fC, l_fD);
                 }
             }
         }
@@ -116,42 +88,25 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         private static RenderTexture ms_oActive;
-        public int depth;
         public RenderTextureFormat format = RenderTextureFormat.ARGB32;
 
         public static RenderTexture active { get => ms_oActive; set => ms_oActive = value; }
 
-        public RenderTexture(int _iWidth, int _iHeight, int _iDepth)
+        public RenderTexture(int _iWidth, int _iHeight, int _iDepth, GraphicsFormat _eFormat)
         {
-            depth = _iDepth;
             resize(_iWidth, _iHeight);
-        }
-
-        public RenderTexture(int _iWidth, int _iHeight, int _iDepth, GraphicsFormat _eFormat) : this(_iWidth, _iHeight, _iDepth)
-        {
             format = GraphicsFormatUtility.GetRenderTextureFormat(_eFormat);
         }
 
-        public static RenderTexture GetTemporary(int _iWidth, int _iHeight, int _iDepth = 0) { return new RenderTexture(_iWidth, _iHeight, _iDepth); }
         public static RenderTexture GetTemporary(int _iWidth, int _iHeight, int _iDepth, GraphicsFormat _eFormat) { return new RenderTexture(_iWidth, _iHeight, _iDepth, _eFormat); }
-        public static void ReleaseTemporary(RenderTexture _oTexture) { _oTexture?.Release(); }
-        public void Release() { if (ms_oActive == this) ms_oActive = null; }
+        public static void ReleaseTemporary(RenderTexture _oTexture) { if (_oTexture != null && ms_oActive == _oTexture) ms_oActive = null; }
     }
 
     public static class Graphics
     {
         public static void CopyTexture(Texture _oSource, int _iSrcElement, int _iSrcMip, int _iSrcX, int _iSrcY, int _iSrcWidth, int _iSrcHeight, Texture _oDest, int _iDstElement, int _iDstMip, int _iDstX, int _iDstY)
         {
-            for (int y = 0; y < _iSrcHeight; y++)
-            {
-                for (int x = 0; x < _iSrcWidth; x++)
-                {
-                    int l_iSx = _iSrcX + x, l_iSy = _iSrcY + y, l_iDx = _iDstX + x, l_iDy = _iDstY + y;
-                    if (l_iSx < 0 || l_iSy < 0 || l_iSx >= _oSource.width || l_iSy >= _oSource.height) continue;
-                    if (l_iDx < 0 || l_iDy < 0 || l_iDx >= _oDest.width || l_iDy >= _oDest.height) continue;
-                    _oDest.m_aoPixels[l_iDy * _oDest.width + l_iDx] = _oSource.m_aoPixels[l_iSy * _oSource.width + l_iSx];
-                }
-            }
+            Texture.copy(_oSource, _iSrcX, _iSrcY, _iSrcWidth, _iSrcHeight, _oDest, _iDstX, _iDstY);
         }
     }
 }
