@@ -17,6 +17,7 @@ public class State : MonoBehaviour
     protected Behavior[] m_aoBehaviors = new Behavior[0];
     protected StateTransition[] m_aoTransitions = new StateTransition[0];
     private bool[] m_abTimedEventsPlayed = new bool[0];
+    private List<State> m_aoStatesInUpdate = new List<State>();
     private bool m_bLinked;
     protected bool m_bActivated;
 
@@ -178,11 +179,6 @@ public class State : MonoBehaviour
         enabled = true;
         m_fTimer = 0f;
         m_fFixedTimer = 0f;
-        if (m_abTimedEventsPlayed.Length != m_aoTimedEvents.Length)
-        {
-            m_abTimedEventsPlayed = new bool[m_aoTimedEvents.Length];
-        }
-        Array.Clear(m_abTimedEventsPlayed, 0, m_abTimedEventsPlayed.Length);
         m_iTimedEventsLeft = m_aoTimedEvents.Length;
         m_abActiveStatesInUpdate.Clear();
 
@@ -352,16 +348,18 @@ public class State : MonoBehaviour
     public void updateActiveChildren()
     {
         m_abActiveStatesInUpdate.Clear();
-        State[] l_aoStates = m_aoStates.ToArray();
-        for (int i = 0; i < l_aoStates.Length; ++i)
+        m_aoStatesInUpdate.Clear();
+        m_aoStatesInUpdate.AddRange(m_aoStates);
+        for (int i = 0; i < m_aoStatesInUpdate.Count; ++i)
         {
-            m_abActiveStatesInUpdate.Add(l_aoStates[i] != null && l_aoStates[i].isActiveAndEnabled);
+            m_abActiveStatesInUpdate.Add(m_aoStatesInUpdate[i] != null && m_aoStatesInUpdate[i].isActiveAndEnabled);
         }
-        for (int i = 0; i < l_aoStates.Length && enabled; ++i)
+        for (int i = 0; i < m_aoStatesInUpdate.Count && enabled; ++i)
         {
-            if (i < m_abActiveStatesInUpdate.Count && m_abActiveStatesInUpdate[i] && l_aoStates[i] != null && l_aoStates[i].isActiveAndEnabled)
+            State l_oState = m_aoStatesInUpdate[i];
+            if (i < m_abActiveStatesInUpdate.Count && m_abActiveStatesInUpdate[i] && l_oState != null && l_oState.isActiveAndEnabled)
             {
-                l_aoStates[i].update();
+                l_oState.update();
             }
         }
     }

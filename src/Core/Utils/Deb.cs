@@ -2,14 +2,9 @@ using UnityEngine;
 
 public class Deb : MonoBehaviour
 {
-    public static bool ms_bLogsEnabled = true;
-
     public static void log(string _sMessage, eLogFlags _eFlags = eLogFlags.NONE, Object _oContext = null)
     {
-        if (ms_bLogsEnabled)
-        {
-            Debug.Log(_sMessage);
-        }
+        Debug.Log(_sMessage);
     }
 
     public static void logWarning(string _sMessage, eLogFlags _eFlags = eLogFlags.NONE, Object _oContext = null)

@@ -77,27 +77,17 @@ public static class GameUtils
         {
             return _aoList[0];
         }
-        return _aoList[(l_iIndex + (_bForward ? 1 : -1) + _aoList.Count) % _aoList.Count];
+        return _bForward ? Utils.getNextCircular(_aoList, l_iIndex) : Utils.getPreviousSafe(_aoList, l_iIndex);
     }
 
     public static T getPrevious<T>(T _eValue) where T : struct, Enum
     {
-        T[] l_aeValues = (T[])Enum.GetValues(typeof(T));
-        int l_iIndex = Array.IndexOf(l_aeValues, _eValue);
-        return l_aeValues[Mathf.Max(0, l_iIndex - 1)];
+        return Utils.getPreviousSafe(_eValue);
     }
 
     public static bool isNullOrEmpty(object _oObject)
     {
-        if (_oObject == null)
-        {
-            return true;
-        }
-        if (_oObject is System.Collections.ICollection l_oCollection)
-        {
-            return l_oCollection.Count == 0;
-        }
-        return _oObject is UnityEngine.Object l_oUnity && l_oUnity == null;
+        return Utils.isNull(_oObject) || (_oObject is System.Collections.ICollection l_oCollection && l_oCollection.Count == 0);
     }
 
     public static bool areConditionsMet(IEnumerable<Condition> _aoConditions, bool _bAll)
@@ -145,14 +135,9 @@ public static class GameUtils
         return "<sprite name=\"" + _eItem.ToString() + "\">";
     }
 
-    public static string getSkillName(Skill _oSkill)
-    {
-        return _oSkill == null ? "null" : _oSkill.getName();
-    }
-
     public static string getSkillName(ILevelUpReward _oReward)
     {
-        return _oReward == null ? "null" : _oReward.getName();
+        return Utils.isNull(_oReward) ? "null" : _oReward.getName();
     }
 
     public static string getTranslatedDescription(ILevelUpReward _oReward, GameEntity _oGameEntity = null)
@@ -669,9 +654,10 @@ public static class GameUtils
             return l_vResult;
         }
         float l_fStep = Mathf.Max(_fRadius, 0.25f);
+        List<Vector2> l_avRing = new List<Vector2>();
         for (float l_fDistance = l_fStep; l_fDistance <= _fMaxDistance; l_fDistance += l_fStep)
         {
-            List<Vector2> l_avRing = new List<Vector2>();
+            l_avRing.Clear();
             Utils.getPointsOnCircle(ref l_avRing, _vPosition, l_fDistance, Mathf.Max(8, Mathf.CeilToInt(2f * Mathf.PI * l_fDistance / l_fStep)));
             foreach (Vector2 l_vPoint in l_avRing)
             {
@@ -747,12 +733,18 @@ public static class GameUtils
 
     public static void removeFarthestPositionsFrom(List<Vector2> _avPositions, Vector2 _vOrigin)
     {
-        if (_avPositions == null || _avPositions.Count == 0)
+        removeFarthestFrom(_avPositions, v => v, _vOrigin);
+    }
+
+    // Keeps only the elements whose position is (within 0.01) the closest to the origin
+    private static void removeFarthestFrom<T>(List<T> _aoList, Func<T, Vector2> _oPosition, Vector2 _vOrigin)
+    {
+        if (_aoList == null || _aoList.Count == 0)
         {
             return;
         }
-        float l_fMin = _avPositions.Min(v => Vector2.Distance(v, _vOrigin));
-        _avPositions.RemoveAll(v => Vector2.Distance(v, _vOrigin) > l_fMin + 0.01f);
+        float l_fMin = _aoList.Min(e => Vector2.Distance(_oPosition(e), _vOrigin));
+        _aoList.RemoveAll(e => Vector2.Distance(_oPosition(e), _vOrigin) > l_fMin + 0.01f);
     }
 
     // entities
@@ -858,7 +850,12 @@ public static class GameUtils
         }
     }
 
-    public static Skill getSkillByID(GameEntity _oEntity, string _sID)
+    public static bool isStatusFromEntityInZone(this ImpassStatus _oStatus, GameEntity _oEntity)
+    {
+        return SceneSingleton<ZoneManager>.Instance.isAnyIDFromEntityInZone(_oStatus.m_sID, _oEntity);
+    }
+
+    public static Skill getSkillByID(this GameEntity _oEntity, string _sID)
     {
         if (_oEntity == null || _oEntity.m_oSkills == null)
         {
@@ -1559,8 +1556,10 @@ public static class GameUtils
     public static List<Vector2> getRandomPositionsFromFreePosition(StepTarget _oStepTarget, GameEntity _oPerformer)
     {
         float l_fRadius = _oStepTarget.m_aoIndividualTargets.Length > 0 ? _oStepTarget.m_aoIndividualTargets[0].m_oRadius.getLastRadius() : 5f;
+        float l_fClearance = _oPerformer.getRadius(false);
+        List<GameEntity> l_aoExceptions = new List<GameEntity> { _oPerformer };
         return Utils.generatePointsInCircleEqualDistribution(_oPerformer.getPosition(false), 0f, l_fRadius, 1f)
-            .Where(v => !isOverlappingObstacle(v, _oPerformer.getRadius(false), new List<GameEntity> { _oPerformer })).ToList();
+            .Where(v => !isOverlappingObstacle(v, l_fClearance, l_aoExceptions)).ToList();
     }
 
     public static Dictionary<GameEntity, List<Vector2>> getRandomPositionsFromOpponentsOf(GameEntity _oPerformer, Target _oTarget, Skill _oSkill)
@@ -1596,7 +1595,12 @@ public static class GameUtils
 
     public static void sortPositionsToFarthestOpponent(List<ProbabilityPair<AIManager.AIScores>> _aoScores, GameEntity _oPerformer, Target _oTarget, Skill _oSkill)
     {
-        _aoScores.Sort((a, b) => distanceToClosestOpponent(b.value.m_vPos, _oPerformer).CompareTo(distanceToClosestOpponent(a.value.m_vPos, _oPerformer)));
+        Dictionary<ProbabilityPair<AIManager.AIScores>, float> l_dDistances = new Dictionary<ProbabilityPair<AIManager.AIScores>, float>();
+        foreach (ProbabilityPair<AIManager.AIScores> l_oScore in _aoScores)
+        {
+            l_dDistances[l_oScore] = distanceToClosestOpponent(l_oScore.value.m_vPos, _oPerformer);
+        }
+        _aoScores.Sort((a, b) => l_dDistances[b].CompareTo(l_dDistances[a]));
     }
 
     public static void sortPositionsToCenteredToOriginWithEntityAngle(List<ProbabilityPair<AIManager.AIScores>> _aoScores, GameEntity _oPerformer)
@@ -1607,12 +1611,7 @@ public static class GameUtils
 
     public static void removeFarthestScoresPositionsFrom(List<ProbabilityPair<AIManager.AIScores>> _aoScores, Vector2 _vOrigin)
     {
-        if (_aoScores == null || _aoScores.Count == 0)
-        {
-            return;
-        }
-        float l_fMin = _aoScores.Min(s => Vector2.Distance(s.value.m_vPos, _vOrigin));
-        _aoScores.RemoveAll(s => Vector2.Distance(s.value.m_vPos, _vOrigin) > l_fMin + 0.01f);
+        removeFarthestFrom(_aoScores, s => s.value.m_vPos, _vOrigin);
     }
 
     public static Vector2 sampleCircularNavMeshPoint(Vector2 _vCenter, List<GameEntity> _aoEntities, float _fRadius, float _fProximity, Vector2 _vOrigin)

@@ -5,7 +5,6 @@ public class Pool : MonoBehaviour
 {
     public GameObject m_oObjectToPool;
     public int m_iAmountToPool = 10;
-    public bool m_bCanGrow = true;
     public List<PooledObject> m_aoPool = new List<PooledObject>();
 
     protected virtual void Awake()
@@ -53,7 +52,7 @@ public class Pool : MonoBehaviour
         }
         if (l_oFree == null)
         {
-            if (!m_bCanGrow || m_oObjectToPool == null)
+            if (m_oObjectToPool == null)
             {
                 return null;
             }

@@ -82,11 +82,6 @@ public static class RandomUtils
         ms_dRandoms[_oSaved.m_sName] = new UpRandom(_oSaved.m_sName, _oSaved.m_iSeed, _oSaved.m_iCount);
     }
 
-    public static void clear()
-    {
-        ms_dRandoms.Clear();
-    }
-
     private static UpRandom get(string _sName)
     {
         if (_sName == null)
@@ -163,11 +158,8 @@ public static class RandomUtils
 
     public static T getRandomElement<T>(this IList<T> _aoList, string _sName = null, string _sLogReason = null)
     {
-        if (_aoList == null || _aoList.Count == 0)
-        {
-            return default(T);
-        }
-        return _aoList[get(_sName).range(0, _aoList.Count)];
+        int l_iIndex = getRandomIndex(_aoList, _sName, _sLogReason);
+        return l_iIndex < 0 ? default(T) : _aoList[l_iIndex];
     }
 
     public static T getRandomElement<T>(this IEnumerable<T> _aoList, string _sName = null, string _sLogReason = null)

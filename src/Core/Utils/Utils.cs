@@ -100,16 +100,6 @@ public static class Utils
         return string.IsNullOrEmpty(_sText);
     }
 
-    public static bool isNullOrEmpty<T>(this ICollection<T> _aoList)
-    {
-        return _aoList == null || _aoList.Count == 0;
-    }
-
-    public static bool isNullOrEmpty<T>(this T[] _aoArray)
-    {
-        return _aoArray == null || _aoArray.Length == 0;
-    }
-
     public static bool isNullOrEmpty<T>(this IEnumerable<T> _aoList)
     {
         return _aoList == null || !_aoList.Any();
@@ -196,7 +186,7 @@ public static class Utils
 
     public static List<T> copy<T>(this IEnumerable<T> _aoList)
     {
-        return _aoList == null ? new List<T>() : new List<T>(_aoList);
+        return toList(_aoList);
     }
 
     public static void copyTo<T>(this T[] _aoArray, int _iFrom, int _iTo)
@@ -853,15 +843,7 @@ public static class Utils
 
     public static T getComponentInParents<T>(Transform _oTransform) where T : Component
     {
-        for (Transform l_oCurrent = _oTransform; l_oCurrent != null; l_oCurrent = l_oCurrent.parent)
-        {
-            T l_oComponent = l_oCurrent.GetComponent<T>();
-            if (l_oComponent != null)
-            {
-                return l_oComponent;
-            }
-        }
-        return null;
+        return _oTransform == null ? null : _oTransform.GetComponentInParent<T>(true);
     }
 
     public static string getParentNames(this GameObject _oObject)
