@@ -14,12 +14,6 @@ public class AchievementsManager : StateMachineSingleton<AchievementsManager>
     public List<KillAchievement> m_aoKillAchievements = new List<KillAchievement>();
     public event Action<string> OnAchievementUnlocked;
     private readonly List<string> m_asUnlocked = new List<string>();
-    private int m_iEnemiesKilledThisSession;
-
-    public int EnemiesKilledThisSession
-    {
-        get { return m_iEnemiesKilledThisSession; }
-    }
 
     public bool isUnlocked(string _sAchievementID)
     {
@@ -32,7 +26,6 @@ public class AchievementsManager : StateMachineSingleton<AchievementsManager>
         {
             return;
         }
-        m_iEnemiesKilledThisSession++;
         if (DataManager.SaveDataRun != null)
         {
             DataManager.SaveDataRun.addEnemyKilled(_oEntity);

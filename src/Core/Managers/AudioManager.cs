@@ -24,26 +24,6 @@ public class AudioManager : SceneSingleton<AudioManager>
     private float m_fMusicVolume = 1f;
     private float m_fSoundVolume = 1f;
 
-    public SoundUnit CurrentMusic
-    {
-        get { return m_oCurrentMusic; }
-    }
-
-    public SoundUnit CurrentAmbience
-    {
-        get { return m_oCurrentAmbience; }
-    }
-
-    public float MusicVolume
-    {
-        get { return m_fMusicVolume; }
-    }
-
-    public float SoundVolume
-    {
-        get { return m_fSoundVolume; }
-    }
-
     public static AudioManager get()
     {
         if (Instance == null)
@@ -206,19 +186,6 @@ public class AudioManager : SceneSingleton<AudioManager>
             }
         }
         return false;
-    }
-
-    public List<SoundUnit> getPlayingSounds()
-    {
-        List<SoundUnit> l_aoUnits = new List<SoundUnit>();
-        foreach (PlayingSound l_oSound in m_dPlaying.Values)
-        {
-            if (!l_oSound.m_bFading)
-            {
-                l_aoUnits.Add(l_oSound.m_oUnit);
-            }
-        }
-        return l_aoUnits;
     }
 
     public void setMusicVolume(float _fVolume)

@@ -7,11 +7,6 @@ public class EndRunManager : StateMachineSingleton<EndRunManager>
     public float m_fFastForwardMultiplier = 4f;
     private float m_fBarStartTime = -1f;
 
-    public void resetCrystalExperienceBar()
-    {
-        m_fBarStartTime = Time.time;
-    }
-
     public float getCrystalExperienceBarSpeed()
     {
         if (m_fBarStartTime < 0f)

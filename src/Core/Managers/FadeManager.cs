@@ -13,16 +13,6 @@ public class FadeManager : StateMachineSingleton<FadeManager>
     private float m_fDuration;
     private float m_fElapsed;
 
-    public bool IsBehindUI
-    {
-        get { return m_bBehindUI; }
-    }
-
-    public float Alpha
-    {
-        get { return m_fAlpha; }
-    }
-
     public Color CurrentColor
     {
         get { return new Color(m_oColor.r, m_oColor.g, m_oColor.b, m_fAlpha); }

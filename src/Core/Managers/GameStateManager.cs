@@ -25,14 +25,6 @@ public class GameStateManager : StateMachineSingleton<GameStateManager>
         }
     }
 
-    public void toPaused()
-    {
-        if (m_oPausedState != null && !m_oPausedState.isActiveAndEnabled)
-        {
-            m_oPausedState.changeToMe();
-        }
-    }
-
     public void linkSceneStates()
     {
         State l_oParent = m_oPlayingState != null ? m_oPlayingState : this;

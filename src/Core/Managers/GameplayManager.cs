@@ -32,11 +32,6 @@ public class GameplayManager : SceneSingleton<GameplayManager>
     private string m_sNodeScene;
     private string m_sSessionID;
 
-    public string CurrentNodeScene
-    {
-        get { return m_sNodeScene; }
-    }
-
     private static eTimeOfDay TimeOfDay
     {
         get { return DataManager.SaveDataRun != null ? DataManager.SaveDataRun.m_eTimeOfDay : eTimeOfDay.Morning; }

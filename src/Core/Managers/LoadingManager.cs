@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 using UnityEngine.SceneManagement;
 
 public class LoadingManager : StateMachineSingleton<LoadingManager>
 {
     private readonly List<Action> m_aoOnExitedScene = new List<Action>();
     private string m_sCurrentScene;
-    private AsyncOperation m_oLoading;
-
-    public string CurrentScene
-    {
-        get { return m_sCurrentScene; }
-    }
 
     public void subscribeOnExitedScene(Action _oCallback)
     {
@@ -26,7 +19,7 @@ public class LoadingManager : StateMachineSingleton<LoadingManager>
     {
         exitScene();
         m_sCurrentScene = _sScene;
-        m_oLoading = SceneManager.LoadSceneAsync(_sScene, _bAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+        SceneManager.LoadSceneAsync(_sScene, _bAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single);
     }
 
     public void exitScene()
@@ -47,10 +40,5 @@ public class LoadingManager : StateMachineSingleton<LoadingManager>
         {
             l_aoCallbacks[i]();
         }
-    }
-
-    public bool isLoading()
-    {
-        return m_oLoading != null && !m_oLoading.isDone;
     }
 }

@@ -17,7 +17,6 @@ public class PathfindingManager : SceneSingleton<PathfindingManager>
     private readonly List<NavMeshAgent> m_aoAgents = new List<NavMeshAgent>();
     private NavMeshAgent m_oCurrentAgent;
     private bool m_bObstaclesPendingChanges;
-    private int m_iNavMeshBuilds;
 
     public IntermediatePoint IntermediatePoint
     {
@@ -32,11 +31,6 @@ public class PathfindingManager : SceneSingleton<PathfindingManager>
     public NavMeshAgent CurrentAgent
     {
         get { return m_oCurrentAgent; }
-    }
-
-    public int NavMeshBuilds
-    {
-        get { return m_iNavMeshBuilds; }
     }
 
     public bool tryRequestPathfinding(GameEntity _oEntity)
@@ -75,11 +69,6 @@ public class PathfindingManager : SceneSingleton<PathfindingManager>
     public bool isCalculatingPathsToTargets(GameEntity _oEntity)
     {
         return _oEntity != null && m_aoQueue.Contains(_oEntity);
-    }
-
-    public bool hasPaths(GameEntity _oEntity)
-    {
-        return m_aoReady.Contains(_oEntity);
     }
 
     public void cancel()
@@ -122,7 +111,6 @@ public class PathfindingManager : SceneSingleton<PathfindingManager>
         {
             l_oSurface.BuildNavMesh();
         }
-        m_iNavMeshBuilds++;
         m_bObstaclesPendingChanges = false;
         resetPaths();
     }

@@ -23,11 +23,6 @@ public class Raycast : SceneSingleton<Raycast>
         }
     }
 
-    public bool isHidden(GameEntity _oEntity)
-    {
-        return m_aoHidden.Contains(_oEntity);
-    }
-
     public override void update()
     {
         base.update();

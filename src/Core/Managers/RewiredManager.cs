@@ -60,18 +60,6 @@ public class RewiredManager : SceneSingleton<RewiredManager>
         return false;
     }
 
-    public bool GetActionAnyPlayer(string _sAction)
-    {
-        foreach (Player l_oPlayer in ReInput.players.GetPlayers())
-        {
-            if (l_oPlayer.GetButton(_sAction))
-            {
-                return true;
-            }
-        }
-        return false;
-    }
-
     public bool anyKeyPressed()
     {
         foreach (Player l_oPlayer in ReInput.players.GetPlayers())

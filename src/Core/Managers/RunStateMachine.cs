@@ -26,16 +26,4 @@ public class RunStateMachine : StateMachineSingleton<RunStateMachine>
         m_dAdventurers[_oEntity] = l_oAdventurer;
         return l_oAdventurer;
     }
-
-    public void clearAdventurers()
-    {
-        foreach (Adventurer l_oAdventurer in m_dAdventurers.Values)
-        {
-            if (l_oAdventurer != null)
-            {
-                Destroy(l_oAdventurer.gameObject);
-            }
-        }
-        m_dAdventurers.Clear();
-    }
 }

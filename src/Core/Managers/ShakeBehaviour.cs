@@ -30,11 +30,6 @@ public class ShakeBehaviour : MonoBehaviour
     private float m_fElapsed;
     private bool m_bRunning;
 
-    public bool IsRunning
-    {
-        get { return m_bRunning; }
-    }
-
     public void setShake(float _fAmount, float _fDuration, bool _bDecay, eShakeType _eType, eShakeMethod _eMethod, float _fFreezeTime = 0f)
     {
         m_fAmount = _fAmount;

@@ -33,12 +33,6 @@ public class ShakeManager : SceneSingleton<ShakeManager>
         }
     }
 
-    public int getActiveShakes()
-    {
-        m_aoShakes.RemoveAll(l_oShake => l_oShake == null || !l_oShake.IsRunning);
-        return m_aoShakes.Count;
-    }
-
     public void cancelShakes()
     {
         foreach (ShakeBehaviour l_oShake in m_aoShakes)

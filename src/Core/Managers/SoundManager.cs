@@ -70,13 +70,6 @@ public class SoundManager : SceneSingleton<SoundManager>
     public List<SoundByKey<emItem>> m_aoResourceSounds = new List<SoundByKey<emItem>>();
     public float m_fDamageForFullVolume = 20f;
 
-    private eSceneMusicPlaying m_eMusicPlaying = eSceneMusicPlaying.NONE;
-
-    public eSceneMusicPlaying MusicPlaying
-    {
-        get { return m_eMusicPlaying; }
-    }
-
     private AudioManager Audio
     {
         get { return AudioManager.get(); }
@@ -98,7 +91,6 @@ public class SoundManager : SceneSingleton<SoundManager>
 
     private void playMusic(eSceneMusicPlaying _eMusic, SoundUnit _oOverride = null)
     {
-        m_eMusicPlaying = _eMusic;
         SoundUnit l_oMusic = _oOverride != null ? _oOverride : getMusic(_eMusic);
         if (l_oMusic == null)
         {

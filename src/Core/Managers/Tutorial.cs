@@ -69,11 +69,6 @@ public class Tutorial : MonoBehaviour
         get { return m_bClicking; }
     }
 
-    public TutorialChecker Checker
-    {
-        get { return m_oChecker; }
-    }
-
     private State TutorialState
     {
         get

@@ -4,17 +4,6 @@ public class UIPositionerManager : SceneSingleton<UIPositionerManager>
 {
     public event Action OnRecalculatePositions;
     private bool m_bNeedsRecalculate;
-    private int m_iRecalculations;
-
-    public bool NeedsRecalculate
-    {
-        get { return m_bNeedsRecalculate; }
-    }
-
-    public int Recalculations
-    {
-        get { return m_iRecalculations; }
-    }
 
     public void needsToRecalculatePositions()
     {
@@ -26,7 +15,6 @@ public class UIPositionerManager : SceneSingleton<UIPositionerManager>
         if (m_bNeedsRecalculate)
         {
             m_bNeedsRecalculate = false;
-            m_iRecalculations++;
             OnRecalculatePositions?.Invoke();
         }
     }

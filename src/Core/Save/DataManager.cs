@@ -16,11 +16,8 @@ public class DataManager : SceneSingleton<DataManager>
     [SerializeField] private string m_sCurrentVersion = "1.0.0";
 
     private bool m_bLoadDone;
-    private bool m_bOptionsPending;
-    private bool m_bProgressionPending;
-    private bool m_bRunPending;
 
-    // Lifting the ban writes the game at once
+    // Lifting the ban writes the game at once, so a save asked while it was forbidden is not lost
     public bool m_bSaveForbidden
     {
         get { return m_bForbidden; }
@@ -48,36 +45,27 @@ public class DataManager : SceneSingleton<DataManager>
         {
             SaveDataRun.m_fTimePlayedThisRun += Time.unscaledDeltaTime;
         }
-        if (!m_bForbidden && (m_bOptionsPending || m_bProgressionPending || m_bRunPending))
-        {
-            saveGame(false, false, false);
-        }
     }
 
-    // A save asked while saving is forbidden is kept and written once it is allowed again
     public void saveGame(bool _bOptions = true, bool _bProgression = true, bool _bRun = true)
     {
-        m_bOptionsPending |= _bOptions;
-        m_bProgressionPending |= _bProgression;
-        m_bRunPending |= _bRun;
         if (m_bForbidden)
         {
             return;
         }
-        if (m_bOptionsPending)
+        if (_bOptions)
         {
             write(OPTIONS_FILE, SaveDataOptions);
         }
-        if (m_bProgressionPending)
+        if (_bProgression)
         {
             write(PROGRESSION_FILE, SaveDataProgression);
         }
-        if (m_bRunPending)
+        if (_bRun)
         {
             SaveDataRun.prepareSave();
             write(RUN_FILE, SaveDataRun);
         }
-        m_bOptionsPending = m_bProgressionPending = m_bRunPending = false;
     }
 
     public void load()
@@ -133,8 +121,16 @@ public class DataManager : SceneSingleton<DataManager>
         ((ISave)_oData).Version = CurrentVersion;
         string l_sPath = getSavePath(_sFile);
         Directory.CreateDirectory(Path.GetDirectoryName(l_sPath));
-        File.WriteAllText(l_sPath + ".tmp", JsonUtility.ToJson(_oData, true));
-        File.Move(l_sPath + ".tmp", l_sPath, true);
+        PlatformManager.Current.beginSave();
+        try
+        {
+            File.WriteAllText(l_sPath + ".tmp", JsonUtility.ToJson(_oData, true));
+            File.Move(l_sPath + ".tmp", l_sPath, true);
+        }
+        finally
+        {
+            PlatformManager.Current.endSave();
+        }
     }
 
     private static T read<T>(string _sFile) where T : AutoSerializableData

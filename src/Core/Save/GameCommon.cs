@@ -26,7 +26,6 @@ public class GameCommon : SceneSingleton<GameCommon>
     private List<CrystalRune> m_aoEquippedRunes = new List<CrystalRune>();
     private List<AyanurCraft> m_aoThreadInstances = new List<AyanurCraft>();
     private List<ItemData> m_aoInventory = new List<ItemData>();
-    private List<Unlockable> m_aoObtainedUnlocks = new List<Unlockable>();
     private List<Unlockable> m_aoUnlocksSavedThisRun = new List<Unlockable>();
     private HubScreenState m_oHubScreenState;
 
@@ -68,7 +67,6 @@ public class GameCommon : SceneSingleton<GameCommon>
                 }
             }
         }
-        getObtainedUnlocks();
         setGenericModifiers();
     }
 
@@ -557,13 +555,18 @@ public class GameCommon : SceneSingleton<GameCommon>
             List<ILevelUpReward> l_aoSkills = new List<ILevelUpReward>();
             foreach (ActivePassiveSkill l_oJewel in m_aoUnlockableJewelSkills)
             {
-                if (l_oJewel.Skills.Length > 0 && Progression.m_asJewelSkillUnlockedIDs.Contains(l_oJewel.Skills[0].getID()))
+                if (isJewelUnlocked(l_oJewel))
                 {
                     l_aoSkills.Add(l_oJewel.Skills[0]);
                 }
             }
             return l_aoSkills;
         }
+    }
+
+    private static bool isJewelUnlocked(ActivePassiveSkill _oJewel)
+    {
+        return _oJewel.Skills.Length > 0 && Progression.m_asJewelSkillUnlockedIDs.Contains(_oJewel.Skills[0].getID());
     }
 
     public List<ILevelUpReward> EquippedJewelSkills
@@ -577,7 +580,7 @@ public class GameCommon : SceneSingleton<GameCommon>
             }
             foreach (ActivePassiveSkill l_oJewel in m_aoUnlockableJewelSkills)
             {
-                if (l_oJewel.Skills.Length > 0 && Progression.m_asJewelSkillUnlockedIDs.Contains(l_oJewel.Skills[0].getID()))
+                if (isJewelUnlocked(l_oJewel))
                 {
                     l_aoSkills.AddRange(l_oJewel.Skills);
                 }
@@ -589,8 +592,7 @@ public class GameCommon : SceneSingleton<GameCommon>
     // UNLOCKS
     public List<Unlockable> getObtainedUnlocks()
     {
-        m_aoObtainedUnlocks = Content.m_aoAllUnlocks.FindAll(t => t != null && Progression.m_asUnlocks.Contains(t.ID));
-        return m_aoObtainedUnlocks;
+        return Content.m_aoAllUnlocks.FindAll(t => t != null && Progression.m_asUnlocks.Contains(t.ID));
     }
 
     public List<Unlockable> getUnlockedsOnThisRun(bool _bIncludeSaved = false)
@@ -615,7 +617,6 @@ public class GameCommon : SceneSingleton<GameCommon>
             Progression.m_asUnlocks.Add(l_oUnlock.ID);
             m_aoUnlocksSavedThisRun.Add(l_oUnlock);
         }
-        getObtainedUnlocks();
     }
 
     public bool isActUnlocked(eActs _eAct)

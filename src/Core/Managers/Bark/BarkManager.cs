@@ -11,7 +11,6 @@ public class BarkManager : SceneSingleton<BarkManager>
     private readonly List<BarkEvent> m_aoCurrentPopupsPlaying = new List<BarkEvent>();
     private readonly List<GameEntity> m_aoHeroesIndex = new List<GameEntity>();
     private readonly Dictionary<GameEntity, float> m_dLastBark = new Dictionary<GameEntity, float>();
-    private readonly List<BarkEvent> m_aoHistory = new List<BarkEvent>();
     private BarkEvent m_oCurrentEvent;
 
     public List<GameEntity> BarkerEntities
@@ -22,11 +21,6 @@ public class BarkManager : SceneSingleton<BarkManager>
     public List<BarkEvent> CurrentPopupsPlaying
     {
         get { return m_aoCurrentPopupsPlaying; }
-    }
-
-    public List<BarkEvent> History
-    {
-        get { return m_aoHistory; }
     }
 
     public void addEvent(BarkEvent _oEvent, bool _bForce = false)
@@ -127,11 +121,6 @@ public class BarkManager : SceneSingleton<BarkManager>
         return false;
     }
 
-    public void closeInteractablePopups()
-    {
-        m_aoCurrentPopupsPlaying.RemoveAll(l_oEvent => l_oEvent.isInteractable());
-    }
-
     private void play(BarkEvent _oEvent, bool _bForce)
     {
         m_oCurrentEvent = _oEvent;
@@ -158,7 +147,6 @@ public class BarkManager : SceneSingleton<BarkManager>
         _oEvent.m_fEndTime = _oEvent.isInteractable() ? Time.time : Time.time + l_fDuration;
         m_dLastBark[l_oBarker] = Time.time;
         m_aoCurrentPopupsPlaying.Add(_oEvent);
-        m_aoHistory.Add(_oEvent);
         SoundUnit l_oSound = _oEvent.getSound();
         if (l_oSound != null)
         {
@@ -172,7 +160,11 @@ public class BarkManager : SceneSingleton<BarkManager>
 
     private void Update()
     {
-        bool l_bClose = GameUtils.acceptButton(true, true, true);
+        if (m_aoCurrentPopupsPlaying.Count == 0)
+        {
+            return;
+        }
+        bool l_bClose = GameUtils.acceptButtonIgnoringLock();
         m_aoCurrentPopupsPlaying.RemoveAll(l_oEvent => l_oEvent.m_oBarkerEntity == null || (l_oEvent.isInteractable() ? l_bClose && l_oEvent.m_fEndTime < Time.time : !l_oEvent.isPlaying()));
     }
 }
