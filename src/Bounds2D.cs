@@ -7,9 +7,6 @@ public struct Bounds2D
     public float minY;
     public float maxY;
 
-    public Vector2 Center => new Vector2((minX + maxX) * 0.5f, (minY + maxY) * 0.5f);
-    public Vector2 Size => new Vector2(maxX - minX, maxY - minY);
-
     public void updateBounds(Vector2[] _avPoints)
     {
         if (_avPoints == null || _avPoints.Length == 0)

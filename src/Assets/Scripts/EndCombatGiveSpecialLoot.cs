@@ -45,7 +45,7 @@ public class EndCombatGiveSpecialLoot : SequencedState
             return;
         }
         m_eCurrentPrize = m_aePrizes[m_iCurrentIndex];
-        PrizeLoot l_oPrize = m_aoPrizeLoots.Find(p => p.m_ePrize == m_eCurrentPrize);
+        PrizeLoot l_oPrize = getCurrentPrizeLoot();
         List<ItemSpawner> l_aoSpawners = l_oPrize != null && l_oPrize.m_aoSpawners.Count > 0 ? l_oPrize.m_aoSpawners
             : m_eCurrentPrize == eNodePrize.EquipmentCache ? SceneSingleton<LootManager>.Instance.m_oSpecialLootEquipmentSpawner : null;
         if (l_aoSpawners != null)
@@ -81,11 +81,16 @@ public class EndCombatGiveSpecialLoot : SequencedState
         {
             return;
         }
-        PrizeLoot l_oPrize = m_aoPrizeLoots.Find(p => p.m_ePrize == m_eCurrentPrize);
+        PrizeLoot l_oPrize = getCurrentPrizeLoot();
         if (l_oPrize != null && l_oPrize.m_oScreen != null)
         {
             l_oPrize.m_oScreen.changeToMe();
         }
+    }
+
+    private PrizeLoot getCurrentPrizeLoot()
+    {
+        return m_aoPrizeLoots.Find(p => p.m_ePrize == m_eCurrentPrize);
     }
 
     public void hideCurrentLoot()

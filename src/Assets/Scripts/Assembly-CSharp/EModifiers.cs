@@ -629,7 +629,7 @@ public class EModifiers : EComponent
 					List<ImpassStatus> addedStatusOnGameplayOfType = this.getAddedStatusOnGameplayOfType(eStatus.Wet, _bPreview);
 					for (int i = 0; i < addedStatusOnGameplayOfType.Count; i++)
 					{
-						if (!SceneSingleton<ZoneManager>.Instance.isAnyIDFromEntityInZone(addedStatusOnGameplayOfType[i].m_sID, this.GameEntity))
+						if (!addedStatusOnGameplayOfType[i].isStatusFromEntityInZone(this.GameEntity))
 						{
 							this.deleteStatus(addedStatusOnGameplayOfType[i], _bPreview, true);
 						}
@@ -643,7 +643,7 @@ public class EModifiers : EComponent
 			List<ImpassStatus> addedStatusOnGameplayOfType2 = this.getAddedStatusOnGameplayOfType(eStatus.Burning, _bPreview);
 			for (int j = 0; j < addedStatusOnGameplayOfType2.Count; j++)
 			{
-				if (!SceneSingleton<ZoneManager>.Instance.isAnyIDFromEntityInZone(addedStatusOnGameplayOfType2[j].m_sID, this.GameEntity))
+				if (!addedStatusOnGameplayOfType2[j].isStatusFromEntityInZone(this.GameEntity))
 				{
 					this.deleteStatus(addedStatusOnGameplayOfType2[j], _bPreview, true);
 				}
@@ -655,7 +655,7 @@ public class EModifiers : EComponent
 			List<ImpassStatus> addedStatusOnGameplayOfType3 = this.getAddedStatusOnGameplayOfType(eStatus.Oiled, _bPreview);
 			for (int k = 0; k < addedStatusOnGameplayOfType3.Count; k++)
 			{
-				if (!SceneSingleton<ZoneManager>.Instance.isAnyIDFromEntityInZone(addedStatusOnGameplayOfType3[k].m_sID, this.GameEntity))
+				if (!addedStatusOnGameplayOfType3[k].isStatusFromEntityInZone(this.GameEntity))
 				{
 					this.deleteStatus(addedStatusOnGameplayOfType3[k], _bPreview, true);
 				}
@@ -1023,7 +1023,7 @@ public class EModifiers : EComponent
 			}
 			else if (!_oEffect.isSkillVariant() && _oEffect.addsSkill())
 			{
-				this.GameEntity.m_oSkills.removeSkill(GameUtils.getSkillByID(this.GameEntity, _oEffect.m_oSkill.ID));
+				this.GameEntity.m_oSkills.removeSkill(this.GameEntity.getSkillByID(_oEffect.m_oSkill.ID));
 			}
 		}
 	}

@@ -8,19 +8,12 @@ public class RangeUI : UISkillPreview
     public float m_fDayAlpha = 1f;
     public float m_fNightAlpha = 0.6f;
 
-    private float m_fRadius;
     private bool m_bInner;
-    private float m_fAlpha = 1f;
-
-    public float Radius => m_fRadius;
-    public bool IsInner => m_bInner;
-    public float Alpha => m_fAlpha;
 
     private LineRenderer Line => m_oLine != null ? m_oLine : (m_oLine = GetComponentInChildren<LineRenderer>(true));
 
     public void setRange(float _fRadius, bool _bInner)
     {
-        m_fRadius = _fRadius;
         m_bInner = _bInner;
         if (Line != null)
         {
@@ -33,18 +26,16 @@ public class RangeUI : UISkillPreview
     public void setAlphaFromTime()
     {
         bool l_bNight = DataManager.SaveDataRun != null && (DataManager.SaveDataRun.m_eTimeOfDay & eTimeOfDay.Night) != 0;
-        m_fAlpha = l_bNight ? m_fNightAlpha : m_fDayAlpha;
         if (Line == null)
             return;
         Color l_oColor = m_bInner ? m_oInnerColor : m_oOuterColor;
-        l_oColor.a *= m_fAlpha;
+        l_oColor.a *= l_bNight ? m_fNightAlpha : m_fDayAlpha;
         Line.startColor = l_oColor;
         Line.endColor = l_oColor;
     }
 
     public override void reset()
     {
-        m_fRadius = 0f;
         m_bInner = false;
     }
 }

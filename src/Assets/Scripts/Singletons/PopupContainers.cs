@@ -62,10 +62,8 @@ public class PopupContainers : MonoBehaviour
             return;
         foreach (Transform l_oContainer in new[] { _oPopUp.m_oContainer, _oPopUp.m_oContainerExtra })
         {
-            if (l_oContainer == null)
-                continue;
-            for (int i = l_oContainer.childCount - 1; i >= 0; i--)
-                Destroy(l_oContainer.GetChild(i).gameObject);
+            if (l_oContainer != null)
+                Utils.destroyChildren(l_oContainer);
         }
     }
 
@@ -76,7 +74,7 @@ public class PopupContainers : MonoBehaviour
         if (m_oPopUpLeft?.m_oRoot != null) m_oPopUpLeft.m_oRoot.gameObject.SetActive(_oPopUp == m_oPopUpLeft);
     }
 
-    public static Rect getScreenRect(RectTransform _oRect)
+    private static Rect getScreenRect(RectTransform _oRect)
     {
         Vector2 l_vSize = Vector2.Scale(_oRect.rect.size, _oRect.lossyScale.xy());
         Vector2 l_vMin = _oRect.position.xy() - Vector2.Scale(l_vSize, _oRect.pivot);

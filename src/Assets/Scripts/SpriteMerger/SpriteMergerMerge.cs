@@ -8,17 +8,6 @@ namespace SpriteMerger
     {
         private static readonly Dictionary<AvatarVariantIdentifier, SpriteData> ms_dSpriteDataCache = new Dictionary<AvatarVariantIdentifier, SpriteData>();
 
-        public SpriteData? CurrentSpriteData => m_oCurrentSpriteData;
-        public float MergeTime => m_fMergeTime;
-        public bool IsMerged => m_oMergedSprite != null && m_oMergedSprite.enabled;
-
-        public static void clearCache()
-        {
-            foreach (SpriteData l_oData in ms_dSpriteDataCache.Values)
-                l_oData.onDestroy();
-            ms_dSpriteDataCache.Clear();
-        }
-
         public int? getSpriteVariantIdentifier()
         {
             if (m_aoSpriteVariants == null || m_aoSpriteVariants.Length == 0)
@@ -72,7 +61,7 @@ namespace SpriteMerger
 
         private SpriteData createSpriteData(Avatar _oAvatar, List<SpriteRenderer> _aoBaseRenderers)
         {
-            Bounds l_oBounds = _oAvatar != null && _oAvatar.getBounds() != null ? _oAvatar.getBounds().Value : _aoBaseRenderers[0].bounds;
+            Bounds l_oBounds = (_oAvatar != null ? _oAvatar.getBounds() : null) ?? _aoBaseRenderers[0].bounds;
             Sprite l_oFirst = _aoBaseRenderers[0].sprite;
             float l_fPixelsPerUnit = l_oFirst != null ? l_oFirst.pixelsPerUnit : 100f;
             float l_fBorder = m_uMinimumBlankPixelsAroundSprite * 2f / l_fPixelsPerUnit;

@@ -35,9 +35,7 @@ public static class AmplitudeManager
     {
         try
         {
-            string l_sPath = getAnalyticsFilePath();
-            Directory.CreateDirectory(Path.GetDirectoryName(l_sPath));
-            File.AppendAllLines(l_sPath, toFragments(_oEntry));
+            File.AppendAllLines(getAnalyticsFilePath(), toFragments(_oEntry));
             return true;
         }
         catch (Exception l_oException)

@@ -43,12 +43,6 @@ namespace RiftAnalytics
             get { return DataManager.SaveDataRun != null ? DataManager.SaveDataRun.m_iRunID : -1; }
         }
 
-        // The session last announced with a new_session event
-        public string SessionID
-        {
-            get { return m_sSessionID; }
-        }
-
         public static bool isConsentGiven()
         {
             return DataManager.SaveDataOptions != null && DataManager.SaveDataOptions.m_bSendAnalyticsData;

@@ -899,7 +899,7 @@ public class AddStatus : ConsoleCommand
         oStatus.m_eDurationType = eDurationType;
         oStatus.setLevel(iLevel);
 		// Apply status.
-		oTarget.m_oModifiers.addStatus(oStatus, false);
+		oTarget.m_oModifiers.addStatus(oStatus);
 		// Log.
 		writeLine(eStatus.ToString() + " applied to " + sTargetName);
 	}

@@ -13,22 +13,11 @@ public class Avatar : VisualEntity
     public SpriteRenderer m_oEmitterSprite;
 
     private readonly Dictionary<eAvatarPart, GameObject> m_dEquippedVisuals = new Dictionary<eAvatarPart, GameObject>();
-    private readonly Dictionary<eAvatarPart, Equipment> m_dEquippedItems = new Dictionary<eAvatarPart, Equipment>();
     private int? m_iLayer;
     private uint? m_uRenderingLayerMask;
     private bool m_bMergePending;
 
     private SpriteMerger.SpriteMerger Merger => GetComponent<SpriteMerger.SpriteMerger>();
-
-    public Equipment getEquippedItem(eAvatarPart _ePart)
-    {
-        return m_dEquippedItems.TryGetValue(_ePart, out Equipment l_oItem) ? l_oItem : null;
-    }
-
-    public GameObject getEquippedVisual(eAvatarPart _ePart)
-    {
-        return m_dEquippedVisuals.TryGetValue(_ePart, out GameObject l_oVisual) ? l_oVisual : null;
-    }
 
     public Transform getPartRoot(eAvatarPart _ePart)
     {
@@ -44,17 +33,12 @@ public class Avatar : VisualEntity
             Destroy(l_oPrevious);
         }
         m_dEquippedVisuals.Remove(_ePart);
-        m_dEquippedItems.Remove(_ePart);
-        if (_oItem != null)
+        if (_oItem != null && _oItem.m_oVisual != null)
         {
-            m_dEquippedItems[_ePart] = _oItem;
-            if (_oItem.m_oVisual != null)
-            {
-                GameObject l_oVisual = Instantiate(_oItem.m_oVisual, getPartRoot(_ePart));
-                l_oVisual.transform.localPosition = Vector3.zero;
-                l_oVisual.transform.localRotation = Quaternion.identity;
-                m_dEquippedVisuals[_ePart] = l_oVisual;
-            }
+            GameObject l_oVisual = Instantiate(_oItem.m_oVisual, getPartRoot(_ePart));
+            l_oVisual.transform.localPosition = Vector3.zero;
+            l_oVisual.transform.localRotation = Quaternion.identity;
+            m_dEquippedVisuals[_ePart] = l_oVisual;
         }
         if (m_oLastVisualSaveData == null)
             m_oLastVisualSaveData = new SaveData();
@@ -130,23 +114,7 @@ public class Avatar : VisualEntity
     {
         SpriteMerger.SpriteMerger l_oMerger = Merger;
         SpriteRenderer l_oMerged = l_oMerger != null ? l_oMerger.MergedSprite : null;
-        Bounds? l_oBounds = null;
-        foreach (SpriteRenderer l_oRenderer in GetComponentsInChildren<SpriteRenderer>(false))
-        {
-            if (l_oRenderer == l_oMerged || l_oRenderer.sprite == null)
-                continue;
-            if (m_oFXsWithMovementRoot != null && l_oRenderer.transform.IsChildOf(m_oFXsWithMovementRoot))
-                continue;
-            if (l_oBounds == null)
-                l_oBounds = l_oRenderer.bounds;
-            else
-            {
-                Bounds l_oValue = l_oBounds.Value;
-                l_oValue.Encapsulate(l_oRenderer.bounds);
-                l_oBounds = l_oValue;
-            }
-        }
-        return l_oBounds;
+        return getSpriteBounds(this, r => r != l_oMerged && (m_oFXsWithMovementRoot == null || !r.transform.IsChildOf(m_oFXsWithMovementRoot)));
     }
 
     public List<Animator> stopAnimation()

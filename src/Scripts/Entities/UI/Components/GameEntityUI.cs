@@ -110,12 +110,7 @@ public class GameEntityUI : MonoBehaviour
     public GameObject m_oModifierPositivePreview;
     public GameObject m_oModifierNegativePreview;
 
-    private GameEntity m_oEntity;
     private string m_sName = "";
-    private bool m_bInfoShown;
-    private bool m_bInRenderTexture;
-    private float m_fHeight;
-    private float m_fFadeAmount = 1f;
     private readonly Dictionary<(bool, object), EntityStatusIconsUI> m_dStatusIcons = new Dictionary<(bool, object), EntityStatusIconsUI>();
     private int m_iPositiveEffects;
     private int m_iNegativeEffects;
@@ -123,13 +118,6 @@ public class GameEntityUI : MonoBehaviour
     private int m_iNegativePreviewEffects;
     private bool m_bForcedPositive;
     private bool m_bForcedPositivePreview;
-
-    public GameEntity Entity => m_oEntity;
-    public bool IsInfoShown => m_bInfoShown;
-    public bool IsInRenderTexture => m_bInRenderTexture;
-    public float Height => m_fHeight;
-    public float FadeAmount => m_fFadeAmount;
-    public string Name => m_sName;
 
     protected virtual void Awake()
     {
@@ -139,11 +127,7 @@ public class GameEntityUI : MonoBehaviour
     private GameObject makeObject(ref GameObject _oField, string _sName, Transform _oParent = null, bool _bActive = true)
     {
         if (_oField == null)
-        {
-            _oField = new GameObject(_sName);
-            _oField.transform.SetParent(_oParent != null ? _oParent : transform, false);
-            _oField.SetActive(_bActive);
-        }
+            _oField = Utils.createChild(_oParent != null ? _oParent : transform, _sName, _bActive).gameObject;
         return _oField;
     }
 
@@ -242,7 +226,6 @@ public class GameEntityUI : MonoBehaviour
 
     public void initializeUI(GameEntity _oEntity)
     {
-        m_oEntity = _oEntity;
         fillPoints(m_aoActionPoints, m_oActionPointContainer);
         fillPoints(m_aoConditionedPoints, m_oGenericActionPointContainer);
         fillPoints(m_aoSwiftPoints, m_oSwiftActionPointContainer);
@@ -368,25 +351,15 @@ public class GameEntityUI : MonoBehaviour
     {
         bool l_bPositive = m_iPositiveEffects > 0 || m_bForcedPositive;
         bool l_bNegative = m_iNegativeEffects > 0;
-        setActive(m_oModifierPositive, l_bPositive);
-        setActive(m_oModifierNegative, l_bNegative);
-        setActive(m_oModifierPositivePreview, !l_bPositive && (m_iPositiveEffects + m_iPositivePreviewEffects > 0 || m_bForcedPositivePreview));
-        setActive(m_oModifierNegativePreview, m_iNegativeEffects + m_iNegativePreviewEffects != m_iNegativeEffects || (!l_bNegative && m_iNegativeEffects + m_iNegativePreviewEffects > 0));
-    }
-
-    public bool isModifierPositiveShown()
-    {
-        return m_oModifierPositive != null && m_oModifierPositive.activeSelf;
-    }
-
-    public bool isModifierNegativeShown()
-    {
-        return m_oModifierNegative != null && m_oModifierNegative.activeSelf;
+        GameUtils.setActive(m_oModifierPositive, l_bPositive);
+        GameUtils.setActive(m_oModifierNegative, l_bNegative);
+        GameUtils.setActive(m_oModifierPositivePreview, !l_bPositive && (m_iPositiveEffects + m_iPositivePreviewEffects > 0 || m_bForcedPositivePreview));
+        GameUtils.setActive(m_oModifierNegativePreview, m_iNegativeEffects + m_iNegativePreviewEffects != m_iNegativeEffects || (!l_bNegative && m_iNegativeEffects + m_iNegativePreviewEffects > 0));
     }
 
     public void setRandomStatus()
     {
-        setActive(m_oRandomIcon != null ? m_oRandomIcon.gameObject : null, true);
+        GameUtils.setActive(m_oRandomIcon != null ? m_oRandomIcon.gameObject : null, true);
     }
 
     public void setInfo(string _sName)
@@ -398,25 +371,23 @@ public class GameEntityUI : MonoBehaviour
 
     public void showInfo(bool _bShowPopup = true)
     {
-        m_bInfoShown = true;
         if (m_oLifeBarNumbers != null)
-            setActive(m_oLifeBarNumbers.gameObject, true);
-        setActive(m_oInfoAboveLifebar, true);
+            GameUtils.setActive(m_oLifeBarNumbers.gameObject, true);
+        GameUtils.setActive(m_oInfoAboveLifebar, true);
         if (_bShowPopup && m_oCurrentPopupEntity != null)
-            setActive(m_oCurrentPopupEntity.m_oPopupEntity, true);
+            GameUtils.setActive(m_oCurrentPopupEntity.m_oPopupEntity, true);
     }
 
     public void resetInfo()
     {
-        m_bInfoShown = false;
         if (m_oLifeBarNumbers != null)
-            setActive(m_oLifeBarNumbers.gameObject, false);
-        setActive(m_oRandomIcon != null ? m_oRandomIcon.gameObject : null, false);
+            GameUtils.setActive(m_oLifeBarNumbers.gameObject, false);
+        GameUtils.setActive(m_oRandomIcon != null ? m_oRandomIcon.gameObject : null, false);
         if (m_oCurrentPopupEntity != null)
         {
-            setActive(m_oCurrentPopupEntity.m_oPopupEntity, false);
-            setActive(m_oCurrentPopupEntity.m_oStatusContainer != null ? m_oCurrentPopupEntity.m_oStatusContainer.gameObject : null, false);
-            setActive(m_oCurrentPopupEntity.m_oModifierContainer != null ? m_oCurrentPopupEntity.m_oModifierContainer.gameObject : null, false);
+            GameUtils.setActive(m_oCurrentPopupEntity.m_oPopupEntity, false);
+            GameUtils.setActive(m_oCurrentPopupEntity.m_oStatusContainer != null ? m_oCurrentPopupEntity.m_oStatusContainer.gameObject : null, false);
+            GameUtils.setActive(m_oCurrentPopupEntity.m_oModifierContainer != null ? m_oCurrentPopupEntity.m_oModifierContainer.gameObject : null, false);
         }
         if (m_oNameText != null)
             m_oNameText.text = m_sName;
@@ -429,7 +400,7 @@ public class GameEntityUI : MonoBehaviour
         else if (SceneSingleton<ManagementUI>.Instance != null)
             m_oCurrentPopupEntity = SceneSingleton<ManagementUI>.Instance.m_oEntityPopUp;
         if (m_oCurrentPopupEntity != null)
-            setActive(m_oCurrentPopupEntity.m_oPopupEntity, true);
+            GameUtils.setActive(m_oCurrentPopupEntity.m_oPopupEntity, true);
     }
 
     public void setStatusInfo()
@@ -454,9 +425,7 @@ public class GameEntityUI : MonoBehaviour
 
     public void setHeight(Shape _oShape, float _fHeight)
     {
-        m_fHeight = _fHeight;
-        if (m_oLife != null)
-            m_oLife.transform.setLocalPositionY(_fHeight);
+        setLifeHeight(_fHeight);
         if (m_oInfoAboveLifebar != null)
             m_oInfoAboveLifebar.transform.setLocalPositionY(_fHeight);
     }
@@ -475,7 +444,6 @@ public class GameEntityUI : MonoBehaviour
 
     public void setFadeAmount(float _fAlpha)
     {
-        m_fFadeAmount = _fAlpha;
         CanvasGroup l_oGroup = GetComponent<CanvasGroup>();
         if (l_oGroup == null)
             l_oGroup = gameObject.AddComponent<CanvasGroup>();
@@ -484,14 +452,7 @@ public class GameEntityUI : MonoBehaviour
 
     public void setToRenderTexture()
     {
-        m_bInRenderTexture = true;
         GameUtils.setLayer(transform, Layers.ms_iLayerMenu3D);
-        setActive(m_oUIScreenDependant, false);
-    }
-
-    private static void setActive(GameObject _oObject, bool _bActive)
-    {
-        if (_oObject != null)
-            _oObject.SetActive(_bActive);
+        GameUtils.setActive(m_oUIScreenDependant, false);
     }
 }

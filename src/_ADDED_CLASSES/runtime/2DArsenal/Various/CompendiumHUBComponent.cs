@@ -9,12 +9,8 @@ public abstract class CompendiumHUBComponent : MonoBehaviour
     public GameObject m_oEntryTemplate;
 
     private readonly List<GameObject> m_aoEntries = new List<GameObject>();
-    private readonly List<GameEntity> m_aoEntities = new List<GameEntity>();
 
     protected abstract List<GameEntity> HUBEntryEntities { get; }
-
-    public IReadOnlyList<GameObject> Entries => m_aoEntries;
-    public IReadOnlyList<GameEntity> Entities => m_aoEntities;
 
     protected virtual void OnEnable()
     {
@@ -29,7 +25,6 @@ public abstract class CompendiumHUBComponent : MonoBehaviour
                 Destroy(l_oEntry);
         }
         m_aoEntries.Clear();
-        m_aoEntities.Clear();
         List<GameEntity> l_aoEntities = HUBEntryEntities;
         if (l_aoEntities == null || m_oEntryTemplate == null)
             return;
@@ -47,7 +42,6 @@ public abstract class CompendiumHUBComponent : MonoBehaviour
             if (l_oIcon != null)
                 l_oIcon.sprite = l_oEntity.getIcon();
             m_aoEntries.Add(l_oEntry);
-            m_aoEntities.Add(l_oEntity);
         }
     }
 }

@@ -18,21 +18,7 @@ public class CrystalBody : MonoBehaviour
 
     public Bounds? getBounds()
     {
-        Bounds? l_oBounds = null;
-        foreach (SpriteRenderer l_oRenderer in GetComponentsInChildren<SpriteRenderer>(false))
-        {
-            if (!l_oRenderer.enabled || l_oRenderer.sprite == null)
-                continue;
-            if (l_oBounds == null)
-                l_oBounds = l_oRenderer.bounds;
-            else
-            {
-                Bounds l_oValue = l_oBounds.Value;
-                l_oValue.Encapsulate(l_oRenderer.bounds);
-                l_oBounds = l_oValue;
-            }
-        }
-        return l_oBounds;
+        return VisualEntity.getSpriteBounds(this, r => r.enabled);
     }
 
     public List<Animator> stopAnimation()

@@ -20,7 +20,6 @@ public class CampfireActionsContainer : MonoBehaviour
     private GameEntity m_oFollower;
 
     public GameEntity Entity => m_oEntity;
-    public GameEntity Follower => m_oFollower;
 
     public void setEntity(GameEntity _oEntity, GameEntity _oFollower)
     {

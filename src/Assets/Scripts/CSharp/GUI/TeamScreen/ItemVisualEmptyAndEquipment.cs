@@ -5,8 +5,6 @@ public class ItemVisualEmptyAndEquipment : MonoBehaviour
     public ItemVisual m_oItemVisual;
     public GameObject m_oItemVisualEmpty;
 
-    public bool IsEmpty => m_oItemVisual == null || !m_oItemVisual.gameObject.activeSelf;
-
     public void showItem(bool _bShow)
     {
         if (m_oItemVisual != null) m_oItemVisual.gameObject.SetActive(_bShow);

@@ -7,10 +7,6 @@ public class GamepadButtonAction : MonoBehaviour
     public CursorTarget m_oCursorTarget;
     public UnityEvent m_oOnPressed = new UnityEvent();
 
-    private int m_iTimesPressed;
-
-    public int TimesPressed => m_iTimesPressed;
-
     private void OnEnable()
     {
         if (!SceneSingleton<MenuManager>.isNull())
@@ -29,7 +25,6 @@ public class GamepadButtonAction : MonoBehaviour
             return;
         if (!SceneSingleton<RewiredManager>.Instance.GetActionDownAnyPlayer(m_sAction))
             return;
-        m_iTimesPressed++;
         if (m_oCursorTarget != null && m_oCursorTarget.isEnabled())
         {
             m_oCursorTarget.onMouseClick();

@@ -19,9 +19,6 @@ public class MenuModule : MonoBehaviour
     private bool m_bLocked;
     private bool m_bStarted;
 
-    public bool IsLocked => m_bLocked;
-    public bool IsStarted => m_bStarted;
-
     public List<MenuButton> getButtons()
     {
         List<MenuButton> l_aoButtons = new List<MenuButton>();
@@ -82,12 +79,6 @@ public class MenuModule : MonoBehaviour
         m_oCurrentButton = _oButton;
         if (_oButton != null)
             CursorManager.TargetCurrent = _oButton.getCursorTarget();
-    }
-
-    public void enterSubModule(MenuModule _oSubModule)
-    {
-        m_oCurrentSubModule = _oSubModule;
-        _oSubModule?.startModule();
     }
 
     public void update()

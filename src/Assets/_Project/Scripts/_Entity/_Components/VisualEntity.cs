@@ -58,8 +58,6 @@ public class VisualEntity : MonoBehaviour
 
     protected bool m_bFacingRight = true;
 
-    public bool IsFacingRight => m_bFacingRight;
-
     public virtual void calculate(eVisualType _eType)
     {
         SaveData l_oData = new SaveData { m_eVisualType = _eType };
@@ -111,6 +109,25 @@ public class VisualEntity : MonoBehaviour
         SpriteMerger.SpriteMerger l_oMerger = GetComponentInChildren<SpriteMerger.SpriteMerger>(true);
         if (l_oMerger != null && l_oMerger.MergedSprite != null)
             l_oMerger.MergedSprite.renderingLayerMask = (uint)_oLayer;
+    }
+
+    public static Bounds? getSpriteBounds(Component _oRoot, Func<SpriteRenderer, bool> _oInclude)
+    {
+        Bounds? l_oBounds = null;
+        foreach (SpriteRenderer l_oRenderer in _oRoot.GetComponentsInChildren<SpriteRenderer>(false))
+        {
+            if (l_oRenderer.sprite == null || !_oInclude(l_oRenderer))
+                continue;
+            if (l_oBounds == null)
+            {
+                l_oBounds = l_oRenderer.bounds;
+                continue;
+            }
+            Bounds l_oValue = l_oBounds.Value;
+            l_oValue.Encapsulate(l_oRenderer.bounds);
+            l_oBounds = l_oValue;
+        }
+        return l_oBounds;
     }
 
     public void setSpritesAlphaTo(float _fAlpha)

@@ -30,7 +30,7 @@ public class ImpassModifier
         resetDuration();
     }
 
-    public virtual ImpassModifier duplicate(GameObject _o = null)
+    public virtual ImpassModifier duplicate(GameObject _o)
     {
         return null;
     }

@@ -5,8 +5,6 @@ public class CompendiumEnemyTipVisualComponent : MonoBehaviour
 {
     [SerializeField] private TextMeshProUGUI m_oDescription;
 
-    public string Description => m_oDescription != null ? m_oDescription.text : null;
-
     public void setup(string _sDescription)
     {
         if (m_oDescription != null)

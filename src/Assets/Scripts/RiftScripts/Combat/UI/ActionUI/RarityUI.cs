@@ -22,11 +22,6 @@ public class RarityUI : MonoBehaviour
 
     private bool m_bHover;
     private bool m_bDisabled;
-    private int m_iClicks;
-
-    public bool IsHover => m_bHover;
-    public bool IsDisabled => m_bDisabled;
-    public int Clicks => m_iClicks;
 
     public void SetActive(bool _bValue)
     {
@@ -116,7 +111,6 @@ public class RarityUI : MonoBehaviour
 
     public void mouseClick()
     {
-        m_iClicks++;
         if (m_oSelected != null)
             m_oSelected.SetActive(true);
     }
