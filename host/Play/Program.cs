@@ -70,7 +70,7 @@ public static class Program
         }
     }
 
-    static void createSceneObjects()
+    public static void createSceneObjects()
     {
         new GameObject("SystemManager").AddComponent<SystemManager>();
         new GameObject("GameStateManager").AddComponent<GameStateManager>();

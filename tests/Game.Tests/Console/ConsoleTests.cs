@@ -1,33 +1,15 @@
-using System.Reflection;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class ConsoleTests : GameTest
 {
-    // As host/Play boots a scene: the bootstrap, and the console with its text, input field, scrollbar and visual parent
+    // As host/Play boots a scene: the bootstrap, the managers and the console
     private static Rift.Console boot()
     {
-        new GameObject("SystemManager").AddComponent<SystemManager>();
-        GameObject l_oConsole = new GameObject("Console");
-        l_oConsole.SetActive(false);
-        GameObject l_oVisual = child(l_oConsole, "Visual");
-        Rift.Console l_oComponent = l_oConsole.AddComponent<Rift.Console>();
-        l_oComponent.m_oInfoDisplayTMP = child(l_oVisual, "Text").AddComponent<TextMeshProUGUI>();
-        l_oComponent.m_oInputField = child(l_oVisual, "InputField").AddComponent<TMP_InputField>();
-        l_oComponent.m_oScrollbar = child(l_oVisual, "Scrollbar").AddComponent<Scrollbar>();
-        typeof(Rift.Console).GetField("m_oVisualParent", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(l_oComponent, l_oVisual);
-        l_oConsole.SetActive(true);
+        Program.createSceneObjects();
         EngineLoop.runFrame();
-        return l_oComponent;
-    }
-
-    private static GameObject child(GameObject _oParent, string _sName)
-    {
-        GameObject l_oChild = new GameObject(_sName);
-        l_oChild.transform.SetParent(_oParent.transform, false);
-        return l_oChild;
+        return Object.FindObjectOfType<Rift.Console>();
     }
 
     private static void type(string _sLine)
