@@ -29,7 +29,7 @@ public abstract class ConsoleCommand
     {
         foreach (T e in System.Enum.GetValues(typeof(T)))
         {
-            if (e.ToString() == _sValue)
+            if (string.Equals(e.ToString(), _sValue, System.StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
@@ -42,7 +42,7 @@ public abstract class ConsoleCommand
     {
         foreach (T e in System.Enum.GetValues(typeof(T)))
         {
-            if (e.ToString() == _sValue)
+            if (string.Equals(e.ToString(), _sValue, System.StringComparison.OrdinalIgnoreCase))
             { 
                 return e; 
             }
