@@ -1,0 +1,289 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+// What a combat node's scene and its prefabs hold: the managers, CombatUI's parts, the CombatManager with its
+// turn states, the team prefab with its states, the entity prefabs (components, machine states, one skill each)
+// and a SubScene with two heroes (and the crystal) on the party side and one enemy.
+public class CombatScene
+{
+    public CombatManager m_oCombat;
+    public SubScene m_oSubScene;
+    public DialogueCombat m_oDialogueCombat;
+    public Camera m_oCamera;
+    public GameEntity m_oHeroPrefab, m_oEnemyPrefab, m_oCrystalPrefab;
+
+    public static T manager<T>(GameObject _oManagers) where T : Component
+    {
+        return _oManagers.GetComponent<T>() ?? _oManagers.AddComponent<T>();
+    }
+
+    // An entity prefab: the GameEntity, its components container (one E component a child), its UI, its machine states.
+    public GameEntity entity(Transform _oPrefabs, string _sID, eEntityType _eType, float _fLife, Skill _oSkill)
+    {
+        GameEntity l_oEntity = add<GameEntity>(_oPrefabs, _sID);
+        set(l_oEntity, "m_sID", _sID);
+        l_oEntity.m_sClassKey = _sID;
+        l_oEntity.m_eEntityType = _eType;
+        GameObject l_oComponents = child(l_oEntity, "Components");
+        set(l_oEntity, "m_oComponentsContainer", l_oComponents.transform);
+        l_oEntity.m_oCharacterVisual = child(l_oEntity, "Visual").transform;
+        l_oEntity.m_oCharacterVisual.gameObject.AddComponent<Animator>();
+        l_oEntity.m_oCharacterVisual.gameObject.AddComponent<Avatar>();
+        l_oEntity.m_oCollider = l_oEntity.gameObject.AddComponent<CapsuleCollider>();
+        l_oEntity.m_oElementUI = add<GameEntityUI>(l_oEntity, "UI");
+        fill(l_oEntity.m_oElementUI, l_oEntity.m_oElementUI.transform, 2);
+        GameEntityUI l_oEntityUI = l_oEntity.m_oElementUI;
+        foreach (GameObject l_oMarker in new[] { l_oEntityUI.m_oDefault, l_oEntityUI.m_oTargeteable, l_oEntityUI.m_oHover, l_oEntityUI.m_oSelected, l_oEntityUI.m_oTarget, l_oEntityUI.m_oPossibleTarget, l_oEntityUI.m_oNextTurnTarget })
+        {
+            l_oMarker.AddComponent<LineRenderer>();
+        }
+        l_oEntity.m_oItemsRoot = child(l_oEntity, "Items").transform;
+
+        ECombat l_oCombat = l_oEntity.m_oCombat = add<ECombat>(l_oComponents, "Combat");
+        l_oCombat.m_fBaseLife = _fLife;
+        l_oEntity.m_oModifiers = add<EModifiers>(l_oComponents, "Modifiers");
+        ESkills l_oSkills = l_oEntity.m_oSkills = add<ESkills>(l_oComponents, "Skills");
+        l_oSkills.m_oSkillsTransform = child(l_oSkills, "Skills").transform;
+        l_oSkills.m_oPassiveSkillsTransform = child(l_oSkills, "Passives").transform;
+        l_oSkills.m_oOnEventSkillsTransform = child(l_oSkills, "OnEvents").transform;
+        l_oSkills.m_oTriggerSkillsTransform = child(l_oSkills, "Triggers").transform;
+        l_oSkills.m_aoInitialSkills = new LevelUpManager.LevelUpRewardList();
+        l_oSkills.m_aoInitialPassiveSkills = new LevelUpManager.LevelUpRewardList();
+        if (_oSkill != null)
+        {
+            ((List<MonoBehaviour>)typeof(LevelUpManager.LevelUpRewardList).GetField("m_aoRewards", FIELDS).GetValue(l_oSkills.m_aoInitialSkills)).Add(_oSkill);
+        }
+        l_oEntity.m_oShapeC = add<EShape>(l_oComponents, "Shape");
+        l_oEntity.m_oShapeC.m_oShape = new ShapeRadius();
+        ESelectable l_oSelectable = l_oEntity.m_oSelectable = add<ESelectable>(l_oComponents, "Selectable");
+        l_oSelectable.m_oCursorTarget = l_oEntity.gameObject.AddComponent<CursorTarget>();
+        l_oEntity.m_oVisual = add<EVisual>(l_oComponents, "Visual");
+        l_oEntity.m_oPathfinding = add<EPathfinding>(l_oComponents, "Pathfinding");
+        if ((_eType & eEntityType.CRYSTAL) != 0)
+        {
+            l_oEntity.m_oCrystal = add<ECrystal>(l_oComponents, "Crystal");
+            l_oEntity.m_oCrystal.m_aoCrystalVisual.Add(new ECrystal.CrystalLevels { m_iLevel = 99, m_oVisualPrefabInGame = child(l_oEntity.m_oCharacterVisual, "CrystalVisual") });
+            add<CrystalBody>(l_oEntity.m_oCrystal.m_aoCrystalVisual[0].m_oVisualPrefabInGame, "Body").m_oRender = l_oEntity.m_oCharacterVisual.gameObject.AddComponent<SpriteRenderer>();
+        }
+        else if (_sID.StartsWith("hero"))
+        {
+            l_oEntity.m_oHero = add<EHero>(l_oComponents, "Hero");
+        }
+        else
+        {
+            l_oEntity.m_oEnemy = add<EEnemy>(l_oComponents, "Enemy");
+        }
+        GameObject l_oMachine = child(l_oComponents, "Machine");
+        l_oMachine.AddComponent<State>();
+        l_oEntity.m_oMachine = l_oMachine.AddComponent<EMachine>();
+        foreach (string l_sState in new[] { EMachine.Idle, EMachine.Plan, EMachine.PlanAI, EMachine.Pathfinding, EMachine.Skill, EMachine.Hit, EMachine.Dies, EMachine.Dead })
+        {
+            add<State>(l_oMachine, l_sState);
+        }
+        return l_oEntity;
+    }
+
+    public static CombatScene build()
+    {
+        CombatScene l_oScene = new CombatScene();
+        new GameObject("SystemManager").AddComponent<SystemManager>();
+        GameObject l_oManagers = child((Component)null, "Managers", false);
+        foreach (Type l_oType in new[] { typeof(RiftAnalytics.AnalyticsManager), typeof(GameplayManager), typeof(LoadingManager), typeof(RewiredManager), typeof(TimerManager),
+            typeof(FadeManager), typeof(SoundManager), typeof(CursorManager), typeof(TutorialManager), typeof(BarkManager), typeof(CommonStats), typeof(ZoneManager),
+            typeof(PathfindingManager), typeof(PreviewManager), typeof(Raycast), typeof(AIManager), typeof(DamageManager), typeof(RiftAnalytics.CombatReplayManager),
+            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager) })
+        {
+            l_oManagers.AddComponent(l_oType);
+        }
+        child((Component)null, "Map", false).AddComponent<MapManager>();
+        ActManager l_oActs = l_oManagers.GetComponent<ActManager>();
+        l_oActs.m_aoActs.Add(new ActManager.ActClass { m_avDifficulty = new[] { new Vector2(1f, 1f) }, m_aoDifficultyCurve = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f) } });
+        l_oActs.setCurrentAct(l_oActs.m_aoActs[0].m_eAct);
+        CommonStats l_oStats = l_oManagers.GetComponent<CommonStats>();
+        GameObject l_oCommonSkills = child((Component)null, "CommonSkills", false);
+        l_oStats.m_oStatusBlight100Event = new ImpassOnEventSkill { m_eOnEventSkillType = eOnEventSkillType.OnStartTurn, m_oSkill = add<Skill>(l_oCommonSkills, "Blight100") };
+        foreach (string l_sPool in new[] { "m_aoDeathWardPool", "m_aoShockPool", "m_aoQuickStepPool", "m_aoStumblePool" })
+        {
+            SkillPool l_oPool = add<SkillPool>(l_oCommonSkills, l_sPool);
+            l_oPool.m_oObjectToPool = add<Skill>(l_oCommonSkills, l_sPool + "Skill").gameObject;
+            set(l_oStats, l_sPool, l_oPool);
+        }
+        l_oScene.m_oCamera = add<Camera>((Component)null, "CombatCamera");
+        GameplayManager l_oGameplay = l_oManagers.GetComponent<GameplayManager>();
+        l_oGameplay.m_oCombatCamera = l_oScene.m_oCamera;
+        l_oGameplay.m_oManagementCamera = add<Camera>((Component)null, "ManagementCamera");
+
+        CombatUI l_oUI = child((Component)null, "CombatUI", false).AddComponent<CombatUI>();
+        fill(l_oUI, l_oUI.transform, 2);
+        fill(l_oManagers.GetComponent<WeatherManager>(), l_oManagers.transform);
+        fill(l_oManagers.GetComponent<CursorManager>(), l_oManagers.transform);
+
+        Transform l_oPrefabs = child((Component)null, "Prefabs", false).transform;
+        l_oScene.m_oCrystalPrefab = l_oScene.entity(l_oPrefabs, "crystal", eEntityType.CRYSTAL, 30, null);
+        l_oScene.m_oHeroPrefab = l_oScene.entity(l_oPrefabs, "hero_fighter", eEntityType.CHARACTER | eEntityType.HUMANOID, 20, null);
+        l_oScene.m_oEnemyPrefab = l_oScene.entity(l_oPrefabs, "bandit", eEntityType.CHARACTER | eEntityType.BANDIT, 10, null);
+
+        GameObject l_oCombatManager = child((Component)null, "CombatManager", false);
+        l_oScene.m_oCombat = l_oCombatManager.AddComponent<CombatManager>();
+        l_oScene.m_oCombat.m_oCombatData = new CombatData();
+        l_oScene.m_oCombat.m_oEscapeGrabSkill = add<Skill>(l_oCommonSkills, "EscapeGrab");
+        l_oScene.m_oCombat.m_oUnsinkSkill = add<Skill>(l_oCommonSkills, "Unsink");
+        Team l_oTeam = add<Team>(l_oPrefabs, "Team");
+        l_oTeam.m_oEntitiesParent = child(l_oTeam, "Entities").transform;
+        l_oScene.m_oCombat.m_oTeamPrefab = l_oTeam;
+
+        l_oScene.m_oSubScene = add<SubScene>((Component)null, "SubScene");
+        SubScene l_oSub = l_oScene.m_oSubScene;
+        l_oSub.m_bMainSubScene = true;
+        l_oSub.m_oLightConfiguration = add<LightConfigurator>(l_oSub, "Lights");
+        l_oSub.m_oLightConfiguration.m_oWaterLakeMaterial = new Material((Shader)null);
+        for (int i = 0; i < 4; i++)
+        {
+            l_oSub.m_oLightConfiguration.m_aoLights.Add(new LightConfiguration { m_oGameObject = add<Light>(l_oSub.m_oLightConfiguration, "Light" + i).gameObject });
+        }
+        l_oSub.m_oHumanTeamSpawnPointGeneric = child(l_oSub, "Spawn").transform;
+        foreach (string l_sField in new[] { "m_oEnemiesTransform", "m_oPropsTransform", "m_oSceneEntitiesTransform", "m_oAlliesInCombatTransform", "m_oSceneTerrainMeshesTransform", "m_oSceneTerrainPlateausTransform", "m_oSceneAssetsTransform", "m_oSceneZonesTransform" })
+        {
+            set(l_oSub, l_sField, child(l_oSub, l_sField).transform);
+        }
+        GameEntity l_oEnemy = UnityEngine.Object.Instantiate(l_oScene.m_oEnemyPrefab, l_oSub.m_oEnemiesTransform);
+        l_oEnemy.transform.position = new Vector3(0f, 0f, 4f);
+        add<SubSceneDifficulty>(l_oSub, "Difficulty").m_aoMandatoryEntities.Add(l_oEnemy);
+
+        l_oManagers.SetActive(true);
+        l_oUI.gameObject.SetActive(true);
+        l_oCombatManager.SetActive(true);
+        EngineLoop.runFrame();
+
+        ContentManager l_oContent = UnityEngine.Object.FindObjectOfType<ContentManager>();
+        l_oContent.m_aoAllGameEntities.AddRange(new[] { l_oScene.m_oCrystalPrefab, l_oScene.m_oHeroPrefab, l_oScene.m_oEnemyPrefab });
+        DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oCrystalPrefab, true, true));
+        DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oHeroPrefab, true, true));
+        DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oHeroPrefab, true, true));
+
+        RandomUtils.initializeSeed("SCENE", 1);
+        l_oScene.m_oCombat.prepareSubscene(l_oSub);
+        return l_oScene;
+    }
+
+    const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+    public static void set(object _oTarget, string _sField, object _oValue)
+    {
+        for (Type l_oType = _oTarget.GetType(); l_oType != null; l_oType = l_oType.BaseType)
+        {
+            FieldInfo l_oField = l_oType.GetField(_sField, FIELDS | BindingFlags.DeclaredOnly);
+            if (l_oField != null)
+            {
+                l_oField.SetValue(_oTarget, _oValue);
+                return;
+            }
+        }
+        throw new MissingFieldException(_oTarget.GetType().Name, _sField);
+    }
+
+    public static GameObject child(Component _oParent, string _sName, bool _bActive = true)
+    {
+        GameObject l_oObject = new GameObject(_sName);
+        l_oObject.SetActive(_bActive);
+        if (_oParent != null)
+        {
+            l_oObject.transform.SetParent(_oParent.transform, false);
+        }
+        return l_oObject;
+    }
+
+    public static GameObject child(GameObject _oParent, string _sName, bool _bActive = true)
+    {
+        return child(_oParent.transform, _sName, _bActive);
+    }
+
+    public static T add<T>(Component _oParent, string _sName) where T : Component
+    {
+        return child(_oParent, _sName).AddComponent<T>();
+    }
+
+    public static T add<T>(GameObject _oParent, string _sName) where T : Component
+    {
+        return child(_oParent.transform, _sName).AddComponent<T>();
+    }
+
+    static bool serialized(FieldInfo _oField)
+    {
+        return (_oField.IsPublic && !_oField.IsNotSerialized) || _oField.GetCustomAttribute<SerializeField>() != null;
+    }
+
+    // A UI prefab's serialized references: each empty one gets its own child object holding what it names.
+    public static void fill(object _oTarget, Transform _oRoot, int _iDepth = 1)
+    {
+        for (Type l_oType = _oTarget.GetType(); l_oType != null && l_oType != typeof(MonoBehaviour) && l_oType != typeof(object); l_oType = l_oType.BaseType)
+        {
+            foreach (FieldInfo l_oField in l_oType.GetFields(FIELDS | BindingFlags.DeclaredOnly).Where(serialized))
+            {
+                object l_oValue = l_oField.GetValue(_oTarget);
+                Type l_oFieldType = l_oField.FieldType;
+                if (l_oFieldType.IsGenericType && l_oFieldType.GetGenericTypeDefinition() == typeof(List<>) && l_oValue is IList l_aoList && l_aoList.Count == 0)
+                {
+                    object l_oItem = make(l_oFieldType.GetGenericArguments()[0], _oRoot, l_oField.Name, _iDepth);
+                    if (l_oItem != null)
+                    {
+                        l_aoList.Add(l_oItem);
+                    }
+                }
+                else if (l_oFieldType.IsArray && (l_oValue == null || ((Array)l_oValue).Length == 0))
+                {
+                    Array l_aoArray = Array.CreateInstance(l_oFieldType.GetElementType(), 2);
+                    for (int i = 0; i < 2; i++)
+                    {
+                        l_aoArray.SetValue(make(l_oFieldType.GetElementType(), _oRoot, l_oField.Name + i, _iDepth), i);
+                    }
+                    if (l_aoArray.GetValue(0) != null)
+                    {
+                        l_oField.SetValue(_oTarget, l_aoArray);
+                    }
+                }
+                else if (l_oValue == null || (l_oValue is UnityEngine.Object l_oObject && l_oObject == null))
+                {
+                    object l_oMade = make(l_oFieldType, _oRoot, l_oField.Name, _iDepth);
+                    if (l_oMade != null)
+                    {
+                        l_oField.SetValue(_oTarget, l_oMade);
+                    }
+                }
+            }
+        }
+    }
+
+    static object make(Type _oType, Transform _oRoot, string _sName, int _iDepth)
+    {
+        if (_oType == typeof(GameObject))
+        {
+            return child(_oRoot, _sName);
+        }
+        if (typeof(Component).IsAssignableFrom(_oType) && !_oType.IsAbstract && _oType != typeof(Component) && _oType != typeof(MonoBehaviour))
+        {
+            if (typeof(Collider).IsAssignableFrom(_oType) || typeof(Collider2D).IsAssignableFrom(_oType) || typeof(Camera).IsAssignableFrom(_oType) || typeof(State).IsAssignableFrom(_oType) || typeof(GameEntity).IsAssignableFrom(_oType))
+            {
+                return null;
+            }
+            GameObject l_oObject = child(_oRoot, _sName);
+            Component l_oComponent = _oType == typeof(Transform) ? l_oObject.transform : l_oObject.AddComponent(_oType);
+            if (_iDepth > 0 && l_oComponent is MonoBehaviour)
+            {
+                fill(l_oComponent, l_oObject.transform, _iDepth - 1);
+            }
+            return l_oComponent;
+        }
+        if (_iDepth > 0 && _oType.IsClass && !_oType.IsAbstract && _oType.GetCustomAttribute<SerializableAttribute>() != null && _oType.GetConstructor(Type.EmptyTypes) != null && !typeof(UnityEngine.Object).IsAssignableFrom(_oType) && _oType != typeof(string))
+        {
+            object l_oValue = Activator.CreateInstance(_oType);
+            fill(l_oValue, _oRoot, _iDepth - 1);
+            return l_oValue;
+        }
+        return null;
+    }
+}
