@@ -696,7 +696,7 @@ public class WeatherManager : SceneSingleton<WeatherManager>
         }
     }
 
-    public void update()
+    public override void update()
     {
         if (isRainy())
         {

@@ -18,6 +18,7 @@ public class UpdateCombat : Behavior
 	public override void update()
 	{
 		StateMachineSingleton<CombatManager>.Instance.updateCombat();
+		StateMachineSingleton<CombatManager>.Instance.updateEntities();
 		SceneSingleton<PreviewManager>.Instance.update();
 		SceneSingleton<Raycast>.Instance.update();
 	}

@@ -1,0 +1,55 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// What drives the frame: the scene singletons run after the states, once a frame.
+public class FrameTests : GameTest
+{
+    [Fact]
+    public void clickOnTargetUnderPointerRegistersInTheSameFrame()
+    {
+        GameObject oManagers = new GameObject("Managers");
+        oManagers.AddComponent<RewiredManager>();
+        GameplayManager oGameplay = oManagers.AddComponent<GameplayManager>();
+        oGameplay.m_oManagementCamera = new GameObject("ManagementCamera").AddComponent<Camera>();
+        CursorManager oCursor = oManagers.AddComponent<CursorManager>();
+        oCursor.m_oGamepadCursorDefault = new GameObject("Default");
+        oCursor.m_oGamepadCursorWarning = new GameObject("Warning");
+        oCursor.m_oGamepadCursorForbid = new GameObject("Forbid");
+        oCursor.m_oGamepadCursorShadow = new GameObject("Shadow");
+        oCursor.m_oGamepadCursorHeight = new GameObject("Height");
+
+        StateMachine oScreens = new GameObject("Screens").AddComponent<StateMachine>();
+        State oIdle = new GameObject("Idle").AddComponent<State>();
+        oIdle.transform.SetParent(oScreens.transform);
+        State oReplay = new GameObject("Replay").AddComponent<State>();
+        oReplay.transform.SetParent(oScreens.transform);
+
+        Ray oRay = oGameplay.m_oManagementCamera.ScreenPointToRay(Input.mousePosition);
+        GameObject oButton = new GameObject("ReplayButton");
+        oButton.layer = Layers.ms_iLayerSelectable;
+        oButton.transform.position = oRay.origin + oRay.direction * 5f;
+        Physics.standInHits.Add(oButton.AddComponent<BoxCollider>());
+        GameObject oOnClick = new GameObject("OnClick");
+        oOnClick.transform.SetParent(oButton.transform);
+        ShowCombatReplay oShow = oOnClick.AddComponent<ShowCombatReplay>();
+        typeof(ShowCombatReplay).GetField("m_oTransitionTo", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(oShow, oReplay);
+        CursorTarget oTarget = oButton.AddComponent<CursorTarget>();
+        oTarget.m_oOnCursorClick = oOnClick;
+
+        EngineLoop.runFrames(2);
+        Assert.Same(oTarget, CursorManager.TargetCurrent);
+        Assert.Null(CursorManager.TargetClicked);
+        Assert.True(oIdle.enabled);
+
+        EngineLoop.hold("UISubmit");
+        EngineLoop.runFrame();
+        Assert.Same(oTarget, CursorManager.TargetClicked);
+        Assert.True(oReplay.enabled);
+        Assert.False(oIdle.enabled);
+
+        EngineLoop.runFrame();
+        Assert.Null(CursorManager.TargetClicked);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+}
