@@ -10,11 +10,12 @@ using UnityEngine;
 // and a SubScene with two heroes (and the crystal) on the party side and one enemy.
 public class CombatScene
 {
+    public static string ms_sDebug = "";
     public CombatManager m_oCombat;
     public SubScene m_oSubScene;
     public DialogueCombat m_oDialogueCombat;
     public Camera m_oCamera;
-    public GameEntity m_oHeroPrefab, m_oEnemyPrefab, m_oCrystalPrefab;
+    public GameEntity m_oHeroPrefab, m_oHero2Prefab, m_oEnemyPrefab, m_oCrystalPrefab;
 
     public static T manager<T>(GameObject _oManagers) where T : Component
     {
@@ -60,7 +61,9 @@ public class CombatScene
         l_oEntity.m_oShapeC = add<EShape>(l_oComponents, "Shape");
         l_oEntity.m_oShapeC.m_oShape = new ShapeRadius();
         ESelectable l_oSelectable = l_oEntity.m_oSelectable = add<ESelectable>(l_oComponents, "Selectable");
-        l_oSelectable.m_oCursorTarget = l_oEntity.gameObject.AddComponent<CursorTarget>();
+        l_oSelectable.m_oCursorTarget = add<CursorTarget>(l_oEntity, "CursorTarget");
+        l_oSelectable.m_oCursorTarget.gameObject.layer = Layers.ms_iLayerSelectable;
+        l_oSelectable.m_oCursorTarget.gameObject.AddComponent<CapsuleCollider>();
         l_oEntity.m_oVisual = add<EVisual>(l_oComponents, "Visual");
         l_oEntity.m_oPathfinding = add<EPathfinding>(l_oComponents, "Pathfinding");
         if ((_eType & eEntityType.CRYSTAL) != 0)
@@ -80,16 +83,99 @@ public class CombatScene
         GameObject l_oMachine = child(l_oComponents, "Machine");
         l_oMachine.AddComponent<State>();
         l_oEntity.m_oMachine = l_oMachine.AddComponent<EMachine>();
-        foreach (string l_sState in new[] { EMachine.Idle, EMachine.Plan, EMachine.PlanAI, EMachine.Pathfinding, EMachine.Skill, EMachine.Hit, EMachine.Dies, EMachine.Dead })
-        {
-            add<State>(l_oMachine, l_sState);
-        }
+        add<State>(l_oMachine, EMachine.Idle);
+        EntityStatePlanHuman l_oPlan = state<EntityStatePlanHuman>(l_oMachine, EMachine.Plan);
+        state<EntityStatePlanAI>(l_oMachine, EMachine.PlanAI);
+        set(l_oPlan, "m_oEntityStatePathfinding", state<EntityStatePathfinding>(l_oMachine, EMachine.Pathfinding));
+        state<EntityStateSkill>(l_oMachine, EMachine.Skill);
+        state<EntityStateOnHit>(l_oMachine, EMachine.Hit);
+        state<EntityStateOnDie>(l_oMachine, EMachine.Dies);
+        add<State>(l_oMachine, EMachine.Dead);
         return l_oEntity;
+    }
+
+    // A damage skill: pick one enemy in range, then hit it.
+    public static Skill damageSkill(Transform _oPrefabs, string _sID, float _fDamage)
+    {
+        Skill l_oSkill = add<Skill>(_oPrefabs, _sID);
+        l_oSkill.ID = _sID;
+        l_oSkill.m_iActionPoints = 1;
+        l_oSkill.m_bProcessAllChildren = true;
+        l_oSkill.enabled = false;
+        GameObject l_oTargetStep = child(l_oSkill, "Target");
+        l_oTargetStep.AddComponent<SequencedState>();
+        StepTarget l_oTarget = l_oTargetStep.AddComponent<StepTarget>();
+        l_oTarget.m_oTarget.m_oRadius.m_afRadius = new[] { 0f, 10f };
+        l_oTarget.m_oTarget.m_aoFilters = new List<SkillTargetFilterList> { new SkillTargetFilterList(eSkillTargetFilter.CHARACTER) };
+        GameObject l_oActionStep = child(l_oSkill, "Hit");
+        l_oActionStep.AddComponent<SequencedState>();
+        StepAction l_oAction = l_oActionStep.AddComponent<StepAction>();
+        l_oAction.m_sTargetsReceiver = "t1";
+        l_oAction.m_oSkillAction = l_oActionStep.AddComponent<SkillAction>();
+        l_oAction.m_oSkillAction.m_aoActions.Add(new SkillAction.Action { m_fValue = _fDamage });
+        return l_oSkill;
+    }
+
+    static Skill disabled(Skill _oSkill)
+    {
+        _oSkill.enabled = false;
+        return _oSkill;
+    }
+
+    static T state<T>(Component _oParent, string _sName) where T : Component
+    {
+        return state<T>(_oParent.gameObject, _sName);
+    }
+
+    static T state<T>(GameObject _oParent, string _sName) where T : Component
+    {
+        GameObject l_oObject = child(_oParent, _sName);
+        l_oObject.AddComponent<State>();
+        return l_oObject.AddComponent<T>();
+    }
+
+    // The team prefab: its turn runs start, modifiers, statuses, selecting the characters, finish.
+    static Team team(Transform _oPrefabs)
+    {
+        Team l_oTeam = add<Team>(_oPrefabs, "Team");
+        l_oTeam.m_oEntitiesParent = child(l_oTeam, "Entities").transform;
+        add<State>(l_oTeam, "Waiting");
+        TeamBehavior_StartTeamTurn_CheckLoading l_oStart = state<TeamBehavior_StartTeamTurn_CheckLoading>(l_oTeam, "StartTurn");
+        TeamCheckModifiers l_oModifiers = state<TeamCheckModifiers>(l_oTeam, "Modifiers");
+        TeamCheckStatus l_oStatus = state<TeamCheckStatus>(l_oTeam, "Status");
+        TeamSelectCharacters l_oSelect = state<TeamSelectCharacters>(l_oTeam, "Select");
+        TeamEvent_FinishTeamTurn l_oFinish = state<TeamEvent_FinishTeamTurn>(l_oTeam, "Finish");
+        l_oTeam.m_oStateStartTurn = l_oStart.GetComponent<State>();
+        l_oStart.m_oNextState_Normal = l_oModifiers.GetComponent<State>();
+        l_oStart.m_oNextState = l_oModifiers.GetComponent<State>();
+        l_oModifiers.m_oNextState = l_oStatus.GetComponent<State>();
+        l_oStatus.m_oNextState = l_oSelect.GetComponent<State>();
+        l_oSelect.m_oNextState = l_oFinish.GetComponent<State>();
+        return l_oTeam;
+    }
+
+    // The CombatManager's states: the combat (the current team's turn, then the next team) and the end of combat.
+    static void combatStates(CombatManager _oCombat)
+    {
+        State l_oCombat = state<UpdateCombat>(_oCombat, "Combat").GetComponent<State>();
+        State l_oTurn = state<StartCurrentTeamTurn>(l_oCombat, "TeamTurn").GetComponent<State>();
+        State l_oNext = state<CheckNextTeam>(l_oCombat, "NextTeam").GetComponent<State>();
+        ChooseNextTeam l_oChoose = l_oNext.gameObject.AddComponent<ChooseNextTeam>();
+        set(l_oChoose, "m_oPlayerTeam", l_oTurn);
+        set(l_oChoose, "m_oAITeam", l_oTurn);
+        set(l_oTurn.gameObject.AddComponent<UpdateTeamPlaying>(), "m_oNextState", l_oNext);
+        _oCombat.m_oStateCombatEnd = state<EndCombatStuff>(_oCombat, "CombatEnd").GetComponent<State>();
+        EnableBehaviour l_oLeave = _oCombat.m_oStateCombatEnd.gameObject.AddComponent<EnableBehaviour>();
+        l_oLeave.m_oBehaviour = _oCombat;
+        l_oLeave.m_bEnable = false;
+        l_oLeave.m_fTime = 0.5f;
+        _oCombat.enabled = false;
     }
 
     public static CombatScene build()
     {
         CombatScene l_oScene = new CombatScene();
+        GameEntity[] l_oContentSkills;
         new GameObject("SystemManager").AddComponent<SystemManager>();
         GameObject l_oManagers = child((Component)null, "Managers", false);
         foreach (Type l_oType in new[] { typeof(RiftAnalytics.AnalyticsManager), typeof(GameplayManager), typeof(LoadingManager), typeof(RewiredManager), typeof(TimerManager),
@@ -105,7 +191,7 @@ public class CombatScene
         l_oActs.setCurrentAct(l_oActs.m_aoActs[0].m_eAct);
         CommonStats l_oStats = l_oManagers.GetComponent<CommonStats>();
         GameObject l_oCommonSkills = child((Component)null, "CommonSkills", false);
-        l_oStats.m_oStatusBlight100Event = new ImpassOnEventSkill { m_eOnEventSkillType = eOnEventSkillType.OnStartTurn, m_oSkill = add<Skill>(l_oCommonSkills, "Blight100") };
+        l_oStats.m_oStatusBlight100Event = new ImpassOnEventSkill { m_eOnEventSkillType = eOnEventSkillType.OnStartTurn, m_oSkill = disabled(add<Skill>(l_oCommonSkills, "Blight100")) };
         foreach (string l_sPool in new[] { "m_aoDeathWardPool", "m_aoShockPool", "m_aoQuickStepPool", "m_aoStumblePool" })
         {
             SkillPool l_oPool = add<SkillPool>(l_oCommonSkills, l_sPool);
@@ -121,20 +207,24 @@ public class CombatScene
         fill(l_oUI, l_oUI.transform, 2);
         fill(l_oManagers.GetComponent<WeatherManager>(), l_oManagers.transform);
         fill(l_oManagers.GetComponent<CursorManager>(), l_oManagers.transform);
+        set(l_oManagers.GetComponent<DialogueManager>(), "m_oDialogueCanvas", l_oManagers.AddComponent<Canvas>());
+        set(l_oManagers.GetComponent<DialogueManager>(), "m_oVisual", child(l_oManagers, "DialogueVisual"));
+        l_oManagers.AddComponent<UnityEngine.EventSystems.EventSystem>();
 
         Transform l_oPrefabs = child((Component)null, "Prefabs", false).transform;
         l_oScene.m_oCrystalPrefab = l_oScene.entity(l_oPrefabs, "crystal", eEntityType.CRYSTAL, 30, null);
-        l_oScene.m_oHeroPrefab = l_oScene.entity(l_oPrefabs, "hero_fighter", eEntityType.CHARACTER | eEntityType.HUMANOID, 20, null);
-        l_oScene.m_oEnemyPrefab = l_oScene.entity(l_oPrefabs, "bandit", eEntityType.CHARACTER | eEntityType.BANDIT, 10, null);
+        l_oScene.m_oHeroPrefab = l_oScene.entity(l_oPrefabs, "hero_fighter", eEntityType.CHARACTER | eEntityType.HUMANOID, 20, damageSkill(l_oPrefabs, "slash", 6));
+        l_oScene.m_oHero2Prefab = l_oScene.entity(l_oPrefabs, "hero_archer", eEntityType.CHARACTER | eEntityType.HUMANOID, 16, damageSkill(l_oPrefabs, "shoot", 5));
+        l_oScene.m_oEnemyPrefab = l_oScene.entity(l_oPrefabs, "bandit", eEntityType.CHARACTER | eEntityType.BANDIT, 10, damageSkill(l_oPrefabs, "stab", 4));
+        l_oContentSkills = new[] { l_oScene.m_oHeroPrefab, l_oScene.m_oHero2Prefab, l_oScene.m_oEnemyPrefab };
 
         GameObject l_oCombatManager = child((Component)null, "CombatManager", false);
         l_oScene.m_oCombat = l_oCombatManager.AddComponent<CombatManager>();
         l_oScene.m_oCombat.m_oCombatData = new CombatData();
-        l_oScene.m_oCombat.m_oEscapeGrabSkill = add<Skill>(l_oCommonSkills, "EscapeGrab");
-        l_oScene.m_oCombat.m_oUnsinkSkill = add<Skill>(l_oCommonSkills, "Unsink");
-        Team l_oTeam = add<Team>(l_oPrefabs, "Team");
-        l_oTeam.m_oEntitiesParent = child(l_oTeam, "Entities").transform;
-        l_oScene.m_oCombat.m_oTeamPrefab = l_oTeam;
+        l_oScene.m_oCombat.m_oEscapeGrabSkill = disabled(add<Skill>(l_oCommonSkills, "EscapeGrab"));
+        l_oScene.m_oCombat.m_oUnsinkSkill = disabled(add<Skill>(l_oCommonSkills, "Unsink"));
+        l_oScene.m_oCombat.m_oTeamPrefab = team(l_oPrefabs);
+        combatStates(l_oScene.m_oCombat);
 
         l_oScene.m_oSubScene = add<SubScene>((Component)null, "SubScene");
         SubScene l_oSub = l_oScene.m_oSubScene;
@@ -152,6 +242,7 @@ public class CombatScene
         }
         GameEntity l_oEnemy = UnityEngine.Object.Instantiate(l_oScene.m_oEnemyPrefab, l_oSub.m_oEnemiesTransform);
         l_oEnemy.transform.position = new Vector3(0f, 0f, 4f);
+        ms_sDebug += " after inst " + l_oEnemy.transform.position;
         add<SubSceneDifficulty>(l_oSub, "Difficulty").m_aoMandatoryEntities.Add(l_oEnemy);
 
         l_oManagers.SetActive(true);
@@ -160,13 +251,25 @@ public class CombatScene
         EngineLoop.runFrame();
 
         ContentManager l_oContent = UnityEngine.Object.FindObjectOfType<ContentManager>();
-        l_oContent.m_aoAllGameEntities.AddRange(new[] { l_oScene.m_oCrystalPrefab, l_oScene.m_oHeroPrefab, l_oScene.m_oEnemyPrefab });
+        foreach (GameEntity l_oWithSkill in l_oContentSkills)
+        {
+            l_oContent.m_aoAllRewards.AddRange(l_oWithSkill.m_oSkills.m_aoInitialSkills.getRewards().ConvertAll(r => (MonoBehaviour)r));
+        }
+        l_oContent.m_aoAllGameEntities.AddRange(new[] { l_oScene.m_oCrystalPrefab, l_oScene.m_oHeroPrefab, l_oScene.m_oHero2Prefab, l_oScene.m_oEnemyPrefab });
         DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oCrystalPrefab, true, true));
         DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oHeroPrefab, true, true));
-        DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oHeroPrefab, true, true));
+        DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oHero2Prefab, true, true));
 
+        NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
         RandomUtils.initializeSeed("SCENE", 1);
+        RandomUtils.initializeSeed("NODE", 1);
+        ms_sDebug += " before prep " + l_oEnemy.transform.position;
         l_oScene.m_oCombat.prepareSubscene(l_oSub);
+        ms_sDebug += " after prep " + l_oEnemy.transform.position;
+
+        StateMachine l_oNode = child((Component)null, "Node", false).AddComponent<StateMachine>();
+        l_oScene.m_oDialogueCombat = add<DialogueCombat>(l_oNode, "Fight");
+        l_oScene.m_oDialogueCombat.gameObject.AddComponent<State>();
         return l_oScene;
     }
 
