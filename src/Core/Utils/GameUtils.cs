@@ -918,7 +918,7 @@ public static class GameUtils
             Target l_oTarget = _oSkill.getTarget(l_sReference);
             if (l_oTarget != null && l_oTarget.m_aoTargets != null)
             {
-                l_aoResult.AddRange(l_oTarget.m_aoTargets);
+                return l_oTarget.m_aoTargets;
             }
         }
         l_aoResult.RemoveAll(e => e == null);

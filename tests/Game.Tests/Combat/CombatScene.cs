@@ -43,6 +43,8 @@ public class CombatScene
             l_oMarker.AddComponent<LineRenderer>();
         }
         l_oEntity.m_oItemsRoot = child(l_oEntity, "Items").transform;
+        l_oEntity.m_oTracesRoot = child(l_oEntity, "Traces").transform;
+        l_oEntity.m_oFXsWithoutMovementRoot = child(l_oEntity, "FXs").transform;
 
         ECombat l_oCombat = l_oEntity.m_oCombat = add<ECombat>(l_oComponents, "Combat");
         l_oCombat.m_fBaseLife = _fLife;
@@ -64,13 +66,16 @@ public class CombatScene
         l_oSelectable.m_oCursorTarget = add<CursorTarget>(l_oEntity, "CursorTarget");
         l_oSelectable.m_oCursorTarget.gameObject.layer = Layers.ms_iLayerSelectable;
         l_oSelectable.m_oCursorTarget.gameObject.AddComponent<CapsuleCollider>();
+        l_oSelectable.m_oCursorTarget.m_goSelectableTarget = l_oSelectable.gameObject;
         l_oEntity.m_oVisual = add<EVisual>(l_oComponents, "Visual");
+        l_oEntity.m_oVisual.m_oShakeTransform = l_oEntity.m_oCharacterVisual;
         l_oEntity.m_oPathfinding = add<EPathfinding>(l_oComponents, "Pathfinding");
         if ((_eType & eEntityType.CRYSTAL) != 0)
         {
             l_oEntity.m_oCrystal = add<ECrystal>(l_oComponents, "Crystal");
             l_oEntity.m_oCrystal.m_aoCrystalVisual.Add(new ECrystal.CrystalLevels { m_iLevel = 99, m_oVisualPrefabInGame = child(l_oEntity.m_oCharacterVisual, "CrystalVisual") });
             add<CrystalBody>(l_oEntity.m_oCrystal.m_aoCrystalVisual[0].m_oVisualPrefabInGame, "Body").m_oRender = l_oEntity.m_oCharacterVisual.gameObject.AddComponent<SpriteRenderer>();
+            l_oEntity.m_oCharacterVisual.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);
         }
         else if (_sID.StartsWith("hero"))
         {
@@ -114,6 +119,15 @@ public class CombatScene
         l_oAction.m_oSkillAction = l_oActionStep.AddComponent<SkillAction>();
         l_oAction.m_oSkillAction.m_aoActions.Add(new SkillAction.Action { m_fValue = _fDamage });
         return l_oSkill;
+    }
+
+    // A prefab kept inactive in the scene: a UI part with its own parts.
+    static T template<T>(GameObject _oParent, string _sName) where T : Component
+    {
+        GameObject l_oTemplate = child(_oParent, _sName, false);
+        T l_oComponent = l_oTemplate.AddComponent<T>();
+        fill(l_oComponent, l_oTemplate.transform);
+        return l_oComponent;
     }
 
     static Skill disabled(Skill _oSkill)
@@ -181,11 +195,12 @@ public class CombatScene
         foreach (Type l_oType in new[] { typeof(RiftAnalytics.AnalyticsManager), typeof(GameplayManager), typeof(LoadingManager), typeof(RewiredManager), typeof(TimerManager),
             typeof(FadeManager), typeof(SoundManager), typeof(CursorManager), typeof(TutorialManager), typeof(BarkManager), typeof(CommonStats), typeof(ZoneManager),
             typeof(PathfindingManager), typeof(PreviewManager), typeof(Raycast), typeof(AIManager), typeof(DamageManager), typeof(RiftAnalytics.CombatReplayManager),
-            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager) })
+            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager), typeof(ShakeManager) })
         {
             l_oManagers.AddComponent(l_oType);
         }
         child((Component)null, "Map", false).AddComponent<MapManager>();
+        child((Component)null, "Campfire", false).AddComponent<Campfire>();
         ActManager l_oActs = l_oManagers.GetComponent<ActManager>();
         l_oActs.m_aoActs.Add(new ActManager.ActClass { m_avDifficulty = new[] { new Vector2(1f, 1f) }, m_aoDifficultyCurve = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f) } });
         l_oActs.setCurrentAct(l_oActs.m_aoActs[0].m_eAct);
@@ -201,11 +216,45 @@ public class CombatScene
         l_oScene.m_oCamera = add<Camera>((Component)null, "CombatCamera");
         GameplayManager l_oGameplay = l_oManagers.GetComponent<GameplayManager>();
         l_oGameplay.m_oCombatCamera = l_oScene.m_oCamera;
+        l_oGameplay.m_oCombatCameraTransform = child((Component)null, "combat_camera_transform").transform;
+        l_oGameplay.m_oCombatCameraShake = l_oGameplay.m_oCombatCameraTransform;
+        l_oGameplay.m_aoNamedGameObjects.Add(l_oGameplay.m_oCombatCameraTransform.gameObject);
+        l_oScene.m_oCamera.transform.SetParent(l_oGameplay.m_oCombatCameraTransform);
+        l_oScene.m_oCamera.transform.position = new Vector3(0f, 12f, -8f);
+        l_oScene.m_oCamera.transform.LookAt(Vector3.zero);
         l_oGameplay.m_oManagementCamera = add<Camera>((Component)null, "ManagementCamera");
+        l_oGameplay.m_oManagementCamera.transform.rotation = Quaternion.LookRotation(Vector3.up);
 
         CombatUI l_oUI = child((Component)null, "CombatUI", false).AddComponent<CombatUI>();
+        foreach ((string, Type) l_oPool in new[] { ("m_aoPreviewAreasPool", typeof(UIArea)), ("m_aoPreviewConesPool", typeof(UIArea)), ("m_aoTraceAreasPool", typeof(UIArea)),
+            ("m_aoTraceConesPool", typeof(UIArea)), ("m_aoPreviewLinesPool", typeof(PathLine)), ("m_aoTraceLinesPool", typeof(PathLine)), ("m_aoPathfindingLinesPool", typeof(PathLine)),
+            ("m_aoProjectileLinesPool", typeof(PathLine)), ("m_aoPreviewCirclesPool", typeof(UICircle)), ("m_aoPreviewRangesPool", typeof(RangeUI)), ("m_aoPreviewHitPointPool", typeof(UIHitPoint)),
+            ("m_aoPreviewHitPointRadiusPool", typeof(UIHitPoint)), ("m_aoPreviewSnapPointPool", typeof(UISkillPreview)), ("m_aoPreviewObstaclaWarningPool", typeof(UISkillPreview)),
+            ("m_aoPreviewParabolaPool", typeof(UIParabola)), ("m_aoPreviewCapsulesPool", typeof(UISkillPreview)), ("m_aoPreviewPolygonPool", typeof(UIPolygon)), ("m_aoTracePolygonPool", typeof(UIPolygon)) })
+        {
+            Pool l_oUIPool = add<Pool>(l_oUI, l_oPool.Item1);
+            l_oUIPool.m_iAmountToPool = 2;
+            GameObject l_oTemplate = child(l_oUI, l_oPool.Item1 + "Template", false);
+            l_oTemplate.AddComponent<LineRenderer>();
+            fill(l_oTemplate.AddComponent(l_oPool.Item2), l_oTemplate.transform);
+            l_oUIPool.m_oObjectToPool = l_oTemplate;
+            set(l_oUI, l_oPool.Item1, l_oUIPool);
+        }
         fill(l_oUI, l_oUI.transform, 2);
         fill(l_oManagers.GetComponent<WeatherManager>(), l_oManagers.transform);
+        DamageManager l_oDamage = l_oManagers.GetComponent<DamageManager>();
+        l_oDamage.m_oDamageFX = template<DamageNumbersUI>(l_oManagers, "DamageFX");
+        l_oDamage.m_oHealFX = template<HealNumbersUI>(l_oManagers, "HealFX");
+        l_oDamage.m_oStatusFX = template<StatusNumbersUI>(l_oManagers, "StatusFX");
+        l_oDamage.m_oBlightedStatusFX = template<StatusNumbersUI>(l_oManagers, "BlightedFX");
+        fill(l_oDamage, l_oManagers.transform);
+        ManagementUI l_oManagement = child(l_oUI, "ManagementUI").AddComponent<ManagementUI>();
+        l_oManagement.enabled = false;
+        fill(l_oManagement, l_oManagement.transform);
+        foreach (ResourcesPopUp l_oPopUp in l_oManagement.GetComponentsInChildren<ResourcesPopUp>(true))
+        {
+            l_oPopUp.gameObject.AddComponent<Animator>();
+        }
         fill(l_oManagers.GetComponent<CursorManager>(), l_oManagers.transform);
         set(l_oManagers.GetComponent<DialogueManager>(), "m_oDialogueCanvas", l_oManagers.AddComponent<Canvas>());
         set(l_oManagers.GetComponent<DialogueManager>(), "m_oVisual", child(l_oManagers, "DialogueVisual"));
@@ -256,9 +305,13 @@ public class CombatScene
             l_oContent.m_aoAllRewards.AddRange(l_oWithSkill.m_oSkills.m_aoInitialSkills.getRewards().ConvertAll(r => (MonoBehaviour)r));
         }
         l_oContent.m_aoAllGameEntities.AddRange(new[] { l_oScene.m_oCrystalPrefab, l_oScene.m_oHeroPrefab, l_oScene.m_oHero2Prefab, l_oScene.m_oEnemyPrefab });
-        DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oCrystalPrefab, true, true));
-        DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oHeroPrefab, true, true));
-        DataManager.SaveDataRun.m_aoCharacters.Add(PartyCharacterData.createCharacter(l_oScene.m_oHero2Prefab, true, true));
+        GameEntity[] l_aoParty = { l_oScene.m_oCrystalPrefab, l_oScene.m_oHeroPrefab, l_oScene.m_oHero2Prefab };
+        for (int i = 0; i < l_aoParty.Length; i++)
+        {
+            PartyCharacterData l_oCharacter = PartyCharacterData.createCharacter(l_aoParty[i], true, true);
+            l_oCharacter.m_vFormationPosition = new Vector2(2f * i - 2f, i == 0 ? -1.5f : 0f);
+            DataManager.SaveDataRun.m_aoCharacters.Add(l_oCharacter);
+        }
 
         NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
         RandomUtils.initializeSeed("SCENE", 1);
@@ -271,6 +324,17 @@ public class CombatScene
         l_oScene.m_oDialogueCombat = add<DialogueCombat>(l_oNode, "Fight");
         l_oScene.m_oDialogueCombat.gameObject.AddComponent<State>();
         return l_oScene;
+    }
+
+    // The pointer over an entity: the stand-in physics gets the scene's cursor colliders, the mouse goes to its screen position.
+    public void pointAt(GameEntity _oEntity)
+    {
+        Physics.standInHits.Clear();
+        foreach (GameEntity l_oEntity in m_oCombat.getAllEntities())
+        {
+            Physics.standInHits.Add(l_oEntity.m_oSelectable.m_oCursorTarget.GetComponent<Collider>());
+        }
+        Input.mousePosition = m_oCamera.WorldToScreenPoint(_oEntity.m_oSelectable.m_oCursorTarget.GetComponent<Collider>().bounds.center);
     }
 
     const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

@@ -17,6 +17,7 @@ public class UpdateCombat : Behavior
 
 	public override void update()
 	{
+		SceneSingleton<CursorManager>.Instance.update();
 		StateMachineSingleton<CombatManager>.Instance.updateCombat();
 		StateMachineSingleton<CombatManager>.Instance.updateEntities();
 		SceneSingleton<PreviewManager>.Instance.update();
