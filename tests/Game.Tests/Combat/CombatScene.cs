@@ -67,6 +67,8 @@ public class CombatScene
         l_oSelectable.m_oCursorTarget.gameObject.layer = Layers.ms_iLayerSelectable;
         l_oSelectable.m_oCursorTarget.gameObject.AddComponent<CapsuleCollider>();
         l_oSelectable.m_oCursorTarget.m_goSelectableTarget = l_oSelectable.gameObject;
+        l_oSelectable.m_oCursorTargetMesh = child(l_oSelectable, "CursorTargetMesh", false).AddComponent<CursorTarget>();
+        l_oSelectable.m_oCursorTargetMesh.m_goSelectableTarget = l_oSelectable.gameObject;
         l_oEntity.m_oVisual = add<EVisual>(l_oComponents, "Visual");
         l_oEntity.m_oVisual.m_oShakeTransform = l_oEntity.m_oCharacterVisual;
         l_oEntity.m_oPathfinding = add<EPathfinding>(l_oComponents, "Pathfinding");
@@ -94,7 +96,9 @@ public class CombatScene
         set(l_oPlan, "m_oEntityStatePathfinding", state<EntityStatePathfinding>(l_oMachine, EMachine.Pathfinding));
         state<EntityStateSkill>(l_oMachine, EMachine.Skill);
         state<EntityStateOnHit>(l_oMachine, EMachine.Hit);
-        state<EntityStateOnDie>(l_oMachine, EMachine.Dies);
+        EntityStateOnDie l_oDies = state<EntityStateOnDie>(l_oMachine, EMachine.Dies);
+        l_oDies.m_fDuration = 0.5f;
+        l_oDies.m_bDestroy = l_oEntity.m_oEnemy != null;
         add<State>(l_oMachine, EMachine.Dead);
         return l_oEntity;
     }
@@ -201,6 +205,7 @@ public class CombatScene
         }
         child((Component)null, "Map", false).AddComponent<MapManager>();
         child((Component)null, "Campfire", false).AddComponent<Campfire>();
+        child((Component)null, "Achievements", false).AddComponent<AchievementsManager>();
         ActManager l_oActs = l_oManagers.GetComponent<ActManager>();
         l_oActs.m_aoActs.Add(new ActManager.ActClass { m_avDifficulty = new[] { new Vector2(1f, 1f) }, m_aoDifficultyCurve = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f) } });
         l_oActs.setCurrentAct(l_oActs.m_aoActs[0].m_eAct);
@@ -241,6 +246,7 @@ public class CombatScene
             set(l_oUI, l_oPool.Item1, l_oUIPool);
         }
         fill(l_oUI, l_oUI.transform, 2);
+        l_oUI.m_fAIWaitingTime = 0.5f;
         fill(l_oManagers.GetComponent<WeatherManager>(), l_oManagers.transform);
         DamageManager l_oDamage = l_oManagers.GetComponent<DamageManager>();
         l_oDamage.m_oDamageFX = template<DamageNumbersUI>(l_oManagers, "DamageFX");
@@ -320,9 +326,14 @@ public class CombatScene
         l_oScene.m_oCombat.prepareSubscene(l_oSub);
         ms_sDebug += " after prep " + l_oEnemy.transform.position;
 
-        StateMachine l_oNode = child((Component)null, "Node", false).AddComponent<StateMachine>();
-        l_oScene.m_oDialogueCombat = add<DialogueCombat>(l_oNode, "Fight");
-        l_oScene.m_oDialogueCombat.gameObject.AddComponent<State>();
+        // The node's dialogues: the one on entering starts the combat, the win dialogue follows it.
+        UpdateDialogue l_oNode = child((Component)null, "Node", false).AddComponent<UpdateDialogue>();
+        add<Dialogue>(l_oNode, "onDefeatAdventurersOutOfCombat");
+        Dialogue l_oEnter = add<Dialogue>(l_oNode, "onenterdialogue");
+        l_oGameplay.m_aoNamedGameObjects.Add(l_oEnter.gameObject);
+        l_oScene.m_oDialogueCombat = l_oEnter.gameObject.AddComponent<DialogueCombat>();
+        l_oScene.m_oDialogueCombat.m_oWinDialogue = add<Dialogue>(l_oNode, "Win");
+        set(l_oNode, "m_oFinishEndNodeState", add<State>(l_oNode, "NodeEnd"));
         return l_oScene;
     }
 
