@@ -42,6 +42,10 @@ public class CombatScene
         {
             l_oMarker.AddComponent<LineRenderer>();
         }
+        foreach (EntityStatusIconsUI l_oIcons in l_oEntityUI.GetComponentsInChildren<EntityStatusIconsUI>(true))
+        {
+            add<UnityEngine.UI.Image>(l_oIcons.m_oIconContainer, "Icon");
+        }
         l_oEntity.m_oItemsRoot = child(l_oEntity, "Items").transform;
         l_oEntity.m_oTracesRoot = child(l_oEntity, "Traces").transform;
         l_oEntity.m_oFXsWithoutMovementRoot = child(l_oEntity, "FXs").transform;

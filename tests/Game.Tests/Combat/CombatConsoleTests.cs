@@ -1,0 +1,57 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CombatConsoleTests : GameTest
+{
+    private static Rift.Console console()
+    {
+        GameObject l_oConsole = new GameObject("Console");
+        l_oConsole.SetActive(false);
+        GameObject l_oVisual = CombatScene.child(l_oConsole, "Visual");
+        Rift.Console l_oComponent = l_oConsole.AddComponent<Rift.Console>();
+        l_oComponent.m_oInfoDisplayTMP = CombatScene.add<TextMeshProUGUI>(l_oVisual, "Text");
+        l_oComponent.m_oInputField = CombatScene.add<TMP_InputField>(l_oVisual, "InputField");
+        l_oComponent.m_oScrollbar = CombatScene.add<Scrollbar>(l_oVisual, "Scrollbar");
+        CombatScene.set(l_oComponent, "m_oVisualParent", l_oVisual);
+        CombatScene.set(l_oComponent, "m_oStatusPrefab", new ImpassStatus());
+        l_oConsole.SetActive(true);
+        return l_oComponent;
+    }
+
+    private static void type(string _sLine)
+    {
+        TMP_InputField.typeLine(_sLine);
+        EngineLoop.runFrame();
+    }
+
+    [Fact]
+    public void combatCommandsAddAStatusDamageAndEndTheTurnToAWin()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        Rift.Console l_oConsole = console();
+        l_oScene.m_oDialogueCombat.transform.parent.gameObject.SetActive(true);
+        EngineLoop.runFrames(30);
+        CombatManager l_oCombat = l_oScene.m_oCombat;
+        GameEntity l_oFighter = l_oCombat.getAllAllies()[1], l_oBandit = l_oCombat.getAllEnemies()[0];
+
+        EngineLoop.hold("LeftControl", "LeftShift", "LeftAlt", "M");
+        EngineLoop.runFrame();
+        type("add poisoned hero_fighter turns 2 1");
+        Assert.True(l_oFighter.m_oModifiers.hasStatus(eStatus.Poisoned));
+        type("damage 3 all enemy");
+        Assert.Equal(7f, l_oBandit.m_oCombat.m_fCurrentLife);
+        EngineLoop.runFrames(60);
+        type("end turn");
+        EngineLoop.runFrames(30);
+        Assert.False(l_oCombat.getCurrentTeam().m_bHumanTeam);
+        EngineLoop.hold("LeftControl", "LeftShift", "LeftAlt", "M");
+        EngineLoop.runFrame();
+        type("damage 9 bandit");
+        EngineLoop.runFrames(200);
+        Assert.False(l_oCombat.isInCombat());
+        Assert.True(l_oCombat.m_oCombatData.m_bVictoryOrDefeat);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+}
