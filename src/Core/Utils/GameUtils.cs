@@ -1023,18 +1023,19 @@ public static class GameUtils
         return Mathf.Max(1, Mathf.RoundToInt(_vHitsRequired.y > _vHitsRequired.x ? Mathf.Lerp(_vHitsRequired.x, _vHitsRequired.y, Mathf.Clamp01(_fDistance / 10f)) : _vHitsRequired.x));
     }
 
-    public static float getTotalAccuracy(float _fAccuracy, GameEntity _oPerformer, GameEntity _oTarget, bool _bIgnoreDodge = false, bool _bPreview = false)
+    // The skill's accuracy with the performer's accuracy modifiers and the target's ones that affect its attackers; the target's dodge is left to the callers
+    public static float getTotalAccuracy(float _fAccuracy, GameEntity _oPerformer, GameEntity _oTarget, bool _bAffectOthers = false, bool _bPreview = false)
     {
         float l_fAccuracy = _fAccuracy;
-        if (_oPerformer != null && _oPerformer.m_oModifiers != null)
+        if (_oPerformer != null)
         {
-            l_fAccuracy += _oPerformer.m_oModifiers.getEffectValue(eModifierStat.AccuracyRanged100, false, _bPreview);
+            l_fAccuracy += _oPerformer.getAccuracy(_bAffectOthers, _bPreview);
         }
-        if (!_bIgnoreDodge && _oTarget != null && _oTarget.m_oModifiers != null)
+        if (_oTarget != null)
         {
-            l_fAccuracy -= _oTarget.m_oModifiers.getEffectValue(eModifierStat.Dodge100, false, _bPreview);
+            l_fAccuracy += _oTarget.getAccuracy(!_bAffectOthers, _bPreview);
         }
-        return Mathf.Clamp01(l_fAccuracy);
+        return l_fAccuracy;
     }
     // Hiding an object with a CanvasAnimationComponent fades it out first (unless instant); showing it cancels a fade under way
     public static void setActive(this GameObject _oObject, bool _bActive, bool _bAnimated, bool _bInstant = false)
@@ -1470,11 +1471,32 @@ public static class GameUtils
         }
     }
 
+    // An entity standing against an obstacle gets the covered status (in preview or for real); moving away removes it
     public static void calculateOrExecuteCoveredCollision(Vector2 _vPosition, GameEntity _oEntity, bool _bPreview)
     {
-        if (_oEntity != null && _oEntity.m_oModifiers != null)
+        ImpassStatus l_oCovered = SceneSingleton<CommonStats>.Instance.m_oStatusCoveredFromObstacles;
+        if (_oEntity == null || _oEntity.m_oModifiers == null || l_oCovered == null)
         {
-            SceneSingleton<ZoneManager>.Instance.checkZonesPropagating(_oEntity, _bPreview);
+            return;
+        }
+        CombatManager l_oCombat = CombatManager.Instance;
+        bool l_bCovered = l_oCombat.TEST_COVERED_ALWAYS_ON;
+        foreach (GameEntity l_oObstacle in l_oCombat.getAllShapedEntitiesExceptZones())
+        {
+            if (!l_bCovered && l_oObstacle != _oEntity && l_oObstacle.isObject())
+            {
+                Vector2 l_vClosest = l_oObstacle.m_oShapeC.m_oShape.getClosestPointFromShape(_vPosition);
+                l_bCovered = Vector2.Distance(_vPosition, l_vClosest) - _oEntity.getRadius(false) <= l_oCombat.m_fContactDistance + l_oCombat.m_fCourtesyDistance;
+            }
+        }
+        bool l_bHas = _oEntity.m_oModifiers.hasStatus(eStatus.Covered, _bPreview);
+        if (l_bCovered && !l_bHas)
+        {
+            _oEntity.m_oModifiers.addStatus(l_oCovered, _bPreview);
+        }
+        else if (!l_bCovered && l_bHas)
+        {
+            _oEntity.m_oModifiers.deleteStatus(eStatus.Covered, _bPreview);
         }
     }
 
@@ -1538,17 +1560,33 @@ public static class GameUtils
         return (Mathf.Clamp01(l_fChance), Mathf.Clamp01(l_fChance * _fHitProbability));
     }
 
+    // The rays that reach the target give their weight; a ray stopped by an obstacle that only partly covers (less hit) still gives its weight at the obstacle's hit chance; the target's cover lowers the rest
     public static (float, float) calculate3RaysProbabilities(float _fHitProbability, GameEntity _oTarget, List<ObstacleHit> _aoObstacles, float _fCoverage, bool _bUndodgeable)
     {
-        float l_fChance = Mathf.Clamp01(_fCoverage) * (_bUndodgeable ? 1f : Mathf.Clamp01(_fHitProbability));
-        return (l_fChance, l_fChance * Mathf.Clamp01(_fHitProbability));
+        float l_fCoverage = _fCoverage;
+        foreach (ObstacleHit l_oHit in _aoObstacles)
+        {
+            if (l_oHit.m_bLessHit)
+            {
+                l_fCoverage += l_oHit.m_fCoverage * l_oHit.m_fHitChance;
+            }
+        }
+        if (_oTarget != null && _oTarget.m_oModifiers != null)
+        {
+            l_fCoverage *= 1f - Mathf.Clamp01(_oTarget.m_oModifiers.getEffectValue(eModifierStat.Cover100, false, false));
+        }
+        float l_fChance = Mathf.Clamp01(l_fCoverage) * (_bUndodgeable ? 1f : Mathf.Clamp01(_fHitProbability));
+        return (l_fChance, l_fChance * _fHitProbability);
     }
 
+    // The hit point on the target and a warning with its hit chance on each obstacle in the way, kept with the skill's temporary previews
     public static void preview3RaysHit(Skill _oSkill, Vector2 _vOrigin, Vector2 _vHitPoint, Vector2 _vTargetPosition, bool _bRadius, List<ObstacleHit> _aoObstacles)
     {
-        if (!SceneSingleton<Deb>.isNull())
+        CombatUI l_oUI = SceneSingleton<CombatUI>.Instance;
+        _oSkill.m_aoUITempInstancesPreviews.Add(l_oUI.getHitPointFromPool(_vHitPoint, _vTargetPosition, _bRadius));
+        foreach (ObstacleHit l_oHit in _aoObstacles)
         {
-            SceneSingleton<Deb>.Instance.draw2DArrow(_vOrigin, _vHitPoint, _aoObstacles != null && _aoObstacles.Count > 0 ? Color.red : Color.green);
+            _oSkill.m_aoUITempInstancesPreviews.Add(l_oUI.getObstacleWarningFromPool(l_oHit.m_vHitPoint.toVector3xz(), Mathf.RoundToInt(l_oHit.m_fHitChance * 100f)));
         }
     }
 
@@ -1588,17 +1626,25 @@ public static class GameUtils
         return l_fMin;
     }
 
+    // Opponents of the skill's owner, as seen from where the target places its performer
+    private static GameEntity opponentsSide(GameEntity _oPerformer, Target _oTarget, Skill _oSkill)
+    {
+        return _oSkill != null && _oSkill.Owner != null ? _oSkill.Owner : (_oTarget != null && _oTarget.m_oPerformer != null ? _oTarget.m_oPerformer : _oPerformer);
+    }
+
     public static List<Vector2> sortPositionsToFarthestOpponent(List<Vector2> _avPositions, GameEntity _oPerformer, Target _oTarget, Skill _oSkill)
     {
-        return _avPositions.OrderByDescending(v => distanceToClosestOpponent(v, _oPerformer)).ToList();
+        GameEntity l_oSide = opponentsSide(_oPerformer, _oTarget, _oSkill);
+        return _avPositions.OrderByDescending(v => distanceToClosestOpponent(v, l_oSide)).ToList();
     }
 
     public static void sortPositionsToFarthestOpponent(List<ProbabilityPair<AIManager.AIScores>> _aoScores, GameEntity _oPerformer, Target _oTarget, Skill _oSkill)
     {
+        GameEntity l_oSide = opponentsSide(_oPerformer, _oTarget, _oSkill);
         Dictionary<ProbabilityPair<AIManager.AIScores>, float> l_dDistances = new Dictionary<ProbabilityPair<AIManager.AIScores>, float>();
         foreach (ProbabilityPair<AIManager.AIScores> l_oScore in _aoScores)
         {
-            l_dDistances[l_oScore] = distanceToClosestOpponent(l_oScore.value.m_vPos, _oPerformer);
+            l_dDistances[l_oScore] = distanceToClosestOpponent(l_oScore.value.m_vPos, l_oSide);
         }
         _aoScores.Sort((a, b) => l_dDistances[b].CompareTo(l_dDistances[a]));
     }

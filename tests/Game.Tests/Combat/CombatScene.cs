@@ -238,7 +238,7 @@ public class CombatScene
         foreach ((string, Type) l_oPool in new[] { ("m_aoPreviewAreasPool", typeof(UIArea)), ("m_aoPreviewConesPool", typeof(UIArea)), ("m_aoTraceAreasPool", typeof(UIArea)),
             ("m_aoTraceConesPool", typeof(UIArea)), ("m_aoPreviewLinesPool", typeof(PathLine)), ("m_aoTraceLinesPool", typeof(PathLine)), ("m_aoPathfindingLinesPool", typeof(PathLine)),
             ("m_aoProjectileLinesPool", typeof(PathLine)), ("m_aoPreviewCirclesPool", typeof(UICircle)), ("m_aoPreviewRangesPool", typeof(RangeUI)), ("m_aoPreviewHitPointPool", typeof(UIHitPoint)),
-            ("m_aoPreviewHitPointRadiusPool", typeof(UIHitPoint)), ("m_aoPreviewSnapPointPool", typeof(UISkillPreview)), ("m_aoPreviewObstaclaWarningPool", typeof(UISkillPreview)),
+            ("m_aoPreviewHitPointRadiusPool", typeof(UIHitPoint)), ("m_aoPreviewSnapPointPool", typeof(UISkillPreview)), ("m_aoPreviewObstaclaWarningPool", typeof(UIHitPoint)),
             ("m_aoPreviewParabolaPool", typeof(UIParabola)), ("m_aoPreviewCapsulesPool", typeof(UISkillPreview)), ("m_aoPreviewPolygonPool", typeof(UIPolygon)), ("m_aoTracePolygonPool", typeof(UIPolygon)) })
         {
             Pool l_oUIPool = add<Pool>(l_oUI, l_oPool.Item1);
