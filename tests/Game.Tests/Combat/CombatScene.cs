@@ -42,6 +42,13 @@ public class CombatScene
         {
             l_oMarker.AddComponent<LineRenderer>();
         }
+        foreach (GameObject l_oArmorRoot in new[] { l_oEntityUI.m_oArmorRoot, l_oEntityUI.m_oArmorRootPreview, l_oEntityUI.m_oTemporaryArmorRoot, l_oEntityUI.m_oTemporaryArmorRootPreview, l_oEntityUI.m_oUnshredabbleArmorRoot, l_oEntityUI.m_oUnshredabbleArmorRootPreview })
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                fill(add<ArmorUI>(l_oArmorRoot, "Armor" + i), l_oArmorRoot.transform);
+            }
+        }
         foreach (EntityStatusIconsUI l_oIcons in l_oEntityUI.GetComponentsInChildren<EntityStatusIconsUI>(true))
         {
             add<UnityEngine.UI.Image>(l_oIcons.m_oIconContainer, "Icon");
@@ -166,13 +173,16 @@ public class CombatScene
         TeamCheckModifiers l_oModifiers = state<TeamCheckModifiers>(l_oTeam, "Modifiers");
         TeamCheckStatus l_oStatus = state<TeamCheckStatus>(l_oTeam, "Status");
         TeamSelectCharacters l_oSelect = state<TeamSelectCharacters>(l_oTeam, "Select");
+        TeamCheckStatus l_oEndStatus = state<TeamCheckStatus>(l_oTeam, "EndStatus");
+        set(l_oEndStatus, "m_bStartTurnOrEnd", false);
         TeamEvent_FinishTeamTurn l_oFinish = state<TeamEvent_FinishTeamTurn>(l_oTeam, "Finish");
         l_oTeam.m_oStateStartTurn = l_oStart.GetComponent<State>();
         l_oStart.m_oNextState_Normal = l_oModifiers.GetComponent<State>();
         l_oStart.m_oNextState = l_oModifiers.GetComponent<State>();
         l_oModifiers.m_oNextState = l_oStatus.GetComponent<State>();
         l_oStatus.m_oNextState = l_oSelect.GetComponent<State>();
-        l_oSelect.m_oNextState = l_oFinish.GetComponent<State>();
+        l_oSelect.m_oNextState = l_oEndStatus.GetComponent<State>();
+        l_oEndStatus.m_oNextState = l_oFinish.GetComponent<State>();
         return l_oTeam;
     }
 
@@ -257,7 +267,15 @@ public class CombatScene
         l_oDamage.m_oHealFX = template<HealNumbersUI>(l_oManagers, "HealFX");
         l_oDamage.m_oStatusFX = template<StatusNumbersUI>(l_oManagers, "StatusFX");
         l_oDamage.m_oBlightedStatusFX = template<StatusNumbersUI>(l_oManagers, "BlightedFX");
-        fill(l_oDamage, l_oManagers.transform);
+        SoundManager l_oSound = l_oManagers.GetComponent<SoundManager>();
+        foreach (FieldInfo l_oField in typeof(SoundManager).GetFields().Where(f => f.FieldType == typeof(SoundUnit)))
+        {
+            l_oField.SetValue(l_oSound, ScriptableObject.CreateInstance<SoundUnit>());
+        }
+        foreach (FieldInfo l_oField in typeof(DamageManager).GetFields().Where(f => f.FieldType == typeof(NumbersUI) && f.GetValue(l_oDamage) == null))
+        {
+            l_oField.SetValue(l_oDamage, template<NumbersUI>(l_oManagers, l_oField.Name));
+        }
         ManagementUI l_oManagement = child(l_oUI, "ManagementUI").AddComponent<ManagementUI>();
         l_oManagement.enabled = false;
         fill(l_oManagement, l_oManagement.transform);
@@ -339,6 +357,13 @@ public class CombatScene
         l_oScene.m_oDialogueCombat.m_oWinDialogue = add<Dialogue>(l_oNode, "Win");
         set(l_oNode, "m_oFinishEndNodeState", add<State>(l_oNode, "NodeEnd"));
         return l_oScene;
+    }
+
+    // The node starts: the dialogue machine activates and its first dialogue starts the combat.
+    public void start()
+    {
+        m_oDialogueCombat.transform.parent.gameObject.SetActive(true);
+        EngineLoop.runFrames(30);
     }
 
     // The pointer over an entity: the stand-in physics gets the scene's cursor colliders, the mouse goes to its screen position.
