@@ -213,7 +213,7 @@ public class CombatScene
         foreach (Type l_oType in new[] { typeof(RiftAnalytics.AnalyticsManager), typeof(GameplayManager), typeof(LoadingManager), typeof(RewiredManager), typeof(TimerManager),
             typeof(FadeManager), typeof(SoundManager), typeof(CursorManager), typeof(TutorialManager), typeof(BarkManager), typeof(CommonStats), typeof(ZoneManager),
             typeof(PathfindingManager), typeof(PreviewManager), typeof(Raycast), typeof(AIManager), typeof(DamageManager), typeof(RiftAnalytics.CombatReplayManager),
-            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager), typeof(ShakeManager) })
+            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager), typeof(ShakeManager), typeof(LootManager) })
         {
             l_oManagers.AddComponent(l_oType);
         }
@@ -287,6 +287,24 @@ public class CombatScene
         set(l_oManagers.GetComponent<DialogueManager>(), "m_oDialogueCanvas", l_oManagers.AddComponent<Canvas>());
         set(l_oManagers.GetComponent<DialogueManager>(), "m_oVisual", child(l_oManagers, "DialogueVisual"));
         l_oManagers.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        l_oManagers.GetComponent<PopUpManager>().m_oPopupContainerTemplate = template<PopupContainers>(l_oManagers, "PopupContainer");
+        DialogueManager l_oDialogues = l_oManagers.GetComponent<DialogueManager>();
+        l_oDialogues.m_oDialoguePopupsContainer = child(l_oManagers, "DialoguePopups").transform;
+        l_oDialogues.m_oDialogueTitle = add<TMPro.TextMeshProUGUI>(l_oManagers, "DialogueTitle");
+        set(l_oDialogues, "m_oContinue", child(l_oManagers, "Continue"));
+        set(l_oDialogues, "m_oSpecialRowTemplate", template<RectTransform>(l_oManagers, "LootRow").gameObject);
+        set(l_oDialogues, "m_oItemTemplate", template<LootVisual>(l_oManagers, "LootItem").gameObject);
+
+        // The end-of-combat loot pack: a handful of gold
+        Item l_oGold = child(l_oManagers, "gold", false).AddComponent<Item>();
+        l_oGold.ID = "gold";
+        l_oGold.m_iType = emItem.Gold;
+        ItemSpawner l_oGoldSpawner = new ItemSpawner();
+        l_oGoldSpawner.m_aoItemLists.Add(new ProbabilityPair<ItemInterfaceClass>(new ItemInterfaceClass { m_oItemInterface = l_oGold, m_eLootQuantity = new ResourcesGroup { m_eLootQuantity = eLootQuantity.Custom, m_vResourcesCustom = new Vector2(5f, 5f) } }, 1f));
+        LootPack l_oCombatLoot = new LootPack { m_eLootPack = eLootPack.Combat };
+        l_oCombatLoot.m_aoItemSpawners.Add(l_oGoldSpawner);
+        l_oManagers.GetComponent<LootManager>().m_aoLootPacks.Add(l_oCombatLoot);
+        l_oManagers.GetComponent<LootManager>().m_oGoldItem = l_oGold;
 
         Transform l_oPrefabs = child((Component)null, "Prefabs", false).transform;
         l_oScene.m_oCrystalPrefab = l_oScene.entity(l_oPrefabs, "crystal", eEntityType.CRYSTAL, 30, null);
@@ -355,6 +373,7 @@ public class CombatScene
         l_oGameplay.m_aoNamedGameObjects.Add(l_oEnter.gameObject);
         l_oScene.m_oDialogueCombat = l_oEnter.gameObject.AddComponent<DialogueCombat>();
         l_oScene.m_oDialogueCombat.m_oWinDialogue = add<Dialogue>(l_oNode, "Win");
+        l_oScene.m_oDialogueCombat.m_oWinDialogue.gameObject.AddComponent<CinematicLoot>().m_eGuaranteedLootPack = eLootPack.Combat;
         set(l_oNode, "m_oFinishEndNodeState", add<State>(l_oNode, "NodeEnd"));
         return l_oScene;
     }

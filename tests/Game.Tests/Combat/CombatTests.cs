@@ -52,6 +52,11 @@ public class CombatTests : GameTest
         Assert.False(l_oCombat.isInCombat());
         Assert.True(l_oCombat.m_oCombatData.m_bVictoryOrDefeat);
         Assert.True(l_oScene.m_oDialogueCombat.m_bFinished);
+        EngineLoop.runFrames(60);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(10);
+        Assert.Equal(5, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
+        Assert.True(l_oScene.m_oDialogueCombat.transform.parent.Find("NodeEnd").GetComponent<State>().enabled);
         string l_sEvents = File.ReadAllText(AmplitudeManager.getAnalyticsFilePath());
         m_oOutput.WriteLine(l_sEvents);
         Assert.Empty(EngineLoop.exceptions);
