@@ -1,6 +1,7 @@
+[System.Flags]
 public enum eMapPart
 {
-    First,
-    Second,
-    Third
+    First = 1,
+    Second = 2,
+    Third = 4
 }

@@ -263,7 +263,7 @@ public class RunState
         MapManager l_oMap = UnityEngine.Object.FindObjectOfType<MapManager>();
         int l_iNodes = l_oMap != null && l_oMap.MapNodes != null ? l_oMap.MapNodes.Count : 0;
         float l_fInPart = l_iNodes > 0 ? Mathf.Clamp01(Run.m_aiPassedNodesIndexes.Count / (float)l_iNodes) : 0f;
-        return Mathf.Clamp01(((int)Run.m_eMapPart + l_fInPart) / l_iParts);
+        return Mathf.Clamp01((Mathf.Log((int)Run.m_eMapPart, 2) + l_fInPart) / l_iParts);
     }
 
     public float getDifficulty()

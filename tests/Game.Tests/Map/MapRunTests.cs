@@ -16,11 +16,22 @@ public class MapRunTests : GameTest
     {
         MapScene l_oScene = new MapScene();
         RandomUtils.initializeSeed("RUN", 4242);
-        SceneSingleton<GameplayManager>.Instance.toMap();
+        new GameObject("ToMap").AddComponent<StateMachine>().gameObject.AddComponent<ToMap>();
         EngineLoop.runFrames(3);
         Assert.Empty(EngineLoop.exceptions);
         Assert.True(l_oScene.m_oUpdateMap.enabled);
         List<string> l_asGenerated = layout(l_oScene.m_oManager);
         Assert.True(l_asGenerated.Count > MapScene.COLUMNS);
+        Assert.Equal(0, DataManager.SaveDataRun.m_iCurrentNodeIndex);
+
+        // The next session: the scene is built again and the saved run is loaded
+        EngineLoop.reset();
+        RandomUtils.initializeSeed("RUN", 1);
+        l_oScene = new MapScene();
+        new GameObject("ToMap").AddComponent<StateMachine>().gameObject.AddComponent<ToMap>();
+        EngineLoop.runFrames(3);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.True(l_oScene.m_oUpdateMap.enabled);
+        Assert.Equal(l_asGenerated, layout(l_oScene.m_oManager));
     }
 }
