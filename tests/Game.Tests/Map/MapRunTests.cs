@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class MapRunTests : GameTest
@@ -16,8 +18,7 @@ public class MapRunTests : GameTest
     {
         MapScene l_oScene = new MapScene();
         RandomUtils.initializeSeed("RUN", 4242);
-        new GameObject("ToMap").AddComponent<StateMachine>().gameObject.AddComponent<ToMap>();
-        EngineLoop.runFrames(3);
+        l_oScene.startRun(false);
         Assert.Empty(EngineLoop.exceptions);
         Assert.True(l_oScene.m_oUpdateMap.enabled);
         List<string> l_asGenerated = layout(l_oScene.m_oManager);
@@ -28,10 +29,47 @@ public class MapRunTests : GameTest
         EngineLoop.reset();
         RandomUtils.initializeSeed("RUN", 1);
         l_oScene = new MapScene();
-        new GameObject("ToMap").AddComponent<StateMachine>().gameObject.AddComponent<ToMap>();
-        EngineLoop.runFrames(3);
+        l_oScene.startRun(true);
         Assert.Empty(EngineLoop.exceptions);
         Assert.True(l_oScene.m_oUpdateMap.enabled);
         Assert.Equal(l_asGenerated, layout(l_oScene.m_oManager));
+    }
+
+    private static void click(MapNode _oNode)
+    {
+        EventSystem.standInHits.Clear();
+        EventSystem.standInHits.Add(_oNode.gameObject);
+        EngineLoop.runFrame();
+        EngineLoop.hold("UISubmit");
+        EngineLoop.runFrames(2);
+    }
+
+    [Fact]
+    public void aClickOnAConnectedNodeTakesThePartyThereAndIntoItsSceneAndOtherNodesAreRefused()
+    {
+        MapScene l_oScene = new MapScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        l_oScene.startRun(false);
+        MapManager l_oManager = l_oScene.m_oManager;
+        MapNode l_oStart = l_oManager.CurrentNode;
+        MapNode l_oFar = l_oManager.MapNodes.First(_oNode => _oNode.m_iColumn == 2);
+
+        click(l_oFar);
+        Assert.True(l_oScene.m_oUpdateMap.enabled);
+        Assert.True(l_oManager.m_oMapParty.isIdle());
+
+        MapNode l_oNext = l_oStart.getNextConnections()[0];
+        string l_sScene = l_oNext.SceneName;
+        click(l_oNext);
+        Assert.True(l_oScene.m_oTravel.enabled);
+        Assert.Same(l_oNext, l_oManager.m_oMapParty.NodeDestiny);
+        EngineLoop.runFrames(120);
+        Assert.Same(l_oNext, l_oManager.CurrentNode);
+        Assert.Equal(l_oNext.transform.position, l_oManager.m_oMapParty.transform.position);
+        Assert.True(l_oScene.m_oToNode.enabled);
+        Assert.True(SceneManager.GetSceneByName(l_sScene).isLoaded);
+        Assert.Equal(eGameLocation.Node, SceneSingleton<GameplayManager>.Instance.getGameLocation());
+        Assert.Contains(DataManager.SaveDataRun.m_asAssignedScenesMapNode, _oScene => _oScene.m_iNodeID == l_oNext.m_iIndexInMap && _oScene.m_sSceneName == l_sScene);
+        Assert.Empty(EngineLoop.exceptions);
     }
 }
