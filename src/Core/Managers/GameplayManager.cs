@@ -143,7 +143,7 @@ public class GameplayManager : SceneSingleton<GameplayManager>
             DataManager.SaveDataRun.m_bInMapOrNode = true;
         }
         MapManager l_oMap = StateMachineSingleton<MapManager>.Instance;
-        if (l_oMap != null && !l_oMap.isActiveAndEnabled)
+        if (l_oMap != null)
         {
             l_oMap.changeToMe();
         }

@@ -72,4 +72,34 @@ public class MapRunTests : GameTest
         Assert.Contains(DataManager.SaveDataRun.m_asAssignedScenesMapNode, _oScene => _oScene.m_iNodeID == l_oNext.m_iIndexInMap && _oScene.m_sSceneName == l_sScene);
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void aShortcutObtainedInANodeIsShownOnTheWayBackToTheMapAndPlacedBetweenItsNodes()
+    {
+        MapScene l_oScene = new MapScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        l_oScene.startRun(false);
+        MapInfoController l_oInfos = l_oScene.m_oManager.MapInfoController;
+        // The node's reward, then the node's way back to the map
+        l_oInfos.createMapInfo();
+        MapInfoData l_oShortcut = l_oInfos.getNextMapNodeInfo();
+        Assert.Equal(eMapInfo.Shortcut, l_oShortcut.m_eMapInfo);
+        l_oScene.startRun(false);
+        Assert.True(l_oScene.m_oMapInfo.enabled);
+
+        EngineLoop.hold("UISubmit");
+        EngineLoop.runFrames(2);
+        EngineLoop.hold("UISubmit");
+        EngineLoop.runFrames(3);
+        Assert.True(l_oScene.m_oUpdateMap.enabled);
+        Assert.False(l_oInfos.isAnyMapInfoLeftToShow());
+        Assert.Contains(l_oShortcut, l_oInfos.MapInfoDataSpawned);
+        MapNode l_oFrom = l_oScene.m_oManager.getNode(l_oShortcut.m_iPreviousNodeID);
+        MapNode l_oTo = l_oScene.m_oManager.getNode(l_oShortcut.m_iNodeID);
+        BetweenNodesMapInfoEvent l_oIcon = l_oTo.GetComponentInChildren<BetweenNodesMapInfoEvent>();
+        Assert.Equal((l_oFrom.m_iIndexInMap, l_oTo.m_iIndexInMap), (l_oIcon.From, l_oIcon.To));
+        Assert.True(l_oFrom.isConnected(l_oTo));
+        Assert.Equal((l_oFrom.transform.position + l_oTo.transform.position) * 0.5f, l_oIcon.transform.position);
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }

@@ -45,7 +45,7 @@ public class UpdateMapInfo : Behavior
 	public MapInfoBark getMapInfoFromPool(MapInfoBarpType _eType)
 	{
 		Pool oPool = _eType == MapInfoBarpType.First ? m_oMapInfoBarkPool_1 : m_oMapInfoBarkPool_2;
-		return oPool.getPoolObject().GetComponent<MapInfoBark>();
+		return oPool.getPoolObject(true).GetComponent<MapInfoBark>();
 	}
 
 	public void cacheMapInfoBark(MapInfoData _oData)
