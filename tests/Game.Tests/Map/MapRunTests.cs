@@ -35,15 +35,6 @@ public class MapRunTests : GameTest
         Assert.Equal(l_asGenerated, layout(l_oScene.m_oManager));
     }
 
-    private static void click(MapNode _oNode)
-    {
-        EventSystem.standInHits.Clear();
-        EventSystem.standInHits.Add(_oNode.gameObject);
-        EngineLoop.runFrame();
-        EngineLoop.hold("UISubmit");
-        EngineLoop.runFrames(2);
-    }
-
     [Fact]
     public void aClickOnAConnectedNodeTakesThePartyThereAndIntoItsSceneAndOtherNodesAreRefused()
     {
@@ -54,13 +45,13 @@ public class MapRunTests : GameTest
         MapNode l_oStart = l_oManager.CurrentNode;
         MapNode l_oFar = l_oManager.MapNodes.First(_oNode => _oNode.m_iColumn == 2);
 
-        click(l_oFar);
+        MapScene.click(l_oFar);
         Assert.True(l_oScene.m_oUpdateMap.enabled);
         Assert.True(l_oManager.m_oMapParty.isIdle());
 
         MapNode l_oNext = l_oStart.getNextConnections()[0];
         string l_sScene = l_oNext.SceneName;
-        click(l_oNext);
+        MapScene.click(l_oNext);
         Assert.True(l_oScene.m_oTravel.enabled);
         Assert.Same(l_oNext, l_oManager.m_oMapParty.NodeDestiny);
         EngineLoop.runFrames(120);

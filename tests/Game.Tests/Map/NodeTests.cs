@@ -46,8 +46,8 @@ public class NodeTests : GameTest
         l_oFlow.SetActive(true);
     }
 
-    [Fact]
-    public void aNodeIsPreparedFromItsSceneAndLeftBackToTheMap()
+    // The game scene with what every node needs from it: the dialogue box, the combat side, the run's act
+    private static MapScene mainScene()
     {
         MapScene l_oScene = new MapScene();
         // The main scene's dialogue box with its nine anchors
@@ -81,6 +81,13 @@ public class NodeTests : GameTest
         ActManager l_oActs = MapScene.placed<ActManager>();
         l_oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First, m_avDifficulty = new[] { new Vector2(1f, 3f) }, m_aoDifficultyCurve = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f) } });
         l_oActs.setCurrentAct(eActs.First);
+        return l_oScene;
+    }
+
+    [Fact]
+    public void aNodeIsPreparedFromItsSceneAndLeftBackToTheMap()
+    {
+        MapScene l_oScene = mainScene();
         RandomUtils.initializeSeed("RUN", 4242);
         l_oScene.startRun(false);
         MapManager l_oManager = l_oScene.m_oManager;
@@ -89,9 +96,7 @@ public class NodeTests : GameTest
         SceneManager.sceneLoaded += buildNodeScene;
         try
         {
-            EventSystem.standInHits.Add(l_oNext.gameObject);
-            EngineLoop.runFrame();
-            EngineLoop.hold("UISubmit");
+            MapScene.click(l_oNext);
             for (int i = 0; i < 200 && NodeInfo.NodeInfoMap == null; i++)
             {
                 EngineLoop.runFrame();
@@ -111,5 +116,60 @@ public class NodeTests : GameTest
         Assert.Equal(eGameLocation.Map, SceneSingleton<GameplayManager>.Instance.getGameLocation());
         Assert.False(SceneManager.GetSceneByName(l_sScene).isLoaded);
         Assert.Contains(l_oNext.m_iIndexInMap, l_oManager.PassedNodes);
+    }
+
+    [Fact]
+    public void aFixedArcOnTheWayStopsThePartyHalfWayForItsSceneAndIsNotMetTwiceInTheRun()
+    {
+        MapScene l_oScene = mainScene();
+        NodeInfoSO l_oArcScene = ScriptableObject.CreateInstance<NodeInfoSO>();
+        l_oArcScene.name = "scn_moor_arc_ayanur";
+        SceneSingleton<NodeInfoManager>.Instance.m_aoScenesHiddenNode.Add(l_oArcScene);
+        ArcNode l_oArc = new ArcNode();
+        MapScene.set(l_oArc, "m_aoArcScenesPrefabs", new[] { l_oArcScene });
+        MapScene.set(l_oArc, "m_eType", eArcNodeType.Fixed);
+        MapScene.set(l_oArc, "m_iProbability", 1f);
+        MapScene.set(l_oArc, "m_fColumnRangeMin", 0.1f);
+        MapScene.set(l_oArc, "m_fColumnRangeMax", 0.21f);
+        MapScene.set(l_oScene.m_oManager.ArcNodesController, "m_aoArcNodes", new[] { l_oArc });
+        RandomUtils.initializeSeed("RUN", 4242);
+        l_oScene.startRun(false);
+        MapManager l_oManager = l_oScene.m_oManager;
+        Assert.Equal(1, l_oArc.ColumnToAppear);
+        MapNode l_oStart = l_oManager.CurrentNode;
+        MapNode l_oNext = l_oStart.getNextConnections()[0];
+        string l_sScene = l_oNext.SceneName;
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            MapScene.click(l_oNext);
+            for (int i = 0; i < 200 && NodeInfo.NodeInfoMap == null; i++)
+            {
+                EngineLoop.runFrame();
+            }
+            // The arc's scene, entered half way, its icon placed there
+            Assert.Equal("scn_moor_arc_ayanur", NodeInfo.NodeInfoMap.getSceneName());
+            Assert.Same(l_oStart, l_oManager.CurrentNode);
+            Assert.True(DataManager.SaveDataRun.m_bPartyStopped);
+            GameObject l_oIcon = l_oManager.m_aoObjectsToRemoveOnGenerateNewMap.Single();
+            Assert.Equal(Vector3.Lerp(l_oStart.transform.position, l_oNext.transform.position, 0.5f), l_oIcon.transform.position);
+            Assert.Equal(1, l_oManager.ArcNodesController.getArcEventsTriggeredThisRun(default(eArc)));
+            EngineLoop.runFrames(40);
+
+            // Back on the map the same node takes the party on, with no second stop
+            Assert.True(l_oScene.m_oUpdateMap.enabled);
+            MapScene.click(l_oNext);
+            for (int i = 0; i < 200 && NodeInfo.NodeInfoMap == null; i++)
+            {
+                EngineLoop.runFrame();
+            }
+            Assert.Equal(l_sScene, NodeInfo.NodeInfoMap.getSceneName());
+            Assert.Same(l_oNext, l_oManager.CurrentNode);
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
+        Assert.Empty(EngineLoop.exceptions);
     }
 }

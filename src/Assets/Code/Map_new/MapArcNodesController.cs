@@ -11,6 +11,25 @@ public class MapArcNodesController : MonoBehaviour
 
     public uint NumberOfRandomArcNodes => m_iNumberOfRandomArcNodes;
 
+    void OnEnable()
+    {
+        EventManager.StartListening<ArcSelectionEvent>(onArcEvent);
+    }
+
+    void OnDisable()
+    {
+        EventManager.StopListening<ArcSelectionEvent>(onArcEvent);
+    }
+
+    // The events of an arc's scene count for that arc
+    private void onArcEvent(ArcSelectionEvent _oEvent)
+    {
+        if (DataManager.SaveDataRun.m_bInSpecialNode)
+        {
+            addArcToCount(DataManager.SaveDataRun.m_eSpecialNodeArc, _oEvent.m_eEvent);
+        }
+    }
+
     public void initialize()
     {
         for (int i = 0; i < m_aoArcNodes.Length; i++)
