@@ -172,4 +172,43 @@ public class NodeTests : GameTest
         }
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void atNightTheCampButtonTakesThePartyToACampfireOfItsBiomeAndTheNextMorning()
+    {
+        MapScene l_oScene = mainScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        l_oScene.startRun(false);
+        MapManager l_oManager = l_oScene.m_oManager;
+        CursorTarget l_oCamp = SceneSingleton<ManagementUI>.Instance.m_oCampButton;
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            // Four nodes: the first leaves the start, each next one moves the day on
+            for (int l_iNode = 0; l_iNode < 4; l_iNode++)
+            {
+                Assert.False(l_oCamp.gameObject.activeSelf);
+                MapScene.click(l_oManager.CurrentNode.getNextConnections()[0]);
+                EngineLoop.runFrames(120);
+                Assert.True(l_oScene.m_oUpdateMap.enabled);
+            }
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
+        Assert.Equal(eTimeOfDay.Night, DataManager.SaveDataRun.m_eTimeOfDay);
+        Assert.True(l_oCamp.gameObject.activeSelf);
+
+        MapScene.click(l_oCamp);
+        Assert.True(l_oScene.m_oToCampfire.enabled);
+        EngineLoop.runFrame();
+        Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
+        Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        Assert.Equal("scn_" + l_oManager.CurrentNode.m_eBiome.ToString().ToLower() + "_campfire", DataManager.SaveDataRun.m_sCampfireScene);
+        EngineLoop.runFrame();
+        Assert.True(SceneManager.GetSceneByName(DataManager.SaveDataRun.m_sCampfireScene).isLoaded);
+        Assert.False(l_oCamp.gameObject.activeSelf);
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }
