@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -44,6 +45,26 @@ public class NodeTests : GameTest
         MapScene.set(l_oEnd, "m_oTransitionToEndRun", l_oToMap);
         l_oToMap.gameObject.AddComponent<ToMap>().m_fTime = 0.5f;
         l_oFlow.SetActive(true);
+    }
+
+    // Through the first next node of each node, into its scene and back to the map
+    private static void travel(MapScene _oScene, int _iNodes)
+    {
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            for (int i = 0; i < _iNodes; i++)
+            {
+                Assert.False(SceneSingleton<ManagementUI>.Instance.m_oCampButton.gameObject.activeSelf);
+                MapScene.click(_oScene.m_oManager.CurrentNode.getNextConnections()[0]);
+                EngineLoop.runFrames(120);
+                Assert.True(_oScene.m_oUpdateMap.enabled);
+            }
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
     }
 
     // The game scene with what every node needs from it: the dialogue box, the combat side, the run's act
@@ -181,22 +202,8 @@ public class NodeTests : GameTest
         l_oScene.startRun(false);
         MapManager l_oManager = l_oScene.m_oManager;
         CursorTarget l_oCamp = SceneSingleton<ManagementUI>.Instance.m_oCampButton;
-        SceneManager.sceneLoaded += buildNodeScene;
-        try
-        {
-            // Four nodes: the first leaves the start, each next one moves the day on
-            for (int l_iNode = 0; l_iNode < 4; l_iNode++)
-            {
-                Assert.False(l_oCamp.gameObject.activeSelf);
-                MapScene.click(l_oManager.CurrentNode.getNextConnections()[0]);
-                EngineLoop.runFrames(120);
-                Assert.True(l_oScene.m_oUpdateMap.enabled);
-            }
-        }
-        finally
-        {
-            SceneManager.sceneLoaded -= buildNodeScene;
-        }
+        // Four nodes: the first leaves the start, each next one moves the day on
+        travel(l_oScene, 4);
         Assert.Equal(eTimeOfDay.Night, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.True(l_oCamp.gameObject.activeSelf);
 
@@ -209,6 +216,32 @@ public class NodeTests : GameTest
         EngineLoop.runFrame();
         Assert.True(SceneManager.GetSceneByName(DataManager.SaveDataRun.m_sCampfireScene).isLoaded);
         Assert.False(l_oCamp.gameObject.activeSelf);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void theLastNodeOfTheFirstPartLeadsToANewMapOfTheSecondPart()
+    {
+        MapScene l_oScene = mainScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        l_oScene.startRun(false);
+        MapManager l_oManager = l_oScene.m_oManager;
+        int l_iFirstSeed = DataManager.SaveDataRun.m_iMapSeed;
+        travel(l_oScene, 4);
+        MapScene.click(SceneSingleton<ManagementUI>.Instance.m_oCampButton);
+        SceneManager.sceneLoaded += buildNodeScene;
+        EngineLoop.runFrames(60);
+        SceneManager.sceneLoaded -= buildNodeScene;
+        Assert.Equal(4, l_oManager.CurrentNode.m_iColumn);
+        travel(l_oScene, 1);
+
+        Assert.Equal(eMapPart.Second, DataManager.SaveDataRun.m_eMapPart);
+        Assert.NotEqual(l_iFirstSeed, DataManager.SaveDataRun.m_iMapSeed);
+        Assert.Same(l_oManager.MapNodes[0], l_oManager.CurrentNode);
+        Assert.Equal(new List<int> { 0 }, l_oManager.PassedNodes);
+        Assert.True(l_oScene.m_oSecondMap.gameObject.activeInHierarchy);
+        Assert.Equal(2, DataManager.SaveDataRun.m_aoVisitedMaps.Count);
+        Assert.Equal(1, l_oManager.getCurrentMapIndex());
         Assert.Empty(EngineLoop.exceptions);
     }
 }
