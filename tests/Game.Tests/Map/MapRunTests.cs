@@ -1,18 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 public class MapRunTests : GameTest
 {
-    private static List<string> layout(MapManager _oManager)
-    {
-        return _oManager.MapNodes.Select(_oNode => _oNode.m_iColumn + "," + _oNode.m_iRow + ":" + _oNode.MapNodeType + ":" + _oNode.SceneName + ">"
-            + string.Join("|", _oNode.getNextConnections().Select(_oNext => _oNext.m_iIndexInMap))).ToList();
-    }
-
     [Fact]
     public void theMapGeneratedForANewRunIsSavedAndLoadedBackTheSame()
     {
@@ -21,7 +14,7 @@ public class MapRunTests : GameTest
         l_oScene.startRun(false);
         Assert.Empty(EngineLoop.exceptions);
         Assert.True(l_oScene.m_oUpdateMap.enabled);
-        List<string> l_asGenerated = layout(l_oScene.m_oManager);
+        List<string> l_asGenerated = MapScene.layout(l_oScene.m_oManager);
         Assert.True(l_asGenerated.Count > MapScene.COLUMNS);
         Assert.Equal(0, DataManager.SaveDataRun.m_iCurrentNodeIndex);
 
@@ -32,7 +25,7 @@ public class MapRunTests : GameTest
         l_oScene.startRun(true);
         Assert.Empty(EngineLoop.exceptions);
         Assert.True(l_oScene.m_oUpdateMap.enabled);
-        Assert.Equal(l_asGenerated, layout(l_oScene.m_oManager));
+        Assert.Equal(l_asGenerated, MapScene.layout(l_oScene.m_oManager));
     }
 
     [Fact]

@@ -243,5 +243,15 @@ public class NodeTests : GameTest
         Assert.Equal(2, DataManager.SaveDataRun.m_aoVisitedMaps.Count);
         Assert.Equal(1, l_oManager.getCurrentMapIndex());
         Assert.Empty(EngineLoop.exceptions);
+
+        // Saved as it was made: the next session loads the same second map
+        List<string> l_asSecond = MapScene.layout(l_oManager);
+        EngineLoop.reset();
+        l_oScene = new MapScene();
+        l_oScene.startRun(true);
+        Assert.Equal(eMapPart.Second, DataManager.SaveDataRun.m_eMapPart);
+        Assert.True(l_oScene.m_oSecondMap.gameObject.activeInHierarchy);
+        Assert.Equal(l_asSecond, MapScene.layout(l_oScene.m_oManager));
+        Assert.Empty(EngineLoop.exceptions);
     }
 }
