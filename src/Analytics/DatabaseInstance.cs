@@ -1398,7 +1398,7 @@ public static class DatabaseUtils
 
     public static new_session getNewSession(run _oRun)
     {
-        return getEntries<new_session>($"SELECT * FROM runs " +
+        return getEntries<new_session>($"SELECT new_sessions.* FROM runs " +
             $"JOIN new_sessions ON new_sessions.run_id = runs.entry_id " +
             $"WHERE runs.entry_id = {_oRun.ID}")[0];
     }

@@ -44,7 +44,12 @@ public class end_run : rift_event
 
     public end_run(IDataReader _oDataReader) : base(_oDataReader)
     {
-        int iNumberEntries = base.NumberOfEntries;
+    }
+
+    public override void init(IDataReader _oDataReader, int _iOffSet = 0)
+    {
+        base.init(_oDataReader, _iOffSet);
+        int iNumberEntries = base.NumberOfEntries + _iOffSet;
         db_scene = _oDataReader.GetString(iNumberEntries);
         db_node_number = _oDataReader.GetInt32(iNumberEntries + 1);
         db_array_formation_position = _oDataReader.GetString(iNumberEntries + 2);
