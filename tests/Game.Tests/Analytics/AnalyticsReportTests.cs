@@ -32,6 +32,9 @@ public class AnalyticsReportTests : GameTest, IDisposable
         m_oAnalytics = l_oManagers.AddComponent<AnalyticsManager>();
         inactive<MapManager>();
         inactive<CombatReplayManager>();
+        ManagementUI l_oUI = inactive<ManagementUI>();
+        l_oUI.m_oPositive = new GameObject("positive");
+        l_oUI.m_oNegative = new GameObject("negative");
         ContentManager l_oContent = SceneSingleton<ContentManager>.Instance;
         l_oContent.m_oCrystal = entity(HUMAN_CRYSTAL);
         l_oContent.m_aoAllAdventurers.Add(entity("druid"));
@@ -70,7 +73,7 @@ public class AnalyticsReportTests : GameTest, IDisposable
         return new PartyCharacterData { m_sID = _sID, m_sInstanceID = _sID + "_1", m_fPercentageLife = 1f };
     }
 
-    // One run of a player: the party fights in _sScene, where the heroes named fall
+    // One run of a player: the party fights in _sScene, where the heroes named fall and leave the party
     private end_run playRun(string _sUserGUID, int _iRunID, string _sScene, params string[] _asFallen)
     {
         m_oAnalytics.setGUID(_sUserGUID);
@@ -80,12 +83,9 @@ public class AnalyticsReportTests : GameTest, IDisposable
         SceneSingleton<GameplayManager>.Instance.loadNode(_sScene);
         EngineLoop.runFrames(1);
         m_oAnalytics.handleRiftEvent(new start_combat(new GameEntity[0]));
-        foreach (PartyCharacterData l_oCharacter in DataManager.SaveDataRun.m_aoCharacters)
+        foreach (string l_sFallen in _asFallen)
         {
-            if (Array.IndexOf(_asFallen, l_oCharacter.m_sID) >= 0)
-            {
-                l_oCharacter.m_fPercentageLife = 0f;
-            }
+            GameCommon.CurrentRun.m_oParty.removeCharacter(DataManager.SaveDataRun.m_aoCharacters.Find(c => c.m_sID == l_sFallen));
         }
         m_oAnalytics.handleRiftEvent(new end_combat(true));
         end_run l_oEnd = new end_run(_asFallen.Length == 0);
@@ -101,7 +101,7 @@ public class AnalyticsReportTests : GameTest, IDisposable
     }
 
     // Player A fights the boss twice (the knight falls, then the druid and the knight) and logs errors, player B
-    // fights once on the moor
+    // fights once on the moor; player C plays an older version, which the reports of this version leave out
     private MySQLiteManager_Mono import()
     {
         playRun("player-a", 1, BOSS_SCENE, "knight");
@@ -110,6 +110,9 @@ public class AnalyticsReportTests : GameTest, IDisposable
         logError("gamepad disconnected");
         logError("boss froze");
         playRun("player-b", 1, "scn_moor");
+        typeof(DataManager).GetField("m_sCurrentVersion", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(DataManager.Instance, "0.9");
+        playRun("player-c", 1, BOSS_SCENE, "knight");
+        logError("gamepad lost");
         MySQLiteManager_Mono l_oManager = new GameObject("analysis").AddComponent<MySQLiteManager_Mono>();
         l_oManager.deleteAndCreateDatabase(eDatabaseType.Global);
         l_oManager.handleData(true, eDatabaseType.Global);
@@ -120,9 +123,16 @@ public class AnalyticsReportTests : GameTest, IDisposable
     [Fact]
     public void debugStatsCountsPlayersRunsDeadHeroesBossAttemptsDruidsAndCompletedRuns()
     {
-        import().debugStats(m_sVersion);
-        Assert.Equal("Number of players: 2\nNumbers of runs played: 3\nNumbers of Heroes dead: 3\nNumbers of Boss attempts: 2\n" +
-            "Numbers of Druid unlocked: 1\nNumbers of runs completed: 1", Assert.Single(m_asLog));
+        MySQLiteManager_Mono l_oManager = import();
+        l_oManager.debugStats(m_sVersion);
+        l_oManager.debugStats("0.9");
+        Assert.Equal(new[]
+        {
+            "Number of players: 2\nNumbers of runs played: 3\nNumbers of Heroes dead: 3\nNumbers of Boss attempts: 2\n" +
+                "Numbers of Druid unlocked: 1\nNumbers of runs completed: 1",
+            "Number of players: 1\nNumbers of runs played: 1\nNumbers of Heroes dead: 1\nNumbers of Boss attempts: 1\n" +
+                "Numbers of Druid unlocked: 1\nNumbers of runs completed: 1"
+        }, m_asLog);
     }
 
     [Fact]
@@ -160,7 +170,7 @@ public class AnalyticsReportTests : GameTest, IDisposable
         Assert.Equal(l_oRun.ID, l_oSession.Run_id);
         string l_sWritten = m_oEndRun.serialize();
         string l_sRead = MySQLiteManager.getFromRun<end_run>(l_oRun.ID)[0].serialize();
-        Assert.Contains("knight_1", l_sRead);
+        Assert.Contains(HUMAN_CRYSTAL + "_1", l_sRead);
         Assert.Equal(l_sWritten.Substring(l_sWritten.IndexOf("\"db_scene\"")), l_sRead.Substring(l_sRead.IndexOf("\"db_scene\"")));
     }
 }
