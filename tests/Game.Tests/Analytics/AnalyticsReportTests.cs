@@ -7,7 +7,7 @@ using RiftAnalytics;
 using UnityEngine;
 using Xunit;
 
-// Two players' runs as the game writes them (start_run, a boss combat, end_run, a logged error), imported and
+// Players' runs as the game writes them (start_run, a combat, end_run, logged errors), imported and
 // read back through the MySQLiteManager_Mono component of the analysis scene
 public class AnalyticsReportTests : GameTest, IDisposable
 {
