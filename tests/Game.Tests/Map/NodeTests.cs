@@ -125,6 +125,7 @@ public class NodeTests : GameTest
             Assert.Equal(sScene, NodeInfo.NodeInfoMap.getSceneName());
             Assert.True(SceneSingleton<GameplayManager>.Instance.m_bInNodeScene);
             Assert.Same(Object.FindObjectOfType<SubScene>(), SubScene.m_oCurrent);
+            Assert.False(oManager.m_oMapParty.gameObject.activeInHierarchy);
             EngineLoop.runFrames(40);
         }
         finally
@@ -133,6 +134,7 @@ public class NodeTests : GameTest
         }
         Assert.Empty(EngineLoop.exceptions);
         Assert.Null(NodeInfo.NodeInfoMap);
+        Assert.True(oManager.m_oMapParty.gameObject.activeInHierarchy);
         Assert.True(oScene.m_oUpdateMap.enabled);
         Assert.Equal(eGameLocation.Map, SceneSingleton<GameplayManager>.Instance.getGameLocation());
         Assert.False(SceneManager.GetSceneByName(sScene).isLoaded);
