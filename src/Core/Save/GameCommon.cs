@@ -617,6 +617,7 @@ public class GameCommon : SceneSingleton<GameCommon>
             Progression.m_asUnlocks.Add(l_oUnlock.ID);
             m_aoUnlocksSavedThisRun.Add(l_oUnlock);
         }
+        SceneSingleton<DataManager>.Instance.saveGame(false, true, false);
     }
 
     public bool isActUnlocked(eActs _eAct)

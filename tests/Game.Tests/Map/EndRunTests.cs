@@ -100,6 +100,9 @@ public class EndRunTests : GameTest
         Assert.Equal(15, DataManager.SaveDataProgression.m_iCrystalExp);
         Assert.Equal(0, DataManager.SaveDataRun.m_iEarthglassPieces);
         Assert.Contains("unlock_hero", DataManager.SaveDataProgression.m_asUnlocks);
+        SaveDataProgression oSaved = JsonUtility.FromJson<SaveDataProgression>(System.IO.File.ReadAllText(DataManager.getSavePath(DataManager.PROGRESSION_FILE)));
+        Assert.Contains("unlock_hero", oSaved.m_asUnlocks);
+        Assert.Equal((1, 15), (oSaved.m_iCrystalLevel, oSaved.m_iCrystalExp));
         Assert.True(oUI.m_oEndRunUnlocksRoot.GetChild(0).GetComponent<EndRunUnlock>().isOpened());
 
         EventSystem.standInHits.Add(oUI.m_oEndRunContinueButton.gameObject);
