@@ -208,6 +208,10 @@ public class NodeTests : GameTest
         travel(oScene, 4);
         Assert.Equal(eTimeOfDay.Night, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.True(oCamp.gameObject.activeSelf);
+        // At night the party camps before it goes on
+        MapScene.click(oManager.CurrentNode.getNextConnections()[0]);
+        Assert.True(oScene.m_oUpdateMap.enabled);
+        Assert.True(oManager.m_oMapParty.isIdle());
 
         MapScene.click(oCamp);
         Assert.True(oScene.m_oToCampfire.enabled);
