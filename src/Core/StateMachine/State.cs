@@ -202,21 +202,22 @@ public class State : MonoBehaviour
         }
 
         State l_oDefault = m_aoDefaultActive.Count == 0 && m_aoStates.Count > 0 ? m_aoStates[0] : null;
+        List<State> l_aoToActivate = new List<State>();
         for (int i = 0; i < m_aoStates.Count; ++i)
         {
             State l_oChild = m_aoStates[i];
-            if (l_oChild == null)
+            if (l_oChild != null && _bActivateChildren && (l_oChild == l_oDefault || m_aoDefaultActive.Contains(l_oChild)))
             {
-                continue;
+                l_aoToActivate.Add(l_oChild);
             }
-            if (_bActivateChildren && (l_oChild == l_oDefault || m_aoDefaultActive.Contains(l_oChild)))
-            {
-                l_oChild.activate(true);
-            }
-            else
+            else if (l_oChild != null)
             {
                 l_oChild.stop();
             }
+        }
+        for (int i = 0; i < l_aoToActivate.Count && enabled; ++i)
+        {
+            l_aoToActivate[i].activate(true);
         }
     }
 
