@@ -204,7 +204,7 @@ public class CombatScene
         _oCombat.enabled = false;
     }
 
-    public static CombatScene build()
+    public static CombatScene build(int _iNodeSeed = 1)
     {
         CombatScene l_oScene = new CombatScene();
         GameEntity[] l_oContentSkills;
@@ -238,6 +238,12 @@ public class CombatScene
         l_oGameplay.m_oCombatCameraTransform = child((Component)null, "combat_camera_transform").transform;
         l_oGameplay.m_oCombatCameraShake = l_oGameplay.m_oCombatCameraTransform;
         l_oGameplay.m_aoNamedGameObjects.Add(l_oGameplay.m_oCombatCameraTransform.gameObject);
+        foreach (string l_sButton in new[] { "replay_button", "end_turn_button" })
+        {
+            GameObject l_oButton = child((Component)null, l_sButton);
+            add<CursorTarget>(l_oButton, "Button");
+            l_oGameplay.m_aoNamedGameObjects.Add(l_oButton);
+        }
         l_oScene.m_oCamera.transform.SetParent(l_oGameplay.m_oCombatCameraTransform);
         l_oScene.m_oCamera.transform.position = new Vector3(0f, 12f, -8f);
         l_oScene.m_oCamera.transform.LookAt(Vector3.zero);
@@ -361,7 +367,7 @@ public class CombatScene
 
         NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
         RandomUtils.initializeSeed("SCENE", 1);
-        RandomUtils.initializeSeed("NODE", 1);
+        RandomUtils.initializeSeed("NODE", _iNodeSeed);
         ms_sDebug += " before prep " + l_oEnemy.transform.position;
         l_oScene.m_oCombat.prepareSubscene(l_oSub);
         ms_sDebug += " after prep " + l_oEnemy.transform.position;

@@ -1,17 +1,9 @@
 using System.IO;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class CombatTests : GameTest
 {
-    private readonly ITestOutputHelper m_oOutput;
-
-    public CombatTests(ITestOutputHelper _oOutput)
-    {
-        m_oOutput = _oOutput;
-    }
-
     // The player picks the selected hero's skill by its key and clicks the target twice (choose, confirm).
     private static void attack(CombatScene _oScene, GameEntity _oTarget)
     {
@@ -26,13 +18,12 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void combatFromTheNodeDialogueRunsAPlayerTurnAnAITurnAndEndsInAWinWithLootAndRecord()
+    public void combatFromTheNodeDialogueRunsPlayerAndAITurnsToAWinWithLootAndRecordThatPlaysBack()
     {
         CombatScene l_oScene = CombatScene.build();
         DataManager.SaveDataOptions.m_bSendAnalyticsData = true;
         CombatManager l_oCombat = l_oScene.m_oCombat;
-        l_oScene.m_oDialogueCombat.transform.parent.gameObject.SetActive(true);
-        EngineLoop.runFrames(30);
+        l_oScene.start();
         Assert.True(l_oCombat.isInCombat());
         GameEntity l_oFighter = l_oCombat.getAllAllies()[1], l_oArcher = l_oCombat.getAllAllies()[2], l_oBandit = l_oCombat.getAllEnemies()[0];
         Assert.Same(l_oFighter, l_oCombat.getCurrentTeam().getSelectedActor());
@@ -52,13 +43,35 @@ public class CombatTests : GameTest
         Assert.False(l_oCombat.isInCombat());
         Assert.True(l_oCombat.m_oCombatData.m_bVictoryOrDefeat);
         Assert.True(l_oScene.m_oDialogueCombat.m_bFinished);
+        string l_sEvents = File.ReadAllText(AmplitudeManager.getAnalyticsFilePath());
+        Assert.Contains("end-combat", l_sEvents);
+        Assert.Contains("RiftAnalytics.SelectGameEntityTargetAction", l_sEvents);
         EngineLoop.runFrames(60);
         EngineLoop.hold("Mouse0");
         EngineLoop.runFrames(10);
         Assert.Equal(5, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
         Assert.True(l_oScene.m_oDialogueCombat.transform.parent.Find("NodeEnd").GetComponent<State>().enabled);
-        string l_sEvents = File.ReadAllText(AmplitudeManager.getAnalyticsFilePath());
-        m_oOutput.WriteLine(l_sEvents);
+        Assert.Empty(EngineLoop.exceptions);
+
+        // Played back: the node's scene again, its replay manager set to reproduce what end_combat recorded on the recorded seed
+        int l_iSeed = RiftAnalytics.CombatReplayManager.Instance.Seed;
+        RiftAnalytics.Action[] l_aoActions = RiftAnalytics.CombatReplayManager.Instance.Actions;
+        float l_fHeroesLife = l_oArcher.m_oCombat.m_fCurrentLife + l_oFighter.m_oCombat.m_fCurrentLife;
+        Assert.NotEmpty(l_aoActions);
+        EngineLoop.reset();
+        l_oScene = CombatScene.build(77);
+        CombatScene.set(RiftAnalytics.CombatReplayManager.Instance, "m_bReproduceCombat", true);
+        RiftAnalytics.CombatReplayManager.Instance.initializeReplay(l_iSeed, l_aoActions);
+        l_oScene.start();
+        Assert.Equal(l_iSeed, RandomUtils.getRandoms()["NODE"].m_iSeed);
+        Physics.standInHits.Clear();
+        UnityEngine.EventSystems.EventSystem.standInHits.Add(SceneSingleton<GameplayManager>.Instance.getGameobject("replay_button").transform.GetChild(0).gameObject);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(1500);
+        l_oCombat = l_oScene.m_oCombat;
+        Assert.False(l_oCombat.isInCombat());
+        Assert.True(l_oCombat.m_oCombatData.m_bVictoryOrDefeat);
+        Assert.Equal(l_fHeroesLife, l_oCombat.getAllAllies()[1].m_oCombat.m_fCurrentLife + l_oCombat.getAllAllies()[2].m_oCombat.m_fCurrentLife);
         Assert.Empty(EngineLoop.exceptions);
     }
 }

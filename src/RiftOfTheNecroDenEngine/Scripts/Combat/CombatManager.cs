@@ -1154,8 +1154,11 @@ public class CombatManager : StateMachineSingleton<CombatManager>
         SceneSingleton<SoundManager>.Instance.clearCurrentSounds();
 
         // Analytics
-        SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new end_combat(true));
+        end_combat oEndCombat = new end_combat(true);
+        SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(oEndCombat);
+        int iSeed = SceneSingleton<CombatReplayManager>.Instance.Seed;
         SceneSingleton<CombatReplayManager>.Instance.stopRecording();
+        SceneSingleton<CombatReplayManager>.Instance.initializeReplay(iSeed, oEndCombat.Actions);
     }
 
     public void endCombat(bool _bQuitNode = false)

@@ -171,8 +171,8 @@ namespace RiftAnalytics {
 				return true;
 			}
 
-			if (!CombatManager.Instance.isActingFinished()) {
-				Skill oSkill = CombatManager.Instance.getEntityActing().m_oSkills.m_oActiveSkill;
+			if (!CombatManager.Instance.isActingFinished(false)) {
+				Skill oSkill = CombatManager.Instance.getEntityActing(false).m_oSkills.m_oActiveSkill;
 				if (Utils.isNull(oSkill) || !oSkill.isMultiturnSkill() || !oSkill.isThinking()) {
 					return true;
 				}
@@ -223,6 +223,11 @@ namespace RiftAnalytics {
 		}
 
 		public void startRecording() {
+			if (this.m_bReproduceCombat) {
+				RandomUtils.initializeSeed("NODE", this.m_iSeed);
+				return;
+			}
+
 			if (!this.m_bIsRecordingEnabled) {
 				return;
 			}
