@@ -27,7 +27,7 @@ public class CombatConsoleTests : GameTest
     }
 
     [Fact]
-    public void combatCommandsAddAStatusDamageAndEndTheTurnToAWin()
+    public void combatCommandsAddStatusAndAPHideTheUIDamageAndEndTheTurnToAWin()
     {
         CombatScene l_oScene = CombatScene.build();
         Rift.Console l_oConsole = console();
@@ -40,6 +40,12 @@ public class CombatConsoleTests : GameTest
         EngineLoop.runFrame();
         type("add poisoned hero_fighter turns 2 1");
         Assert.True(l_oFighter.m_oModifiers.hasStatus(eStatus.Poisoned));
+        type("add ap 1 hero_fighter");
+        Assert.Equal(3, l_oFighter.m_oCombat.getActionPointsLeft());
+        type("show combat ui false");
+        Assert.False(l_oFighter.m_oElementUI.gameObject.activeSelf || CombatUI.Instance.m_oEndTurn.gameObject.activeSelf);
+        type("show combat ui true");
+        Assert.True(l_oFighter.m_oElementUI.gameObject.activeSelf);
         type("damage 3 all enemy");
         Assert.Equal(7f, l_oBandit.m_oCombat.m_fCurrentLife);
         EngineLoop.runFrames(60);

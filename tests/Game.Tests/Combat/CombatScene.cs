@@ -10,7 +10,6 @@ using UnityEngine;
 // and a SubScene with two heroes (and the crystal) on the party side and one enemy.
 public class CombatScene
 {
-    public static string ms_sDebug = "";
     public CombatManager m_oCombat;
     public SubScene m_oSubScene;
     public DialogueCombat m_oDialogueCombat;
@@ -343,7 +342,6 @@ public class CombatScene
         }
         GameEntity l_oEnemy = UnityEngine.Object.Instantiate(l_oScene.m_oEnemyPrefab, l_oSub.m_oEnemiesTransform);
         l_oEnemy.transform.position = new Vector3(0f, 0f, 4f);
-        ms_sDebug += " after inst " + l_oEnemy.transform.position;
         add<SubSceneDifficulty>(l_oSub, "Difficulty").m_aoMandatoryEntities.Add(l_oEnemy);
 
         l_oManagers.SetActive(true);
@@ -368,9 +366,7 @@ public class CombatScene
         NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
         RandomUtils.initializeSeed("SCENE", 1);
         RandomUtils.initializeSeed("NODE", _iNodeSeed);
-        ms_sDebug += " before prep " + l_oEnemy.transform.position;
         l_oScene.m_oCombat.prepareSubscene(l_oSub);
-        ms_sDebug += " after prep " + l_oEnemy.transform.position;
 
         // The node's dialogues: the one on entering starts the combat, the win dialogue follows it.
         UpdateDialogue l_oNode = child((Component)null, "Node", false).AddComponent<UpdateDialogue>();

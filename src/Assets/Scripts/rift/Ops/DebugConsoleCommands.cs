@@ -945,7 +945,7 @@ public class SetCombatUI : ConsoleCommand
 	{
 		bool bActive = parseStringAsBoolean(m_asInput[3]);
 		// Get all GameEntityUI.
-		GameEntityUI[] aoUIs = GameObject.FindObjectsByType<GameEntityUI>(FindObjectsSortMode.None);
+		GameEntityUI[] aoUIs = GameObject.FindObjectsByType<GameEntityUI>(FindObjectsInactive.Include, FindObjectsSortMode.None);
 		// Set their active state.
 		for (int i=0; i< aoUIs.Length; i++)
 			aoUIs[i].gameObject.SetActive(bActive);
