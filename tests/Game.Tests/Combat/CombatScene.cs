@@ -14,6 +14,7 @@ public class CombatScene
     public SubScene m_oSubScene;
     public DialogueCombat m_oDialogueCombat;
     public Camera m_oCamera;
+    public Collider m_oFloor;
     public GameEntity m_oHeroPrefab, m_oHero2Prefab, m_oEnemyPrefab, m_oCrystalPrefab;
 
     public static T manager<T>(GameObject _oManagers) where T : Component
@@ -92,6 +93,8 @@ public class CombatScene
         else if (_sID.StartsWith("hero"))
         {
             l_oEntity.m_oHero = add<EHero>(l_oComponents, "Hero");
+            l_oEntity.m_oPathfinding.m_fDistancePerAP = 2f;
+            l_oEntity.m_oPathfinding.m_fEntitySpeed = 2f;
         }
         else
         {
@@ -212,7 +215,7 @@ public class CombatScene
         foreach (Type l_oType in new[] { typeof(RiftAnalytics.AnalyticsManager), typeof(GameplayManager), typeof(LoadingManager), typeof(RewiredManager), typeof(TimerManager),
             typeof(FadeManager), typeof(SoundManager), typeof(CursorManager), typeof(TutorialManager), typeof(BarkManager), typeof(CommonStats), typeof(ZoneManager),
             typeof(PathfindingManager), typeof(PreviewManager), typeof(Raycast), typeof(AIManager), typeof(DamageManager), typeof(RiftAnalytics.CombatReplayManager),
-            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager), typeof(ShakeManager), typeof(LootManager) })
+            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager), typeof(ShakeManager), typeof(LootManager), typeof(UIPositionerManager) })
         {
             l_oManagers.AddComponent(l_oType);
         }
@@ -342,6 +345,10 @@ public class CombatScene
         }
         GameEntity l_oEnemy = UnityEngine.Object.Instantiate(l_oScene.m_oEnemyPrefab, l_oSub.m_oEnemiesTransform);
         l_oEnemy.transform.position = new Vector3(0f, 0f, 4f);
+        BoxCollider l_oFloor = add<BoxCollider>(l_oSub.m_oSceneTerrainMeshesTransform, "Floor");
+        l_oFloor.gameObject.layer = Layers.ms_iLayerScene;
+        l_oFloor.size = new Vector3(40f, 0.02f, 40f);
+        l_oScene.m_oFloor = l_oFloor;
         add<SubSceneDifficulty>(l_oSub, "Difficulty").m_aoMandatoryEntities.Add(l_oEnemy);
 
         l_oManagers.SetActive(true);
@@ -396,6 +403,14 @@ public class CombatScene
             Physics.standInHits.Add(l_oEntity.m_oSelectable.m_oCursorTarget.GetComponent<Collider>());
         }
         Input.mousePosition = m_oCamera.WorldToScreenPoint(_oEntity.m_oSelectable.m_oCursorTarget.GetComponent<Collider>().bounds.center);
+    }
+
+    // The pointer over a point of the floor
+    public void pointAt(Vector2 _vFloor)
+    {
+        Physics.standInHits.Clear();
+        Physics.standInHits.Add(m_oFloor);
+        Input.mousePosition = m_oCamera.WorldToScreenPoint(_vFloor.toVector3xz());
     }
 
     const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

@@ -74,4 +74,22 @@ public class CombatTests : GameTest
         Assert.Equal(l_fHeroesLife, l_oCombat.getAllAllies()[1].m_oCombat.m_fCurrentLife + l_oCombat.getAllAllies()[2].m_oCombat.m_fCurrentLife);
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void theSelectedHeroWalksToTheClickedPointAndPaysItsDistanceInAP()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        l_oScene.start();
+        GameEntity l_oFighter = l_oScene.m_oCombat.getCurrentTeam().getSelectedActor();
+        float l_fPerAP = l_oFighter.m_oPathfinding.getDistancePerAP();
+        Vector2 l_vTo = l_oFighter.getPosition() + new Vector2(-0.8f * l_fPerAP, 0f);
+        l_oScene.pointAt(l_vTo);
+        EngineLoop.hold("UINum1");
+        EngineLoop.runFrames(3);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(300);
+        Assert.True(Vector2.Distance(l_vTo, l_oFighter.getPosition()) < 0.3f, l_oFighter.getPosition() + " " + l_vTo + " " + l_oFighter.m_oMachine.getActiveState()?.name);
+        Assert.Equal(1, l_oFighter.m_oCombat.getActionPointsLeft());
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }
