@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
 
 public class BarkManager : SceneSingleton<BarkManager>
@@ -147,6 +148,7 @@ public class BarkManager : SceneSingleton<BarkManager>
         _oEvent.m_fEndTime = _oEvent.isInteractable() ? Time.time : Time.time + l_fDuration;
         m_dLastBark[l_oBarker] = Time.time;
         m_aoCurrentPopupsPlaying.Add(_oEvent);
+        showBark(l_oBarker, _oEvent.m_sText);
         SoundUnit l_oSound = _oEvent.getSound();
         if (l_oSound != null)
         {
@@ -165,6 +167,22 @@ public class BarkManager : SceneSingleton<BarkManager>
             return;
         }
         bool l_bClose = GameUtils.acceptButtonIgnoringLock();
-        m_aoCurrentPopupsPlaying.RemoveAll(l_oEvent => l_oEvent.m_oBarkerEntity == null || (l_oEvent.isInteractable() ? l_bClose && l_oEvent.m_fEndTime < Time.time : !l_oEvent.isPlaying()));
+        m_aoCurrentPopupsPlaying.RemoveAll(l_oEvent => l_oEvent.m_oBarkerEntity == null || ((l_oEvent.isInteractable() ? l_bClose && l_oEvent.m_fEndTime < Time.time : !l_oEvent.isPlaying()) && showBark(l_oEvent.m_oBarkerEntity, null)));
+    }
+
+    // The barker's pop-up shows the text while the bark plays; null hides it
+    private static bool showBark(GameEntity _oBarker, string _sText)
+    {
+        Transform l_oPopUp = _oBarker.m_oElementUI != null ? _oBarker.m_oElementUI.m_oBarksPopUp : null;
+        if (l_oPopUp != null)
+        {
+            TMP_Text l_oText = l_oPopUp.GetComponentInChildren<TMP_Text>(true);
+            if (l_oText != null && _sText != null)
+            {
+                l_oText.text = _sText;
+            }
+            l_oPopUp.gameObject.SetActive(_sText != null);
+        }
+        return true;
     }
 }
