@@ -18,6 +18,11 @@ public static class HubScene
         throw new System.MissingFieldException(_oTarget.GetType().Name, _sField);
     }
 
+    public static object get(object _oTarget, string _sField)
+    {
+        return _oTarget.GetType().GetField(_sField, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(_oTarget);
+    }
+
     public static T add<T>(string _sName, Component _oParent = null, bool _bActive = true) where T : Component
     {
         GameObject l_oObject = new GameObject(_sName);
@@ -35,6 +40,65 @@ public static class HubScene
         l_oObject.SetActive(_bActive);
         l_oObject.transform.SetParent(_oParent.transform);
         return l_oObject;
+    }
+
+    // The main menu scene after boot: the kept managers with an empty save, the cursor and the HUD
+    public static void boot()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+        EngineLoop.runFrame();
+        new GameObject("SystemManager").AddComponent<SystemManager>();
+        GameObject l_oManagers = new GameObject("managers");
+        l_oManagers.AddComponent<RewiredManager>();
+        l_oManagers.AddComponent<ActManager>().m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First });
+        GameplayManager l_oGameplay = l_oManagers.AddComponent<GameplayManager>();
+        l_oGameplay.m_oManagementCamera = add<Camera>("managementCamera");
+        l_oGameplay.m_oCombatCamera = add<Camera>("combatCamera");
+        CursorManager l_oCursor = l_oManagers.AddComponent<CursorManager>();
+        l_oCursor.m_oGamepadCursorDefault = new GameObject("default");
+        l_oCursor.m_oGamepadCursorWarning = new GameObject("warning");
+        l_oCursor.m_oGamepadCursorForbid = new GameObject("forbid");
+        l_oCursor.m_oGamepadCursorShadow = new GameObject("shadow");
+        l_oCursor.m_oGamepadCursorHeight = new GameObject("height");
+        add<CombatManager>("combat", null, false);
+        add<UnityEngine.EventSystems.EventSystem>("eventSystem");
+        // The HUD and pop-up managers stay inactive as the scene keeps them until shown
+        PopUpManager l_oPopUps = add<PopUpManager>("popUps", null, false);
+        l_oPopUps.m_oPopSpecialClickFX = add<NumbersUI>("clickFX", null, false);
+        l_oPopUps.m_oPopupContainerTemplate = add<PopupContainers>("popupContainer", null, false);
+        ManagementUI l_oUI = add<ManagementUI>("managementUI", null, false);
+        l_oUI.m_oGold = resource(l_oUI);
+        l_oUI.m_oFood = resource(l_oUI);
+        l_oUI.m_oBooze = resource(l_oUI);
+        l_oUI.m_oWood = resource(l_oUI);
+        l_oUI.m_oHerbs = resource(l_oUI);
+        l_oUI.m_oScrap = resource(l_oUI);
+        l_oUI.m_oEarthglassPieces = resource(l_oUI);
+        l_oUI.m_oStrandsOfTime = resource(l_oUI);
+        l_oUI.m_oResourcesNegative = add<NumbersUI>("negative", null, false).gameObject;
+        EngineLoop.runFrame();
+    }
+
+    private static ResourcesPopUp resource(Component _oParent)
+    {
+        ResourcesPopUp l_oResource = add<ResourcesPopUp>("resource", _oParent);
+        l_oResource.gameObject.AddComponent<Animator>();
+        l_oResource.m_oText = l_oResource.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        return l_oResource;
+    }
+
+    // A button under the pointer, clicked with the accept action: the states see the click the frame after
+    public static void click(CursorTarget _oButton)
+    {
+        Ray l_oRay = SceneSingleton<GameplayManager>.Instance.m_oManagementCamera.ScreenPointToRay(Input.mousePosition);
+        _oButton.gameObject.layer = Layers.ms_iLayerSelectable;
+        _oButton.transform.position = l_oRay.origin + l_oRay.direction * 5f;
+        BoxCollider l_oCollider = _oButton.GetComponent<BoxCollider>() ?? _oButton.gameObject.AddComponent<BoxCollider>();
+        Physics.standInHits.Clear();
+        Physics.standInHits.Add(l_oCollider);
+        EngineLoop.hold("UISubmit");
+        EngineLoop.runFrames(2);
+        Physics.standInHits.Clear();
     }
 
     // A hub entity prefab: its UI with the barks pop-up and the components container

@@ -142,9 +142,8 @@ public class ContinuumForgeController : Behavior
 		        ContinuumFogeUIItem oItem = oGo.GetComponent<ContinuumFogeUIItem>();
 		        oItem.transform.SetParent(oBlock.transform);
 		        oItem.transform.SetAsFirstSibling();
-		        oItem.gameObject.SetActive(true);
-
 		        oItem.init(oAyanurCraftAux2, m_iTotalStrandsOfTimeSpent);
+		        oItem.gameObject.SetActive(true);
 		        m_aoItems.Add(oItem);
 	        }									      
         }
