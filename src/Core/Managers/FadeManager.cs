@@ -12,6 +12,7 @@ public class FadeManager : StateMachineSingleton<FadeManager>
     private float m_fTargetAlpha;
     private float m_fDuration;
     private float m_fElapsed;
+    private bool m_bNotifyEnd;
 
     public Color CurrentColor
     {
@@ -37,6 +38,7 @@ public class FadeManager : StateMachineSingleton<FadeManager>
         m_fTargetAlpha = _bToBlack ? 1f : 0f;
         m_fDuration = Mathf.Max(0f, _fDuration);
         m_fElapsed = 0f;
+        m_bNotifyEnd = true;
         if (m_fDuration <= 0f)
         {
             m_fAlpha = m_fTargetAlpha;
@@ -66,6 +68,12 @@ public class FadeManager : StateMachineSingleton<FadeManager>
             m_fElapsed += Time.deltaTime;
             m_fAlpha = m_fElapsed >= m_fDuration ? m_fTargetAlpha : Mathf.Lerp(m_fStartAlpha, m_fTargetAlpha, m_fElapsed / m_fDuration);
             apply();
+        }
+        // Told on the frame the fade ends (an instant fade the frame after), once those who asked for it listen
+        if (m_bNotifyEnd && m_fAlpha == m_fTargetAlpha)
+        {
+            m_bNotifyEnd = false;
+            Singleton<EventManager>.Instance.TriggerEvent(m_fTargetAlpha > 0f ? "fade_to_black_finished" : "fade_from_black_finished");
         }
         if (m_oParentState == null && m_bActivated && enabled)
         {

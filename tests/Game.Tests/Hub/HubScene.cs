@@ -101,6 +101,16 @@ public static class HubScene
         Physics.standInHits.Clear();
     }
 
+    // Runs frames until the condition holds, at most the given number
+    public static bool runUntil(System.Func<bool> _oCondition, int _iMaxFrames = 600)
+    {
+        for (int i = 0; i < _iMaxFrames && !_oCondition(); i++)
+        {
+            EngineLoop.runFrame();
+        }
+        return _oCondition();
+    }
+
     // A hub entity prefab: its UI with the barks pop-up and the components container
     public static GameEntity entity(string _sName)
     {

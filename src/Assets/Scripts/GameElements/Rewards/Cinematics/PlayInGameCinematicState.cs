@@ -49,12 +49,14 @@ public class PlayInGameCinematicState : SequencedState
     public override void update()
     {
         if (anyStateRunning()) base.update();
-        else if(activateNextCinematic())
+        if (anyStateRunning()) return;
+        if(activateNextCinematic())
         {
             // New state has been activate thus update called through activate
+            base.activate();
         }
         else if (m_aoPlayedCinematics.isNullOrEmpty()
-            || m_aoPlayedCinematics[m_aoPlayedCinematics.Count - 1] != m_aoInGameCinematics[m_aoInGameCinematics.Length - 1])
+            || m_aoPlayedCinematics[m_aoPlayedCinematics.Count - 1] == m_aoInGameCinematics[m_aoInGameCinematics.Length - 1])
         {
             m_oTransitionTo.changeToMe();
         }
