@@ -158,6 +158,7 @@ public class EndRunCrystalLevelup : Behavior
 			oUnlockableUnlockJewelSkill.m_oIcon = oUnlockableUnlockJewelSkill.Reward.getIcon();
 			SceneSingleton<RiftAnalytics.AnalyticsManager>.Instance.m_asJewelSkillsUnlocked.Add(oJewel.Skills[0].getID());
 			DataManager.SaveDataProgression.m_asJewelSkillForFirstUse.Add(oJewel.Skills[0].getID());
+			DataManager.SaveDataProgression.m_asJewelSkillUnlockedIDs.Add(oJewel.Skills[0].getID());
 			HOCUtils.playHOCEvents(m_oOnUnlockJewelEvents);
 			m_bAnyJewelUnlockCurrentLevel = true;
 		}
