@@ -43,11 +43,17 @@ public static class HubScene
     }
 
     // The main menu scene after boot: the kept managers with an empty save, the cursor and the HUD
-    public static void boot()
+    // _oContent fills the content (its prefabs) before the save is loaded
+    public static void boot(System.Action _oContent = null)
     {
         UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
         EngineLoop.runFrame();
-        new GameObject("SystemManager").AddComponent<SystemManager>();
+        GameObject l_oSystem = new GameObject("SystemManager");
+        l_oSystem.SetActive(false);
+        l_oSystem.AddComponent<ContentManager>();
+        l_oSystem.AddComponent<SystemManager>();
+        _oContent?.Invoke();
+        l_oSystem.SetActive(true);
         GameObject l_oManagers = new GameObject("managers");
         l_oManagers.AddComponent<RewiredManager>();
         l_oManagers.AddComponent<ActManager>().m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First });
@@ -61,6 +67,8 @@ public static class HubScene
         l_oCursor.m_oGamepadCursorShadow = new GameObject("shadow");
         l_oCursor.m_oGamepadCursorHeight = new GameObject("height");
         add<CombatManager>("combat", null, false);
+        add<TutorialManager>("tutorial", null, false);
+        add<Raycast>("raycast", null, false);
         add<UnityEngine.EventSystems.EventSystem>("eventSystem");
         // The HUD and pop-up managers stay inactive as the scene keeps them until shown
         PopUpManager l_oPopUps = add<PopUpManager>("popUps", null, false);
@@ -109,6 +117,62 @@ public static class HubScene
             EngineLoop.runFrame();
         }
         return _oCondition();
+    }
+
+    // Prefabs are kept under an inactive holder: their copies are the live ones
+    public static GameObject prefabs()
+    {
+        GameObject l_oPrefabs = GameObject.Find("prefabs");
+        if (l_oPrefabs == null)
+        {
+            l_oPrefabs = new GameObject("prefabs");
+            l_oPrefabs.SetActive(false);
+        }
+        return l_oPrefabs;
+    }
+
+    // An entity prefab with its skills, visual, selectable components and its UI
+    public static GameEntity entityPrefab(string _sID, eEntityType _eType)
+    {
+        GameEntity l_oEntity = entity(_sID);
+        l_oEntity.transform.SetParent(prefabs().transform);
+        l_oEntity.gameObject.SetActive(true);
+        l_oEntity.ID = _sID;
+        l_oEntity.m_eEntityType = _eType;
+        Transform l_oComponents = (Transform)get(l_oEntity, "m_oComponentsContainer");
+        l_oEntity.m_oCharacterVisual = child("characterVisual", l_oEntity).transform;
+        child("avatar", l_oEntity.m_oCharacterVisual).AddComponent<Avatar>();
+        ESkills l_oSkills = add<ESkills>("skills", l_oComponents);
+        l_oSkills.m_aoInitialSkills = new LevelUpManager.LevelUpRewardList();
+        l_oSkills.m_aoInitialPassiveSkills = new LevelUpManager.LevelUpRewardList();
+        l_oEntity.m_oSkills = l_oSkills;
+        l_oEntity.m_oVisual = add<EVisual>("visual", l_oComponents);
+        l_oEntity.m_oShapeC = add<EShape>("shape", l_oComponents);
+        l_oEntity.m_oShapeC.m_oShape = new ShapeRadius();
+        ESelectable l_oSelectable = add<ESelectable>("selectable", l_oComponents);
+        l_oSelectable.m_oCursorTarget = add<CursorTarget>("cursorTarget", l_oEntity);
+        l_oSelectable.m_oCursorTarget.m_goSelectableTarget = l_oSelectable.gameObject;
+        l_oEntity.m_oSelectable = l_oSelectable;
+        GameEntityUI l_oUI = l_oEntity.m_oElementUI;
+        l_oUI.m_oUIScreenDependant = child("screenDependant", l_oUI);
+        l_oUI.m_oMarkersContainer = child("markers", l_oUI);
+        l_oUI.m_oLife = child("life", l_oUI);
+        return l_oEntity;
+    }
+
+    public static GameEntity crystalPrefab()
+    {
+        GameEntity l_oCrystal = entityPrefab("crystal", eEntityType.CRYSTAL);
+        ECrystal l_oComponent = add<ECrystal>("crystal", (Transform)get(l_oCrystal, "m_oComponentsContainer"));
+        l_oCrystal.m_oCrystal = l_oComponent;
+        GameObject l_oVisual = child("crystalVisual", l_oCrystal.m_oCharacterVisual);
+        l_oVisual.AddComponent<Animator>();
+        CrystalBody l_oBody = add<CrystalBody>("body", l_oVisual.transform);
+        l_oBody.m_oRender = add<SpriteRenderer>("render", l_oVisual.transform);
+        l_oBody.m_oRender.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+        l_oComponent.m_aoCrystalVisual.Add(new ECrystal.CrystalLevels { m_iLevel = 99, m_oVisualPrefabInGame = l_oVisual });
+        SceneSingleton<ContentManager>.Instance.m_oCrystal = l_oCrystal;
+        return l_oCrystal;
     }
 
     // A hub entity prefab: its UI with the barks pop-up and the components container
