@@ -70,6 +70,31 @@ public class GameCommon : SceneSingleton<GameCommon>
         setGenericModifiers();
     }
 
+    // A new run save from the hub: the chosen party, the act's starting resources (as the hub shows them), no map yet; written at once
+    public void startNewRun()
+    {
+        DataManager.SaveDataRun = new SaveDataRun();
+        DataManager.SaveDataRun.initialize();
+        clearInventory();
+        Progression.m_iRunsPlayed++;
+        DataManager.SaveDataRun.m_iRunID = Progression.m_iRunsPlayed;
+        foreach (PartyCharacterData l_oCharacter in Progression.m_aoInitialCharactersChosen)
+        {
+            DataManager.SaveDataRun.addCharacter(l_oCharacter);
+        }
+        ActManager.ActClass l_oAct = SceneSingleton<ActManager>.Instance.getActClass(Progression.m_eCurrentAct);
+        int l_iExtra = (int)getTotalModifierValue(eModifierStat.RunExtraResources);
+        RunState l_oRun = CurrentRun;
+        l_oRun.addMaterials(emItem.Gold, l_oAct.m_iInitialGold + l_iExtra, false);
+        l_oRun.addMaterials(emItem.Food, l_oAct.m_iInitialFood + l_iExtra, false);
+        l_oRun.addMaterials(emItem.Booze, l_oAct.m_iInitialBooze + l_iExtra, false);
+        l_oRun.addMaterials(emItem.Wood, l_oAct.m_iInitialWood + l_iExtra, false);
+        l_oRun.addMaterials(emItem.Herbs, l_oAct.m_iInitialHerbs + l_iExtra, false);
+        l_oRun.addMaterials(emItem.Scrap, l_oAct.m_iInitialScrap + l_iExtra, false);
+        DataManager.SaveDataRun.m_bRunStarted = true;
+        SceneSingleton<DataManager>.Instance.saveGame(false, true, true);
+    }
+
     // MODIFIERS
     public void setGenericModifiers()
     {

@@ -69,6 +69,9 @@ public static class HubScene
         add<CombatManager>("combat", null, false);
         add<TutorialManager>("tutorial", null, false);
         add<Raycast>("raycast", null, false);
+        add<CommonStats>("commonStats", null, false);
+        add<WeatherManager>("weather", null, false);
+        add<PathfindingManager>("pathfinding", null, false);
         add<UnityEngine.EventSystems.EventSystem>("eventSystem");
         // The HUD and pop-up managers stay inactive as the scene keeps them until shown
         PopUpManager l_oPopUps = add<PopUpManager>("popUps", null, false);
@@ -141,6 +144,7 @@ public static class HubScene
         l_oEntity.m_eEntityType = _eType;
         Transform l_oComponents = (Transform)get(l_oEntity, "m_oComponentsContainer");
         l_oEntity.m_oCharacterVisual = child("characterVisual", l_oEntity).transform;
+        l_oEntity.m_oItemsRoot = child("items", l_oEntity).transform;
         child("avatar", l_oEntity.m_oCharacterVisual).AddComponent<Avatar>();
         ESkills l_oSkills = add<ESkills>("skills", l_oComponents);
         l_oSkills.m_aoInitialSkills = new LevelUpManager.LevelUpRewardList();
@@ -149,14 +153,14 @@ public static class HubScene
         l_oEntity.m_oVisual = add<EVisual>("visual", l_oComponents);
         l_oEntity.m_oShapeC = add<EShape>("shape", l_oComponents);
         l_oEntity.m_oShapeC.m_oShape = new ShapeRadius();
+        l_oEntity.m_oModifiers = add<EModifiers>("modifiers", l_oComponents);
+        l_oEntity.m_oCombat = add<ECombat>("combat", l_oComponents);
+        set(l_oEntity.m_oCombat, "m_fBaseLife", 10f);
+        l_oEntity.m_oMachine = add<EMachine>("machine", l_oComponents);
         ESelectable l_oSelectable = add<ESelectable>("selectable", l_oComponents);
         l_oSelectable.m_oCursorTarget = add<CursorTarget>("cursorTarget", l_oEntity);
         l_oSelectable.m_oCursorTarget.m_goSelectableTarget = l_oSelectable.gameObject;
         l_oEntity.m_oSelectable = l_oSelectable;
-        GameEntityUI l_oUI = l_oEntity.m_oElementUI;
-        l_oUI.m_oUIScreenDependant = child("screenDependant", l_oUI);
-        l_oUI.m_oMarkersContainer = child("markers", l_oUI);
-        l_oUI.m_oLife = child("life", l_oUI);
         return l_oEntity;
     }
 
@@ -175,6 +179,17 @@ public static class HubScene
         return l_oCrystal;
     }
 
+    public static GameEntity heroPrefab(string _sID, eAdventurerClass _eClass)
+    {
+        GameEntity l_oHero = entityPrefab(_sID, eEntityType.CHARACTER);
+        l_oHero.m_oHero = add<EHero>("hero", (Transform)get(l_oHero, "m_oComponentsContainer"));
+        l_oHero.m_oHero.m_eAdventurerClass = _eClass;
+        l_oHero.m_sClassKey = _sID;
+        SceneSingleton<ContentManager>.Instance.m_aoInitialParty.Add(l_oHero);
+        SceneSingleton<ContentManager>.Instance.m_aoAllAdventurers.Add(l_oHero);
+        return l_oHero;
+    }
+
     // A hub entity prefab: its UI with the barks pop-up and the components container
     public static GameEntity entity(string _sName)
     {
@@ -182,7 +197,8 @@ public static class HubScene
         l_oObject.SetActive(false);
         GameEntity l_oEntity = l_oObject.AddComponent<GameEntity>();
         set(l_oEntity, "m_oComponentsContainer", child("components", l_oEntity).transform);
-        l_oEntity.m_oElementUI = add<GameEntityUI>("ui", l_oEntity);
+        l_oEntity.m_oElementUI = add<GameEntityUI>("ui");
+        l_oEntity.m_oElementUI.transform.SetParent(l_oEntity.transform);
         l_oEntity.m_oElementUI.m_oBarksPopUp = child("barks", l_oEntity.m_oElementUI, false).transform;
         add<TMPro.TextMeshProUGUI>("text", l_oEntity.m_oElementUI.m_oBarksPopUp);
         return l_oEntity;

@@ -480,6 +480,7 @@ public class HubScreenState : State
     {
         flagShownCinematics();
         m_oFormationComponent.savedFormationPosition();
+        SceneSingleton<GameCommon>.Instance.startNewRun();
     }
 
     private void flagShownCinematics()
