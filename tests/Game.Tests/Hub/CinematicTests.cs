@@ -52,4 +52,50 @@ public class CinematicTests : GameTest
         Assert.False(l_oNew.enabled);
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void theIntroCinematicPlaysOnceIsCountedAndHoldingAKeySkipsItToTheNextState()
+    {
+        HubScene.boot();
+        CinematicManager l_oManager = HubScene.add<CinematicManager>("cinematics", null, false);
+        Transform l_oCinematics = HubScene.child("cinematics", l_oManager).transform;
+        HubScene.set(l_oManager, "m_oParent", l_oCinematics);
+        HubScene.set(l_oManager, "m_aoDisableOnCinematic", new GameObject[0]);
+        SingleCinematic l_oIntro = HubScene.add<SingleCinematic>("intro", HubScene.child("intro", l_oCinematics).transform, false);
+        HubScene.set(l_oIntro, "m_bOnlyPlayOnce", true);
+        HubScene.set(l_oIntro, "m_eCinematicGroup", eCinematicGroup.Intro);
+        HubScene.set(l_oIntro, "m_eCinematicType", eCinematic.StartAct1);
+        CinematicFragment l_oFragment = HubScene.add<CinematicFragment>("fragment", l_oIntro, false);
+        HubScene.set(l_oFragment, "m_fDuration", 30f);
+        l_oManager.gameObject.SetActive(true);
+
+        // The intro scene: the intro, the analytics consent, then the main menu
+        StateMachine l_oScene = HubScene.add<StateMachine>("introScene", null, false);
+        UpdateIntroCinematic l_oIntroState = HubScene.add<UpdateIntroCinematic>("intro", l_oScene);
+        State l_oConsent = HubScene.add<State>("consent", l_oScene);
+        State l_oMainMenu = HubScene.add<State>("mainMenu", l_oScene);
+        HubScene.set(l_oIntroState, "m_oNextState", l_oConsent);
+        HubScene.set(l_oIntroState, "m_bEnabled", true);
+        HubScene.set(l_oIntroState, "m_fTimeToSkip", 0.5f);
+        HubScene.set(l_oIntroState, "m_oSkipGO", HubScene.child("skip", l_oIntroState, false));
+        HubScene.set(l_oIntroState, "m_oLoadImage", HubScene.add<Image>("load", l_oIntroState));
+        UpdateAnalyticsConsent l_oAnalyticsConsent = l_oConsent.gameObject.AddComponent<UpdateAnalyticsConsent>();
+        l_oAnalyticsConsent.m_oNextState = l_oMainMenu;
+        HubScene.add<RiftAnalytics.AnalyticsManager>("analytics", null, false);
+        l_oScene.gameObject.SetActive(true);
+
+        EngineLoop.runFrames(10);
+        Assert.True(l_oFragment.gameObject.activeSelf);
+        Assert.Equal(1, l_oManager.getCinematicTypeTimesPlayed(eCinematic.StartAct1));
+        Assert.False(l_oIntro.canBeShown());
+
+        Assert.True(HubScene.runUntil(() =>
+        {
+            EngineLoop.hold("Space");
+            return l_oMainMenu.enabled;
+        }, 60));
+        Assert.False(l_oFragment.gameObject.activeSelf);
+        Assert.True(DataManager.SaveDataOptions.m_bSendAnalyticsData);
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }
