@@ -75,7 +75,6 @@ public class GameCommon : SceneSingleton<GameCommon>
     {
         DataManager.SaveDataRun = new SaveDataRun();
         DataManager.SaveDataRun.initialize();
-        clearInventory();
         Progression.m_iRunsPlayed++;
         DataManager.SaveDataRun.m_iRunID = Progression.m_iRunsPlayed;
         foreach (PartyCharacterData l_oCharacter in Progression.m_aoInitialCharactersChosen)
