@@ -654,9 +654,10 @@ public class GameCommon : SceneSingleton<GameCommon>
     }
 
     // AYANUR CRAFTS (threads)
+    // Offered (its button, the strands counter) once strands of time have been gathered; the unlock itself is bought
     public bool areAyanurCraftsUnlocked()
     {
-        return Progression.m_bHasAyanurCraftsBeenBought;
+        return Progression.m_bHasAyanurCraftsBeenBought || Progression.getStrandsOfTime() > 0;
     }
 
     public int getAyanurCraftsUnlockPrice()

@@ -15,12 +15,10 @@ public class ContinuumForgeTests : GameTest
         return l_oCraft;
     }
 
-    // The forge screen: its blocks, the pool of craft items (prefab with its buy button) and its state's behaviours
-    private static State forgeScreen()
+    // The forge screen under the tower: its blocks, the pool of craft items (prefab with its buy button), its state's behaviours
+    private static State forgeScreen(HubScreenState _oTower)
     {
-        StateMachine l_oHub = HubScene.add<StateMachine>("hub", null, false);
-        State l_oForge = HubScene.add<State>("forge", l_oHub);
-        HubScene.add<State>("idle", l_oHub);
+        State l_oForge = HubScene.add<State>("forge", _oTower);
         Transform l_oBlocks = HubScene.child("blocks", l_oForge).transform;
         ContinuumForgeBlock l_oBlock = HubScene.add<ContinuumForgeBlock>("block", l_oBlocks);
         HubScene.set(l_oBlock, "m_oRequirementsText", l_oBlock.gameObject.AddComponent<TextMeshProUGUI>());
@@ -39,8 +37,26 @@ public class ContinuumForgeTests : GameTest
         HubScene.set(l_oController, "m_oContinuumForgeUIItemPool", l_oPool);
         AyanurCraftsUpdate l_oUpdate = l_oForge.gameObject.AddComponent<AyanurCraftsUpdate>();
         HubScene.set(l_oUpdate, "m_oCloseButton", HubScene.add<CursorTarget>("close", l_oForge));
-        l_oHub.gameObject.SetActive(true);
+        HubScene.set(_oTower, "m_oAyanurCraftsState", l_oForge);
         return l_oForge;
+    }
+
+    // The pop-up that sells the forge itself
+    private static UnlockContinuumForge unlockPopUp(HubScreenState _oTower, State _oForge)
+    {
+        State l_oUnlock = HubScene.add<State>("unlockForge", _oTower);
+        UnlockContinuumForge l_oPopUp = l_oUnlock.gameObject.AddComponent<UnlockContinuumForge>();
+        HubScene.set(l_oPopUp, "m_oPopUp", HubScene.child("popUp", l_oUnlock, false));
+        HubScene.set(l_oPopUp, "m_oAcceptBuy", HubScene.add<CursorTarget>("accept", l_oUnlock));
+        HubScene.set(l_oPopUp, "m_oCancelBuy", HubScene.add<CursorTarget>("cancel", l_oUnlock));
+        BasicLocalize l_oMessage = HubScene.add<BasicLocalize>("message", l_oUnlock);
+        l_oMessage.m_oText = l_oMessage.gameObject.AddComponent<TextMeshProUGUI>();
+        l_oMessage.m_oText.text = "Unlock the forge for {0} strands of time?";
+        HubScene.set(l_oPopUp, "m_oMessageLocalize", l_oMessage);
+        HubScene.set(l_oPopUp, "m_oTransitionToOnBuy", _oForge);
+        HubScene.set(l_oPopUp, "m_oTransitionToOnCancel", _oTower.transform.Find("towerIdle").GetComponent<State>());
+        HubScene.set(_oTower, "m_oAyanurCraftsUnlockState", l_oUnlock);
+        return l_oPopUp;
     }
 
     [Fact]
@@ -51,10 +67,24 @@ public class ContinuumForgeTests : GameTest
         AyanurCraft l_oSecond = craft("sharpness_2", 2, 50);
         HubScene.set(l_oFirst, "m_oUpgrade", l_oSecond);
         HubScene.set(l_oSecond, "m_oPrevious", l_oFirst);
-        DataManager.SaveDataProgression.m_iStrandsOfTime = 60;
-        DataManager.SaveDataProgression.m_bHasAyanurCraftsBeenBought = true;
-        State l_oForge = forgeScreen();
+        DataManager.SaveDataProgression.m_iStrandsOfTime = 160;
+        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
+        State l_oForge = forgeScreen(l_oTower);
+        UnlockContinuumForge l_oUnlock = unlockPopUp(l_oTower, l_oForge);
+        l_oTower.transform.parent.gameObject.SetActive(true);
         EngineLoop.runFrames(2);
+
+        // The forge button of the tower first sells the forge itself (100), then opens it
+        CursorTarget l_oForgeButton = (CursorTarget)HubScene.get(l_oTower, "m_oAyanurCraftsButton");
+        Assert.True(l_oForgeButton.gameObject.activeSelf);
+        HubScene.click(l_oForgeButton);
+        Assert.True(((GameObject)HubScene.get(l_oUnlock, "m_oPopUp")).activeSelf);
+        Assert.Equal("Unlock the forge for 100 strands of time?", ((BasicLocalize)HubScene.get(l_oUnlock, "m_oMessageLocalize")).m_oText.text);
+        HubScene.click((CursorTarget)HubScene.get(l_oUnlock, "m_oAcceptBuy"));
+        Assert.True(DataManager.SaveDataProgression.m_bHasAyanurCraftsBeenBought);
+        Assert.Equal(60, DataManager.SaveDataProgression.m_iStrandsOfTime);
+        Assert.True(l_oForge.enabled);
         ContinuumFogeUIItem l_oItem = l_oForge.GetComponentInChildren<ContinuumFogeUIItem>();
         Assert.Same(l_oFirst, l_oItem.getCraft());
 

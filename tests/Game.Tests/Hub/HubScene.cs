@@ -190,6 +190,36 @@ public static class HubScene
         return l_oHero;
     }
 
+    // The main menu: Xander Tower (its buttons, its formation of the chosen party, its idle state) and the run's first state, all inactive until activated
+    public static HubScreenState hub(out State _oStartRun)
+    {
+        SceneSingleton<GameCommon>.Instance.m_oFormationRotation = new GameObject("formationRotation").transform;
+        StateMachine l_oMenu = add<StateMachine>("mainMenu", null, false);
+        HubScreenState l_oTower = add<HubScreenState>("xanderTower", l_oMenu);
+        _oStartRun = add<State>("startRun", l_oMenu);
+        State l_oIdle = add<State>("towerIdle", l_oTower);
+        set(l_oTower.gameObject.AddComponent<MainMenuPrepareHubTimedEvent>(), "m_oHUBState", l_oTower);
+        foreach (string l_sButton in new[] { "m_oStartRunButton", "m_oJewelButton", "m_oCrystalRunesButton", "m_oAyanurCraftsButton" })
+        {
+            set(l_oTower, l_sButton, add<CursorTarget>(l_sButton, l_oTower));
+        }
+        set(l_oIdle.gameObject.AddComponent<UpdateXanderTower>(), "m_oBackToMainMenuCursotTarget", add<CursorTarget>("backButton", l_oTower));
+        foreach (string l_sIcon in new[] { "m_oNewJewelIcon", "m_oAvailableRuneIcon", "m_oAyanurCraftsAvailableToBuyIcon" })
+        {
+            set(l_oTower, l_sIcon, child(l_sIcon, l_oTower));
+        }
+        set(l_oTower, "m_aoEntitiesToSpawn", new GameEntity[0]);
+        set(l_oTower, "m_oCinematicsParent", child("cinematics", l_oTower).transform);
+        set(l_oTower, "m_oStartRunState", _oStartRun);
+        FormationComponent l_oFormation = l_oIdle.gameObject.AddComponent<FormationComponent>();
+        set(l_oFormation, "m_eGetCharactersFrom", FormationComponent.eOrigin.Progression);
+        set(l_oFormation, "m_bIsInUI", false);
+        l_oFormation.m_oFormationRoot = child("formationRoot", l_oTower).transform;
+        set(l_oFormation, "m_oFormationRing", child("ring", l_oTower));
+        set(l_oTower, "m_oFormationComponent", l_oFormation);
+        return l_oTower;
+    }
+
     // A hub entity prefab: its UI with the barks pop-up and the components container
     public static GameEntity entity(string _sName)
     {
