@@ -87,6 +87,8 @@ public static class HubScene
         l_oUI.m_oEarthglassPieces = resource(l_oUI);
         l_oUI.m_oStrandsOfTime = resource(l_oUI);
         l_oUI.m_oResourcesNegative = add<NumbersUI>("negative", null, false).gameObject;
+        l_oUI.m_oResourcesPositive = add<NumbersUI>("positive", null, false).gameObject;
+        add<SoundManager>("sound", null, false);
         EngineLoop.runFrame();
     }
 
@@ -206,7 +208,7 @@ public static class HubScene
         set(l_oIdle.gameObject.AddComponent<UpdateXanderTower>(), "m_oBackToMainMenuCursotTarget", add<CursorTarget>("backButton", l_oTower));
         foreach (string l_sIcon in new[] { "m_oNewJewelIcon", "m_oAvailableRuneIcon", "m_oAyanurCraftsAvailableToBuyIcon" })
         {
-            set(l_oTower, l_sIcon, child(l_sIcon, l_oTower));
+            set(l_oTower, l_sIcon, child(l_sIcon, l_oTower, false));
         }
         set(l_oTower, "m_aoEntitiesToSpawn", new GameEntity[0]);
         set(l_oTower, "m_oCinematicsParent", child("cinematics", l_oTower).transform);

@@ -48,13 +48,17 @@ public class JewelTests : GameTest
         l_oUI.m_oEndRunCrystalExpBarFill = HubScene.add<GraphicPropertyOverrideFloat>("bar", l_oUI);
         DataManager.SaveDataRun.m_iEarthglassPieces = 15;
 
-        // The end of the run levels the crystal up; then the jewel screen
-        StateMachine l_oGame = HubScene.add<StateMachine>("game", null, false);
+        // The end of the run levels the crystal up; back in Xander Tower its jewel button opens the jewel screen
+        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
+        StateMachine l_oGame = l_oTower.transform.parent.GetComponent<StateMachine>();
         State l_oEndRun = HubScene.add<State>("crystalLevelUp", l_oGame);
+        l_oGame.m_aoDefaultActive.Add(l_oEndRun);
         EndRunCrystalLevelup l_oLevelUp = l_oEndRun.gameObject.AddComponent<EndRunCrystalLevelup>();
         HubScene.set(l_oLevelUp, "m_oOnCommonJewel", HubScene.add<SetObjectLocalPosition>("onCommonJewel", l_oEndRun).gameObject);
-        State l_oJewels = HubScene.add<State>("jewels", l_oGame);
-        l_oLevelUp.m_oNextState = l_oJewels;
+        l_oLevelUp.m_oNextState = l_oTower;
+        State l_oJewels = HubScene.add<State>("jewels", l_oTower);
+        HubScene.set(l_oTower, "m_oJewelState", l_oJewels);
         JewelScreenController l_oScreen = HubScene.add<JewelScreenController>("jewelScreen");
         HubScene.set(l_oScreen, "m_oInitialJewelsParent", HubScene.child("initial", l_oScreen).transform);
         Transform l_oUnlocked = HubScene.child("unlocked", l_oScreen).transform;
@@ -64,7 +68,11 @@ public class JewelTests : GameTest
         l_oJewels.gameObject.AddComponent<UpdateJewelScreen>();
         l_oGame.gameObject.SetActive(true);
 
-        Assert.True(HubScene.runUntil(() => l_oJewels.enabled, 300));
+        Assert.True(HubScene.runUntil(() => l_oTower.enabled, 300));
+        Assert.True(HubScene.runUntil(() => ((GameObject)HubScene.get(l_oTower, "m_oNewJewelIcon")).activeSelf, 5));
+        HubScene.click((CursorTarget)HubScene.get(l_oTower, "m_oJewelButton"));
+        EngineLoop.runFrame();
+        Assert.True(l_oJewels.enabled);
         Assert.Equal(1, DataManager.SaveDataProgression.m_iCrystalLevel);
         Assert.Equal(new[] { "jewel_of_haste" }, DataManager.SaveDataProgression.m_asJewelSkillUnlockedIDs);
         Assert.True(l_oSlot.gameObject.activeSelf);

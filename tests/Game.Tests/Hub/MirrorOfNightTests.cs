@@ -61,16 +61,19 @@ public class MirrorOfNightTests : GameTest
         l_oMirror.m_oCrystalExpTMP = HubScene.add<TextMeshProUGUI>("experience", l_oMirror);
         l_oMirror.m_oEndRunCrystalExpBarFill = HubScene.add<GraphicPropertyOverrideFloat>("bar", l_oMirror);
 
-        // Its state in the main menu, as the hub's runes button opens it
-        StateMachine l_oMenu = HubScene.add<StateMachine>("mainMenu", null, false);
-        HubScene.set(l_oMenu.gameObject.AddComponent<SetCurrentMirrorOfNight>(), "m_oMirrorOfNight", l_oMirror);
-        State l_oHub = HubScene.add<State>("hub", l_oMenu);
-        State l_oRunes = HubScene.add<State>("runes", l_oMenu);
+        // Its state under the tower, opened by the tower's runes button
+        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
+        HubScene.set(l_oTower.transform.parent.gameObject.AddComponent<SetCurrentMirrorOfNight>(), "m_oMirrorOfNight", l_oMirror);
+        State l_oIdle = l_oTower.transform.Find("towerIdle").GetComponent<State>();
+        State l_oRunes = HubScene.add<State>("runes", l_oTower);
         HubScene.set(l_oRunes.gameObject.AddComponent<MainMenuPrepareRunesScreenTimedEvent>(), "m_oMirrorOfNightState", l_oMirror);
-        l_oRunes.gameObject.AddComponent<UpdateRunesScreen>().m_oNextState = l_oHub;
-        l_oMenu.m_aoDefaultActive.Add(l_oRunes);
-        l_oMenu.gameObject.SetActive(true);
-        EngineLoop.runFrames(3);
+        l_oRunes.gameObject.AddComponent<UpdateRunesScreen>().m_oNextState = l_oIdle;
+        HubScene.set(l_oTower, "m_oCrystalRuneState", l_oRunes);
+        l_oTower.transform.parent.gameObject.SetActive(true);
+        EngineLoop.runFrames(2);
+        HubScene.click((CursorTarget)HubScene.get(l_oTower, "m_oCrystalRunesButton"));
+        EngineLoop.runFrame();
         Assert.Equal("3", l_oMirror.m_oLevelTMP.text);
 
         HubScene.click(l_oFury.m_oCursorSelect);
@@ -85,7 +88,7 @@ public class MirrorOfNightTests : GameTest
         Assert.Equal(new[] { "rune_fury", "rune_calm" }, DataManager.SaveDataProgression.m_asCrystalRunesEquippedIDs);
 
         HubScene.click((CursorTarget)HubScene.get(l_oMirror, "m_oCloseButton"));
-        Assert.True(l_oHub.enabled);
+        Assert.True(l_oIdle.enabled);
         Assert.False(l_oRunes.enabled);
         Assert.Empty(EngineLoop.exceptions);
     }
