@@ -87,6 +87,12 @@ public class MirrorOfNightTests : GameTest
         HubScene.click(l_oCalm.m_oCursorSelect);
         Assert.Equal(new[] { "rune_fury", "rune_calm" }, DataManager.SaveDataProgression.m_asCrystalRunesEquippedIDs);
 
+        // Unequipping the circle rune frees its slot for the other one
+        HubScene.click(l_oFury.m_oCursorSelect);
+        HubScene.click(l_oGuard.m_oCursorSelect);
+        Assert.Equal(new[] { "rune_calm", "rune_guard" }, DataManager.SaveDataProgression.m_asCrystalRunesEquippedIDs);
+        Assert.Equal("0", l_oMirror.m_oRunesSelectedCircleTMP.text);
+
         HubScene.click((CursorTarget)HubScene.get(l_oMirror, "m_oCloseButton"));
         Assert.True(l_oIdle.enabled);
         Assert.False(l_oRunes.enabled);
