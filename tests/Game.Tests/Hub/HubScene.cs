@@ -205,7 +205,9 @@ public static class HubScene
         {
             set(l_oTower, l_sButton, add<CursorTarget>(l_sButton, l_oTower));
         }
-        set(l_oIdle.gameObject.AddComponent<UpdateXanderTower>(), "m_oBackToMainMenuCursotTarget", add<CursorTarget>("backButton", l_oTower));
+        UpdateXanderTower l_oUpdate = l_oIdle.gameObject.AddComponent<UpdateXanderTower>();
+        set(l_oUpdate, "m_oBackToMainMenuCursotTarget", add<CursorTarget>("backButton", l_oTower));
+        set(l_oUpdate, "m_fHoveredTimeToActivate", 1f);
         foreach (string l_sIcon in new[] { "m_oNewJewelIcon", "m_oAvailableRuneIcon", "m_oAyanurCraftsAvailableToBuyIcon" })
         {
             set(l_oTower, l_sIcon, child(l_sIcon, l_oTower, false));

@@ -30,4 +30,76 @@ public class HubTests : GameTest
         Assert.Equal(-1, l_oRun.m_iCurrentNodeIndex);
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    // A hero of the tower's spot: where it stands when not in the party
+    private static AdventurerHUBPositionComponent towerSpot(HubScreenState _oTower, GameEntity _oPrefab, float _fX)
+    {
+        AdventurerHUBPositionComponent l_oSpot = HubScene.add<AdventurerHUBPositionComponent>(_oPrefab.ID + "Spot", _oTower);
+        l_oSpot.transform.position = new Vector3(_fX, 0f, 0f);
+        HubScene.set(l_oSpot.InstantiatePositionData, "m_oEntity", _oPrefab);
+        HubScene.set(l_oSpot.InstantiatePositionData, "m_oPosition", l_oSpot.transform);
+        return l_oSpot;
+    }
+
+    private static void pointAt(GameEntity _oEntity)
+    {
+        Ray l_oRay = SceneSingleton<GameplayManager>.Instance.m_oManagementCamera.ScreenPointToRay(Input.mousePosition);
+        CursorTarget l_oTarget = _oEntity.m_oSelectable.m_oCursorTarget;
+        l_oTarget.gameObject.layer = Layers.ms_iLayerSelectable;
+        l_oTarget.transform.position = l_oRay.origin + l_oRay.direction * 5f;
+        Physics.standInHits.Clear();
+        Physics.standInHits.Add(l_oTarget.GetComponent<BoxCollider>() ?? l_oTarget.gameObject.AddComponent<BoxCollider>());
+    }
+
+    [Fact]
+    public void draggingAHeroFromTheTowerOntoOneOfThePartyChoosesItForTheRun()
+    {
+        GameEntity l_oWarrior = null, l_oRogue = null;
+        HubScene.boot(() =>
+        {
+            HubScene.crystalPrefab();
+            l_oWarrior = HubScene.heroPrefab("warrior", (eAdventurerClass)1);
+            l_oRogue = HubScene.heroPrefab("rogue", (eAdventurerClass)2);
+            SceneSingleton<ContentManager>.Instance.m_aoInitialParty.Remove(l_oRogue);
+        });
+        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        DataManager.SaveDataProgression.m_aeClassesUnlocked.Add((eAdventurerClass)2);
+        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
+        HubScene.set(l_oTower, "m_aoEntitiesToSpawn", new[] { l_oWarrior, l_oRogue });
+        HubScene.set(l_oTower, "m_aoAdventurerPositionPair", new[] { towerSpot(l_oTower, l_oWarrior, 10f), towerSpot(l_oTower, l_oRogue, 12f) });
+        HubScene.set(l_oTower, "m_oEntitiesParent", l_oTower.transform);
+        FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
+        HubScene.set(l_oFormation, "m_bAddedDisableUnlockedHeroes", true);
+        State l_oTowerState = l_oFormation.GetComponent<State>();
+        State l_oIdle = HubScene.add<State>("idle", l_oTowerState);
+        UpdateXanderTowerIdle l_oIdleUpdate = l_oIdle.gameObject.AddComponent<UpdateXanderTowerIdle>();
+        State l_oDrag = HubScene.add<State>("drag", l_oTowerState);
+        UpdateXanderTowerDrag l_oDragUpdate = l_oDrag.gameObject.AddComponent<UpdateXanderTowerDrag>();
+        HubScene.set(l_oIdleUpdate, "m_oTransitionTo", l_oDrag);
+        HubScene.set(l_oIdleUpdate, "m_oFormation", l_oFormation);
+        HubScene.set(l_oIdleUpdate, "m_oHubScreenState", l_oTower);
+        HubScene.set(l_oDragUpdate, "m_oTransitionTo", l_oIdle);
+        HubScene.set(l_oDragUpdate, "m_oOnEndDragSuccesful", l_oIdle);
+        HubScene.set(l_oDragUpdate, "m_oFormation", l_oFormation);
+        HubScene.set(l_oDragUpdate, "m_oHubScreen", l_oTower);
+        l_oTower.transform.parent.gameObject.SetActive(true);
+        EngineLoop.runFrames(3);
+        GameEntity l_oRogueInTower = System.Array.Find(l_oTower.CurrentEntitiesShowed, e => e.ID == "rogue");
+        GameEntity l_oWarriorInParty = System.Array.Find(l_oFormation.EntitiesInFormation, e => e.ID == "warrior");
+        Assert.True(l_oRogueInTower.gameObject.activeInHierarchy);
+
+        // Pick the rogue up in the tower, let it go over the warrior of the party
+        pointAt(l_oRogueInTower);
+        EngineLoop.hold("UISubmit");
+        EngineLoop.runFrame();
+        pointAt(l_oWarriorInParty);
+        EngineLoop.runFrames(3);
+        Physics.standInHits.Clear();
+        Assert.True(l_oIdle.enabled);
+        Assert.Equal(new[] { "crystal", "rogue" }, DataManager.SaveDataProgression.m_aoInitialCharactersChosen.ConvertAll(c => c.ID));
+
+        HubScene.click((CursorTarget)HubScene.get(l_oTower, "m_oStartRunButton"));
+        Assert.Equal(new[] { "crystal", "rogue" }, DataManager.SaveDataRun.m_aoCharacters.ConvertAll(c => c.ID));
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }
