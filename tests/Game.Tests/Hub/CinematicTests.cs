@@ -5,35 +5,17 @@ using Xunit;
 
 public class CinematicTests : GameTest
 {
-    // An in-game cinematic of the hub: a fade to black and back, each waiting for the fade manager
-    private static InGameCinematic cinematic(string _sID, Component _oParent)
-    {
-        InGameCinematic l_oCinematic = HubScene.add<InGameCinematic>(_sID, _oParent);
-        l_oCinematic.m_aoComponents = new List<Component>();
-        HubScene.set(l_oCinematic, "m_oIdentifier", new Identifier(_sID));
-        foreach (CinematicFade.eFade l_eFade in new[] { CinematicFade.eFade.HideScreen, CinematicFade.eFade.ShowScreen })
-        {
-            CinematicFade l_oFade = l_oCinematic.gameObject.AddComponent<CinematicFade>();
-            HubScene.set(l_oFade, "m_eFade", l_eFade);
-            HubScene.set(l_oFade, "m_fDuration", 0.5f);
-            HubScene.set(l_oFade, "m_oColor", Color.black);
-        }
-        return l_oCinematic;
-    }
-
     [Fact]
     public void aHubCinematicPlaysOnceThenHandsOnToTheHubAfterItsFades()
     {
         HubScene.boot();
-        FadeManager l_oFade = HubScene.add<FadeManager>("fade", null, false);
-        l_oFade.m_oOverlayImage = HubScene.add<Image>("overlay", l_oFade);
-        l_oFade.gameObject.SetActive(true);
+        FadeManager l_oFade = HubScene.fadeManager();
         DataManager.SaveDataProgression.m_asCinematicsInGameDone.Add("first_visit");
         StateMachine l_oHub = HubScene.add<StateMachine>("hub", null, false);
         PlayInGameCinematicState l_oCinematics = HubScene.add<PlayInGameCinematicState>("cinematics", l_oHub);
         l_oCinematics.m_aoComponents = new List<Component>();
-        InGameCinematic l_oSeen = cinematic("first_visit", l_oCinematics);
-        InGameCinematic l_oNew = cinematic("ayanur_arrives", l_oCinematics);
+        InGameCinematic l_oSeen = HubScene.cinematic("first_visit", l_oCinematics);
+        InGameCinematic l_oNew = HubScene.cinematic("ayanur_arrives", l_oCinematics);
         HubScene.add<HubScreenState>("xanderTower", null, false);
         State l_oTower = HubScene.add<State>("towerIdle", l_oHub);
         HubScene.set(l_oCinematics, "m_oTransitionTo", l_oTower);

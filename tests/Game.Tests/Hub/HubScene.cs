@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -222,6 +223,30 @@ public static class HubScene
         set(l_oFormation, "m_oFormationRing", child("ring", l_oTower));
         set(l_oTower, "m_oFormationComponent", l_oFormation);
         return l_oTower;
+    }
+
+    // An in-game cinematic of the hub: a fade to black and back, each waiting for the fade manager
+    public static InGameCinematic cinematic(string _sID, Component _oParent)
+    {
+        InGameCinematic l_oCinematic = add<InGameCinematic>(_sID, _oParent);
+        l_oCinematic.m_aoComponents = new List<Component>();
+        set(l_oCinematic, "m_oIdentifier", new Identifier(_sID));
+        foreach (CinematicFade.eFade l_eFade in new[] { CinematicFade.eFade.HideScreen, CinematicFade.eFade.ShowScreen })
+        {
+            CinematicFade l_oFade = l_oCinematic.gameObject.AddComponent<CinematicFade>();
+            set(l_oFade, "m_eFade", l_eFade);
+            set(l_oFade, "m_fDuration", 0.5f);
+            set(l_oFade, "m_oColor", Color.black);
+        }
+        return l_oCinematic;
+    }
+
+    public static FadeManager fadeManager()
+    {
+        FadeManager l_oFade = add<FadeManager>("fade", null, false);
+        l_oFade.m_oOverlayImage = add<UnityEngine.UI.Image>("overlay", l_oFade);
+        l_oFade.gameObject.SetActive(true);
+        return l_oFade;
     }
 
     // A hub entity prefab: its UI with the barks pop-up and the components container

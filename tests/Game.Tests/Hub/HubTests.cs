@@ -16,8 +16,16 @@ public class HubTests : GameTest
         DataManager.SaveDataProgression.m_bTutorialActive = false;
         HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
         FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
+        // The tower opens with its in-game cinematics
+        HubScene.fadeManager();
+        PlayInGameCinematicState l_oCinematics = HubScene.add<PlayInGameCinematicState>("cinematics", l_oTower);
+        l_oCinematics.transform.SetSiblingIndex(0);
+        l_oCinematics.m_aoComponents = new System.Collections.Generic.List<Component>();
+        HubScene.cinematic("first_visit", l_oCinematics);
+        HubScene.set(l_oCinematics, "m_oTransitionTo", l_oFormation.GetComponent<State>());
+        HubScene.set(l_oTower, "m_oCinematicsParent", l_oCinematics.transform);
         l_oTower.transform.parent.gameObject.SetActive(true);
-        EngineLoop.runFrames(3);
+        Assert.True(HubScene.runUntil(() => l_oFormation.isEnabledAndRunning(), 200));
         Assert.Equal(2, l_oFormation.EntitiesInFormation.Length);
 
         HubScene.click((CursorTarget)HubScene.get(l_oTower, "m_oStartRunButton"));
@@ -28,6 +36,9 @@ public class HubTests : GameTest
         Assert.Equal(new[] { "crystal", "warrior" }, l_oRun.m_aoCharacters.ConvertAll(c => c.ID));
         Assert.Equal(20, l_oRun.m_iGold);
         Assert.Equal(-1, l_oRun.m_iCurrentNodeIndex);
+        // The cinematic seen is counted as done in the progression save: it will not play again
+        SaveDataProgression l_oProgression = JsonUtility.FromJson<SaveDataProgression>(File.ReadAllText(DataManager.getSavePath(DataManager.PROGRESSION_FILE)));
+        Assert.Equal(new[] { "first_visit" }, l_oProgression.m_asCinematicsInGameDone);
         Assert.Empty(EngineLoop.exceptions);
     }
 
