@@ -152,6 +152,7 @@ public static class HubScene
         ESkills l_oSkills = add<ESkills>("skills", l_oComponents);
         l_oSkills.m_aoInitialSkills = new LevelUpManager.LevelUpRewardList();
         l_oSkills.m_aoInitialPassiveSkills = new LevelUpManager.LevelUpRewardList();
+        l_oSkills.m_aoInitialCampfireSkills = new LevelUpManager.LevelUpRewardList();
         l_oEntity.m_oSkills = l_oSkills;
         l_oEntity.m_oVisual = add<EVisual>("visual", l_oComponents);
         l_oEntity.m_oShapeC = add<EShape>("shape", l_oComponents);
@@ -209,6 +210,8 @@ public static class HubScene
         UpdateXanderTower l_oUpdate = l_oIdle.gameObject.AddComponent<UpdateXanderTower>();
         set(l_oUpdate, "m_oBackToMainMenuCursotTarget", add<CursorTarget>("backButton", l_oTower));
         set(l_oUpdate, "m_fHoveredTimeToActivate", 1f);
+        set(l_oUpdate, "m_fHoveredTimeToDeactivate", 0.5f);
+        set(l_oUpdate, "m_fHoveredTimeToActivate", 1f);
         foreach (string l_sIcon in new[] { "m_oNewJewelIcon", "m_oAvailableRuneIcon", "m_oAyanurCraftsAvailableToBuyIcon" })
         {
             set(l_oTower, l_sIcon, child(l_sIcon, l_oTower, false));
@@ -237,6 +240,7 @@ public static class HubScene
             set(l_oFade, "m_eFade", l_eFade);
             set(l_oFade, "m_fDuration", 0.5f);
             set(l_oFade, "m_oColor", Color.black);
+            set(l_oFade, "m_eEntities", CinematicFade.eEntities.All);
         }
         return l_oCinematic;
     }

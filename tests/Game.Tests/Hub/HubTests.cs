@@ -93,14 +93,37 @@ public class HubTests : GameTest
         HubScene.set(l_oDragUpdate, "m_oOnEndDragSuccesful", l_oIdle);
         HubScene.set(l_oDragUpdate, "m_oFormation", l_oFormation);
         HubScene.set(l_oDragUpdate, "m_oHubScreen", l_oTower);
+        XanderTowerCharacterInfoPopUp l_oPopUp = HubScene.add<XanderTowerCharacterInfoPopUp>("heroPopUp", null, false);
+        foreach (string l_sText in new[] { "m_oNameText", "m_oClassText", "m_oLifeText" })
+        {
+            HubScene.set(l_oPopUp, l_sText, HubScene.add<TMPro.TextMeshProUGUI>(l_sText, l_oPopUp));
+        }
+        HubScene.set(l_oPopUp, "m_oSkillsParent", HubScene.child("skills", l_oPopUp).transform);
+        HubScene.set(l_oPopUp, "m_oCampfireSkillsParent", HubScene.child("campfireSkills", l_oPopUp).transform);
+        HubScene.set(l_oPopUp, "m_oCanvasAnimation", l_oPopUp.gameObject.AddComponent<CanvasAnimationComponent>());
+        HubScene.set(l_oPopUp, "m_oCollider", l_oPopUp.gameObject.AddComponent<PolygonCollider2D>());
+        UpdateXanderTower l_oTowerUpdate = l_oTowerState.GetComponent<UpdateXanderTower>();
+        HubScene.set(l_oTowerUpdate, "m_oHeroPopUp", l_oPopUp);
+        HubScene.set(l_oTowerUpdate, "m_oPopUpsParent", l_oTower.transform);
+        // The tower's cinematic fades its heroes in
+        HubScene.fadeManager();
+        PlayInGameCinematicState l_oCinematics = HubScene.add<PlayInGameCinematicState>("cinematics", l_oTower);
+        l_oCinematics.transform.SetSiblingIndex(0);
+        l_oCinematics.m_aoComponents = new System.Collections.Generic.List<Component>();
+        HubScene.cinematic("first_visit", l_oCinematics);
+        HubScene.set(l_oCinematics, "m_oTransitionTo", l_oTowerState);
         l_oTower.transform.parent.gameObject.SetActive(true);
-        EngineLoop.runFrames(3);
+        Assert.True(HubScene.runUntil(() => l_oIdle.enabled, 200));
         GameEntity l_oRogueInTower = System.Array.Find(l_oTower.CurrentEntitiesShowed, e => e.ID == "rogue");
         GameEntity l_oWarriorInParty = System.Array.Find(l_oFormation.EntitiesInFormation, e => e.ID == "warrior");
         Assert.True(l_oRogueInTower.gameObject.activeInHierarchy);
 
-        // Pick the rogue up in the tower, let it go over the warrior of the party
+        // A second over the rogue shows its pop-up; then pick it up and let it go over the warrior of the party
         pointAt(l_oRogueInTower);
+        Assert.True(HubScene.runUntil(() => l_oTower.GetComponentInChildren<XanderTowerCharacterInfoPopUp>() != null, 90));
+        XanderTowerCharacterInfoPopUp l_oShown = l_oTower.GetComponentInChildren<XanderTowerCharacterInfoPopUp>();
+        Assert.Equal("UI/mainName_rogue", ((TMPro.TextMeshProUGUI)HubScene.get(l_oShown, "m_oNameText")).text);
+        Assert.Equal("10", ((TMPro.TextMeshProUGUI)HubScene.get(l_oShown, "m_oLifeText")).text);
         EngineLoop.hold("UISubmit");
         EngineLoop.runFrame();
         pointAt(l_oWarriorInParty);
