@@ -16,6 +16,7 @@ public class CinematicTests : GameTest
         l_oCinematics.m_aoComponents = new List<Component>();
         InGameCinematic l_oSeen = HubScene.cinematic("first_visit", l_oCinematics);
         InGameCinematic l_oNew = HubScene.cinematic("ayanur_arrives", l_oCinematics);
+        InGameCinematic l_oLast = HubScene.cinematic("xander_speaks", l_oCinematics);
         HubScene.add<HubScreenState>("xanderTower", null, false);
         State l_oTower = HubScene.add<State>("towerIdle", l_oHub);
         HubScene.set(l_oCinematics, "m_oTransitionTo", l_oTower);
@@ -29,9 +30,16 @@ public class CinematicTests : GameTest
         Assert.True(HubScene.runUntil(() => l_oFade.CurrentColor.a == 1f, 120));
         Assert.True(l_oFade.m_oOverlayImage.gameObject.activeSelf);
         Assert.False(l_oTower.enabled);
-        Assert.True(HubScene.runUntil(() => l_oTower.enabled, 120));
-        Assert.False(l_oFade.m_oOverlayImage.gameObject.activeSelf);
+        Assert.True(HubScene.runUntil(() => l_oLast.enabled, 120));
         Assert.False(l_oNew.enabled);
+        Assert.False(l_oTower.enabled);
+
+        // The last one played, the tower follows
+        Assert.True(HubScene.runUntil(() => l_oTower.enabled, 200));
+        Assert.False(l_oFade.m_oOverlayImage.gameObject.activeSelf);
+        Assert.False(l_oLast.enabled);
+        Assert.True((bool)HubScene.get(l_oNew, "m_bHasBeenShown") && (bool)HubScene.get(l_oLast, "m_bHasBeenShown"));
+        Assert.False((bool)HubScene.get(l_oSeen, "m_bHasBeenShown"));
         Assert.Empty(EngineLoop.exceptions);
     }
 
