@@ -245,6 +245,18 @@ public static class HubScene
         return l_oCinematic;
     }
 
+    // The tower opens with its in-game cinematics (fading its heroes in), then goes to _oNext; counted by the cinematics parent
+    public static void towerCinematic(HubScreenState _oTower, State _oNext)
+    {
+        fadeManager();
+        PlayInGameCinematicState l_oCinematics = add<PlayInGameCinematicState>("cinematics", _oTower);
+        l_oCinematics.transform.SetSiblingIndex(0);
+        l_oCinematics.m_aoComponents = new List<Component>();
+        cinematic("first_visit", l_oCinematics);
+        set(l_oCinematics, "m_oTransitionTo", _oNext);
+        set(_oTower, "m_oCinematicsParent", l_oCinematics.transform);
+    }
+
     public static FadeManager fadeManager()
     {
         FadeManager l_oFade = add<FadeManager>("fade", null, false);

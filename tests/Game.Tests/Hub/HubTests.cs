@@ -16,14 +16,7 @@ public class HubTests : GameTest
         DataManager.SaveDataProgression.m_bTutorialActive = false;
         HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
         FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
-        // The tower opens with its in-game cinematics
-        HubScene.fadeManager();
-        PlayInGameCinematicState l_oCinematics = HubScene.add<PlayInGameCinematicState>("cinematics", l_oTower);
-        l_oCinematics.transform.SetSiblingIndex(0);
-        l_oCinematics.m_aoComponents = new System.Collections.Generic.List<Component>();
-        HubScene.cinematic("first_visit", l_oCinematics);
-        HubScene.set(l_oCinematics, "m_oTransitionTo", l_oFormation.GetComponent<State>());
-        HubScene.set(l_oTower, "m_oCinematicsParent", l_oCinematics.transform);
+        HubScene.towerCinematic(l_oTower, l_oFormation.GetComponent<State>());
         l_oTower.transform.parent.gameObject.SetActive(true);
         Assert.True(HubScene.runUntil(() => l_oFormation.isEnabledAndRunning(), 200));
         Assert.Equal(2, l_oFormation.EntitiesInFormation.Length);
@@ -105,13 +98,7 @@ public class HubTests : GameTest
         UpdateXanderTower l_oTowerUpdate = l_oTowerState.GetComponent<UpdateXanderTower>();
         HubScene.set(l_oTowerUpdate, "m_oHeroPopUp", l_oPopUp);
         HubScene.set(l_oTowerUpdate, "m_oPopUpsParent", l_oTower.transform);
-        // The tower's cinematic fades its heroes in
-        HubScene.fadeManager();
-        PlayInGameCinematicState l_oCinematics = HubScene.add<PlayInGameCinematicState>("cinematics", l_oTower);
-        l_oCinematics.transform.SetSiblingIndex(0);
-        l_oCinematics.m_aoComponents = new System.Collections.Generic.List<Component>();
-        HubScene.cinematic("first_visit", l_oCinematics);
-        HubScene.set(l_oCinematics, "m_oTransitionTo", l_oTowerState);
+        HubScene.towerCinematic(l_oTower, l_oTowerState);
         l_oTower.transform.parent.gameObject.SetActive(true);
         Assert.True(HubScene.runUntil(() => l_oIdle.enabled, 200));
         GameEntity l_oRogueInTower = System.Array.Find(l_oTower.CurrentEntitiesShowed, e => e.ID == "rogue");
