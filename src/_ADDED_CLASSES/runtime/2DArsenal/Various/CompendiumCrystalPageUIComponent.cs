@@ -33,6 +33,8 @@ public class CompendiumCrystalPageUIComponent : MonoBehaviour {
 
 		m_oCrystalSkillsUI.setup(in _oSetupData.m_oSkillsData);
 
+		m_oCrystalKnowledgeUI.setup(in _oSetupData.m_oKnowledgeData);
+
         m_oJewelsAndRunesUI.setup(_oSetupData.m_oJewelesAndRunesComponent);
 		
         clear();
