@@ -81,15 +81,13 @@ public class GameCommon : SceneSingleton<GameCommon>
         {
             DataManager.SaveDataRun.addCharacter(l_oCharacter);
         }
-        ActManager.ActClass l_oAct = SceneSingleton<ActManager>.Instance.getActClass(Progression.m_eCurrentAct);
+        ActManager l_oActs = SceneSingleton<ActManager>.Instance;
+        l_oActs.setCurrentAct(Progression.m_eCurrentAct);
         int l_iExtra = (int)getTotalModifierValue(eModifierStat.RunExtraResources);
-        RunState l_oRun = CurrentRun;
-        l_oRun.addMaterials(emItem.Gold, l_oAct.m_iInitialGold + l_iExtra, false);
-        l_oRun.addMaterials(emItem.Food, l_oAct.m_iInitialFood + l_iExtra, false);
-        l_oRun.addMaterials(emItem.Booze, l_oAct.m_iInitialBooze + l_iExtra, false);
-        l_oRun.addMaterials(emItem.Wood, l_oAct.m_iInitialWood + l_iExtra, false);
-        l_oRun.addMaterials(emItem.Herbs, l_oAct.m_iInitialHerbs + l_iExtra, false);
-        l_oRun.addMaterials(emItem.Scrap, l_oAct.m_iInitialScrap + l_iExtra, false);
+        foreach (emItem l_eItem in new[] { emItem.Gold, emItem.Food, emItem.Booze, emItem.Wood, emItem.Herbs, emItem.Scrap })
+        {
+            CurrentRun.addMaterials(l_eItem, l_oActs.getInitialResources(l_eItem) + l_iExtra, false);
+        }
         DataManager.SaveDataRun.m_bRunStarted = true;
         SceneSingleton<DataManager>.Instance.saveGame(false, true, true);
     }
