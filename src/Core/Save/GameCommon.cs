@@ -89,6 +89,7 @@ public class GameCommon : SceneSingleton<GameCommon>
             CurrentRun.addMaterials(l_eItem, l_oActs.getInitialResources(l_eItem) + l_iExtra, false);
         }
         DataManager.SaveDataRun.m_bRunStarted = true;
+        SceneSingleton<RiftAnalytics.AnalyticsManager>.Instance.handleRiftEvent(new start_run(true));
         SceneSingleton<DataManager>.Instance.saveGame(false, true, true);
     }
 

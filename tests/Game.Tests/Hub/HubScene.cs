@@ -56,6 +56,7 @@ public static class HubScene
         _oContent?.Invoke();
         l_oSystem.SetActive(true);
         GameObject l_oManagers = new GameObject("managers");
+        l_oManagers.AddComponent<RiftAnalytics.AnalyticsManager>();
         l_oManagers.AddComponent<RewiredManager>();
         l_oManagers.AddComponent<ActManager>().m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First });
         GameplayManager l_oGameplay = l_oManagers.AddComponent<GameplayManager>();
