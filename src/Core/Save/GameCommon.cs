@@ -70,6 +70,29 @@ public class GameCommon : SceneSingleton<GameCommon>
         setGenericModifiers();
     }
 
+    // A new run save from the hub: the chosen party, the act's starting resources (as the hub shows them), no map yet; written at once
+    public void startNewRun()
+    {
+        DataManager.SaveDataRun = new SaveDataRun();
+        DataManager.SaveDataRun.initialize();
+        Progression.m_iRunsPlayed++;
+        DataManager.SaveDataRun.m_iRunID = Progression.m_iRunsPlayed;
+        foreach (PartyCharacterData l_oCharacter in Progression.m_aoInitialCharactersChosen)
+        {
+            DataManager.SaveDataRun.addCharacter(l_oCharacter);
+        }
+        ActManager l_oActs = SceneSingleton<ActManager>.Instance;
+        l_oActs.setCurrentAct(Progression.m_eCurrentAct);
+        int l_iExtra = (int)getTotalModifierValue(eModifierStat.RunExtraResources);
+        foreach (emItem l_eItem in new[] { emItem.Gold, emItem.Food, emItem.Booze, emItem.Wood, emItem.Herbs, emItem.Scrap })
+        {
+            CurrentRun.addMaterials(l_eItem, l_oActs.getInitialResources(l_eItem) + l_iExtra, false);
+        }
+        DataManager.SaveDataRun.m_bRunStarted = true;
+        SceneSingleton<RiftAnalytics.AnalyticsManager>.Instance.handleRiftEvent(new start_run(true));
+        SceneSingleton<DataManager>.Instance.saveGame(false, true, true);
+    }
+
     // MODIFIERS
     public void setGenericModifiers()
     {
@@ -631,9 +654,10 @@ public class GameCommon : SceneSingleton<GameCommon>
     }
 
     // AYANUR CRAFTS (threads)
+    // Offered (its button, the strands counter) once strands of time have been gathered; the unlock itself is bought
     public bool areAyanurCraftsUnlocked()
     {
-        return Progression.m_bHasAyanurCraftsBeenBought;
+        return Progression.m_bHasAyanurCraftsBeenBought || Progression.getStrandsOfTime() > 0;
     }
 
     public int getAyanurCraftsUnlockPrice()
