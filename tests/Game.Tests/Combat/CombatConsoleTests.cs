@@ -31,8 +31,7 @@ public class CombatConsoleTests : GameTest
     {
         CombatScene l_oScene = CombatScene.build();
         Rift.Console l_oConsole = console();
-        l_oScene.m_oDialogueCombat.transform.parent.gameObject.SetActive(true);
-        EngineLoop.runFrames(30);
+        l_oScene.start();
         CombatManager l_oCombat = l_oScene.m_oCombat;
         GameEntity l_oFighter = l_oCombat.getAllAllies()[1], l_oBandit = l_oCombat.getAllEnemies()[0];
 

@@ -106,7 +106,7 @@ public class CombatRulesTests : GameTest
         {
             Assert.True(m_oBandit.m_oModifiers.hasStatus(eStatus.Poisoned));
             EngineLoop.hold("UIRandom");
-            EngineLoop.runFrames(300);
+            EngineLoop.runFrames(420);
             Assert.True(m_oScene.m_oCombat.getCurrentTeam().m_bHumanTeam);
             Assert.Equal(9f - i, m_oBandit.m_oCombat.m_fCurrentLife);
         }

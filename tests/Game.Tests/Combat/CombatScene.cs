@@ -172,6 +172,9 @@ public class CombatScene
         l_oTeam.m_oEntitiesParent = child(l_oTeam, "Entities").transform;
         add<State>(l_oTeam, "Waiting");
         TeamBehavior_StartTeamTurn_CheckLoading l_oStart = state<TeamBehavior_StartTeamTurn_CheckLoading>(l_oTeam, "StartTurn");
+        CheckSkillEvents l_oEvents = state<CheckSkillEvents>(l_oTeam, "StartTurnEvents");
+        l_oEvents.m_oTeam = l_oTeam;
+        l_oEvents.m_oOnSkillEvent = eOnEventSkillType.OnStartTurn;
         TeamCheckModifiers l_oModifiers = state<TeamCheckModifiers>(l_oTeam, "Modifiers");
         TeamCheckStatus l_oStatus = state<TeamCheckStatus>(l_oTeam, "Status");
         TeamSelectCharacters l_oSelect = state<TeamSelectCharacters>(l_oTeam, "Select");
@@ -179,8 +182,9 @@ public class CombatScene
         set(l_oEndStatus, "m_bStartTurnOrEnd", false);
         TeamEvent_FinishTeamTurn l_oFinish = state<TeamEvent_FinishTeamTurn>(l_oTeam, "Finish");
         l_oTeam.m_oStateStartTurn = l_oStart.GetComponent<State>();
-        l_oStart.m_oNextState_Normal = l_oModifiers.GetComponent<State>();
-        l_oStart.m_oNextState = l_oModifiers.GetComponent<State>();
+        l_oStart.m_oNextState_Normal = l_oEvents.GetComponent<State>();
+        l_oStart.m_oNextState = l_oEvents.GetComponent<State>();
+        l_oEvents.m_oNextState = l_oModifiers.GetComponent<State>();
         l_oModifiers.m_oNextState = l_oStatus.GetComponent<State>();
         l_oStatus.m_oNextState = l_oSelect.GetComponent<State>();
         l_oSelect.m_oNextState = l_oEndStatus.GetComponent<State>();
@@ -391,7 +395,7 @@ public class CombatScene
     public void start()
     {
         m_oDialogueCombat.transform.parent.gameObject.SetActive(true);
-        EngineLoop.runFrames(30);
+        EngineLoop.runFrames(120);
     }
 
     // The pointer over an entity: the stand-in physics gets the scene's cursor colliders, the mouse goes to its screen position.
