@@ -17,11 +17,6 @@ public class CombatScene
     public Collider m_oFloor;
     public GameEntity m_oHeroPrefab, m_oHero2Prefab, m_oEnemyPrefab, m_oCrystalPrefab;
 
-    public static T manager<T>(GameObject _oManagers) where T : Component
-    {
-        return _oManagers.GetComponent<T>() ?? _oManagers.AddComponent<T>();
-    }
-
     // An entity prefab: the GameEntity, its components container (one E component a child), its UI, its machine states.
     public GameEntity entity(Transform _oPrefabs, string _sID, eEntityType _eType, float _fLife, Skill _oSkill)
     {
