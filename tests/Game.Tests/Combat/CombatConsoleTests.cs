@@ -27,7 +27,7 @@ public class CombatConsoleTests : GameTest
     }
 
     [Fact]
-    public void combatCommandsAddStatusAndAPHideTheUIDamageAndEndTheTurnToAWin()
+    public void combatCommandsChangeTheHeroesHideTheUIDamageAndEndTheTurnToAWin()
     {
         CombatScene l_oScene = CombatScene.build();
         Rift.Console l_oConsole = console();
@@ -41,6 +41,10 @@ public class CombatConsoleTests : GameTest
         Assert.True(l_oFighter.m_oModifiers.hasStatus(eStatus.Poisoned));
         type("add ap 1 hero_fighter");
         Assert.Equal(3, l_oFighter.m_oCombat.getActionPointsLeft());
+        type("increase hunger hero_fighter");
+        Assert.Equal(eStatusHunger.HUNGRY, l_oFighter.m_oCharacter.m_eStatusHunger);
+        type("add corruption 5 hero_fighter");
+        Assert.Equal(5f, l_oFighter.m_oHero.m_fBlight);
         type("show combat ui false");
         Assert.False(l_oFighter.m_oElementUI.gameObject.activeSelf || CombatUI.Instance.m_oEndTurn.gameObject.activeSelf);
         type("show combat ui true");
