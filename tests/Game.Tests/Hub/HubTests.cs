@@ -123,4 +123,31 @@ public class HubTests : GameTest
         Assert.Equal(new[] { "crystal", "rogue" }, DataManager.SaveDataRun.m_aoCharacters.ConvertAll(c => c.ID));
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void theStartButtonTakesTheNewRunToTheFirstStateOfItsGeneratedMap()
+    {
+        HubScene.boot(() =>
+        {
+            HubScene.crystalPrefab();
+            HubScene.heroPrefab("warrior", (eAdventurerClass)1);
+        });
+        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
+        // The run's first state goes to the map of the same game scene (ToMap), which generates the new run's map
+        l_oStartRun.gameObject.AddComponent<ToMap>();
+        GameObject l_oManagers = GameObject.Find("managers");
+        l_oManagers.AddComponent<Deb>();
+        MapScene l_oMap = new MapScene(l_oManagers, SceneSingleton<ManagementUI>.Instance);
+        l_oTower.transform.parent.gameObject.SetActive(true);
+        EngineLoop.runFrames(3);
+
+        HubScene.click((CursorTarget)HubScene.get(l_oTower, "m_oStartRunButton"));
+        Assert.True(HubScene.runUntil(() => l_oMap.m_oUpdateMap.enabled, 30));
+        Assert.True(l_oMap.m_oManager.MapNodes.Count > MapScene.COLUMNS);
+        Assert.Same(l_oMap.m_oManager.MapNodes[0], l_oMap.m_oManager.CurrentNode);
+        Assert.Equal(eGameLocation.Map, SceneSingleton<GameplayManager>.Instance.getGameLocation());
+        Assert.Equal(0, JsonUtility.FromJson<SaveDataRun>(File.ReadAllText(DataManager.getSavePath(DataManager.RUN_FILE))).m_iCurrentNodeIndex);
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }
