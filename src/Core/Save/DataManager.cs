@@ -87,6 +87,7 @@ public class DataManager : SceneSingleton<DataManager>
         m_bLoadDone = false;
         SaveDataRun = read<SaveDataRun>(RUN_FILE) ?? createEmptyRun();
         SceneSingleton<GameCommon>.Instance.clearInventory();
+        SceneSingleton<ActManager>.Instance.setCurrentAct(SaveDataProgression.m_eCurrentAct);
         SaveDataRun.load();
         m_bLoadDone = true;
     }

@@ -67,7 +67,7 @@ public class NodeTests : GameTest
         }
     }
 
-    // The game scene with what every node needs from it: the dialogue box, the combat side, the run's act
+    // The game scene with what every node needs from it: the dialogue box, the combat side
     private static MapScene mainScene()
     {
         MapScene oScene = new MapScene();
@@ -98,10 +98,6 @@ public class NodeTests : GameTest
             oPool.m_oObjectToPool = oSkill;
             MapScene.set(oStats, sPool, oPool);
         }
-        // The run's act, as the run's start sets it (nothing in the code calls setCurrentAct)
-        ActManager oActs = MapScene.placed<ActManager>();
-        oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First, m_avDifficulty = new[] { new Vector2(1f, 3f) }, m_aoDifficultyCurve = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f) } });
-        oActs.setCurrentAct(eActs.First);
         return oScene;
     }
 
@@ -258,6 +254,21 @@ public class NodeTests : GameTest
         Assert.Equal(eMapPart.Second, DataManager.SaveDataRun.m_eMapPart);
         Assert.True(oScene.m_oSecondMap.gameObject.activeInHierarchy);
         Assert.Equal(asSecond, MapScene.layout(oScene.m_oManager));
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void aContinuedRunIsPlayedInTheActOfTheProgressionSave()
+    {
+        MapScene oScene = mainScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+
+        // The next session continues the saved run: its next node's combat reads the act's difficulty
+        EngineLoop.reset();
+        oScene = mainScene();
+        oScene.startRun(true);
+        travel(oScene, 1);
         Assert.Empty(EngineLoop.exceptions);
     }
 }
