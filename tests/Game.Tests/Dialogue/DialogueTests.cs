@@ -34,16 +34,17 @@ public class DialogueTests : GameTest
     }
 
     [Fact]
-    public void dialogueShowsItsTextThenItsOptionsAndTheChosenOptionRunsNext()
+    public void dialogueShowsItsTextThenItsOptionsAndTheClickedOptionRunsNext()
     {
         GameObject l_oManagers = new GameObject("Managers");
         l_oManagers.AddComponent<SoundManager>().m_oLootWindowAppearSound = ScriptableObject.CreateInstance<SoundUnit>();
         l_oManagers.AddComponent<MenuManager>();
         l_oManagers.AddComponent<RiftAnalytics.AnalyticsManager>();
         l_oManagers.AddComponent<RewiredManager>();
-        l_oManagers.AddComponent<CursorManager>().enabled = false;
         l_oManagers.AddComponent<DataManager>();
         l_oManagers.AddComponent<GameplayManager>();
+        NodeScene.cursor();
+        NodeScene.inactive<CombatManager>();
         DialogueManager l_oManager = l_oManagers.AddComponent<DialogueManager>();
         set(l_oManager, "m_oDialogueCanvas", l_oManagers.AddComponent<Canvas>());
         set(l_oManager, "m_oVisual", new GameObject("Visual"));
@@ -68,8 +69,8 @@ public class DialogueTests : GameTest
         Assert.Equal(new[] { "A stranger blocks the road.", "dlg/fight", "dlg/flee" }, shownTexts(l_oManager));
         Assert.False(l_oFight.enabled || l_oFlee.enabled || l_oDialogue.hasFinishedSequence());
 
-        EngineLoop.hold("UINum2");
-        EngineLoop.runFrames(5);
+        NodeScene.click(l_oManager.m_oDialoguePopupsContainer.GetChild(2));
+        EngineLoop.runFrames(3);
         Assert.False(l_oFight.gameObject.activeSelf);
         Assert.Equal(new[] { "A stranger blocks the road.", "dlg/fight", "dlg/flee", "You run away." }, shownTexts(l_oManager));
         Assert.True(l_oDialogue.hasFinishedSequence());
