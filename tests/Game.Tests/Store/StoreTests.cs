@@ -1,41 +1,25 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static NodeScene;
 
 public class StoreTests : GameTest
 {
-    private static void set(object _oTarget, string _sField, object _oValue)
-    {
-        _oTarget.GetType().GetField(_sField, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(_oTarget, _oValue);
-    }
-
-    // Scene managers (found through their singletons) and prefabs: inactive, as their Awake wants the whole scene
-    private static T inactive<T>() where T : Component
-    {
-        GameObject l_oObject = new GameObject(typeof(T).Name);
-        l_oObject.SetActive(false);
-        return l_oObject.AddComponent<T>();
-    }
-
-    private static GameObject child(Component _oParent, string _sName)
-    {
-        GameObject l_oObject = new GameObject(_sName);
-        l_oObject.transform.SetParent(_oParent.transform);
-        return l_oObject;
-    }
-
+    // The store visual prefab: a buy button on the item
     private static StoreItemVisual visualTemplate()
     {
         GameObject l_oTemplate = new GameObject("storeItemVisual");
         l_oTemplate.SetActive(false);
         StoreItemVisual l_oVisual = l_oTemplate.AddComponent<StoreItemVisual>();
         l_oVisual.m_oGoldIcon = l_oTemplate.AddComponent<Image>();
+        l_oTemplate.AddComponent<PickStoreItem>();
+        l_oVisual.m_oCursorTarget = l_oTemplate.AddComponent<CursorTarget>();
+        l_oVisual.m_oCursorTarget.m_goSelectableTarget = l_oTemplate;
         return l_oVisual;
     }
 
     [Fact]
-    public void buyingTakesTheDiscountedPriceOnlyWithEnoughGoldAndSellingGivesHalfTheValueBack()
+    public void aClickBuysAtTheDiscountedPriceOnlyWithEnoughGoldAndTheSellTabSellsForHalfTheValue()
     {
         new GameObject("SystemManager").AddComponent<SystemManager>();
         EngineLoop.runFrames(2);
@@ -47,25 +31,27 @@ public class StoreTests : GameTest
 
         inactive<PopUpManager>().m_oPopSpecialClickFX = inactive<NumbersUI>();
         PopUpManager.Instance.m_oPopupContainerTemplate = inactive<PopupContainers>();
-        inactive<CursorManager>();
-        GameplayManager l_oGameplay = inactive<GameplayManager>();
-        l_oGameplay.m_oManagementCamera = new GameObject("camera").AddComponent<Camera>();
-        l_oGameplay.m_oStoreItemVisualTemplate = visualTemplate().gameObject;
+        cursor();
+        inactive<CombatManager>();
+        inactive<DialogueManager>();
+        SceneSingleton<GameplayManager>.Instance.m_oStoreItemVisualTemplate = visualTemplate().gameObject;
         ManagementUI l_oUI = inactive<ManagementUI>();
         l_oUI.m_oButtons = new GameObject("buttons");
         l_oUI.m_oTeamButton = new GameObject("team").AddComponent<CursorTarget>();
-        inactive<CombatManager>();
         inactive<EquipmentManager>();
         inactive<RiftAnalytics.AnalyticsManager>();
 
+        // The store of the node scene waits, switched off, for its dialogue
         Store l_oStore = inactive<Store>();
+        l_oStore.enabled = false;
+        child<State>(l_oStore, "Browsing").gameObject.AddComponent<UpdateStore>();
         GameObject l_oBuyMode = child(l_oStore, "buy");
         GameObject l_oSellMode = child(l_oStore, "sell");
         set(l_oStore, "m_oVisual", child(l_oStore, "visual"));
         set(l_oStore, "m_oBuyMode", l_oBuyMode);
         set(l_oStore, "m_oSellMode", l_oSellMode);
-        CursorTarget l_oSellCursor = child(l_oStore, "sellTab").AddComponent<CursorTarget>();
-        set(l_oStore, "m_oSellModuleCursor", l_oSellCursor);
+        CursorTarget l_oSellTab = button(l_oStore, "sellTab");
+        set(l_oStore, "m_oSellModuleCursor", l_oSellTab);
         StoreModule l_oModule = l_oBuyMode.AddComponent<StoreModule>();
         l_oModule.m_oItemsParent = l_oBuyMode.transform;
         l_oModule.m_vSlots = new Vector2(1f, 1f);
@@ -81,26 +67,30 @@ public class StoreTests : GameTest
         l_oSlot.m_oItemVisualEmpty = child(l_oSlot, "empty");
         l_oSellModule.m_oItemInventoryButton = l_oSlot;
         l_oStore.gameObject.SetActive(true);
-        EngineLoop.runFrames(2);
 
-        // As DialogueShowStore opens it, at half price for the one discounted slot
-        l_oStore.activate();
-        l_oStore.startStore(0.5f);
+        // The merchant's dialogue opens it at half price for the one discounted slot
+        State l_oNode = inactive<StateMachine>();
+        Dialogue l_oDialogue = child<Dialogue>(l_oNode, "Merchant");
+        DialogueShowStore l_oShowStore = l_oDialogue.gameObject.AddComponent<DialogueShowStore>();
+        l_oShowStore.m_oStore = l_oStore;
+        l_oShowStore.m_fDiscount = 0.5f;
+        l_oNode.gameObject.SetActive(true);
+        EngineLoop.runFrames(2);
         StoreItemVisual l_oOffer = Assert.Single(l_oModule.UsedItemVisuals);
         Assert.Same(l_oSword, l_oOffer.m_oItem);
         Assert.Equal(5, l_oOffer.m_iPrice);
         Assert.True(l_oBuyMode.activeSelf);
         Assert.False(l_oSellMode.activeSelf);
 
-        // A buy button with too little gold: refused, a pop-up says so
+        // Too little gold: refused, a pop-up says so
         GameCommon.CurrentRun.addMaterials(emItem.Gold, 4);
-        Store.m_oCurrent.clickButton(l_oOffer);
+        click(l_oOffer);
         Assert.Equal(4, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
         Assert.Empty(DataManager.SaveDataRun.m_asInventory);
         Assert.Single(CursorManager.Instance.GetComponentsInChildren<NumbersUI>(true));
 
         GameCommon.CurrentRun.addMaterials(emItem.Gold, 3);
-        Store.m_oCurrent.clickButton(l_oOffer);
+        click(l_oOffer);
         Assert.Equal(2, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
         Assert.Equal("sword", Assert.Single(DataManager.SaveDataRun.m_asInventory).ID);
         Assert.Equal(0, l_oOffer.m_iQuantity);
@@ -108,18 +98,17 @@ public class StoreTests : GameTest
 
         // Sold out: a further click takes nothing
         GameCommon.CurrentRun.addMaterials(emItem.Gold, 10);
-        Store.m_oCurrent.clickButton(l_oOffer);
+        click(l_oOffer);
         Assert.Equal(12, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
         Assert.Single(DataManager.SaveDataRun.m_asInventory);
 
-        // The sell tab, as UpdateStore passes the click on: the owned sword is offered at half its value
-        CursorManager.TargetClicked = l_oSellCursor;
-        l_oStore.updateStore();
+        // The sell tab: the owned sword is offered at half its value
+        click(l_oSellTab);
         Assert.True(l_oSellMode.activeSelf);
         Assert.False(l_oBuyMode.activeSelf);
         StoreItemVisual l_oSale = Assert.Single(l_oSellMode.GetComponentsInChildren<StoreItemVisual>());
         Assert.Equal(5, l_oSale.m_iPrice);
-        Store.m_oCurrent.clickButton(l_oSale);
+        click(l_oSale);
         Assert.Equal(17, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
         Assert.Empty(DataManager.SaveDataRun.m_asInventory);
         Assert.Empty(EngineLoop.exceptions);
