@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static NodeScene;
+
+public class LevelUpTests : GameTest
+{
+    private static Skill skill(string _sID)
+    {
+        GameObject l_oPrefab = new GameObject(_sID);
+        l_oPrefab.SetActive(false);
+        Skill l_oSkill = l_oPrefab.AddComponent<Skill>();
+        l_oSkill.ID = _sID;
+        Object.FindObjectOfType<ContentManager>().m_aoAllRewards.Add(l_oSkill);
+        return l_oSkill;
+    }
+
+    // A reward card of the level-up screen: the skill visual with its pick button
+    private static SkillVisual card(int _iIndex)
+    {
+        GameObject l_oCard = new GameObject("card" + _iIndex);
+        l_oCard.SetActive(false);
+        SkillVisual l_oVisual = fill(child<SkillVisual>(l_oCard.transform, "skill"));
+        child<Image>(l_oVisual.m_oActionsPointsContainer, "pip");
+        l_oVisual.gameObject.AddComponent<PickButton>();
+        l_oVisual.m_oCursorTarget = l_oVisual.gameObject.AddComponent<CursorTarget>();
+        l_oVisual.m_oCursorTarget.m_goSelectableTarget = l_oVisual.gameObject;
+        SceneSingleton<ManagementUI>.Instance.m_aoLevelUpItemVisualsObjects.Add(l_oCard);
+        l_oCard.SetActive(true);
+        return l_oVisual;
+    }
+
+    [Fact]
+    public void aTomeLevelUpOffersThreeSkillsARerollOffersAgainAndTheClickedOneIsLearnt()
+    {
+        managers();
+        inactive<CombatUI>();
+        hud().m_oLevelUpSkillsRerollPick3 = button(null, "Reroll");
+        SkillProbabilityTable l_oTable = inactive<SkillProbabilityTable>();
+        l_oTable.m_aoTableRows = new List<ProbabilityTable.TableRow> { new ProbabilityTable.TableRow { m_f1 = 1f } };
+        LevelUpManager l_oLevelUp = new GameObject("LevelUpManager").AddComponent<LevelUpManager>();
+        set(l_oLevelUp, "m_oSkillProbabilityTable", l_oTable);
+        SkillVisual[] l_aoCards = { card(0), card(1), card(2) };
+
+        PartyCharacterData l_oHero = PartyCharacterData.createCharacter(hero("hero_fighter", skill("cleave"), skill("parry"), skill("shout"), skill("charge")), true, true);
+        DataManager.SaveDataRun.addCharacter(l_oHero);
+        EngineLoop.runFrame();
+
+        // A skill tome used on the hero
+        l_oLevelUp.showPick3Skills(l_oHero);
+        EngineLoop.runFrames(60);
+        click(SceneSingleton<ManagementUI>.Instance.m_oLevelUpSkillsRerollPick3);
+        Assert.Equal(1, GameCommon.CurrentRun.m_iRerollsUsed);
+        EngineLoop.runFrames(60);
+        Assert.True(l_oLevelUp.isPickingSkill());
+        string l_sPicked = (l_aoCards[1].m_oItem as LevelUpItem).m_oReward.getID();
+        Assert.Equal(3, new HashSet<string> { l_sPicked, (l_aoCards[0].m_oItem as LevelUpItem).m_oReward.getID(), (l_aoCards[2].m_oItem as LevelUpItem).m_oReward.getID() }.Count);
+
+        click(l_aoCards[1]);
+        Assert.False(l_oLevelUp.isLevelingUp());
+        Assert.Equal(new[] { l_sPicked }, l_oHero.m_asLevelUpRewardsObtained);
+        Assert.DoesNotContain(l_sPicked, l_oHero.m_asAvailableLevelUpRewards);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+}
