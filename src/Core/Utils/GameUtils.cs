@@ -1337,10 +1337,8 @@ public static class GameUtils
 
     public static bool areThereTooManyPeople()
     {
-        return !CombatManager.isNull() && CombatManager.Instance.getAllEntities().Count(e => e != null && e.isCharacter()) > MAX_CHARACTERS_IN_COMBAT;
+        return DataManager.SaveDataRun.m_aoCharacters.Count > GameCommon.CurrentRun.m_oParty.MaxSize;
     }
-
-    public const int MAX_CHARACTERS_IN_COMBAT = 24;
 
     public static void destroyShapePolygonUnusedStuff(ShapePolygon _oShape)
     {

@@ -5,6 +5,11 @@ using static NodeScene;
 
 public class StoreTests : GameTest
 {
+    private Store m_oStore;
+    private StoreModule m_oModule;
+    private GameObject m_oBuyMode, m_oSellMode;
+    private CursorTarget m_oSellTab;
+
     // The store visual prefab: a buy button on the item
     private static StoreItemVisual visualTemplate()
     {
@@ -18,69 +23,70 @@ public class StoreTests : GameTest
         return l_oVisual;
     }
 
-    [Fact]
-    public void aClickBuysAtTheDiscountedPriceOnlyWithEnoughGoldAndTheSellTabSellsForHalfTheValue()
+    private static Item offer(Item _oItem, string _sID, emItem _eType, int _iPrice)
     {
-        new GameObject("SystemManager").AddComponent<SystemManager>();
-        EngineLoop.runFrames(2);
-        Item l_oSword = new GameObject("Sword").AddComponent<Item>();
-        l_oSword.ID = "sword";
-        l_oSword.m_iType = emItem.Weapon;
-        l_oSword.m_oPrice = new ResourceCount(emItem.Gold, 10);
-        set(l_oSword, "m_iBaseValue", 10);
+        _oItem.ID = _sID;
+        _oItem.m_iType = _eType;
+        _oItem.m_oPrice = new ResourceCount(emItem.Gold, _iPrice);
+        set(_oItem, "m_iBaseValue", _iPrice);
+        return _oItem;
+    }
 
-        inactive<PopUpManager>().m_oPopSpecialClickFX = inactive<NumbersUI>();
-        PopUpManager.Instance.m_oPopupContainerTemplate = inactive<PopupContainers>();
-        cursor();
-        inactive<CombatManager>();
-        inactive<DialogueManager>();
+    // The node scene: its store, switched off until the merchant's dialogue opens it with the discount
+    private void openStore(Item _oOffer, float _fDiscount)
+    {
         SceneSingleton<GameplayManager>.Instance.m_oStoreItemVisualTemplate = visualTemplate().gameObject;
-        ManagementUI l_oUI = inactive<ManagementUI>();
-        l_oUI.m_oButtons = new GameObject("buttons");
-        l_oUI.m_oTeamButton = new GameObject("team").AddComponent<CursorTarget>();
-        inactive<EquipmentManager>();
-        inactive<RiftAnalytics.AnalyticsManager>();
-
-        // The store of the node scene waits, switched off, for its dialogue
-        Store l_oStore = inactive<Store>();
-        l_oStore.enabled = false;
-        child<State>(l_oStore, "Browsing").gameObject.AddComponent<UpdateStore>();
-        GameObject l_oBuyMode = child(l_oStore, "buy");
-        GameObject l_oSellMode = child(l_oStore, "sell");
-        set(l_oStore, "m_oVisual", child(l_oStore, "visual"));
-        set(l_oStore, "m_oBuyMode", l_oBuyMode);
-        set(l_oStore, "m_oSellMode", l_oSellMode);
-        CursorTarget l_oSellTab = button(l_oStore, "sellTab");
-        set(l_oStore, "m_oSellModuleCursor", l_oSellTab);
-        StoreModule l_oModule = l_oBuyMode.AddComponent<StoreModule>();
-        l_oModule.m_oItemsParent = l_oBuyMode.transform;
-        l_oModule.m_vSlots = new Vector2(1f, 1f);
-        l_oModule.m_vNumberOfDiscountedTotal = new Vector2Int(1, 1);
+        SceneSingleton<GameplayManager>.Instance.m_oStoreRecruitmentVisualTemplate = SceneSingleton<GameplayManager>.Instance.m_oStoreItemVisualTemplate;
+        m_oStore = inactive<Store>();
+        m_oStore.enabled = false;
+        State l_oBrowsing = child<State>(m_oStore, "Browsing");
+        l_oBrowsing.gameObject.AddComponent<UpdateStore>();
+        State l_oRemove = child<State>(m_oStore, "RemoveAdventurer");
+        set(l_oRemove.gameObject.AddComponent<UpdateRemoveCharacters>(), "m_oOnEndState", l_oBrowsing);
+        set(m_oStore, "m_oRemoveAdventurerState", l_oRemove);
+        m_oBuyMode = child(m_oStore, "buy");
+        m_oSellMode = child(m_oStore, "sell");
+        set(m_oStore, "m_oVisual", child(m_oStore, "visual"));
+        set(m_oStore, "m_oBuyMode", m_oBuyMode);
+        set(m_oStore, "m_oSellMode", m_oSellMode);
+        m_oSellTab = button(m_oStore, "sellTab");
+        set(m_oStore, "m_oSellModuleCursor", m_oSellTab);
+        m_oModule = m_oBuyMode.AddComponent<StoreModule>();
+        m_oModule.m_oItemsParent = m_oBuyMode.transform;
+        m_oModule.m_vSlots = new Vector2(1f, 1f);
+        m_oModule.m_vNumberOfDiscountedTotal = new Vector2Int(1, 1);
         ItemSpawner l_oSpawner = new ItemSpawner();
-        l_oSpawner.m_aoItemLists.Add(new ProbabilityPair<ItemInterfaceClass>(new ItemInterfaceClass { m_oItemInterface = l_oSword }, 1f));
-        l_oModule.m_aoItemSpawners.Add(l_oSpawner);
-        StoreSellModuleEquipment l_oSellModule = l_oSellMode.AddComponent<StoreSellModuleEquipment>();
-        l_oSellModule.m_oItemsParent = l_oSellMode.transform;
+        l_oSpawner.m_aoItemLists.Add(new ProbabilityPair<ItemInterfaceClass>(new ItemInterfaceClass { m_oItemInterface = _oOffer }, 1f));
+        m_oModule.m_aoItemSpawners.Add(l_oSpawner);
+        StoreSellModuleEquipment l_oSellModule = m_oSellMode.AddComponent<StoreSellModuleEquipment>();
+        l_oSellModule.m_oItemsParent = m_oSellMode.transform;
         ItemVisualEmptyAndEquipment l_oSlot = inactive<ItemVisualEmptyAndEquipment>();
         l_oSlot.m_oItemVisual = visualTemplate();
         l_oSlot.m_oItemVisual.transform.SetParent(l_oSlot.transform);
         l_oSlot.m_oItemVisualEmpty = child(l_oSlot, "empty");
         l_oSellModule.m_oItemInventoryButton = l_oSlot;
-        l_oStore.gameObject.SetActive(true);
+        m_oStore.gameObject.SetActive(true);
 
-        // The merchant's dialogue opens it at half price for the one discounted slot
         State l_oNode = inactive<StateMachine>();
-        Dialogue l_oDialogue = child<Dialogue>(l_oNode, "Merchant");
-        DialogueShowStore l_oShowStore = l_oDialogue.gameObject.AddComponent<DialogueShowStore>();
-        l_oShowStore.m_oStore = l_oStore;
-        l_oShowStore.m_fDiscount = 0.5f;
+        DialogueShowStore l_oShowStore = child<Dialogue>(l_oNode, "Merchant").gameObject.AddComponent<DialogueShowStore>();
+        l_oShowStore.m_oStore = m_oStore;
+        l_oShowStore.m_fDiscount = _fDiscount;
         l_oNode.gameObject.SetActive(true);
         EngineLoop.runFrames(2);
-        StoreItemVisual l_oOffer = Assert.Single(l_oModule.UsedItemVisuals);
+    }
+
+    [Fact]
+    public void aClickBuysAtTheDiscountedPriceOnlyWithEnoughGoldAndTheSellTabSellsForHalfTheValue()
+    {
+        managers();
+        hud();
+        Item l_oSword = offer(new GameObject("Sword").AddComponent<Item>(), "sword", emItem.Weapon, 10);
+        openStore(l_oSword, 0.5f);
+        StoreItemVisual l_oOffer = Assert.Single(m_oModule.UsedItemVisuals);
         Assert.Same(l_oSword, l_oOffer.m_oItem);
         Assert.Equal(5, l_oOffer.m_iPrice);
-        Assert.True(l_oBuyMode.activeSelf);
-        Assert.False(l_oSellMode.activeSelf);
+        Assert.True(m_oBuyMode.activeSelf);
+        Assert.False(m_oSellMode.activeSelf);
 
         // Too little gold: refused, a pop-up says so
         GameCommon.CurrentRun.addMaterials(emItem.Gold, 4);
@@ -103,14 +109,48 @@ public class StoreTests : GameTest
         Assert.Single(DataManager.SaveDataRun.m_asInventory);
 
         // The sell tab: the owned sword is offered at half its value
-        click(l_oSellTab);
-        Assert.True(l_oSellMode.activeSelf);
-        Assert.False(l_oBuyMode.activeSelf);
-        StoreItemVisual l_oSale = Assert.Single(l_oSellMode.GetComponentsInChildren<StoreItemVisual>());
+        click(m_oSellTab);
+        Assert.True(m_oSellMode.activeSelf);
+        Assert.False(m_oBuyMode.activeSelf);
+        StoreItemVisual l_oSale = Assert.Single(m_oSellMode.GetComponentsInChildren<StoreItemVisual>());
         Assert.Equal(5, l_oSale.m_iPrice);
         click(l_oSale);
         Assert.Equal(17, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
         Assert.Empty(DataManager.SaveDataRun.m_asInventory);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void aRecruitBoughtPastTheMaxPartySizeJoinsThenTheClickedAdventurerLeaves()
+    {
+        managers();
+        ManagementUI l_oUI = hud();
+        l_oUI.m_oRemoveCharactersButtonContainer = new GameObject("RemoveButtons").transform;
+        RemoveCharacter l_oTemplate = inactive<RemoveCharacter>();
+        set(l_oTemplate, "m_oCharacterUI", child<CharacterInUI>(l_oTemplate, "Character"));
+        set(l_oTemplate, "m_oCursorTarget", button(l_oTemplate, "Button"));
+        l_oUI.m_oRemoveCharacterButton = l_oTemplate;
+        SceneSingleton<CommonStats>.Instance.m_iMaxCharactersIncludingCrystal = 2;
+        GameEntity l_oFighter = hero("hero_fighter");
+        PartyCharacterData l_oFirst = PartyCharacterData.createCharacter(l_oFighter, true, true);
+        DataManager.SaveDataRun.addCharacter(l_oFirst);
+        DataManager.SaveDataRun.addCharacter(PartyCharacterData.createCharacter(l_oFighter, true, true));
+        Adventurer l_oRecruit = (Adventurer)offer(new GameObject("Recruit").AddComponent<Adventurer>(), "recruit_fighter", emItem.Character, 10);
+        l_oRecruit.m_oEntity = l_oFighter;
+        openStore(l_oRecruit, 0f);
+
+        GameCommon.CurrentRun.addMaterials(emItem.Gold, 10);
+        click(Assert.Single(m_oModule.UsedItemVisuals));
+        Assert.Equal(0, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
+        Assert.Equal(3, DataManager.SaveDataRun.m_aoCharacters.Count);
+        RemoveCharacter[] l_aoButtons = l_oUI.m_oRemoveCharactersButtonContainer.GetComponentsInChildren<RemoveCharacter>();
+        Assert.Equal(3, l_aoButtons.Length);
+
+        click(l_aoButtons[0].Target);
+        Assert.Equal(2, DataManager.SaveDataRun.m_aoCharacters.Count);
+        Assert.DoesNotContain(l_oFirst, DataManager.SaveDataRun.m_aoCharacters);
+        Assert.Empty(l_oUI.m_oRemoveCharactersButtonContainer.GetComponentsInChildren<RemoveCharacter>());
+        Assert.True(m_oStore.GetComponentInChildren<UpdateStore>().m_oState.enabled);
         Assert.Empty(EngineLoop.exceptions);
     }
 }
