@@ -487,6 +487,7 @@ public class Campfire : SceneSingleton<Campfire>
     public void endCampfire()
     {
         m_bInCampfire = false;
+        SceneSingleton<GameplayManager>.Instance.advanceTimeOfDay(false);
 
         this.m_iDeadPerDay = 0;
 

@@ -1,0 +1,106 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static NodeScene;
+
+public class CampfireTests : GameTest
+{
+    private static T step<T>(State _oMachine, string _sName) where T : Behavior
+    {
+        return child<State>(_oMachine, _sName).gameObject.AddComponent<T>();
+    }
+
+    [Fact]
+    public void aCampfireNightBurnsWoodFeedsTheHeroesAddsBlightAndTheNextMorningComes()
+    {
+        managers();
+        hud();
+        CombatUI l_oCombatUI = fill(inactive<CombatUI>());
+        l_oCombatUI.m_oCampfireSleepButton = button(null, "Sleep");
+        l_oCombatUI.m_oAddWoodButton = button(null, "AddWood").gameObject;
+        l_oCombatUI.m_aoStatusKeyWordsUI.Add(new CombatUI.StatusKeywordUI { m_eKeyword = eStatus.Blighted });
+        Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
+        fill(l_oCampfire);
+        fill(inactive<SoundManager>());
+        ActManager l_oActs = inactive<ActManager>();
+        l_oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First });
+        l_oActs.setCurrentAct(eActs.First);
+        DamageManager l_oDamage = fill(inactive<DamageManager>());
+        l_oDamage.m_oStatusFX = fill(child<StatusNumbersUI>(l_oDamage, "StatusFX"));
+        l_oDamage.m_oBlightedStatusFX = fill(child<StatusNumbersUI>(l_oDamage, "BlightFX"));
+        MapManager l_oMap = inactive<MapManager>();
+        l_oMap.m_oMapParty = child<MapParty>(l_oMap, "Party");
+        Team l_oTeam = inactive<Team>();
+        l_oTeam.m_bHumanTeam = true;
+        SceneSingleton<CombatManager>.Instance.m_oTeamPrefab = l_oTeam;
+        NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
+
+        SubScene l_oSubScene = inactive<SubScene>();
+        fill(l_oSubScene).m_oLightConfiguration = fill(l_oSubScene.m_oLightConfiguration);
+        foreach (string l_sLight in new[] { "morning", "noon", "evening", "night" })
+        {
+            l_oSubScene.m_oLightConfiguration.m_aoLights.Add(new LightConfiguration { m_sName = l_sLight, m_oGameObject = child<Light>(l_oSubScene.m_oLightConfiguration, l_sLight).gameObject });
+        }
+        l_oSubScene.m_oLightConfiguration.m_oWaterLakeMaterial = new Material((Shader)null);
+        Transform l_oSpawns = child(l_oSubScene, "CampfireSpawns").transform;
+        set(l_oSubScene, "m_oHumanTeamSpawnPointCampfire", l_oSpawns);
+        for (int i = 0; i < 3; i++)
+        {
+            child(child(l_oSpawns, "spot" + i).transform, "follower");
+            l_oCombatUI.m_aoCampfireActionsContainer.Add(fill(child<CampfireActionsContainer>(l_oCombatUI, "actions" + i)));
+        }
+        child<CampfirePosition>(l_oSubScene, "Fire");
+        l_oSubScene.gameObject.SetActive(true);
+
+        SceneSingleton<CommonStats>.Instance.m_oStatusBlight100Event = new ImpassOnEventSkill { m_oSkill = inactive<Skill>() };
+        DataManager.SaveDataRun.addCharacter(PartyCharacterData.createCharacter(crystal(), true, true));
+        GameEntity l_oFighter = hero("hero_fighter");
+        PartyCharacterData[] l_aoHeroes = { PartyCharacterData.createCharacter(l_oFighter, true, true), PartyCharacterData.createCharacter(l_oFighter, true, true) };
+        DataManager.SaveDataRun.addCharacter(l_aoHeroes[0]);
+        DataManager.SaveDataRun.addCharacter(l_aoHeroes[1]);
+        GameCommon.CurrentRun.addMaterials(emItem.Wood, 5);
+        GameCommon.CurrentRun.addMaterials(emItem.Food, 1);
+        SceneSingleton<GameplayManager>.Instance.advanceTimeOfDay(true);
+
+        // The campfire scene's night, state by state, entered at night as ToCampfireTimedEvent leaves it
+        StateMachine l_oNight = inactive<StateMachine>();
+        PrepareCampfire l_oPrepare = step<PrepareCampfire>(l_oNight, "Prepare");
+        InitCampfireSkills l_oInit = step<InitCampfireSkills>(l_oNight, "InitSkills");
+        UpdateCampfireSkills l_oSkills = step<UpdateCampfireSkills>(l_oNight, "Skills");
+        l_oSkills.gameObject.AddComponent<StartCampfireSkills>();
+        UpdateCampfireLightFire l_oFire = step<UpdateCampfireLightFire>(l_oNight, "LightFire");
+        UpdateCampfireEvents l_oEvents = step<UpdateCampfireEvents>(l_oNight, "Events");
+        UpdateCampfireDinnerTime l_oDinner = step<UpdateCampfireDinnerTime>(l_oNight, "Dinner");
+        UpdateCampfireAddCorruption l_oBlight = step<UpdateCampfireAddCorruption>(l_oNight, "Blight");
+        UpdateCampfireDawn l_oDawn = step<UpdateCampfireDawn>(l_oNight, "Dawn");
+        State l_oEnd = child<State>(l_oNight, "End");
+        l_oEnd.gameObject.AddComponent<EndCampfire>();
+        l_oEnd.gameObject.AddComponent<FinishCampfire>();
+        l_oPrepare.m_oNextState = l_oInit.GetComponent<State>();
+        set(l_oInit, "m_oTransitionTo", l_oSkills.GetComponent<State>());
+        set(l_oSkills, "m_oNextState", l_oFire.GetComponent<State>());
+        l_oFire.m_oNextState = l_oEvents.GetComponent<State>();
+        l_oEvents.m_oNextState = l_oDinner.GetComponent<State>();
+        l_oDinner.m_oNextState = l_oBlight.GetComponent<State>();
+        l_oBlight.m_oNextState = l_oDawn.GetComponent<State>();
+        l_oDawn.m_oNextState = l_oEnd;
+        l_oNight.gameObject.SetActive(true);
+        EngineLoop.runFrames(3);
+        Assert.True(l_oSkills.isEnabledAndRunning(), string.Join("\n", EngineLoop.exceptions));
+        Assert.Equal(3, l_oCampfire.m_aoMembers.Count);
+        Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
+
+        click(l_oCombatUI.m_oCampfireSleepButton);
+        EngineLoop.runFrames(600);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.True(l_oEnd.enabled);
+        Assert.Equal(2, GameCommon.CurrentRun.getMaterialQuantity(emItem.Wood));
+        Assert.Equal(0, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
+        Assert.Equal(new[] { eStatusHunger.HUNGRY, eStatusHunger.OK }, System.Array.ConvertAll(l_aoHeroes, h => h.m_eStatusHunger).OrderBy(h => h == eStatusHunger.OK));
+        Assert.All(l_aoHeroes, h => Assert.Equal(l_oCampfire.m_fCorruptionAdded, h.m_fBlight));
+        Assert.False(SceneSingleton<GameplayManager>.Instance.isCampingTime());
+        Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
+        Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        NodeInfo.NodeInfoMap = null;
+    }
+}
