@@ -103,4 +103,28 @@ public class CampfireTests : GameTest
         Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
         NodeInfo.NodeInfoMap = null;
     }
+
+    [Fact]
+    public void mapMovesWalkTheDayToNightTheCampKeepsTheNightAndItsEndBringsTheNextMorning()
+    {
+        GameplayManager l_oGameplay = new GameObject("GameplayManager").AddComponent<GameplayManager>();
+        DataManager.SaveDataRun = new SaveDataRun();
+        Assert.Equal(1, l_oGameplay.getCampfiresLeft(4));
+        Assert.Equal(2, l_oGameplay.getCampfiresLeft(8));
+        foreach (eTimeOfDay l_eTime in new[] { eTimeOfDay.Noon, eTimeOfDay.Evening, eTimeOfDay.Night })
+        {
+            Assert.False(l_oGameplay.isCampingTime());
+            l_oGameplay.advanceTimeOfDay(false);
+            Assert.Equal(l_eTime, DataManager.SaveDataRun.m_eTimeOfDay);
+        }
+        Assert.True(l_oGameplay.isCampingTime());
+        Assert.Equal(1, l_oGameplay.getCampfiresLeft(1));
+
+        l_oGameplay.advanceTimeOfDay(true);
+        Assert.Equal(eTimeOfDay.Night, DataManager.SaveDataRun.m_eTimeOfDay);
+        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
+        l_oGameplay.advanceTimeOfDay(false);
+        Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
+        Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+    }
 }
