@@ -170,6 +170,7 @@ public class GameplayManager : SceneSingleton<GameplayManager>
         ManagementUI l_oUI = SceneSingleton<ManagementUI>.Instance;
         if (l_oUI != null && l_oUI.m_oTeamScreen != null && !l_oUI.m_oTeamScreen.isActiveAndEnabled)
         {
+            l_oUI.m_oTeamScreen.setGameEntitiesUsed(DataManager.SaveDataRun.m_aoCharacters);
             l_oUI.m_oTeamScreen.changeToMe();
         }
     }
