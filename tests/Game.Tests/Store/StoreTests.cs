@@ -8,7 +8,7 @@ public class StoreTests : GameTest
     private Store m_oStore;
     private StoreModule m_oModule;
     private GameObject m_oBuyMode, m_oSellMode;
-    private CursorTarget m_oSellTab;
+    private CursorTarget m_oSellTab, m_oReroll;
 
     // The store visual prefab: a buy button on the item
     private static StoreItemVisual visualTemplate()
@@ -51,6 +51,8 @@ public class StoreTests : GameTest
         set(m_oStore, "m_oSellMode", m_oSellMode);
         m_oSellTab = button(m_oStore, "sellTab");
         set(m_oStore, "m_oSellModuleCursor", m_oSellTab);
+        m_oReroll = button(m_oStore, "reroll");
+        set(m_oStore, "m_oRerollCursor", m_oReroll);
         m_oModule = m_oBuyMode.AddComponent<StoreModule>();
         m_oModule.m_oItemsParent = m_oBuyMode.transform;
         m_oModule.m_vSlots = new Vector2(1f, 1f);
@@ -76,7 +78,7 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void aClickBuysAtTheDiscountedPriceOnlyWithEnoughGoldAndTheSellTabSellsForHalfTheValue()
+    public void aClickBuysAtTheDiscountedPriceOnlyWithEnoughGoldARerollRestocksAndTheSellTabSellsForHalfTheValue()
     {
         managers();
         hud();
@@ -107,6 +109,12 @@ public class StoreTests : GameTest
         click(l_oOffer);
         Assert.Equal(12, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
         Assert.Single(DataManager.SaveDataRun.m_asInventory);
+
+        // A reroll stocks the stall again
+        click(m_oReroll);
+        Assert.Equal(1, GameCommon.CurrentRun.m_iRerollsUsed);
+        Assert.NotSame(l_oOffer, Assert.Single(m_oModule.UsedItemVisuals));
+        Assert.Equal(1, m_oModule.UsedItemVisuals[0].m_iQuantity);
 
         // The sell tab: the owned sword is offered at half its value
         click(m_oSellTab);
