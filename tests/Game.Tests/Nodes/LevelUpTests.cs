@@ -50,8 +50,9 @@ public class LevelUpTests : GameTest
         // A skill tome used on the hero
         l_oLevelUp.showPick3Skills(l_oHero);
         EngineLoop.runFrames(60);
+        int l_iRerolls = GameCommon.CurrentRun.m_iRerollsUsed;
         click(SceneSingleton<ManagementUI>.Instance.m_oLevelUpSkillsRerollPick3);
-        Assert.Equal(1, GameCommon.CurrentRun.m_iRerollsUsed);
+        Assert.Equal(l_iRerolls + 1, GameCommon.CurrentRun.m_iRerollsUsed);
         EngineLoop.runFrames(60);
         Assert.True(l_oLevelUp.isPickingSkill());
         string l_sPicked = (l_aoCards[1].m_oItem as LevelUpItem).m_oReward.getID();

@@ -111,8 +111,9 @@ public class StoreTests : GameTest
         Assert.Single(DataManager.SaveDataRun.m_asInventory);
 
         // A reroll stocks the stall again
+        int l_iRerolls = GameCommon.CurrentRun.m_iRerollsUsed;
         click(m_oReroll);
-        Assert.Equal(1, GameCommon.CurrentRun.m_iRerollsUsed);
+        Assert.Equal(l_iRerolls + 1, GameCommon.CurrentRun.m_iRerollsUsed);
         Assert.NotSame(l_oOffer, Assert.Single(m_oModule.UsedItemVisuals));
         Assert.Equal(1, m_oModule.UsedItemVisuals[0].m_iQuantity);
 
