@@ -215,14 +215,13 @@ public class GameplayManager : SceneSingleton<GameplayManager>
         }
         if (_bToCamp)
         {
-            l_oRun.m_eTimeOfDay = eTimeOfDay.Night;
-            return;
-        }
-        if (l_oRun.m_eTimeOfDay == eTimeOfDay.Night)
-        {
+            l_oRun.m_eTimeOfDay = eTimeOfDay.Morning;
             l_oRun.m_iDay++;
         }
-        l_oRun.m_eTimeOfDay = nextTimeOfDay(l_oRun.m_eTimeOfDay);
+        else if (l_oRun.m_eTimeOfDay != eTimeOfDay.Night)
+        {
+            l_oRun.m_eTimeOfDay = nextTimeOfDay(l_oRun.m_eTimeOfDay);
+        }
     }
 
     private static eTimeOfDay nextTimeOfDay(eTimeOfDay _eTime)

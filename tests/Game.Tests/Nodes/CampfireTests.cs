@@ -60,9 +60,10 @@ public class CampfireTests : GameTest
         DataManager.SaveDataRun.addCharacter(l_aoHeroes[1]);
         GameCommon.CurrentRun.addMaterials(emItem.Wood, 5);
         GameCommon.CurrentRun.addMaterials(emItem.Food, 1);
+        DataManager.SaveDataRun.m_eTimeOfDay = eTimeOfDay.Night;
         SceneSingleton<GameplayManager>.Instance.advanceTimeOfDay(true);
 
-        // The campfire scene's night, state by state, entered at night as ToCampfireTimedEvent leaves it
+        // The campfire scene's night, state by state, entered as ToCampfireTimedEvent leaves it (the next day counted)
         StateMachine l_oNight = inactive<StateMachine>();
         PrepareCampfire l_oPrepare = step<PrepareCampfire>(l_oNight, "Prepare");
         InitCampfireSkills l_oInit = step<InitCampfireSkills>(l_oNight, "InitSkills");
@@ -105,15 +106,15 @@ public class CampfireTests : GameTest
     }
 
     [Fact]
-    public void mapMovesWalkTheDayToNightTheCampKeepsTheNightAndItsEndBringsTheNextMorning()
+    public void mapMovesWalkTheDayToNightWhereItStaysUntilTheCampWhichCountsTheNextDay()
     {
         GameplayManager l_oGameplay = new GameObject("GameplayManager").AddComponent<GameplayManager>();
         DataManager.SaveDataRun = new SaveDataRun();
         Assert.Equal(1, l_oGameplay.getCampfiresLeft(4));
         Assert.Equal(2, l_oGameplay.getCampfiresLeft(8));
-        foreach (eTimeOfDay l_eTime in new[] { eTimeOfDay.Noon, eTimeOfDay.Evening, eTimeOfDay.Night })
+        Assert.False(l_oGameplay.isCampingTime());
+        foreach (eTimeOfDay l_eTime in new[] { eTimeOfDay.Noon, eTimeOfDay.Evening, eTimeOfDay.Night, eTimeOfDay.Night })
         {
-            Assert.False(l_oGameplay.isCampingTime());
             l_oGameplay.advanceTimeOfDay(false);
             Assert.Equal(l_eTime, DataManager.SaveDataRun.m_eTimeOfDay);
         }
@@ -121,9 +122,6 @@ public class CampfireTests : GameTest
         Assert.Equal(1, l_oGameplay.getCampfiresLeft(1));
 
         l_oGameplay.advanceTimeOfDay(true);
-        Assert.Equal(eTimeOfDay.Night, DataManager.SaveDataRun.m_eTimeOfDay);
-        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
-        l_oGameplay.advanceTimeOfDay(false);
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
     }

@@ -487,7 +487,7 @@ public class Campfire : SceneSingleton<Campfire>
     public void endCampfire()
     {
         m_bInCampfire = false;
-        SceneSingleton<GameplayManager>.Instance.advanceTimeOfDay(false);
+        DataManager.SaveDataRun.m_eTimeOfDay = eTimeOfDay.Morning;
 
         this.m_iDeadPerDay = 0;
 
