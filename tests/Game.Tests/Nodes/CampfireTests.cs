@@ -109,7 +109,7 @@ public class CampfireTests : GameTest
     public void mapMovesWalkTheDayToNightWhereItStaysUntilTheCampWhichCountsTheNextDay()
     {
         GameplayManager l_oGameplay = new GameObject("GameplayManager").AddComponent<GameplayManager>();
-        DataManager.SaveDataRun = new SaveDataRun();
+        new GameObject("DataManager").AddComponent<DataManager>().createEmptySaveData();
         Assert.Equal(1, l_oGameplay.getCampfiresLeft(4));
         Assert.Equal(2, l_oGameplay.getCampfiresLeft(8));
         Assert.False(l_oGameplay.isCampingTime());
