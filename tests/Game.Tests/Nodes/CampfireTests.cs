@@ -11,7 +11,7 @@ public class CampfireTests : GameTest
     }
 
     [Fact]
-    public void aCampfireNightBurnsWoodFeedsTheHeroesAddsBlightAndTheNextMorningComes()
+    public void aCampfireNightTakesExtraWoodOnAClickBurnsItsWoodFeedsTheHeroesAddsBlightAndTheNextMorningComes()
     {
         managers();
         hud();
@@ -91,11 +91,16 @@ public class CampfireTests : GameTest
         Assert.Equal(3, l_oCampfire.m_aoMembers.Count);
         Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
 
+        click(l_oCombatUI.m_oAddWoodButton.GetComponent<CursorTarget>());
+        Assert.Equal(1, l_oCampfire.getWood());
+        Assert.Equal(4, GameCommon.CurrentRun.getMaterialQuantity(emItem.Wood));
+
         click(l_oCombatUI.m_oCampfireSleepButton);
         EngineLoop.runFrames(600);
         Assert.Empty(EngineLoop.exceptions);
         Assert.True(l_oEnd.enabled);
-        Assert.Equal(2, GameCommon.CurrentRun.getMaterialQuantity(emItem.Wood));
+        Assert.Equal(4, l_oCampfire.getWood());
+        Assert.Equal(1, GameCommon.CurrentRun.getMaterialQuantity(emItem.Wood));
         Assert.Equal(0, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
         Assert.Equal(new[] { eStatusHunger.HUNGRY, eStatusHunger.OK }, System.Array.ConvertAll(l_aoHeroes, h => h.m_eStatusHunger).OrderBy(h => h == eStatusHunger.OK));
         Assert.All(l_aoHeroes, h => Assert.Equal(l_oCampfire.m_fCorruptionAdded, h.m_fBlight));
