@@ -487,6 +487,7 @@ public class Campfire : SceneSingleton<Campfire>
     public void endCampfire()
     {
         m_bInCampfire = false;
+        DataManager.SaveDataRun.m_eTimeOfDay = eTimeOfDay.Morning;
 
         this.m_iDeadPerDay = 0;
 
