@@ -115,6 +115,20 @@ public class CombatRulesTests : GameTest
     }
 
     [Fact]
+    public void theCrystalFallingIsADefeatThatTheNodeAnswersWithItsDefeatDialogue()
+    {
+        Dialogue l_oDefeat = CombatScene.add<Dialogue>(m_oScene.m_oDialogueCombat.transform.parent, "Defeat");
+        m_oScene.m_oDialogueCombat.m_oDefeatCrystalDialogue = l_oDefeat;
+        m_oScene.m_oCombat.getCrystal().m_oCombat.receiveHit(99f, Vector2.zero);
+        EngineLoop.runFrames(180);
+        Assert.False(m_oScene.m_oCombat.isInCombat());
+        Assert.True(m_oScene.m_oCombat.isCombatEndDefeat());
+        Assert.True(m_oScene.m_oCombat.isCrystalOrAdventurersDead());
+        Assert.Same(l_oDefeat, DialogueManager.Instance.Dialogue);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void aFallenCrystalOrFallenHeroesAreADefeatUnlessADeathWardIsLeft()
     {
         CombatManager l_oCombat = m_oScene.m_oCombat;

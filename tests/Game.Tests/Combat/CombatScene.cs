@@ -106,8 +106,11 @@ public class CombatScene
         state<EntityStateOnHit>(l_oMachine, EMachine.Hit);
         EntityStateOnDie l_oDies = state<EntityStateOnDie>(l_oMachine, EMachine.Dies);
         l_oDies.m_fDuration = 0.5f;
-        l_oDies.m_bDestroy = l_oEntity.m_oEnemy != null;
-        add<State>(l_oMachine, EMachine.Dead);
+        PlayAnimationTeamMember l_oDeath = l_oDies.gameObject.AddComponent<PlayAnimationTeamMember>();
+        l_oDeath.m_sAnimationState = "death";
+        TransitionOnTeamMemberAnimationFinished l_oToDead = l_oDies.gameObject.AddComponent<TransitionOnTeamMemberAnimationFinished>();
+        l_oToDead.m_oPlayAnimation = l_oDeath;
+        l_oToDead.m_oNextState = add<State>(l_oMachine, EMachine.Dead);
         return l_oEntity;
     }
 
