@@ -76,6 +76,18 @@ public class CombatTests : GameTest
     }
 
     [Fact]
+    public void aRunningCombatUpdatesEachEntityMachineOnceAFrame()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        l_oScene.start();
+        State l_oBanditState = l_oScene.m_oCombat.getAllEnemies()[0].m_oMachine.getActiveState();
+        float l_fTimer = l_oBanditState.m_fTimer;
+        EngineLoop.runFrames(10);
+        Assert.Same(l_oBanditState, l_oScene.m_oCombat.getAllEnemies()[0].m_oMachine.getActiveState());
+        Assert.Equal(l_fTimer + 10 * EngineLoop.FRAME_DELTA, l_oBanditState.m_fTimer, 4);
+    }
+
+    [Fact]
     public void theSelectedHeroWalksToTheClickedPointAndPaysItsDistanceInAP()
     {
         CombatScene l_oScene = CombatScene.build();
