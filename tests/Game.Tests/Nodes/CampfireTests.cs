@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -10,12 +11,12 @@ public class CampfireTests : GameTest
         return child<State>(_oMachine, _sName).gameObject.AddComponent<T>();
     }
 
-    [Fact]
-    public void aCampfireNightTakesExtraWoodOnAClickBurnsItsWoodFeedsTheHeroesAddsBlightAndTheNextMorningComes()
+    // The campfire scene with two heroes and the crystal, and its night state by state, entered as ToCampfireTimedEvent leaves it (the next day counted); gives the night's last state
+    private static State night(int _iWood, int _iFood, float _fInitialRisk, out CombatUI _oCombatUI, out PartyCharacterData[] _aoHeroes)
     {
         managers();
         hud();
-        CombatUI l_oCombatUI = fill(inactive<CombatUI>());
+        CombatUI l_oCombatUI = _oCombatUI = fill(inactive<CombatUI>());
         l_oCombatUI.m_oCampfireSleepButton = button(null, "Sleep");
         l_oCombatUI.m_oAddWoodButton = button(null, "AddWood").gameObject;
         l_oCombatUI.m_aoStatusKeyWordsUI.Add(new CombatUI.StatusKeywordUI { m_eKeyword = eStatus.Blighted });
@@ -23,7 +24,7 @@ public class CampfireTests : GameTest
         fill(l_oCampfire);
         fill(inactive<SoundManager>());
         ActManager l_oActs = inactive<ActManager>();
-        l_oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First });
+        l_oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First, m_fInitialBadRisk = _fInitialRisk });
         l_oActs.setCurrentAct(eActs.First);
         DamageManager l_oDamage = fill(inactive<DamageManager>());
         l_oDamage.m_oStatusFX = fill(child<StatusNumbersUI>(l_oDamage, "StatusFX"));
@@ -34,6 +35,7 @@ public class CampfireTests : GameTest
         l_oTeam.m_bHumanTeam = true;
         SceneSingleton<CombatManager>.Instance.m_oTeamPrefab = l_oTeam;
         NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
+        inactive<RunStateMachine>();
 
         SubScene l_oSubScene = inactive<SubScene>();
         fill(l_oSubScene).m_oLightConfiguration = fill(l_oSubScene.m_oLightConfiguration);
@@ -55,11 +57,11 @@ public class CampfireTests : GameTest
         SceneSingleton<CommonStats>.Instance.m_oStatusBlight100Event = new ImpassOnEventSkill { m_oSkill = inactive<Skill>() };
         DataManager.SaveDataRun.addCharacter(PartyCharacterData.createCharacter(crystal(), true, true));
         GameEntity l_oFighter = hero("hero_fighter");
-        PartyCharacterData[] l_aoHeroes = { PartyCharacterData.createCharacter(l_oFighter, true, true), PartyCharacterData.createCharacter(l_oFighter, true, true) };
+        PartyCharacterData[] l_aoHeroes = _aoHeroes = new[] { PartyCharacterData.createCharacter(l_oFighter, true, true), PartyCharacterData.createCharacter(l_oFighter, true, true) };
         DataManager.SaveDataRun.addCharacter(l_aoHeroes[0]);
         DataManager.SaveDataRun.addCharacter(l_aoHeroes[1]);
-        GameCommon.CurrentRun.addMaterials(emItem.Wood, 5);
-        GameCommon.CurrentRun.addMaterials(emItem.Food, 1);
+        GameCommon.CurrentRun.addMaterials(emItem.Wood, _iWood);
+        GameCommon.CurrentRun.addMaterials(emItem.Food, _iFood);
         DataManager.SaveDataRun.m_eTimeOfDay = eTimeOfDay.Night;
         SceneSingleton<GameplayManager>.Instance.advanceTimeOfDay(true);
 
@@ -88,6 +90,14 @@ public class CampfireTests : GameTest
         l_oNight.gameObject.SetActive(true);
         EngineLoop.runFrames(3);
         Assert.True(l_oSkills.isEnabledAndRunning(), string.Join("\n", EngineLoop.exceptions));
+        return l_oEnd;
+    }
+
+    [Fact]
+    public void aCampfireNightTakesExtraWoodOnAClickBurnsItsWoodFeedsTheHeroesAddsBlightAndTheNextMorningComes()
+    {
+        State l_oEnd = night(5, 1, 0f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);
+        Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
         Assert.Equal(3, l_oCampfire.m_aoMembers.Count);
         Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
 
@@ -107,6 +117,49 @@ public class CampfireTests : GameTest
         Assert.False(SceneSingleton<GameplayManager>.Instance.isCampingTime());
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        NodeInfo.NodeInfoMap = null;
+    }
+
+    [Fact]
+    public void aRiskyNightDrawsARiskEventWhoseSkillPlaysAfterItsContinueButton()
+    {
+        State l_oEnd = night(0, 4, 1f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);
+        l_oCombatUI.m_oCampfireDarkEventContinueButton = button(null, "Continue");
+        SceneSingleton<SoundManager>.Instance.m_oDarkEventSound = ScriptableObject.CreateInstance<SoundUnit>();
+
+        // A dark event of the campfire prefab: thieves take two food
+        GameObject l_oPrefabs = new GameObject("Prefabs");
+        l_oPrefabs.SetActive(false);
+        Skill l_oSkill = child<Skill>(l_oPrefabs.transform, "thieves");
+        l_oSkill.ID = "thieves";
+        l_oSkill.m_bProcessAllChildren = true;
+        GameObject l_oStep = child(l_oSkill, "Steal");
+        l_oStep.AddComponent<SequencedState>();
+        StepAction l_oAction = l_oStep.AddComponent<StepAction>();
+        l_oAction.m_sTargetsReceiver = "self";
+        l_oAction.m_oSkillAction = l_oStep.AddComponent<SkillAction>();
+        SkillAction.Action l_oSteal = new SkillAction.Action { m_bActionCombatOrNot = false, m_eActionTypeNotCombat = eActionTypeNotCombat.CONSUME_MATERIALS, m_eMaterial = emItem.Food, m_fValue = 2f };
+        set(l_oSteal, "m_fValueMax", 2f);
+        l_oAction.m_oSkillAction.m_aoActions.Add(l_oSteal);
+        CampfireEvent l_oEvent = child<CampfireEvent>(SceneSingleton<Campfire>.Instance, "ThievesEvent");
+        l_oEvent.m_sI2Key = "thieves";
+        l_oEvent.m_oSkill = l_oSkill;
+        l_oEvent.m_oChanceToHappen = 0.8f;
+        l_oEvent.m_aoConditions = new List<CampfireEventCondition>();
+        SceneSingleton<Campfire>.Instance.m_aoRiskEvents.Add(l_oEvent);
+
+        click(l_oCombatUI.m_oCampfireSleepButton);
+        EngineLoop.runFrames(200);
+        Assert.True(l_oCombatUI.m_oCampfireEvent.activeSelf, string.Join("\n", EngineLoop.exceptions));
+        Assert.Equal(4, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
+
+        click(l_oCombatUI.m_oCampfireDarkEventContinueButton);
+        EngineLoop.runFrames(600);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.False(l_oCombatUI.m_oCampfireEvent.activeSelf);
+        Assert.True(l_oEnd.enabled);
+        Assert.Equal(0, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
+        Assert.All(l_aoHeroes, h => Assert.Equal(eStatusHunger.OK, h.m_eStatusHunger));
         NodeInfo.NodeInfoMap = null;
     }
 
