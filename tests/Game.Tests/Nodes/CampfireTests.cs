@@ -11,8 +11,28 @@ public class CampfireTests : GameTest
         return child<State>(_oMachine, _sName).gameObject.AddComponent<T>();
     }
 
+    // A skill prefab (kept out of the scene) whose one step gives or takes materials of the run
+    private static Skill materialsSkill(string _sID, eActionTypeNotCombat _eAction, emItem _eMaterial, int _iAmount)
+    {
+        GameObject l_oPrefabs = new GameObject("Prefabs");
+        l_oPrefabs.SetActive(false);
+        Skill l_oSkill = child<Skill>(l_oPrefabs.transform, _sID);
+        l_oSkill.ID = _sID;
+        l_oSkill.m_bProcessAllChildren = true;
+        l_oSkill.enabled = false;
+        GameObject l_oStep = child(l_oSkill, "Step");
+        l_oStep.AddComponent<SequencedState>();
+        StepAction l_oAction = l_oStep.AddComponent<StepAction>();
+        l_oAction.m_sTargetsReceiver = "self";
+        l_oAction.m_oSkillAction = l_oStep.AddComponent<SkillAction>();
+        SkillAction.Action l_oMaterials = new SkillAction.Action { m_bActionCombatOrNot = false, m_eActionTypeNotCombat = _eAction, m_eMaterial = _eMaterial, m_fValue = _iAmount };
+        set(l_oMaterials, "m_fValueMax", (float)_iAmount);
+        l_oAction.m_oSkillAction.m_aoActions.Add(l_oMaterials);
+        return l_oSkill;
+    }
+
     // The campfire scene with two heroes and the crystal, and its night state by state, entered as ToCampfireTimedEvent leaves it (the next day counted); gives the night's last state
-    private static State night(int _iWood, int _iFood, float _fInitialRisk, out CombatUI _oCombatUI, out PartyCharacterData[] _aoHeroes)
+    private static State night(int _iWood, int _iFood, float _fInitialRisk, out CombatUI _oCombatUI, out PartyCharacterData[] _aoHeroes, Skill _oGenericSkill = null)
     {
         managers();
         hud();
@@ -22,6 +42,10 @@ public class CampfireTests : GameTest
         l_oCombatUI.m_aoStatusKeyWordsUI.Add(new CombatUI.StatusKeywordUI { m_eKeyword = eStatus.Blighted });
         Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
         fill(l_oCampfire);
+        if (_oGenericSkill != null)
+        {
+            l_oCampfire.m_aoGenericSkills.Add(_oGenericSkill);
+        }
         fill(inactive<SoundManager>());
         ActManager l_oActs = inactive<ActManager>();
         l_oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First, m_fInitialBadRisk = _fInitialRisk });
@@ -49,7 +73,13 @@ public class CampfireTests : GameTest
         for (int i = 0; i < 3; i++)
         {
             child(child(l_oSpawns, "spot" + i).transform, "follower");
-            l_oCombatUI.m_aoCampfireActionsContainer.Add(fill(child<CampfireActionsContainer>(l_oCombatUI, "actions" + i)));
+            CampfireActionsContainer l_oActions = fill(child<CampfireActionsContainer>(l_oCombatUI, "actions" + i));
+            l_oCombatUI.m_aoCampfireActionsContainer.Add(l_oActions);
+            CampfireActionUI l_oAction = fill(child<CampfireActionUI>(null, "action" + i));
+            l_oAction.m_aoRarities.Add(fill(child<RarityUI>(l_oAction, "Rarity")));
+            child<UnityEngine.UI.Image>(l_oAction.m_oGenericActionPointContainer, "pip");
+            l_oAction.gameObject.AddComponent<CursorTarget>().m_goSelectableTarget = l_oAction.gameObject;
+            l_oActions.m_aoCampfireActions.Add(l_oAction);
         }
         child<CampfirePosition>(l_oSubScene, "Fire");
         l_oSubScene.gameObject.SetActive(true);
@@ -128,22 +158,9 @@ public class CampfireTests : GameTest
         SceneSingleton<SoundManager>.Instance.m_oDarkEventSound = ScriptableObject.CreateInstance<SoundUnit>();
 
         // A dark event of the campfire prefab: thieves take two food
-        GameObject l_oPrefabs = new GameObject("Prefabs");
-        l_oPrefabs.SetActive(false);
-        Skill l_oSkill = child<Skill>(l_oPrefabs.transform, "thieves");
-        l_oSkill.ID = "thieves";
-        l_oSkill.m_bProcessAllChildren = true;
-        GameObject l_oStep = child(l_oSkill, "Steal");
-        l_oStep.AddComponent<SequencedState>();
-        StepAction l_oAction = l_oStep.AddComponent<StepAction>();
-        l_oAction.m_sTargetsReceiver = "self";
-        l_oAction.m_oSkillAction = l_oStep.AddComponent<SkillAction>();
-        SkillAction.Action l_oSteal = new SkillAction.Action { m_bActionCombatOrNot = false, m_eActionTypeNotCombat = eActionTypeNotCombat.CONSUME_MATERIALS, m_eMaterial = emItem.Food, m_fValue = 2f };
-        set(l_oSteal, "m_fValueMax", 2f);
-        l_oAction.m_oSkillAction.m_aoActions.Add(l_oSteal);
         CampfireEvent l_oEvent = child<CampfireEvent>(SceneSingleton<Campfire>.Instance, "ThievesEvent");
         l_oEvent.m_sI2Key = "thieves";
-        l_oEvent.m_oSkill = l_oSkill;
+        l_oEvent.m_oSkill = materialsSkill("thieves", eActionTypeNotCombat.CONSUME_MATERIALS, emItem.Food, 2);
         l_oEvent.m_oChanceToHappen = 0.8f;
         l_oEvent.m_aoConditions = new List<CampfireEventCondition>();
         SceneSingleton<Campfire>.Instance.m_aoRiskEvents.Add(l_oEvent);
@@ -160,6 +177,26 @@ public class CampfireTests : GameTest
         Assert.True(l_oEnd.enabled);
         Assert.Equal(0, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
         Assert.All(l_aoHeroes, h => Assert.Equal(eStatusHunger.OK, h.m_eStatusHunger));
+        NodeInfo.NodeInfoMap = null;
+    }
+
+    [Fact]
+    public void aClickOnAGenericCampfireSkillPlaysItAndSpendsTheGenericPoint()
+    {
+        Skill l_oForage = materialsSkill("forage", eActionTypeNotCombat.CREATE_MATERIALS, emItem.Food, 2);
+        l_oForage.m_bGenericCampfireSkill = true;
+        l_oForage.m_iActionPoints = 1;
+        night(0, 0, 0f, out CombatUI l_oCombatUI, out _, l_oForage);
+        Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
+        Assert.Equal(1, l_oCampfire.GenericActionPointsLeftCampfire);
+        CampfireActionUI l_oAction = l_oCombatUI.m_aoCampfireActionsContainer[0].m_aoCampfireActions[0];
+        Assert.Equal("forage", l_oAction.m_oSkill.ID);
+
+        click(l_oAction.getCT(), 10);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.Equal(2, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
+        Assert.Equal(0, l_oCampfire.GenericActionPointsLeftCampfire);
+        Assert.Null(l_oCampfire.CurrentSkill);
         NodeInfo.NodeInfoMap = null;
     }
 
