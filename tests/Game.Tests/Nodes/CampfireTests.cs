@@ -11,8 +11,8 @@ public class CampfireTests : GameTest
         return child<State>(_oMachine, _sName).gameObject.AddComponent<T>();
     }
 
-    // A skill prefab (kept out of the scene) whose one step gives or takes materials of the run
-    private static Skill materialsSkill(string _sID, eActionTypeNotCombat _eAction, emItem _eMaterial, int _iAmount)
+    // A skill prefab (kept out of the scene) whose one step does one action outside combat
+    private static Skill actionSkill(string _sID, eActionTypeNotCombat _eAction, emItem _eMaterial, int _iAmount)
     {
         GameObject l_oPrefabs = new GameObject("Prefabs");
         l_oPrefabs.SetActive(false);
@@ -70,7 +70,7 @@ public class CampfireTests : GameTest
         l_oSubScene.m_oLightConfiguration.m_oWaterLakeMaterial = new Material((Shader)null);
         Transform l_oSpawns = child(l_oSubScene, "CampfireSpawns").transform;
         set(l_oSubScene, "m_oHumanTeamSpawnPointCampfire", l_oSpawns);
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < 4; i++)
         {
             child(child(l_oSpawns, "spot" + i).transform, "follower");
             CampfireActionsContainer l_oActions = fill(child<CampfireActionsContainer>(l_oCombatUI, "actions" + i));
@@ -160,7 +160,7 @@ public class CampfireTests : GameTest
         // A dark event of the campfire prefab: thieves take two food
         CampfireEvent l_oEvent = child<CampfireEvent>(SceneSingleton<Campfire>.Instance, "ThievesEvent");
         l_oEvent.m_sI2Key = "thieves";
-        l_oEvent.m_oSkill = materialsSkill("thieves", eActionTypeNotCombat.CONSUME_MATERIALS, emItem.Food, 2);
+        l_oEvent.m_oSkill = actionSkill("thieves", eActionTypeNotCombat.CONSUME_MATERIALS, emItem.Food, 2);
         l_oEvent.m_oChanceToHappen = 0.8f;
         l_oEvent.m_aoConditions = new List<CampfireEventCondition>();
         SceneSingleton<Campfire>.Instance.m_aoRiskEvents.Add(l_oEvent);
@@ -183,7 +183,7 @@ public class CampfireTests : GameTest
     [Fact]
     public void aClickOnAGenericCampfireSkillPlaysItAndSpendsTheGenericPoint()
     {
-        Skill l_oForage = materialsSkill("forage", eActionTypeNotCombat.CREATE_MATERIALS, emItem.Food, 2);
+        Skill l_oForage = actionSkill("forage", eActionTypeNotCombat.CREATE_MATERIALS, emItem.Food, 2);
         l_oForage.m_bGenericCampfireSkill = true;
         l_oForage.m_iActionPoints = 1;
         night(0, 0, 0f, out CombatUI l_oCombatUI, out _, l_oForage);
@@ -197,6 +197,27 @@ public class CampfireTests : GameTest
         Assert.Equal(2, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
         Assert.Equal(0, l_oCampfire.GenericActionPointsLeftCampfire);
         Assert.Null(l_oCampfire.CurrentSkill);
+        NodeInfo.NodeInfoMap = null;
+    }
+
+    [Fact]
+    public void aRecruitingCampfireSkillBringsARecruitIntoTheCampAndTheParty()
+    {
+        Skill l_oCall = actionSkill("call_for_help", eActionTypeNotCombat.RECRUIT, emItem.None, 0);
+        l_oCall.m_bGenericCampfireSkill = true;
+        night(0, 0, 0f, out CombatUI l_oCombatUI, out _, l_oCall);
+        GameEntity l_oRanger = hero("hero_ranger");
+        l_oRanger.m_oHero.m_eAdventurerClass = (eAdventurerClass)2;
+        DataManager.SaveDataProgression.m_aeClassesUnlocked.Add(l_oRanger.m_oHero.m_eAdventurerClass);
+        Adventurer l_oRecruit = inactive<Adventurer>();
+        l_oRecruit.m_oEntity = l_oRanger;
+        SceneSingleton<RecruitManager>.Instance.m_aoRecruitItems = new List<Adventurer> { l_oRecruit };
+
+        click(l_oCombatUI.m_aoCampfireActionsContainer[0].m_aoCampfireActions[0].getCT(), 10);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.Equal(4, DataManager.SaveDataRun.m_aoCharacters.Count);
+        Assert.Equal("hero_ranger", DataManager.SaveDataRun.m_aoCharacters[3].EntityPrefab.ID);
+        Assert.Equal(4, SceneSingleton<Campfire>.Instance.m_aoMembers.Count);
         NodeInfo.NodeInfoMap = null;
     }
 
