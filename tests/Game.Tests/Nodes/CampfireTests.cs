@@ -95,7 +95,6 @@ public class CampfireTests : GameTest
         DataManager.SaveDataRun.m_eTimeOfDay = eTimeOfDay.Night;
         SceneSingleton<GameplayManager>.Instance.advanceTimeOfDay(true);
 
-        // The campfire scene's night, state by state, entered as ToCampfireTimedEvent leaves it (the next day counted)
         StateMachine l_oNight = inactive<StateMachine>();
         PrepareCampfire l_oPrepare = step<PrepareCampfire>(l_oNight, "Prepare");
         InitCampfireSkills l_oInit = step<InitCampfireSkills>(l_oNight, "InitSkills");
