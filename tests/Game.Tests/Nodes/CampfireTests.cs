@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -10,20 +11,44 @@ public class CampfireTests : GameTest
         return child<State>(_oMachine, _sName).gameObject.AddComponent<T>();
     }
 
-    [Fact]
-    public void aCampfireNightTakesExtraWoodOnAClickBurnsItsWoodFeedsTheHeroesAddsBlightAndTheNextMorningComes()
+    // A skill prefab (kept out of the scene) whose one step does one action outside combat
+    private static Skill actionSkill(string _sID, eActionTypeNotCombat _eAction, emItem _eMaterial, int _iAmount)
+    {
+        GameObject l_oPrefabs = new GameObject("Prefabs");
+        l_oPrefabs.SetActive(false);
+        Skill l_oSkill = child<Skill>(l_oPrefabs.transform, _sID);
+        l_oSkill.ID = _sID;
+        l_oSkill.m_bProcessAllChildren = true;
+        l_oSkill.enabled = false;
+        GameObject l_oStep = child(l_oSkill, "Step");
+        l_oStep.AddComponent<SequencedState>();
+        StepAction l_oAction = l_oStep.AddComponent<StepAction>();
+        l_oAction.m_sTargetsReceiver = "self";
+        l_oAction.m_oSkillAction = l_oStep.AddComponent<SkillAction>();
+        SkillAction.Action l_oMaterials = new SkillAction.Action { m_bActionCombatOrNot = false, m_eActionTypeNotCombat = _eAction, m_eMaterial = _eMaterial, m_fValue = _iAmount };
+        set(l_oMaterials, "m_fValueMax", (float)_iAmount);
+        l_oAction.m_oSkillAction.m_aoActions.Add(l_oMaterials);
+        return l_oSkill;
+    }
+
+    // The campfire scene with two heroes and the crystal, and its night state by state, entered as ToCampfireTimedEvent leaves it (the next day counted); gives the night's last state
+    private static State night(int _iWood, int _iFood, float _fInitialRisk, out CombatUI _oCombatUI, out PartyCharacterData[] _aoHeroes, Skill _oGenericSkill = null)
     {
         managers();
         hud();
-        CombatUI l_oCombatUI = fill(inactive<CombatUI>());
+        CombatUI l_oCombatUI = _oCombatUI = fill(inactive<CombatUI>());
         l_oCombatUI.m_oCampfireSleepButton = button(null, "Sleep");
         l_oCombatUI.m_oAddWoodButton = button(null, "AddWood").gameObject;
         l_oCombatUI.m_aoStatusKeyWordsUI.Add(new CombatUI.StatusKeywordUI { m_eKeyword = eStatus.Blighted });
         Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
         fill(l_oCampfire);
+        if (_oGenericSkill != null)
+        {
+            l_oCampfire.m_aoGenericSkills.Add(_oGenericSkill);
+        }
         fill(inactive<SoundManager>());
         ActManager l_oActs = inactive<ActManager>();
-        l_oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First });
+        l_oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First, m_fInitialBadRisk = _fInitialRisk });
         l_oActs.setCurrentAct(eActs.First);
         DamageManager l_oDamage = fill(inactive<DamageManager>());
         l_oDamage.m_oStatusFX = fill(child<StatusNumbersUI>(l_oDamage, "StatusFX"));
@@ -34,6 +59,7 @@ public class CampfireTests : GameTest
         l_oTeam.m_bHumanTeam = true;
         SceneSingleton<CombatManager>.Instance.m_oTeamPrefab = l_oTeam;
         NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
+        inactive<RunStateMachine>();
 
         SubScene l_oSubScene = inactive<SubScene>();
         fill(l_oSubScene).m_oLightConfiguration = fill(l_oSubScene.m_oLightConfiguration);
@@ -44,10 +70,16 @@ public class CampfireTests : GameTest
         l_oSubScene.m_oLightConfiguration.m_oWaterLakeMaterial = new Material((Shader)null);
         Transform l_oSpawns = child(l_oSubScene, "CampfireSpawns").transform;
         set(l_oSubScene, "m_oHumanTeamSpawnPointCampfire", l_oSpawns);
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < 4; i++)
         {
             child(child(l_oSpawns, "spot" + i).transform, "follower");
-            l_oCombatUI.m_aoCampfireActionsContainer.Add(fill(child<CampfireActionsContainer>(l_oCombatUI, "actions" + i)));
+            CampfireActionsContainer l_oActions = fill(child<CampfireActionsContainer>(l_oCombatUI, "actions" + i));
+            l_oCombatUI.m_aoCampfireActionsContainer.Add(l_oActions);
+            CampfireActionUI l_oAction = fill(child<CampfireActionUI>(null, "action" + i));
+            l_oAction.m_aoRarities.Add(fill(child<RarityUI>(l_oAction, "Rarity")));
+            child<UnityEngine.UI.Image>(l_oAction.m_oGenericActionPointContainer, "pip");
+            l_oAction.gameObject.AddComponent<CursorTarget>().m_goSelectableTarget = l_oAction.gameObject;
+            l_oActions.m_aoCampfireActions.Add(l_oAction);
         }
         child<CampfirePosition>(l_oSubScene, "Fire");
         l_oSubScene.gameObject.SetActive(true);
@@ -55,15 +87,14 @@ public class CampfireTests : GameTest
         SceneSingleton<CommonStats>.Instance.m_oStatusBlight100Event = new ImpassOnEventSkill { m_oSkill = inactive<Skill>() };
         DataManager.SaveDataRun.addCharacter(PartyCharacterData.createCharacter(crystal(), true, true));
         GameEntity l_oFighter = hero("hero_fighter");
-        PartyCharacterData[] l_aoHeroes = { PartyCharacterData.createCharacter(l_oFighter, true, true), PartyCharacterData.createCharacter(l_oFighter, true, true) };
+        PartyCharacterData[] l_aoHeroes = _aoHeroes = new[] { PartyCharacterData.createCharacter(l_oFighter, true, true), PartyCharacterData.createCharacter(l_oFighter, true, true) };
         DataManager.SaveDataRun.addCharacter(l_aoHeroes[0]);
         DataManager.SaveDataRun.addCharacter(l_aoHeroes[1]);
-        GameCommon.CurrentRun.addMaterials(emItem.Wood, 5);
-        GameCommon.CurrentRun.addMaterials(emItem.Food, 1);
+        GameCommon.CurrentRun.addMaterials(emItem.Wood, _iWood);
+        GameCommon.CurrentRun.addMaterials(emItem.Food, _iFood);
         DataManager.SaveDataRun.m_eTimeOfDay = eTimeOfDay.Night;
         SceneSingleton<GameplayManager>.Instance.advanceTimeOfDay(true);
 
-        // The campfire scene's night, state by state, entered as ToCampfireTimedEvent leaves it (the next day counted)
         StateMachine l_oNight = inactive<StateMachine>();
         PrepareCampfire l_oPrepare = step<PrepareCampfire>(l_oNight, "Prepare");
         InitCampfireSkills l_oInit = step<InitCampfireSkills>(l_oNight, "InitSkills");
@@ -88,6 +119,14 @@ public class CampfireTests : GameTest
         l_oNight.gameObject.SetActive(true);
         EngineLoop.runFrames(3);
         Assert.True(l_oSkills.isEnabledAndRunning(), string.Join("\n", EngineLoop.exceptions));
+        return l_oEnd;
+    }
+
+    [Fact]
+    public void aCampfireNightTakesExtraWoodOnAClickBurnsItsWoodFeedsTheHeroesAddsBlightAndTheNextMorningComes()
+    {
+        State l_oEnd = night(5, 1, 0f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);
+        Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
         Assert.Equal(3, l_oCampfire.m_aoMembers.Count);
         Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
 
@@ -107,6 +146,77 @@ public class CampfireTests : GameTest
         Assert.False(SceneSingleton<GameplayManager>.Instance.isCampingTime());
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        NodeInfo.NodeInfoMap = null;
+    }
+
+    [Fact]
+    public void aRiskyNightDrawsARiskEventWhoseSkillPlaysAfterItsContinueButton()
+    {
+        State l_oEnd = night(0, 4, 1f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);
+        l_oCombatUI.m_oCampfireDarkEventContinueButton = button(null, "Continue");
+        SceneSingleton<SoundManager>.Instance.m_oDarkEventSound = ScriptableObject.CreateInstance<SoundUnit>();
+
+        // A dark event of the campfire prefab: thieves take two food
+        CampfireEvent l_oEvent = child<CampfireEvent>(SceneSingleton<Campfire>.Instance, "ThievesEvent");
+        l_oEvent.m_sI2Key = "thieves";
+        l_oEvent.m_oSkill = actionSkill("thieves", eActionTypeNotCombat.CONSUME_MATERIALS, emItem.Food, 2);
+        l_oEvent.m_oChanceToHappen = 0.8f;
+        l_oEvent.m_aoConditions = new List<CampfireEventCondition>();
+        SceneSingleton<Campfire>.Instance.m_aoRiskEvents.Add(l_oEvent);
+
+        click(l_oCombatUI.m_oCampfireSleepButton);
+        EngineLoop.runFrames(200);
+        Assert.True(l_oCombatUI.m_oCampfireEvent.activeSelf, string.Join("\n", EngineLoop.exceptions));
+        Assert.Equal(4, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
+
+        click(l_oCombatUI.m_oCampfireDarkEventContinueButton);
+        EngineLoop.runFrames(600);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.False(l_oCombatUI.m_oCampfireEvent.activeSelf);
+        Assert.True(l_oEnd.enabled);
+        Assert.Equal(0, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
+        Assert.All(l_aoHeroes, h => Assert.Equal(eStatusHunger.OK, h.m_eStatusHunger));
+        NodeInfo.NodeInfoMap = null;
+    }
+
+    [Fact]
+    public void aClickOnAGenericCampfireSkillPlaysItAndSpendsTheGenericPoint()
+    {
+        Skill l_oForage = actionSkill("forage", eActionTypeNotCombat.CREATE_MATERIALS, emItem.Food, 2);
+        l_oForage.m_bGenericCampfireSkill = true;
+        l_oForage.m_iActionPoints = 1;
+        night(0, 0, 0f, out CombatUI l_oCombatUI, out _, l_oForage);
+        Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
+        Assert.Equal(1, l_oCampfire.GenericActionPointsLeftCampfire);
+        CampfireActionUI l_oAction = l_oCombatUI.m_aoCampfireActionsContainer[0].m_aoCampfireActions[0];
+        Assert.Equal("forage", l_oAction.m_oSkill.ID);
+
+        click(l_oAction.getCT(), 10);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.Equal(2, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
+        Assert.Equal(0, l_oCampfire.GenericActionPointsLeftCampfire);
+        Assert.Null(l_oCampfire.CurrentSkill);
+        NodeInfo.NodeInfoMap = null;
+    }
+
+    [Fact]
+    public void aRecruitingCampfireSkillBringsARecruitIntoTheCampAndTheParty()
+    {
+        Skill l_oCall = actionSkill("call_for_help", eActionTypeNotCombat.RECRUIT, emItem.None, 0);
+        l_oCall.m_bGenericCampfireSkill = true;
+        night(0, 0, 0f, out CombatUI l_oCombatUI, out _, l_oCall);
+        GameEntity l_oRanger = hero("hero_ranger");
+        l_oRanger.m_oHero.m_eAdventurerClass = (eAdventurerClass)2;
+        DataManager.SaveDataProgression.m_aeClassesUnlocked.Add(l_oRanger.m_oHero.m_eAdventurerClass);
+        Adventurer l_oRecruit = inactive<Adventurer>();
+        l_oRecruit.m_oEntity = l_oRanger;
+        SceneSingleton<RecruitManager>.Instance.m_aoRecruitItems = new List<Adventurer> { l_oRecruit };
+
+        click(l_oCombatUI.m_aoCampfireActionsContainer[0].m_aoCampfireActions[0].getCT(), 10);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.Equal(4, DataManager.SaveDataRun.m_aoCharacters.Count);
+        Assert.Equal("hero_ranger", DataManager.SaveDataRun.m_aoCharacters[3].EntityPrefab.ID);
+        Assert.Equal(4, SceneSingleton<Campfire>.Instance.m_aoMembers.Count);
         NodeInfo.NodeInfoMap = null;
     }
 
