@@ -14,8 +14,8 @@ public class CombatConsoleTests : GameTest
         l_oComponent.m_oInfoDisplayTMP = CombatScene.add<TextMeshProUGUI>(l_oVisual, "Text");
         l_oComponent.m_oInputField = CombatScene.add<TMP_InputField>(l_oVisual, "InputField");
         l_oComponent.m_oScrollbar = CombatScene.add<Scrollbar>(l_oVisual, "Scrollbar");
-        CombatScene.set(l_oComponent, "m_oVisualParent", l_oVisual);
-        CombatScene.set(l_oComponent, "m_oStatusPrefab", new ImpassStatus());
+        set(l_oComponent, "m_oVisualParent", l_oVisual);
+        set(l_oComponent, "m_oStatusPrefab", new ImpassStatus());
         l_oConsole.SetActive(true);
         return l_oComponent;
     }

@@ -21,11 +21,11 @@ public class CombatScene
     public GameEntity entity(Transform _oPrefabs, string _sID, eEntityType _eType, float _fLife, Skill _oSkill)
     {
         GameEntity l_oEntity = add<GameEntity>(_oPrefabs, _sID);
-        set(l_oEntity, "m_sID", _sID);
+        GameTest.set(l_oEntity, "m_sID", _sID);
         l_oEntity.m_sClassKey = _sID;
         l_oEntity.m_eEntityType = _eType;
         GameObject l_oComponents = child(l_oEntity, "Components");
-        set(l_oEntity, "m_oComponentsContainer", l_oComponents.transform);
+        GameTest.set(l_oEntity, "m_oComponentsContainer", l_oComponents.transform);
         l_oEntity.m_oCharacterVisual = child(l_oEntity, "Visual").transform;
         l_oEntity.m_oCharacterVisual.gameObject.AddComponent<Animator>();
         l_oEntity.m_oCharacterVisual.gameObject.AddComponent<Avatar>();
@@ -101,7 +101,7 @@ public class CombatScene
         add<State>(l_oMachine, EMachine.Idle);
         EntityStatePlanHuman l_oPlan = state<EntityStatePlanHuman>(l_oMachine, EMachine.Plan);
         state<EntityStatePlanAI>(l_oMachine, EMachine.PlanAI);
-        set(l_oPlan, "m_oEntityStatePathfinding", state<EntityStatePathfinding>(l_oMachine, EMachine.Pathfinding));
+        GameTest.set(l_oPlan, "m_oEntityStatePathfinding", state<EntityStatePathfinding>(l_oMachine, EMachine.Pathfinding));
         state<EntityStateSkill>(l_oMachine, EMachine.Skill);
         state<EntityStateOnHit>(l_oMachine, EMachine.Hit);
         EntityStateOnDie l_oDies = state<EntityStateOnDie>(l_oMachine, EMachine.Dies);
@@ -177,7 +177,7 @@ public class CombatScene
         TeamCheckStatus l_oStatus = state<TeamCheckStatus>(l_oTeam, "Status");
         TeamSelectCharacters l_oSelect = state<TeamSelectCharacters>(l_oTeam, "Select");
         TeamCheckStatus l_oEndStatus = state<TeamCheckStatus>(l_oTeam, "EndStatus");
-        set(l_oEndStatus, "m_bStartTurnOrEnd", false);
+        GameTest.set(l_oEndStatus, "m_bStartTurnOrEnd", false);
         TeamEvent_FinishTeamTurn l_oFinish = state<TeamEvent_FinishTeamTurn>(l_oTeam, "Finish");
         l_oTeam.m_oStateStartTurn = l_oStart.GetComponent<State>();
         l_oStart.m_oNextState_Normal = l_oEvents.GetComponent<State>();
@@ -197,9 +197,9 @@ public class CombatScene
         State l_oTurn = state<StartCurrentTeamTurn>(l_oCombat, "TeamTurn").GetComponent<State>();
         State l_oNext = state<CheckNextTeam>(l_oCombat, "NextTeam").GetComponent<State>();
         ChooseNextTeam l_oChoose = l_oNext.gameObject.AddComponent<ChooseNextTeam>();
-        set(l_oChoose, "m_oPlayerTeam", l_oTurn);
-        set(l_oChoose, "m_oAITeam", l_oTurn);
-        set(l_oTurn.gameObject.AddComponent<UpdateTeamPlaying>(), "m_oNextState", l_oNext);
+        GameTest.set(l_oChoose, "m_oPlayerTeam", l_oTurn);
+        GameTest.set(l_oChoose, "m_oAITeam", l_oTurn);
+        GameTest.set(l_oTurn.gameObject.AddComponent<UpdateTeamPlaying>(), "m_oNextState", l_oNext);
         _oCombat.m_oStateCombatEnd = state<EndCombatStuff>(_oCombat, "CombatEnd").GetComponent<State>();
         EnableBehaviour l_oLeave = _oCombat.m_oStateCombatEnd.gameObject.AddComponent<EnableBehaviour>();
         l_oLeave.m_oBehaviour = _oCombat;
@@ -234,7 +234,7 @@ public class CombatScene
         {
             SkillPool l_oPool = add<SkillPool>(l_oCommonSkills, l_sPool);
             l_oPool.m_oObjectToPool = add<Skill>(l_oCommonSkills, l_sPool + "Skill").gameObject;
-            set(l_oStats, l_sPool, l_oPool);
+            GameTest.set(l_oStats, l_sPool, l_oPool);
         }
         l_oScene.m_oCamera = add<Camera>((Component)null, "CombatCamera");
         GameplayManager l_oGameplay = l_oManagers.GetComponent<GameplayManager>();
@@ -267,7 +267,7 @@ public class CombatScene
             l_oTemplate.AddComponent<LineRenderer>();
             fill(l_oTemplate.AddComponent(l_oPool.Item2), l_oTemplate.transform);
             l_oUIPool.m_oObjectToPool = l_oTemplate;
-            set(l_oUI, l_oPool.Item1, l_oUIPool);
+            GameTest.set(l_oUI, l_oPool.Item1, l_oUIPool);
         }
         fill(l_oUI, l_oUI.transform, 2);
         l_oUI.m_fAIWaitingTime = 0.5f;
@@ -294,16 +294,16 @@ public class CombatScene
             l_oPopUp.gameObject.AddComponent<Animator>();
         }
         fill(l_oManagers.GetComponent<CursorManager>(), l_oManagers.transform);
-        set(l_oManagers.GetComponent<DialogueManager>(), "m_oDialogueCanvas", l_oManagers.AddComponent<Canvas>());
-        set(l_oManagers.GetComponent<DialogueManager>(), "m_oVisual", child(l_oManagers, "DialogueVisual"));
+        GameTest.set(l_oManagers.GetComponent<DialogueManager>(), "m_oDialogueCanvas", l_oManagers.AddComponent<Canvas>());
+        GameTest.set(l_oManagers.GetComponent<DialogueManager>(), "m_oVisual", child(l_oManagers, "DialogueVisual"));
         l_oManagers.AddComponent<UnityEngine.EventSystems.EventSystem>();
         l_oManagers.GetComponent<PopUpManager>().m_oPopupContainerTemplate = template<PopupContainers>(l_oManagers, "PopupContainer");
         DialogueManager l_oDialogues = l_oManagers.GetComponent<DialogueManager>();
         l_oDialogues.m_oDialoguePopupsContainer = child(l_oManagers, "DialoguePopups").transform;
         l_oDialogues.m_oDialogueTitle = add<TMPro.TextMeshProUGUI>(l_oManagers, "DialogueTitle");
-        set(l_oDialogues, "m_oContinue", child(l_oManagers, "Continue"));
-        set(l_oDialogues, "m_oSpecialRowTemplate", template<RectTransform>(l_oManagers, "LootRow").gameObject);
-        set(l_oDialogues, "m_oItemTemplate", template<LootVisual>(l_oManagers, "LootItem").gameObject);
+        GameTest.set(l_oDialogues, "m_oContinue", child(l_oManagers, "Continue"));
+        GameTest.set(l_oDialogues, "m_oSpecialRowTemplate", template<RectTransform>(l_oManagers, "LootRow").gameObject);
+        GameTest.set(l_oDialogues, "m_oItemTemplate", template<LootVisual>(l_oManagers, "LootItem").gameObject);
 
         // The end-of-combat loot pack: a handful of gold
         Item l_oGold = child(l_oManagers, "gold", false).AddComponent<Item>();
@@ -343,7 +343,7 @@ public class CombatScene
         l_oSub.m_oHumanTeamSpawnPointGeneric = child(l_oSub, "Spawn").transform;
         foreach (string l_sField in new[] { "m_oEnemiesTransform", "m_oPropsTransform", "m_oSceneEntitiesTransform", "m_oAlliesInCombatTransform", "m_oSceneTerrainMeshesTransform", "m_oSceneTerrainPlateausTransform", "m_oSceneAssetsTransform", "m_oSceneZonesTransform" })
         {
-            set(l_oSub, l_sField, child(l_oSub, l_sField).transform);
+            GameTest.set(l_oSub, l_sField, child(l_oSub, l_sField).transform);
         }
         GameEntity l_oEnemy = UnityEngine.Object.Instantiate(l_oScene.m_oEnemyPrefab, l_oSub.m_oEnemiesTransform);
         l_oEnemy.transform.position = new Vector3(0f, 0f, 4f);
@@ -385,7 +385,7 @@ public class CombatScene
         l_oScene.m_oDialogueCombat = l_oEnter.gameObject.AddComponent<DialogueCombat>();
         l_oScene.m_oDialogueCombat.m_oWinDialogue = add<Dialogue>(l_oNode, "Win");
         l_oScene.m_oDialogueCombat.m_oWinDialogue.gameObject.AddComponent<CinematicLoot>().m_eGuaranteedLootPack = eLootPack.Combat;
-        set(l_oNode, "m_oFinishEndNodeState", add<State>(l_oNode, "NodeEnd"));
+        GameTest.set(l_oNode, "m_oFinishEndNodeState", add<State>(l_oNode, "NodeEnd"));
         return l_oScene;
     }
 
@@ -416,20 +416,6 @@ public class CombatScene
     }
 
     const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-    public static void set(object _oTarget, string _sField, object _oValue)
-    {
-        for (Type l_oType = _oTarget.GetType(); l_oType != null; l_oType = l_oType.BaseType)
-        {
-            FieldInfo l_oField = l_oType.GetField(_sField, FIELDS | BindingFlags.DeclaredOnly);
-            if (l_oField != null)
-            {
-                l_oField.SetValue(_oTarget, _oValue);
-                return;
-            }
-        }
-        throw new MissingFieldException(_oTarget.GetType().Name, _sField);
-    }
 
     public static GameObject child(Component _oParent, string _sName, bool _bActive = true)
     {

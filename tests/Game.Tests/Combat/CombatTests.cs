@@ -60,7 +60,7 @@ public class CombatTests : GameTest
         Assert.NotEmpty(l_aoActions);
         EngineLoop.reset();
         l_oScene = CombatScene.build(77);
-        CombatScene.set(RiftAnalytics.CombatReplayManager.Instance, "m_bReproduceCombat", true);
+        set(RiftAnalytics.CombatReplayManager.Instance, "m_bReproduceCombat", true);
         RiftAnalytics.CombatReplayManager.Instance.initializeReplay(l_iSeed, l_aoActions);
         l_oScene.start();
         Assert.Equal(l_iSeed, RandomUtils.getRandoms()["NODE"].m_iSeed);

@@ -6,11 +6,6 @@ using Xunit;
 
 public class DialogueTests : GameTest
 {
-    private static void set(object _oTarget, string _sField, object _oValue)
-    {
-        _oTarget.GetType().GetField(_sField, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(_oTarget, _oValue);
-    }
-
     private static T child<T>(Component _oParent, string _sName) where T : Component
     {
         GameObject l_oObject = new GameObject(_sName);

@@ -16,8 +16,8 @@ public class BarkTests : GameTest
         l_oBark.m_bDebug = true;
         l_oBark.m_sDebugText = "Hold the line!";
         l_oBark.m_oEntityReference = new GameEntityReference(l_oXander);
-        HubScene.set(l_oBark, "m_bWaitForBarkGone", true);
-        HubScene.set(l_oBark, "m_oTransitionTo", l_oAfter);
+        set(l_oBark, "m_bWaitForBarkGone", true);
+        set(l_oBark, "m_oTransitionTo", l_oAfter);
         l_oScene.gameObject.SetActive(true);
 
         EngineLoop.runFrames(2);

@@ -19,7 +19,7 @@ public class CinematicTests : GameTest
         InGameCinematic l_oLast = HubScene.cinematic("xander_speaks", l_oCinematics);
         HubScene.add<HubScreenState>("xanderTower", null, false);
         State l_oTower = HubScene.add<State>("towerIdle", l_oHub);
-        HubScene.set(l_oCinematics, "m_oTransitionTo", l_oTower);
+        set(l_oCinematics, "m_oTransitionTo", l_oTower);
         l_oHub.gameObject.SetActive(true);
 
         EngineLoop.runFrames(2);
@@ -49,14 +49,14 @@ public class CinematicTests : GameTest
         HubScene.boot();
         CinematicManager l_oManager = HubScene.add<CinematicManager>("cinematics", null, false);
         Transform l_oCinematics = HubScene.child("cinematics", l_oManager).transform;
-        HubScene.set(l_oManager, "m_oParent", l_oCinematics);
-        HubScene.set(l_oManager, "m_aoDisableOnCinematic", new GameObject[0]);
+        set(l_oManager, "m_oParent", l_oCinematics);
+        set(l_oManager, "m_aoDisableOnCinematic", new GameObject[0]);
         SingleCinematic l_oIntro = HubScene.add<SingleCinematic>("intro", HubScene.child("intro", l_oCinematics).transform, false);
-        HubScene.set(l_oIntro, "m_bOnlyPlayOnce", true);
-        HubScene.set(l_oIntro, "m_eCinematicGroup", eCinematicGroup.Intro);
-        HubScene.set(l_oIntro, "m_eCinematicType", eCinematic.StartAct1);
+        set(l_oIntro, "m_bOnlyPlayOnce", true);
+        set(l_oIntro, "m_eCinematicGroup", eCinematicGroup.Intro);
+        set(l_oIntro, "m_eCinematicType", eCinematic.StartAct1);
         CinematicFragment l_oFragment = HubScene.add<CinematicFragment>("fragment", l_oIntro, false);
-        HubScene.set(l_oFragment, "m_fDuration", 30f);
+        set(l_oFragment, "m_fDuration", 30f);
         l_oManager.gameObject.SetActive(true);
 
         // The intro scene: the intro, the analytics consent, then the main menu
@@ -64,11 +64,11 @@ public class CinematicTests : GameTest
         UpdateIntroCinematic l_oIntroState = HubScene.add<UpdateIntroCinematic>("intro", l_oScene);
         State l_oConsent = HubScene.add<State>("consent", l_oScene);
         State l_oMainMenu = HubScene.add<State>("mainMenu", l_oScene);
-        HubScene.set(l_oIntroState, "m_oNextState", l_oConsent);
-        HubScene.set(l_oIntroState, "m_bEnabled", true);
-        HubScene.set(l_oIntroState, "m_fTimeToSkip", 0.5f);
-        HubScene.set(l_oIntroState, "m_oSkipGO", HubScene.child("skip", l_oIntroState, false));
-        HubScene.set(l_oIntroState, "m_oLoadImage", HubScene.add<Image>("load", l_oIntroState));
+        set(l_oIntroState, "m_oNextState", l_oConsent);
+        set(l_oIntroState, "m_bEnabled", true);
+        set(l_oIntroState, "m_fTimeToSkip", 0.5f);
+        set(l_oIntroState, "m_oSkipGO", HubScene.child("skip", l_oIntroState, false));
+        set(l_oIntroState, "m_oLoadImage", HubScene.add<Image>("load", l_oIntroState));
         UpdateAnalyticsConsent l_oAnalyticsConsent = l_oConsent.gameObject.AddComponent<UpdateAnalyticsConsent>();
         l_oAnalyticsConsent.m_oNextState = l_oMainMenu;
         HubScene.add<RiftAnalytics.AnalyticsManager>("analytics", null, false);

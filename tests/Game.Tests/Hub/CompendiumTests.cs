@@ -9,7 +9,7 @@ public class CompendiumTests : GameTest
     {
         foreach ((string l_sField, object l_oValue) in _aoFields)
         {
-            HubScene.set(_oObject, l_sField, l_oValue);
+            set(_oObject, l_sField, l_oValue);
         }
         return _oObject;
     }
@@ -44,7 +44,7 @@ public class CompendiumTests : GameTest
         {
             filled(HubScene.add<EntityKnowledgeCombat>(l_sTitle, l_oKnowledge.transform), ("m_sTitle", l_sTitle), ("m_sConditionDrescription", l_sTitle + "?"), ("m_oCondition", l_oCondition));
         }
-        HubScene.set(SceneSingleton<GameCommon>.Instance.EntityKnowledgeController, "m_oParent", l_oKnowledge);
+        set(SceneSingleton<GameCommon>.Instance.EntityKnowledgeController, "m_oParent", l_oKnowledge);
     }
 
     // The crystal page's UI under its page state: description, avatar, skills, knowledge with its tabs (the first tab's On state fills the apprentice grid), jewels and runes
@@ -81,12 +81,12 @@ public class CompendiumTests : GameTest
         DataManager.SaveDataProgression.m_iRunsPlayed = 1;
         HubScene.add<Campfire>("campfire", null, false);
         CompendiumManager l_oCompendium = HubScene.add<CompendiumManager>("compendium", null, false);
-        HubScene.set(l_oCompendium.MarkersManager, "m_aoMarkerPages", new CompendiumMarkersManager.MarkerPageNavigationPair[0]);
+        set(l_oCompendium.MarkersManager, "m_aoMarkerPages", new CompendiumMarkersManager.MarkerPageNavigationPair[0]);
         l_oCompendium.gameObject.SetActive(true);
         // The crystal's first knowledge: reached once a run has been played
         NumberOfRunComparisonCondition l_oCondition = new NumberOfRunComparisonCondition();
-        HubScene.set(l_oCondition, "m_fValue", 1f);
-        HubScene.set(l_oCondition, "m_eType", System.Enum.Parse(typeof(ValueComparison).GetNestedType("eComparison", System.Reflection.BindingFlags.NonPublic), "GreaterOrEqual"));
+        set(l_oCondition, "m_fValue", 1f);
+        set(l_oCondition, "m_eType", System.Enum.Parse(typeof(ValueComparison).GetNestedType("eComparison", System.Reflection.BindingFlags.NonPublic), "GreaterOrEqual"));
         crystalKnowledge(("Apprentice I", l_oCondition));
 
         // The book: the crystal page, its knowledge tab (its On state fills the apprentice grid)
@@ -111,7 +111,7 @@ public class CompendiumTests : GameTest
         StateMachine l_oStates = HubScene.add<StateMachine>("states", l_oComponent);
         foreach (string l_sState in _asStates)
         {
-            HubScene.set(l_oComponent, l_sState, HubScene.add<State>(l_sState, l_oStates));
+            set(l_oComponent, l_sState, HubScene.add<State>(l_sState, l_oStates));
         }
         return l_oComponent;
     }
@@ -126,7 +126,7 @@ public class CompendiumTests : GameTest
             l_aoMarkers[i] = filled(switched<CompendiumMarkerComponent>("marker" + i, l_oStrip, "m_oInvisibleState", "m_oCurrentState", "m_oOtherState"), ("m_eMarkerID", (CompendiumMarkerEnum)i));
         }
         filled(l_oStrip, ("m_aoMarkers", l_aoMarkers), ("m_bIsLeftPage", _bLeft));
-        HubScene.set(_oStrips, _sField, l_oStrip);
+        set(_oStrips, _sField, l_oStrip);
         return l_aoMarkers;
     }
 

@@ -9,8 +9,8 @@ public class ContinuumForgeTests : GameTest
     {
         AyanurCraft l_oCraft = HubScene.add<AyanurCraft>(_sID);
         l_oCraft.ID = _sID;
-        HubScene.set(l_oCraft, "m_iLevel", _iLevel);
-        HubScene.set(l_oCraft, "m_iPrice", _iPrice);
+        set(l_oCraft, "m_iLevel", _iLevel);
+        set(l_oCraft, "m_iPrice", _iPrice);
         SceneSingleton<ContentManager>.Instance.m_aoAllAyanurCrafts.Add(l_oCraft);
         return l_oCraft;
     }
@@ -21,23 +21,23 @@ public class ContinuumForgeTests : GameTest
         State l_oForge = HubScene.add<State>("forge", _oTower);
         Transform l_oBlocks = HubScene.child("blocks", l_oForge).transform;
         ContinuumForgeBlock l_oBlock = HubScene.add<ContinuumForgeBlock>("block", l_oBlocks);
-        HubScene.set(l_oBlock, "m_oRequirementsText", l_oBlock.gameObject.AddComponent<TextMeshProUGUI>());
+        set(l_oBlock, "m_oRequirementsText", l_oBlock.gameObject.AddComponent<TextMeshProUGUI>());
         ContinuumFogeUIItem l_oItem = HubScene.add<ContinuumFogeUIItem>("itemPrefab", null, false);
-        HubScene.set(l_oItem, "m_oIcon", l_oItem.gameObject.AddComponent<Image>());
-        HubScene.set(l_oItem, "m_oTitleText", HubScene.add<TextMeshProUGUI>("title", l_oItem));
-        HubScene.set(l_oItem, "m_oDescriptionText", HubScene.add<TextMeshProUGUI>("description", l_oItem));
-        HubScene.set(l_oItem, "m_oPriceText", HubScene.add<TextMeshProUGUI>("price", l_oItem));
-        HubScene.set(l_oItem, "m_oBuyButton", HubScene.add<CursorTarget>("buy", l_oItem));
+        set(l_oItem, "m_oIcon", l_oItem.gameObject.AddComponent<Image>());
+        set(l_oItem, "m_oTitleText", HubScene.add<TextMeshProUGUI>("title", l_oItem));
+        set(l_oItem, "m_oDescriptionText", HubScene.add<TextMeshProUGUI>("description", l_oItem));
+        set(l_oItem, "m_oPriceText", HubScene.add<TextMeshProUGUI>("price", l_oItem));
+        set(l_oItem, "m_oBuyButton", HubScene.add<CursorTarget>("buy", l_oItem));
         Pool l_oPool = HubScene.add<Pool>("pool", l_oForge, false);
         l_oPool.m_oObjectToPool = l_oItem.gameObject;
         l_oPool.m_iAmountToPool = 2;
         l_oPool.gameObject.SetActive(true);
         ContinuumForgeController l_oController = l_oForge.gameObject.AddComponent<ContinuumForgeController>();
-        HubScene.set(l_oController, "m_oParent", l_oBlocks);
-        HubScene.set(l_oController, "m_oContinuumForgeUIItemPool", l_oPool);
+        set(l_oController, "m_oParent", l_oBlocks);
+        set(l_oController, "m_oContinuumForgeUIItemPool", l_oPool);
         AyanurCraftsUpdate l_oUpdate = l_oForge.gameObject.AddComponent<AyanurCraftsUpdate>();
-        HubScene.set(l_oUpdate, "m_oCloseButton", HubScene.add<CursorTarget>("close", l_oForge));
-        HubScene.set(_oTower, "m_oAyanurCraftsState", l_oForge);
+        set(l_oUpdate, "m_oCloseButton", HubScene.add<CursorTarget>("close", l_oForge));
+        set(_oTower, "m_oAyanurCraftsState", l_oForge);
         return l_oForge;
     }
 
@@ -46,16 +46,16 @@ public class ContinuumForgeTests : GameTest
     {
         State l_oUnlock = HubScene.add<State>("unlockForge", _oTower);
         UnlockContinuumForge l_oPopUp = l_oUnlock.gameObject.AddComponent<UnlockContinuumForge>();
-        HubScene.set(l_oPopUp, "m_oPopUp", HubScene.child("popUp", l_oUnlock, false));
-        HubScene.set(l_oPopUp, "m_oAcceptBuy", HubScene.add<CursorTarget>("accept", l_oUnlock));
-        HubScene.set(l_oPopUp, "m_oCancelBuy", HubScene.add<CursorTarget>("cancel", l_oUnlock));
+        set(l_oPopUp, "m_oPopUp", HubScene.child("popUp", l_oUnlock, false));
+        set(l_oPopUp, "m_oAcceptBuy", HubScene.add<CursorTarget>("accept", l_oUnlock));
+        set(l_oPopUp, "m_oCancelBuy", HubScene.add<CursorTarget>("cancel", l_oUnlock));
         BasicLocalize l_oMessage = HubScene.add<BasicLocalize>("message", l_oUnlock);
         l_oMessage.m_oText = l_oMessage.gameObject.AddComponent<TextMeshProUGUI>();
         l_oMessage.m_oText.text = "Unlock the forge for {0} strands of time?";
-        HubScene.set(l_oPopUp, "m_oMessageLocalize", l_oMessage);
-        HubScene.set(l_oPopUp, "m_oTransitionToOnBuy", _oForge);
-        HubScene.set(l_oPopUp, "m_oTransitionToOnCancel", _oTower.transform.Find("towerIdle").GetComponent<State>());
-        HubScene.set(_oTower, "m_oAyanurCraftsUnlockState", l_oUnlock);
+        set(l_oPopUp, "m_oMessageLocalize", l_oMessage);
+        set(l_oPopUp, "m_oTransitionToOnBuy", _oForge);
+        set(l_oPopUp, "m_oTransitionToOnCancel", _oTower.transform.Find("towerIdle").GetComponent<State>());
+        set(_oTower, "m_oAyanurCraftsUnlockState", l_oUnlock);
         return l_oPopUp;
     }
 
@@ -65,8 +65,8 @@ public class ContinuumForgeTests : GameTest
         HubScene.boot();
         AyanurCraft l_oFirst = craft("sharpness_1", 1, 30);
         AyanurCraft l_oSecond = craft("sharpness_2", 2, 50);
-        HubScene.set(l_oFirst, "m_oUpgrade", l_oSecond);
-        HubScene.set(l_oSecond, "m_oPrevious", l_oFirst);
+        set(l_oFirst, "m_oUpgrade", l_oSecond);
+        set(l_oSecond, "m_oPrevious", l_oFirst);
         DataManager.SaveDataProgression.m_iStrandsOfTime = 160;
         DataManager.SaveDataProgression.m_bTutorialActive = false;
         HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);

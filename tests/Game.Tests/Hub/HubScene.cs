@@ -5,20 +5,6 @@ using UnityEngine;
 // What the hub scene and its prefabs hold, built for the hub tests
 public static class HubScene
 {
-    public static void set(object _oTarget, string _sField, object _oValue)
-    {
-        for (System.Type l_oType = _oTarget.GetType(); l_oType != null; l_oType = l_oType.BaseType)
-        {
-            FieldInfo l_oField = l_oType.GetField(_sField, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-            if (l_oField != null)
-            {
-                l_oField.SetValue(_oTarget, _oValue);
-                return;
-            }
-        }
-        throw new System.MissingFieldException(_oTarget.GetType().Name, _sField);
-    }
-
     public static object get(object _oTarget, string _sField)
     {
         return _oTarget.GetType().GetField(_sField, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(_oTarget);
@@ -160,7 +146,7 @@ public static class HubScene
         l_oEntity.m_oShapeC.m_oShape = new ShapeRadius();
         l_oEntity.m_oModifiers = add<EModifiers>("modifiers", l_oComponents);
         l_oEntity.m_oCombat = add<ECombat>("combat", l_oComponents);
-        set(l_oEntity.m_oCombat, "m_fBaseLife", 10f);
+        GameTest.set(l_oEntity.m_oCombat, "m_fBaseLife", 10f);
         l_oEntity.m_oMachine = add<EMachine>("machine", l_oComponents);
         ESelectable l_oSelectable = add<ESelectable>("selectable", l_oComponents);
         l_oSelectable.m_oCursorTarget = add<CursorTarget>("cursorTarget", l_oEntity);
@@ -203,29 +189,29 @@ public static class HubScene
         HubScreenState l_oTower = add<HubScreenState>("xanderTower", l_oMenu);
         _oStartRun = add<State>("startRun", l_oMenu);
         State l_oIdle = add<State>("towerIdle", l_oTower);
-        set(l_oTower.gameObject.AddComponent<MainMenuPrepareHubTimedEvent>(), "m_oHUBState", l_oTower);
+        GameTest.set(l_oTower.gameObject.AddComponent<MainMenuPrepareHubTimedEvent>(), "m_oHUBState", l_oTower);
         foreach (string l_sButton in new[] { "m_oStartRunButton", "m_oJewelButton", "m_oCrystalRunesButton", "m_oAyanurCraftsButton" })
         {
-            set(l_oTower, l_sButton, add<CursorTarget>(l_sButton, l_oTower));
+            GameTest.set(l_oTower, l_sButton, add<CursorTarget>(l_sButton, l_oTower));
         }
         UpdateXanderTower l_oUpdate = l_oIdle.gameObject.AddComponent<UpdateXanderTower>();
-        set(l_oUpdate, "m_oBackToMainMenuCursotTarget", add<CursorTarget>("backButton", l_oTower));
-        set(l_oUpdate, "m_fHoveredTimeToActivate", 1f);
-        set(l_oUpdate, "m_fHoveredTimeToDeactivate", 0.5f);
-        set(l_oUpdate, "m_fHoveredTimeToActivate", 1f);
+        GameTest.set(l_oUpdate, "m_oBackToMainMenuCursotTarget", add<CursorTarget>("backButton", l_oTower));
+        GameTest.set(l_oUpdate, "m_fHoveredTimeToActivate", 1f);
+        GameTest.set(l_oUpdate, "m_fHoveredTimeToDeactivate", 0.5f);
+        GameTest.set(l_oUpdate, "m_fHoveredTimeToActivate", 1f);
         foreach (string l_sIcon in new[] { "m_oNewJewelIcon", "m_oAvailableRuneIcon", "m_oAyanurCraftsAvailableToBuyIcon" })
         {
-            set(l_oTower, l_sIcon, child(l_sIcon, l_oTower, false));
+            GameTest.set(l_oTower, l_sIcon, child(l_sIcon, l_oTower, false));
         }
-        set(l_oTower, "m_aoEntitiesToSpawn", new GameEntity[0]);
-        set(l_oTower, "m_oCinematicsParent", child("cinematics", l_oTower).transform);
-        set(l_oTower, "m_oStartRunState", _oStartRun);
+        GameTest.set(l_oTower, "m_aoEntitiesToSpawn", new GameEntity[0]);
+        GameTest.set(l_oTower, "m_oCinematicsParent", child("cinematics", l_oTower).transform);
+        GameTest.set(l_oTower, "m_oStartRunState", _oStartRun);
         FormationComponent l_oFormation = l_oIdle.gameObject.AddComponent<FormationComponent>();
-        set(l_oFormation, "m_eGetCharactersFrom", FormationComponent.eOrigin.Progression);
-        set(l_oFormation, "m_bIsInUI", false);
+        GameTest.set(l_oFormation, "m_eGetCharactersFrom", FormationComponent.eOrigin.Progression);
+        GameTest.set(l_oFormation, "m_bIsInUI", false);
         l_oFormation.m_oFormationRoot = child("formationRoot", l_oTower).transform;
-        set(l_oFormation, "m_oFormationRing", child("ring", l_oTower));
-        set(l_oTower, "m_oFormationComponent", l_oFormation);
+        GameTest.set(l_oFormation, "m_oFormationRing", child("ring", l_oTower));
+        GameTest.set(l_oTower, "m_oFormationComponent", l_oFormation);
         return l_oTower;
     }
 
@@ -234,14 +220,14 @@ public static class HubScene
     {
         InGameCinematic l_oCinematic = add<InGameCinematic>(_sID, _oParent);
         l_oCinematic.m_aoComponents = new List<Component>();
-        set(l_oCinematic, "m_oIdentifier", new Identifier(_sID));
+        GameTest.set(l_oCinematic, "m_oIdentifier", new Identifier(_sID));
         foreach (CinematicFade.eFade l_eFade in new[] { CinematicFade.eFade.HideScreen, CinematicFade.eFade.ShowScreen })
         {
             CinematicFade l_oFade = l_oCinematic.gameObject.AddComponent<CinematicFade>();
-            set(l_oFade, "m_eFade", l_eFade);
-            set(l_oFade, "m_fDuration", 0.5f);
-            set(l_oFade, "m_oColor", Color.black);
-            set(l_oFade, "m_eEntities", CinematicFade.eEntities.All);
+            GameTest.set(l_oFade, "m_eFade", l_eFade);
+            GameTest.set(l_oFade, "m_fDuration", 0.5f);
+            GameTest.set(l_oFade, "m_oColor", Color.black);
+            GameTest.set(l_oFade, "m_eEntities", CinematicFade.eEntities.All);
         }
         return l_oCinematic;
     }
@@ -254,8 +240,8 @@ public static class HubScene
         l_oCinematics.transform.SetSiblingIndex(0);
         l_oCinematics.m_aoComponents = new List<Component>();
         cinematic("first_visit", l_oCinematics);
-        set(l_oCinematics, "m_oTransitionTo", _oNext);
-        set(_oTower, "m_oCinematicsParent", l_oCinematics.transform);
+        GameTest.set(l_oCinematics, "m_oTransitionTo", _oNext);
+        GameTest.set(_oTower, "m_oCinematicsParent", l_oCinematics.transform);
     }
 
     public static FadeManager fadeManager()
@@ -272,7 +258,7 @@ public static class HubScene
         GameObject l_oObject = new GameObject(_sName);
         l_oObject.SetActive(false);
         GameEntity l_oEntity = l_oObject.AddComponent<GameEntity>();
-        set(l_oEntity, "m_oComponentsContainer", child("components", l_oEntity).transform);
+        GameTest.set(l_oEntity, "m_oComponentsContainer", child("components", l_oEntity).transform);
         l_oEntity.m_oElementUI = add<GameEntityUI>("ui");
         l_oEntity.m_oElementUI.transform.SetParent(l_oEntity.transform);
         l_oEntity.m_oElementUI.m_oBarksPopUp = child("barks", l_oEntity.m_oElementUI, false).transform;

@@ -40,8 +40,8 @@ public class HubTests : GameTest
     {
         AdventurerHUBPositionComponent l_oSpot = HubScene.add<AdventurerHUBPositionComponent>(_oPrefab.ID + "Spot", _oTower);
         l_oSpot.transform.position = new Vector3(_fX, 0f, 0f);
-        HubScene.set(l_oSpot.InstantiatePositionData, "m_oEntity", _oPrefab);
-        HubScene.set(l_oSpot.InstantiatePositionData, "m_oPosition", l_oSpot.transform);
+        set(l_oSpot.InstantiatePositionData, "m_oEntity", _oPrefab);
+        set(l_oSpot.InstantiatePositionData, "m_oPosition", l_oSpot.transform);
         return l_oSpot;
     }
 
@@ -69,35 +69,35 @@ public class HubTests : GameTest
         DataManager.SaveDataProgression.m_bTutorialActive = false;
         DataManager.SaveDataProgression.m_aeClassesUnlocked.Add((eAdventurerClass)2);
         HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
-        HubScene.set(l_oTower, "m_aoEntitiesToSpawn", new[] { l_oWarrior, l_oRogue });
-        HubScene.set(l_oTower, "m_aoAdventurerPositionPair", new[] { towerSpot(l_oTower, l_oWarrior, 10f), towerSpot(l_oTower, l_oRogue, 12f) });
-        HubScene.set(l_oTower, "m_oEntitiesParent", l_oTower.transform);
+        set(l_oTower, "m_aoEntitiesToSpawn", new[] { l_oWarrior, l_oRogue });
+        set(l_oTower, "m_aoAdventurerPositionPair", new[] { towerSpot(l_oTower, l_oWarrior, 10f), towerSpot(l_oTower, l_oRogue, 12f) });
+        set(l_oTower, "m_oEntitiesParent", l_oTower.transform);
         FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
-        HubScene.set(l_oFormation, "m_bAddedDisableUnlockedHeroes", true);
+        set(l_oFormation, "m_bAddedDisableUnlockedHeroes", true);
         State l_oTowerState = l_oFormation.GetComponent<State>();
         State l_oIdle = HubScene.add<State>("idle", l_oTowerState);
         UpdateXanderTowerIdle l_oIdleUpdate = l_oIdle.gameObject.AddComponent<UpdateXanderTowerIdle>();
         State l_oDrag = HubScene.add<State>("drag", l_oTowerState);
         UpdateXanderTowerDrag l_oDragUpdate = l_oDrag.gameObject.AddComponent<UpdateXanderTowerDrag>();
-        HubScene.set(l_oIdleUpdate, "m_oTransitionTo", l_oDrag);
-        HubScene.set(l_oIdleUpdate, "m_oFormation", l_oFormation);
-        HubScene.set(l_oIdleUpdate, "m_oHubScreenState", l_oTower);
-        HubScene.set(l_oDragUpdate, "m_oTransitionTo", l_oIdle);
-        HubScene.set(l_oDragUpdate, "m_oOnEndDragSuccesful", l_oIdle);
-        HubScene.set(l_oDragUpdate, "m_oFormation", l_oFormation);
-        HubScene.set(l_oDragUpdate, "m_oHubScreen", l_oTower);
+        set(l_oIdleUpdate, "m_oTransitionTo", l_oDrag);
+        set(l_oIdleUpdate, "m_oFormation", l_oFormation);
+        set(l_oIdleUpdate, "m_oHubScreenState", l_oTower);
+        set(l_oDragUpdate, "m_oTransitionTo", l_oIdle);
+        set(l_oDragUpdate, "m_oOnEndDragSuccesful", l_oIdle);
+        set(l_oDragUpdate, "m_oFormation", l_oFormation);
+        set(l_oDragUpdate, "m_oHubScreen", l_oTower);
         XanderTowerCharacterInfoPopUp l_oPopUp = HubScene.add<XanderTowerCharacterInfoPopUp>("heroPopUp", null, false);
         foreach (string l_sText in new[] { "m_oNameText", "m_oClassText", "m_oLifeText" })
         {
-            HubScene.set(l_oPopUp, l_sText, HubScene.add<TMPro.TextMeshProUGUI>(l_sText, l_oPopUp));
+            set(l_oPopUp, l_sText, HubScene.add<TMPro.TextMeshProUGUI>(l_sText, l_oPopUp));
         }
-        HubScene.set(l_oPopUp, "m_oSkillsParent", HubScene.child("skills", l_oPopUp).transform);
-        HubScene.set(l_oPopUp, "m_oCampfireSkillsParent", HubScene.child("campfireSkills", l_oPopUp).transform);
-        HubScene.set(l_oPopUp, "m_oCanvasAnimation", l_oPopUp.gameObject.AddComponent<CanvasAnimationComponent>());
-        HubScene.set(l_oPopUp, "m_oCollider", l_oPopUp.gameObject.AddComponent<PolygonCollider2D>());
+        set(l_oPopUp, "m_oSkillsParent", HubScene.child("skills", l_oPopUp).transform);
+        set(l_oPopUp, "m_oCampfireSkillsParent", HubScene.child("campfireSkills", l_oPopUp).transform);
+        set(l_oPopUp, "m_oCanvasAnimation", l_oPopUp.gameObject.AddComponent<CanvasAnimationComponent>());
+        set(l_oPopUp, "m_oCollider", l_oPopUp.gameObject.AddComponent<PolygonCollider2D>());
         UpdateXanderTower l_oTowerUpdate = l_oTowerState.GetComponent<UpdateXanderTower>();
-        HubScene.set(l_oTowerUpdate, "m_oHeroPopUp", l_oPopUp);
-        HubScene.set(l_oTowerUpdate, "m_oPopUpsParent", l_oTower.transform);
+        set(l_oTowerUpdate, "m_oHeroPopUp", l_oPopUp);
+        set(l_oTowerUpdate, "m_oPopUpsParent", l_oTower.transform);
         HubScene.towerCinematic(l_oTower, l_oTowerState);
         l_oTower.transform.parent.gameObject.SetActive(true);
         Assert.True(HubScene.runUntil(() => l_oIdle.enabled, 200));

@@ -11,15 +11,15 @@ public class JewelTests : GameTest
         PassiveSkill l_oSkill = HubScene.add<PassiveSkill>(_sID, null, false);
         l_oSkill.ID = _sID;
         ActivePassiveSkill l_oJewel = new ActivePassiveSkill();
-        HubScene.set(l_oJewel, "m_oPassiveSkill", l_oSkill);
+        set(l_oJewel, "m_oPassiveSkill", l_oSkill);
         return l_oJewel;
     }
 
     private static JewelSkillUIComponent slot(Component _oParent)
     {
         JewelSkillUIComponent l_oSlot = HubScene.add<JewelSkillUIComponent>("jewel", _oParent);
-        HubScene.set(l_oSlot, "m_oIcon", l_oSlot.gameObject.AddComponent<Image>());
-        HubScene.set(l_oSlot, "m_bFirstUseIcon", HubScene.child("new", l_oSlot));
+        set(l_oSlot, "m_oIcon", l_oSlot.gameObject.AddComponent<Image>());
+        set(l_oSlot, "m_bFirstUseIcon", HubScene.child("new", l_oSlot));
         return l_oSlot;
     }
 
@@ -28,9 +28,9 @@ public class JewelTests : GameTest
     {
         HubScene.boot();
         CrystalData l_oCrystal = HubScene.add<CrystalData>("crystalData");
-        HubScene.set(l_oCrystal, "m_aoExperienceNeeded", new[] { 10, 20, 30 });
-        HubScene.set(l_oCrystal, "m_iMaxLevel", 3);
-        HubScene.set(SceneSingleton<GameCommon>.Instance, "m_aoUnlockableJewelSkills", new[] { jewel("jewel_of_haste") });
+        set(l_oCrystal, "m_aoExperienceNeeded", new[] { 10, 20, 30 });
+        set(l_oCrystal, "m_iMaxLevel", 3);
+        set(SceneSingleton<GameCommon>.Instance, "m_aoUnlockableJewelSkills", new[] { jewel("jewel_of_haste") });
         Unlockable l_oUnlock = HubScene.add<Unlockable>("gemAtLevel1");
         l_oUnlock.ID = "gem_1";
         l_oUnlock.m_eUnlock = eUnlock.CRYSTAL_SKILL;
@@ -55,16 +55,16 @@ public class JewelTests : GameTest
         State l_oEndRun = HubScene.add<State>("crystalLevelUp", l_oGame);
         l_oGame.m_aoDefaultActive.Add(l_oEndRun);
         EndRunCrystalLevelup l_oLevelUp = l_oEndRun.gameObject.AddComponent<EndRunCrystalLevelup>();
-        HubScene.set(l_oLevelUp, "m_oOnCommonJewel", HubScene.add<SetObjectLocalPosition>("onCommonJewel", l_oEndRun).gameObject);
+        set(l_oLevelUp, "m_oOnCommonJewel", HubScene.add<SetObjectLocalPosition>("onCommonJewel", l_oEndRun).gameObject);
         l_oLevelUp.m_oNextState = l_oTower;
         State l_oJewels = HubScene.add<State>("jewels", l_oTower);
-        HubScene.set(l_oTower, "m_oJewelState", l_oJewels);
+        set(l_oTower, "m_oJewelState", l_oJewels);
         JewelScreenController l_oScreen = HubScene.add<JewelScreenController>("jewelScreen");
-        HubScene.set(l_oScreen, "m_oInitialJewelsParent", HubScene.child("initial", l_oScreen).transform);
+        set(l_oScreen, "m_oInitialJewelsParent", HubScene.child("initial", l_oScreen).transform);
         Transform l_oUnlocked = HubScene.child("unlocked", l_oScreen).transform;
-        HubScene.set(l_oScreen, "m_oUnlockedJewelsParent", l_oUnlocked);
+        set(l_oScreen, "m_oUnlockedJewelsParent", l_oUnlocked);
         JewelSkillUIComponent l_oSlot = slot(l_oUnlocked);
-        HubScene.set(l_oGame.gameObject.AddComponent<SetCurrentJewelScreenController>(), "m_oJewelScreenController", l_oScreen);
+        set(l_oGame.gameObject.AddComponent<SetCurrentJewelScreenController>(), "m_oJewelScreenController", l_oScreen);
         l_oJewels.gameObject.AddComponent<UpdateJewelScreen>();
         l_oGame.gameObject.SetActive(true);
 

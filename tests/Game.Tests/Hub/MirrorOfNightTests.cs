@@ -10,12 +10,12 @@ public class MirrorOfNightTests : GameTest
     {
         CrystalRune l_oRune = HubScene.add<CrystalRune>(_sID, HubScene.prefabs().transform);
         l_oRune.ID = _sID;
-        HubScene.set(l_oRune, "m_eType", _eType);
-        HubScene.set(l_oRune, "m_eBranch", _eBranch);
+        set(l_oRune, "m_eType", _eType);
+        set(l_oRune, "m_eBranch", _eBranch);
         SceneSingleton<ContentManager>.Instance.m_aoAllCrystalRunes.Add(l_oRune);
         MirrorOfNightItem l_oItem = HubScene.add<MirrorOfNightItem>(_sID, _oParent);
         l_oItem.gameObject.AddComponent<PopUpInfo>();
-        HubScene.set(l_oItem, "m_aoRewardList", new System.Collections.Generic.List<CrystalRune> { l_oRune });
+        set(l_oItem, "m_aoRewardList", new System.Collections.Generic.List<CrystalRune> { l_oRune });
         l_oItem.m_oCursorSelect = HubScene.add<CursorTarget>("select", l_oItem);
         l_oItem.m_oImage = l_oItem.gameObject.AddComponent<Image>();
         l_oItem.m_oImage.material = new Material(Shader.Find("UI/Default"));
@@ -33,9 +33,9 @@ public class MirrorOfNightTests : GameTest
     {
         HubScene.boot(() => HubScene.crystalPrefab());
         CrystalData l_oCrystalData = HubScene.add<CrystalData>("crystalData");
-        HubScene.set(l_oCrystalData, "m_aoExperienceNeeded", new[] { 10, 20, 30 });
-        HubScene.set(l_oCrystalData, "m_iMaxLevel", 3);
-        HubScene.set(l_oCrystalData, "m_iMaxRuneLevel", 3);
+        set(l_oCrystalData, "m_aoExperienceNeeded", new[] { 10, 20, 30 });
+        set(l_oCrystalData, "m_iMaxLevel", 3);
+        set(l_oCrystalData, "m_iMaxRuneLevel", 3);
         HubScene.add<MainMenuManager>("mainMenu");
         DataManager.SaveDataProgression.m_iCrystalLevel = 2;
 
@@ -45,16 +45,16 @@ public class MirrorOfNightTests : GameTest
         MirrorOfNightItem l_oFury = rune("rune_fury", eEarthglassSkillType.Circle, eEarthglassSkillBranch.Assault, l_oSkills);
         MirrorOfNightItem l_oGuard = rune("rune_guard", eEarthglassSkillType.Circle, eEarthglassSkillBranch.Bastion, l_oSkills);
         MirrorOfNightItem l_oCalm = rune("rune_calm", eEarthglassSkillType.Square, eEarthglassSkillBranch.Harmony, l_oSkills);
-        HubScene.set(l_oMirror, "m_oSkillParent", l_oSkills);
-        HubScene.set(l_oMirror, "m_oCommonRune", l_oFury);
-        HubScene.set(l_oMirror, "m_oCrystalUI", HubScene.add<CharacterInUI>("crystalUI", l_oMirror));
-        HubScene.set(l_oMirror, "m_oCloseButton", HubScene.add<CursorTarget>("close", l_oMirror));
-        HubScene.set(l_oMirror, "m_oUnequipNoRestrictionRunePopUp", HubScene.child("noRestriction", l_oMirror, false));
-        HubScene.set(l_oMirror, "m_oJewelRewardMarker", HubScene.child("jewelReward", l_oMirror));
-        HubScene.set(l_oMirror, "m_aoBackgroundFill", three<RectTransform>(l_oMirror));
-        HubScene.set(l_oMirror, "m_aoBackgroundImage", three<Image>(l_oMirror));
-        HubScene.set(l_oMirror, "m_aoBackgroundFillTop", new[] { HubScene.child("assaultTop", l_oMirror), HubScene.child("bastionTop", l_oMirror), HubScene.child("harmonyTop", l_oMirror) });
-        HubScene.set(l_oMirror, "m_aoLevelsFillValue", new[] { 0f, 5f, 10f });
+        set(l_oMirror, "m_oSkillParent", l_oSkills);
+        set(l_oMirror, "m_oCommonRune", l_oFury);
+        set(l_oMirror, "m_oCrystalUI", HubScene.add<CharacterInUI>("crystalUI", l_oMirror));
+        set(l_oMirror, "m_oCloseButton", HubScene.add<CursorTarget>("close", l_oMirror));
+        set(l_oMirror, "m_oUnequipNoRestrictionRunePopUp", HubScene.child("noRestriction", l_oMirror, false));
+        set(l_oMirror, "m_oJewelRewardMarker", HubScene.child("jewelReward", l_oMirror));
+        set(l_oMirror, "m_aoBackgroundFill", three<RectTransform>(l_oMirror));
+        set(l_oMirror, "m_aoBackgroundImage", three<Image>(l_oMirror));
+        set(l_oMirror, "m_aoBackgroundFillTop", new[] { HubScene.child("assaultTop", l_oMirror), HubScene.child("bastionTop", l_oMirror), HubScene.child("harmonyTop", l_oMirror) });
+        set(l_oMirror, "m_aoLevelsFillValue", new[] { 0f, 5f, 10f });
         l_oMirror.m_oLevelTMP = HubScene.add<TextMeshProUGUI>("level", l_oMirror);
         l_oMirror.m_oRunesSelectedSquareTMP = HubScene.add<TextMeshProUGUI>("squares", l_oMirror);
         l_oMirror.m_oRunesSelectedCircleTMP = HubScene.add<TextMeshProUGUI>("circles", l_oMirror);
@@ -64,12 +64,12 @@ public class MirrorOfNightTests : GameTest
         // Its state under the tower, opened by the tower's runes button
         DataManager.SaveDataProgression.m_bTutorialActive = false;
         HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
-        HubScene.set(l_oTower.transform.parent.gameObject.AddComponent<SetCurrentMirrorOfNight>(), "m_oMirrorOfNight", l_oMirror);
+        set(l_oTower.transform.parent.gameObject.AddComponent<SetCurrentMirrorOfNight>(), "m_oMirrorOfNight", l_oMirror);
         State l_oIdle = l_oTower.transform.Find("towerIdle").GetComponent<State>();
         State l_oRunes = HubScene.add<State>("runes", l_oTower);
-        HubScene.set(l_oRunes.gameObject.AddComponent<MainMenuPrepareRunesScreenTimedEvent>(), "m_oMirrorOfNightState", l_oMirror);
+        set(l_oRunes.gameObject.AddComponent<MainMenuPrepareRunesScreenTimedEvent>(), "m_oMirrorOfNightState", l_oMirror);
         l_oRunes.gameObject.AddComponent<UpdateRunesScreen>().m_oNextState = l_oIdle;
-        HubScene.set(l_oTower, "m_oCrystalRuneState", l_oRunes);
+        set(l_oTower, "m_oCrystalRuneState", l_oRunes);
         l_oTower.transform.parent.gameObject.SetActive(true);
         EngineLoop.runFrames(2);
         HubScene.click((CursorTarget)HubScene.get(l_oTower, "m_oCrystalRunesButton"));

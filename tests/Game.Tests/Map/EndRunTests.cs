@@ -28,8 +28,8 @@ public class EndRunTests : GameTest
         oScene.startRun(false);
 
         CrystalData oCrystalData = new GameObject("CrystalData").AddComponent<CrystalData>();
-        MapScene.set(oCrystalData, "m_aoExperienceNeeded", new[] { 10, 20, 30 });
-        MapScene.set(oCrystalData, "m_iMaxLevel", 3);
+        set(oCrystalData, "m_aoExperienceNeeded", new[] { 10, 20, 30 });
+        set(oCrystalData, "m_iMaxLevel", 3);
         Unlockable oUnlock = child<Unlockable>(SceneSingleton<ContentManager>.Instance.transform, "UnlockHero");
         oUnlock.ID = "unlock_hero";
         oUnlock.m_eUnlock = eUnlock.HERO;
@@ -51,7 +51,7 @@ public class EndRunTests : GameTest
         oUI.m_oEndRunUnlocksRoot = child<Transform>(oScreen, "Unlocks");
         GameObject oUnlockTemplate = prefab<EndRunUnlock>("EndRunUnlock");
         oUnlockTemplate.GetComponent<EndRunUnlock>().m_oImage = child<Image>(oUnlockTemplate.transform, "Icon");
-        MapScene.set(oUnlockTemplate.GetComponent<EndRunUnlock>(), "m_aoOnCreateEvents", new GameObject[5]);
+        set(oUnlockTemplate.GetComponent<EndRunUnlock>(), "m_aoOnCreateEvents", new GameObject[5]);
         oUI.m_oEndRunUnlockTemplate = oUnlockTemplate;
 
         // The end-run screen: stats (the map travelled), crystal level-up, unlocks, then back to the hub
@@ -65,21 +65,21 @@ public class EndRunTests : GameTest
         foreach (string sField in new[] { "m_oInitialNodePrefab", "m_oDefaultNodePrefab", "m_oFirstBossNodePrefab", "m_oSecondBossNodePrefab", "m_oThirdBossNodePrefab", "m_oNodeConnectionPrefab" })
         {
             GameObject oItem = prefab<EndRunMapItem>(sField);
-            MapScene.set(oItem.GetComponent<EndRunMapItem>(), "m_oIcon", child<Image>(oItem.transform, "Icon"));
-            MapScene.set(oMapModule, sField, oItem);
+            set(oItem.GetComponent<EndRunMapItem>(), "m_oIcon", child<Image>(oItem.transform, "Icon"));
+            set(oMapModule, sField, oItem);
         }
         foreach (string sField in new[] { "m_oTopLimit", "m_oBottomLimit", "m_oLeftLimit", "m_oRightLimit", "m_oParent" })
         {
-            MapScene.set(oMapModule, sField, child<Transform>(oStats.transform, sField));
+            set(oMapModule, sField, child<Transform>(oStats.transform, sField));
         }
         EndRunShowStats oShowStats = oStats.gameObject.AddComponent<EndRunShowStats>();
-        MapScene.set(oShowStats, "m_oMapModule", oMapModule);
-        MapScene.set(oShowStats, "m_oNextState", oCrystal);
-        MapScene.set(oShowStats, "m_fDuration", 0.5f);
+        set(oShowStats, "m_oMapModule", oMapModule);
+        set(oShowStats, "m_oNextState", oCrystal);
+        set(oShowStats, "m_fDuration", 0.5f);
         oCrystal.gameObject.AddComponent<EndRunCrystalLevelup>().m_oNextState = oUnlocks;
         EndRunUnlocks oOpen = oUnlocks.gameObject.AddComponent<EndRunUnlocks>();
         oOpen.m_oNextState = oHub;
-        MapScene.set(oOpen, "m_fDelta", 0.1f);
+        set(oOpen, "m_fDelta", 0.1f);
 
         // The node's end, lost: the node's machine starts at its last state and the run ends
         DataManager.SaveDataRun.m_iEarthglassPieces = 25;
@@ -89,8 +89,8 @@ public class EndRunTests : GameTest
         oNodeEnd.SetActive(false);
         State oEndNode = oNodeEnd.AddComponent<StateMachine>();
         TransitionToConditional oConditional = child<TransitionToConditional>(oEndNode.transform, "TransitionToConditional");
-        MapScene.set(oConditional, "m_oTransitionToMap", oScene.m_oUpdateMap);
-        MapScene.set(oConditional, "m_oTransitionToEndRun", oStats);
+        set(oConditional, "m_oTransitionToMap", oScene.m_oUpdateMap);
+        set(oConditional, "m_oTransitionToEndRun", oStats);
         oNodeEnd.SetActive(true);
 
         EngineLoop.runFrames(200);

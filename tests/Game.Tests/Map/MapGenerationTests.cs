@@ -9,11 +9,6 @@ public class MapGenerationTests : GameTest
 {
     private const int COLUMNS = 8;
 
-    private static void set(object _oTarget, string _sField, object _oValue)
-    {
-        _oTarget.GetType().GetField(_sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(_oTarget, _oValue);
-    }
-
     private static Transform point(float _fX, float _fY)
     {
         Transform l_oPoint = new GameObject("Limit").transform;

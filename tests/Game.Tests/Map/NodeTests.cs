@@ -17,7 +17,7 @@ public class NodeTests : GameTest
         oSubScene.m_aoRandomWeather.Add(new ProbabilityPair<eWeather>(eWeather.Clear, 1f));
         foreach (string sField in new[] { "m_oHumanTeamSpawnPointGeneric", "m_oEnemiesTransform", "m_oPropsTransform", "m_oSceneEntitiesTransform", "m_oSceneZonesTransform", "m_oSceneAssetsTransform", "m_oAlliesInCombatTransform" })
         {
-            MapScene.set(oSubScene, sField, MapScene.child<Transform>(oSubScene.transform, sField));
+            set(oSubScene, sField, MapScene.child<Transform>(oSubScene.transform, sField));
         }
 
         // Its lights, one per time of day
@@ -39,10 +39,10 @@ public class NodeTests : GameTest
         State oToMap = MapScene.child<State>(oFlow.transform, "ToMap");
         oPrepare.gameObject.AddComponent<PrepareNode>().m_oNextState = oBoss;
         CheckIfBossNode oCheck = oBoss.gameObject.AddComponent<CheckIfBossNode>();
-        MapScene.set(oCheck, "m_oTransitionToIfTrue", oEnd);
-        MapScene.set(oCheck, "m_oTransitionToIfFalse", oEnd);
-        MapScene.set(oEnd, "m_oTransitionToMap", oToMap);
-        MapScene.set(oEnd, "m_oTransitionToEndRun", oToMap);
+        set(oCheck, "m_oTransitionToIfTrue", oEnd);
+        set(oCheck, "m_oTransitionToIfFalse", oEnd);
+        set(oEnd, "m_oTransitionToMap", oToMap);
+        set(oEnd, "m_oTransitionToEndRun", oToMap);
         oToMap.gameObject.AddComponent<ToMap>().m_fTime = 0.5f;
         oFlow.SetActive(true);
     }
@@ -96,7 +96,7 @@ public class NodeTests : GameTest
             oSkill.AddComponent<Skill>();
             Pool oPool = MapScene.child<Pool>(oStats.transform, sPool);
             oPool.m_oObjectToPool = oSkill;
-            MapScene.set(oStats, sPool, oPool);
+            set(oStats, sPool, oPool);
         }
         return oScene;
     }
@@ -145,12 +145,12 @@ public class NodeTests : GameTest
         oArcScene.name = "scn_moor_arc_ayanur";
         SceneSingleton<NodeInfoManager>.Instance.m_aoScenesHiddenNode.Add(oArcScene);
         ArcNode oArc = new ArcNode();
-        MapScene.set(oArc, "m_aoArcScenesPrefabs", new[] { oArcScene });
-        MapScene.set(oArc, "m_eType", eArcNodeType.Fixed);
-        MapScene.set(oArc, "m_iProbability", 1f);
-        MapScene.set(oArc, "m_fColumnRangeMin", 0.1f);
-        MapScene.set(oArc, "m_fColumnRangeMax", 0.21f);
-        MapScene.set(oScene.m_oManager.ArcNodesController, "m_aoArcNodes", new[] { oArc });
+        set(oArc, "m_aoArcScenesPrefabs", new[] { oArcScene });
+        set(oArc, "m_eType", eArcNodeType.Fixed);
+        set(oArc, "m_iProbability", 1f);
+        set(oArc, "m_fColumnRangeMin", 0.1f);
+        set(oArc, "m_fColumnRangeMax", 0.21f);
+        set(oScene.m_oManager.ArcNodesController, "m_aoArcNodes", new[] { oArc });
         RandomUtils.initializeSeed("RUN", 4242);
         oScene.startRun(false);
         MapManager oManager = oScene.m_oManager;
