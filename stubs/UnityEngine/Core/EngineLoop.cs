@@ -318,16 +318,21 @@ namespace UnityEngine
             }
         }
 
+        // Objects created by a Start also start before this frame's Update, as in Unity.
         static void runStarts()
         {
-            foreach (MonoBehaviour l_oBehaviour in ms_aoBehaviours.ToArray())
+            for (bool l_bStarted = true; l_bStarted;)
             {
-                if (!l_oBehaviour.m_bStarted && l_oBehaviour.m_bAwoken && l_oBehaviour.isActiveAndEnabled)
+                l_bStarted = false;
+                foreach (MonoBehaviour l_oBehaviour in ms_aoBehaviours.ToArray())
                 {
-                    l_oBehaviour.m_bStarted = true;
-                    if (call(l_oBehaviour, messages(l_oBehaviour.GetType()).Start) is IEnumerator l_oRoutine)
+                    if (!l_oBehaviour.m_bStarted && l_oBehaviour.m_bAwoken && l_oBehaviour.isActiveAndEnabled)
                     {
-                        l_oBehaviour.StartCoroutine(l_oRoutine);
+                        l_oBehaviour.m_bStarted = l_bStarted = true;
+                        if (call(l_oBehaviour, messages(l_oBehaviour.GetType()).Start) is IEnumerator l_oRoutine)
+                        {
+                            l_oBehaviour.StartCoroutine(l_oRoutine);
+                        }
                     }
                 }
             }

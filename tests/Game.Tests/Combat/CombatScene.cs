@@ -217,7 +217,7 @@ public class CombatScene
         foreach (Type l_oType in new[] { typeof(RiftAnalytics.AnalyticsManager), typeof(GameplayManager), typeof(LoadingManager), typeof(RewiredManager), typeof(TimerManager),
             typeof(FadeManager), typeof(SoundManager), typeof(CursorManager), typeof(TutorialManager), typeof(BarkManager), typeof(CommonStats), typeof(ZoneManager),
             typeof(PathfindingManager), typeof(PreviewManager), typeof(Raycast), typeof(AIManager), typeof(DamageManager), typeof(RiftAnalytics.CombatReplayManager),
-            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager), typeof(ShakeManager), typeof(LootManager), typeof(UIPositionerManager) })
+            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager), typeof(ShakeManager), typeof(LootManager), typeof(UIPositionerManager), typeof(NodeInfoManager) })
         {
             l_oManagers.AddComponent(l_oType);
         }
@@ -300,6 +300,9 @@ public class CombatScene
         l_oManagers.GetComponent<PopUpManager>().m_oPopupContainerTemplate = template<PopupContainers>(l_oManagers, "PopupContainer");
         DialogueManager l_oDialogues = l_oManagers.GetComponent<DialogueManager>();
         l_oDialogues.m_oDialoguePopupsContainer = child(l_oManagers, "DialoguePopups").transform;
+        DialoguePositioner l_oPositioner = add<DialoguePositioner>(l_oManagers, "DialoguePositioner");
+        l_oPositioner.m_aoPositions = Enumerable.Range(0, 9).Select(i => child(l_oPositioner, "Anchor" + i).transform).ToArray();
+        l_oPositioner.m_oDialoguePopup = child(l_oPositioner, "Popup").transform;
         l_oDialogues.m_oDialogueTitle = add<TMPro.TextMeshProUGUI>(l_oManagers, "DialogueTitle");
         GameTest.set(l_oDialogues, "m_oContinue", child(l_oManagers, "Continue"));
         GameTest.set(l_oDialogues, "m_oSpecialRowTemplate", template<RectTransform>(l_oManagers, "LootRow").gameObject);
@@ -372,13 +375,21 @@ public class CombatScene
             DataManager.SaveDataRun.m_aoCharacters.Add(l_oCharacter);
         }
 
-        NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
+        NodeInfoSO l_oNodeInfo = ScriptableObject.CreateInstance<NodeInfoSO>();
+        l_oNodeInfo.name = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        l_oManagers.GetComponent<NodeInfoManager>().m_aoScenesInfo.Add(l_oNodeInfo);
+        child((Component)null, "NodeInfo").AddComponent<NodeInfo>();
         RandomUtils.initializeSeed("SCENE", 1);
         RandomUtils.initializeSeed("NODE", _iNodeSeed);
-        l_oScene.m_oCombat.prepareSubscene(l_oSub);
+        l_oSub.m_aoRandomWeather.Add(new ProbabilityPair<eWeather>(eWeather.Clear, 1f));
 
-        // The node's dialogues: the one on entering starts the combat, the win dialogue follows it.
-        UpdateDialogue l_oNode = child((Component)null, "Node", false).AddComponent<UpdateDialogue>();
+        // The node's flow: preparing the node (weather, the sub-scene's combat), then its dialogues: the one on
+        // entering starts the combat, the win dialogue follows it.
+        GameObject l_oFlow = child((Component)null, "NodeFlow", false);
+        l_oFlow.AddComponent<StateMachine>();
+        PrepareNode l_oPrepare = state<PrepareNode>(l_oFlow, "Prepare");
+        UpdateDialogue l_oNode = child(l_oFlow, "Node").AddComponent<UpdateDialogue>();
+        l_oPrepare.m_oNextState = l_oNode;
         add<Dialogue>(l_oNode, "onDefeatAdventurersOutOfCombat");
         Dialogue l_oEnter = add<Dialogue>(l_oNode, "onenterdialogue");
         l_oGameplay.m_aoNamedGameObjects.Add(l_oEnter.gameObject);
@@ -389,10 +400,10 @@ public class CombatScene
         return l_oScene;
     }
 
-    // The node starts: the dialogue machine activates and its first dialogue starts the combat.
+    // The node starts: its flow prepares it, then the dialogue machine's first dialogue starts the combat.
     public void start()
     {
-        m_oDialogueCombat.transform.parent.gameObject.SetActive(true);
+        m_oDialogueCombat.transform.parent.parent.gameObject.SetActive(true);
         EngineLoop.runFrames(120);
     }
 
