@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class CombatZonesTests : GameTest
+{
+    // A zone the level designer placed in the node's sub-scene: its shape and what it gives to who enters it.
+    private static Zone zone(CombatScene _oScene, eZoneType _eType, Vector3 _vPosition, float _fRadius, ImpassModifier _oOnEnter)
+    {
+        GameObject l_oObject = CombatScene.child(_oScene.m_oSubScene.m_oSceneZonesTransform, "poison_zone", false);
+        GameEntity l_oZone = l_oObject.AddComponent<GameEntity>();
+        l_oZone.transform.position = _vPosition;
+        l_oZone.m_oElementUI = CombatScene.add<GameEntityUI>(l_oZone, "UI");
+        CombatScene.fill(l_oZone.m_oElementUI, l_oZone.m_oElementUI.transform, 2);
+        GameObject l_oComponents = CombatScene.child(l_oZone, "Components");
+        set(l_oZone, "m_oComponentsContainer", l_oComponents.transform);
+        l_oZone.m_oShapeC = CombatScene.add<EShape>(l_oComponents, "Shape");
+        l_oZone.m_oShapeC.m_oShape = new ShapeRadius { m_fCharacterRadius = _fRadius };
+        Zone l_oZoneC = l_oZone.gameObject.AddComponent<Zone>();
+        l_oZoneC.m_oPerksTransform = CombatScene.child(l_oZone, "Perks").transform;
+        l_oZoneC.m_oVisualsContainer = CombatScene.child(l_oZone, "Visuals").transform;
+        l_oZoneC.m_aoTargetFilters.Add(new SkillTargetFilterList(eSkillTargetFilter.CHARACTER));
+        l_oZoneC.m_eZoneType = _eType;
+        l_oZoneC.m_aoModifiersOnEnter.Add(_oOnEnter);
+        l_oObject.SetActive(true);
+        return l_oZoneC;
+    }
+
+    [Fact]
+    public void theNodesRainReachesEveryFighterAndAHeroWalkingIntoAPoisonZoneIsPoisonedAtItsNextTurn()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        set(SceneSingleton<WeatherManager>.Instance, "m_aoRainyModifiers", new List<ImpassModifier> { new ImpassEffect(eModifierStat.Accuracy100) { m_fValue = -0.2f } });
+        l_oScene.m_oSubScene.m_aoRandomWeather[0] = new ProbabilityPair<eWeather>(eWeather.Rainy, 1f);
+        SceneSingleton<CommonStats>.Instance.m_fDamagePoison = 1f;
+        zone(l_oScene, eZoneType.OilPuddle, new Vector3(-3f, 0f, 0f), 1.5f, new ImpassStatus(eStatus.Poisoned, 2) { m_eDurationType = eDurationType.Turns });
+        l_oScene.start();
+        CombatManager l_oCombat = l_oScene.m_oCombat;
+        Assert.True(SceneSingleton<WeatherManager>.Instance.isRainy());
+        Assert.All(l_oCombat.getAllAliveTargets(), e => Assert.Equal(-0.2f, e.m_oModifiers.getEffectValue(eModifierStat.Accuracy100), 3));
+
+        GameEntity l_oFighter = l_oCombat.getCurrentTeam().getSelectedActor();
+        Assert.False(l_oFighter.m_oModifiers.hasStatus(eStatus.Poisoned));
+        l_oScene.pointAt(new Vector2(-3f, 0f));
+        EngineLoop.hold("UINum1");
+        EngineLoop.runFrames(3);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(300);
+        Assert.True(l_oFighter.m_oModifiers.hasStatus(eStatus.Poisoned));
+        GameEntity l_oArcher = l_oCombat.getAllAllies()[2];
+        float l_fLife = l_oFighter.m_oCombat.m_fCurrentLife + l_oArcher.m_oCombat.m_fCurrentLife;
+        EngineLoop.hold("UIRandom");
+        EngineLoop.runFrames(420);
+        Assert.True(l_oCombat.getCurrentTeam().m_bHumanTeam);
+        // The bandit's two stabs, then the poison at the heroes' turn start
+        Assert.Equal(l_fLife - 2 * 4f - 1f, l_oFighter.m_oCombat.m_fCurrentLife + l_oArcher.m_oCombat.m_fCurrentLife);
+        Assert.True(l_oFighter.m_oModifiers.hasStatus(eStatus.Poisoned));
+        Assert.Empty(EngineLoop.exceptions);
+    }
+}
