@@ -152,4 +152,16 @@ public class CombatRulesTests : GameTest
         Assert.False(l_oCombat.isCrystalOrAdventurersDead());
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void aHeroKilledWithADeathWardLeftComesBackWithHalfItsLife()
+    {
+        DataManager.SaveDataRun.m_aoDeathWardsLeft.Add(new DeathWardsUses { m_eDeathWardType = DeathWardsUses.eDeathWardType.Party });
+        m_oFighter.m_oCombat.receiveHit(99f, Vector2.zero);
+        EngineLoop.runFrames(60);
+        Assert.Equal(10f, m_oFighter.m_oCombat.m_fCurrentLife);
+        Assert.False(DataManager.SaveDataRun.hasDeathWardUsesLeft(m_oFighter.m_oCharacter));
+        Assert.True(m_oScene.m_oCombat.isInCombat());
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }

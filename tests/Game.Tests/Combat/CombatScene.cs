@@ -27,7 +27,7 @@ public class CombatScene
         GameObject l_oComponents = child(l_oEntity, "Components");
         GameTest.set(l_oEntity, "m_oComponentsContainer", l_oComponents.transform);
         l_oEntity.m_oCharacterVisual = child(l_oEntity, "Visual").transform;
-        l_oEntity.m_oCharacterVisual.gameObject.AddComponent<Animator>();
+        l_oEntity.m_oCharacterVisual.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "death" } } };
         l_oEntity.m_oCharacterVisual.gameObject.AddComponent<Avatar>();
         l_oEntity.m_oCollider = l_oEntity.gameObject.AddComponent<CapsuleCollider>();
         l_oEntity.m_oElementUI = add<GameEntityUI>(l_oEntity, "UI");
@@ -233,7 +233,16 @@ public class CombatScene
         foreach (string l_sPool in new[] { "m_aoDeathWardPool", "m_aoShockPool", "m_aoQuickStepPool", "m_aoStumblePool" })
         {
             SkillPool l_oPool = add<SkillPool>(l_oCommonSkills, l_sPool);
-            l_oPool.m_oObjectToPool = add<Skill>(l_oCommonSkills, l_sPool + "Skill").gameObject;
+            Skill l_oPooled = add<Skill>(l_oCommonSkills, l_sPool + "Skill");
+            l_oPool.m_oObjectToPool = l_oPooled.gameObject;
+            if (l_sPool == "m_aoDeathWardPool")
+            {
+                // The death ward brings its owner back with half its life
+                l_oPooled.m_bProcessAllChildren = true;
+                GameObject l_oRevive = child(l_oPooled, "Revive");
+                l_oRevive.AddComponent<SequencedState>();
+                l_oRevive.AddComponent<StepRevive>().m_sTargets = "owner";
+            }
             GameTest.set(l_oStats, l_sPool, l_oPool);
         }
         l_oScene.m_oCamera = add<Camera>((Component)null, "CombatCamera");
