@@ -104,6 +104,8 @@ public class CombatScene
         GameTest.set(l_oPlan, "m_oEntityStatePathfinding", state<EntityStatePathfinding>(l_oMachine, EMachine.Pathfinding));
         state<EntityStateSkill>(l_oMachine, EMachine.Skill);
         state<EntityStateOnHit>(l_oMachine, EMachine.Hit);
+        state<EntityStateFalling>(l_oMachine, EMachine.Falling);
+        add<State>(l_oMachine, EMachine.Underground);
         EntityStateOnDie l_oDies = state<EntityStateOnDie>(l_oMachine, EMachine.Dies);
         l_oDies.m_fDuration = 0.5f;
         PlayAnimationTeamMember l_oDeath = l_oDies.gameObject.AddComponent<PlayAnimationTeamMember>();
@@ -217,7 +219,7 @@ public class CombatScene
         foreach (Type l_oType in new[] { typeof(RiftAnalytics.AnalyticsManager), typeof(GameplayManager), typeof(LoadingManager), typeof(RewiredManager), typeof(TimerManager),
             typeof(FadeManager), typeof(SoundManager), typeof(CursorManager), typeof(TutorialManager), typeof(BarkManager), typeof(CommonStats), typeof(ZoneManager),
             typeof(PathfindingManager), typeof(PreviewManager), typeof(Raycast), typeof(AIManager), typeof(DamageManager), typeof(RiftAnalytics.CombatReplayManager),
-            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager), typeof(ShakeManager), typeof(LootManager), typeof(UIPositionerManager), typeof(NodeInfoManager) })
+            typeof(PopUpManager), typeof(WeatherManager), typeof(StateChangeCollapse.StateChangeCollapseContext), typeof(RecruitManager), typeof(DialogueManager), typeof(ActManager), typeof(ShakeManager), typeof(LootManager), typeof(UIPositionerManager), typeof(NodeInfoManager), typeof(Deb) })
         {
             l_oManagers.AddComponent(l_oType);
         }
@@ -228,6 +230,7 @@ public class CombatScene
         l_oActs.m_aoActs.Add(new ActManager.ActClass { m_avDifficulty = new[] { new Vector2(1f, 1f) }, m_aoDifficultyCurve = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f) } });
         l_oActs.setCurrentAct(l_oActs.m_aoActs[0].m_eAct);
         CommonStats l_oStats = l_oManagers.GetComponent<CommonStats>();
+        l_oStats.m_oFallingVelocityInfluenceCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
         GameObject l_oCommonSkills = child((Component)null, "CommonSkills", false);
         l_oStats.m_oStatusBlight100Event = new ImpassOnEventSkill { m_eOnEventSkillType = eOnEventSkillType.OnStartTurn, m_oSkill = disabled(add<Skill>(l_oCommonSkills, "Blight100")) };
         foreach (string l_sPool in new[] { "m_aoDeathWardPool", "m_aoShockPool", "m_aoQuickStepPool", "m_aoStumblePool" })

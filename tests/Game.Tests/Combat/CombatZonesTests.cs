@@ -5,7 +5,7 @@ using Xunit;
 public class CombatZonesTests : GameTest
 {
     // A zone the level designer placed in the node's sub-scene: its shape and what it gives to who enters it.
-    private static Zone zone(CombatScene _oScene, eZoneType _eType, Vector3 _vPosition, float _fRadius, ImpassModifier _oOnEnter)
+    private static Zone zone(CombatScene _oScene, eZoneType _eType, Vector3 _vPosition, float _fRadius, params ImpassModifier[] _aoOnEnter)
     {
         GameObject l_oObject = CombatScene.child(_oScene.m_oSubScene.m_oSceneZonesTransform, "poison_zone", false);
         GameEntity l_oZone = l_oObject.AddComponent<GameEntity>();
@@ -21,7 +21,7 @@ public class CombatZonesTests : GameTest
         l_oZoneC.m_oVisualsContainer = CombatScene.child(l_oZone, "Visuals").transform;
         l_oZoneC.m_aoTargetFilters.Add(new SkillTargetFilterList(eSkillTargetFilter.CHARACTER));
         l_oZoneC.m_eZoneType = _eType;
-        l_oZoneC.m_aoModifiersOnEnter.Add(_oOnEnter);
+        l_oZoneC.m_aoModifiersOnEnter.AddRange(_aoOnEnter);
         l_oObject.SetActive(true);
         return l_oZoneC;
     }
@@ -55,6 +55,25 @@ public class CombatZonesTests : GameTest
         // The bandit's two stabs, then the poison at the heroes' turn start
         Assert.Equal(l_fLife - 2 * 4f - 1f, l_oFighter.m_oCombat.m_fCurrentLife + l_oArcher.m_oCombat.m_fCurrentLife);
         Assert.True(l_oFighter.m_oModifiers.hasStatus(eStatus.Poisoned));
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void aHeroWalkingIntoAHoleFallsHurtsAndStaysUnderground()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        Zone l_oHole = zone(l_oScene, eZoneType.Hole, new Vector3(-3f, 0f, 0f), 1.5f);
+        l_oScene.start();
+        GameEntity l_oFighter = l_oScene.m_oCombat.getCurrentTeam().getSelectedActor();
+        l_oScene.pointAt(new Vector2(-3f, 0f));
+        EngineLoop.hold("UINum1");
+        EngineLoop.runFrames(3);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(300);
+        Assert.Equal(20f - SceneSingleton<CommonStats>.Instance.m_fDamageFallingHole, l_oFighter.m_oCombat.m_fCurrentLife);
+        Assert.Equal(eSituations.InHole, l_oFighter.m_eSituations);
+        Assert.Equal(EMachine.Underground, l_oFighter.m_oMachine.getActiveState().name);
+        Assert.Equal(0, l_oFighter.m_oCombat.getActionPointsLeft());
         Assert.Empty(EngineLoop.exceptions);
     }
 }
