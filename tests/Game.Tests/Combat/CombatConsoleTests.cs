@@ -63,4 +63,30 @@ public class CombatConsoleTests : GameTest
         Assert.True(l_oCombat.m_oCombatData.m_bVictoryOrDefeat);
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void equippingAllCrystalRunesGivesTheFirstRankRunesToTheParty()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        GameObject l_oRunes = CombatScene.child((Component)null, "Runes", false);
+        foreach (int l_iRank in new[] { 1, 2 })
+        {
+            CrystalRune l_oRune = CombatScene.add<CrystalRune>(l_oRunes, "rune" + l_iRank);
+            l_oRune.ID = "rune" + l_iRank;
+            l_oRune.m_iRank = l_iRank;
+            l_oRune.m_aoModifiers.Add(new ImpassEffect(eModifierStat.Dodge100) { m_fValue = 0.1f * l_iRank });
+            SceneSingleton<ContentManager>.Instance.m_aoAllCrystalRunes.Add(l_oRune);
+        }
+        Rift.Console l_oConsole = console();
+        l_oScene.start();
+        GameEntity l_oFighter = l_oScene.m_oCombat.getAllAllies()[1];
+        Assert.Equal(0f, l_oFighter.m_oModifiers.getEffectValue(eModifierStat.Dodge100));
+
+        EngineLoop.hold("LeftControl", "LeftShift", "LeftAlt", "M");
+        EngineLoop.runFrame();
+        type("equip all crystal runes");
+        Assert.Equal(new[] { "rune1" }, SceneSingleton<GameCommon>.Instance.getAllEquippedRunes().ConvertAll(r => r.ID));
+        Assert.Equal(0.1f, l_oFighter.m_oModifiers.getEffectValue(eModifierStat.Dodge100), 3);
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }

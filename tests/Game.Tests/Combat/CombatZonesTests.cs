@@ -62,7 +62,7 @@ public class CombatZonesTests : GameTest
     public void aHeroWalkingIntoAHoleFallsHurtsAndStaysUnderground()
     {
         CombatScene l_oScene = CombatScene.build();
-        Zone l_oHole = zone(l_oScene, eZoneType.Hole, new Vector3(-3f, 0f, 0f), 1.5f);
+        zone(l_oScene, eZoneType.Hole, new Vector3(-3f, 0f, 0f), 1.5f);
         l_oScene.start();
         GameEntity l_oFighter = l_oScene.m_oCombat.getCurrentTeam().getSelectedActor();
         l_oScene.pointAt(new Vector2(-3f, 0f));
