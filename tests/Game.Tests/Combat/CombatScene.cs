@@ -178,6 +178,7 @@ public class CombatScene
         TeamCheckModifiers l_oModifiers = state<TeamCheckModifiers>(l_oTeam, "Modifiers");
         TeamCheckStatus l_oStatus = state<TeamCheckStatus>(l_oTeam, "Status");
         TeamSelectCharacters l_oSelect = state<TeamSelectCharacters>(l_oTeam, "Select");
+        l_oTeam.m_oStateInterruption = l_oSelect.m_oInterruptionAttacksState = l_oSelect.gameObject.AddComponent<TeamCheckInterruptionAttacks>();
         TeamCheckStatus l_oEndStatus = state<TeamCheckStatus>(l_oTeam, "EndStatus");
         GameTest.set(l_oEndStatus, "m_bStartTurnOrEnd", false);
         TeamEvent_FinishTeamTurn l_oFinish = state<TeamEvent_FinishTeamTurn>(l_oTeam, "Finish");
@@ -281,6 +282,7 @@ public class CombatScene
             l_oUIPool.m_oObjectToPool = l_oTemplate;
             GameTest.set(l_oUI, l_oPool.Item1, l_oUIPool);
         }
+        GameTest.set(l_oUI, "m_oInterruptionWarning", template<UIInterruptionAttack>(l_oUI.gameObject, "InterruptionWarning").gameObject);
         fill(l_oUI, l_oUI.transform, 2);
         l_oUI.m_fAIWaitingTime = 0.5f;
         fill(l_oManagers.GetComponent<WeatherManager>(), l_oManagers.transform);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -102,6 +103,40 @@ public class CombatTests : GameTest
         EngineLoop.runFrames(300);
         Assert.True(Vector2.Distance(l_vTo, l_oFighter.getPosition()) < 0.3f, l_oFighter.getPosition() + " " + l_vTo + " " + l_oFighter.m_oMachine.getActiveState()?.name);
         Assert.Equal(1, l_oFighter.m_oCombat.getActionPointsLeft());
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void theBanditsAmbushAimedAtTheStartOfTheHeroesTurnHitsOnceAHeroHasMoved()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        // The bandit's interruption skill: aim at a character, wait for one of the heroes' actions, then hit
+        Skill l_oAmbush = CombatScene.damageSkill(l_oScene.m_oEnemyPrefab.transform.parent, "ambush", 3);
+        l_oAmbush.m_bInterruptionSkill = true;
+        l_oAmbush.m_fInterruptionSkillProbability = 1f;
+        GameObject l_oWait = CombatScene.child(l_oAmbush, "Wait");
+        l_oWait.AddComponent<SequencedState>();
+        l_oWait.AddComponent<StepMultiturn>();
+        l_oWait.transform.SetSiblingIndex(1);
+        GameEntity l_oBandit = l_oScene.m_oSubScene.m_oEnemiesTransform.GetComponentInChildren<GameEntity>();
+        LevelUpManager.LevelUpRewardList l_oSkills = l_oBandit.m_oSkills.m_aoInitialSkills;
+        set(l_oSkills, "m_aoRewards", new List<MonoBehaviour> { (MonoBehaviour)l_oSkills.getRewards()[0], l_oAmbush });
+        SceneSingleton<ContentManager>.Instance.m_aoAllRewards.Add(l_oAmbush);
+        l_oScene.start();
+        CombatManager l_oCombat = l_oScene.m_oCombat;
+        GameEntity l_oFighter = l_oCombat.getCurrentTeam().getSelectedActor(), l_oArcher = l_oCombat.getAllAllies()[2];
+        Assert.True(l_oCombat.getCurrentTeam().m_oStateInterruption.IsPlayingInterruptionSkill);
+        Assert.Equal(36f, l_oFighter.m_oCombat.m_fCurrentLife + l_oArcher.m_oCombat.m_fCurrentLife);
+
+        l_oScene.pointAt(l_oFighter.getPosition() + new Vector2(-1f, 0f));
+        EngineLoop.hold("UINum1");
+        EngineLoop.runFrames(3);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(200);
+        Assert.True(l_oCombat.getCurrentTeam().m_bHumanTeam);
+        Assert.False(l_oCombat.getCurrentTeam().m_oStateInterruption.IsPlayingInterruptionSkill);
+        // One hit of the ambush: 3, or 5 on a critical
+        Assert.Contains(36f - l_oFighter.m_oCombat.m_fCurrentLife - l_oArcher.m_oCombat.m_fCurrentLife, new[] { 3f, 5f });
         Assert.Empty(EngineLoop.exceptions);
     }
 }
