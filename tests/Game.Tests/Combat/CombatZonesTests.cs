@@ -5,9 +5,9 @@ using Xunit;
 public class CombatZonesTests : GameTest
 {
     // A zone the level designer placed in the node's sub-scene: its shape and what it gives to who enters it.
-    private static Zone zone(CombatScene _oScene, eZoneType _eType, Vector3 _vPosition, float _fRadius, params ImpassModifier[] _aoOnEnter)
+    private static void zone(CombatScene _oScene, eZoneType _eType, Vector3 _vPosition, float _fRadius, params ImpassModifier[] _aoOnEnter)
     {
-        GameObject l_oObject = CombatScene.child(_oScene.m_oSubScene.m_oSceneZonesTransform, "poison_zone", false);
+        GameObject l_oObject = CombatScene.child(_oScene.m_oSubScene.m_oSceneZonesTransform, "zone", false);
         GameEntity l_oZone = l_oObject.AddComponent<GameEntity>();
         l_oZone.transform.position = _vPosition;
         l_oZone.m_oElementUI = CombatScene.add<GameEntityUI>(l_oZone, "UI");
@@ -23,7 +23,6 @@ public class CombatZonesTests : GameTest
         l_oZoneC.m_eZoneType = _eType;
         l_oZoneC.m_aoModifiersOnEnter.AddRange(_aoOnEnter);
         l_oObject.SetActive(true);
-        return l_oZoneC;
     }
 
     [Fact]
