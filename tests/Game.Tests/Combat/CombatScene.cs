@@ -75,6 +75,8 @@ public class CombatScene
         l_oSelectable.m_oCursorTarget.m_goSelectableTarget = l_oSelectable.gameObject;
         l_oSelectable.m_oCursorTargetMesh = child(l_oSelectable, "CursorTargetMesh", false).AddComponent<CursorTarget>();
         l_oSelectable.m_oCursorTargetMesh.m_goSelectableTarget = l_oSelectable.gameObject;
+        l_oEntity.m_oCollidable = add<ECollidable>(l_oComponents, "Collidable");
+        l_oEntity.m_oPropellable = add<EPropellable>(l_oComponents, "Propellable");
         l_oEntity.m_oVisual = add<EVisual>(l_oComponents, "Visual");
         l_oEntity.m_oVisual.m_oShakeTransform = l_oEntity.m_oCharacterVisual;
         l_oEntity.m_oPathfinding = add<EPathfinding>(l_oComponents, "Pathfinding");
@@ -236,7 +238,8 @@ public class CombatScene
         l_oStats.m_oStatusBlight100Event = new ImpassOnEventSkill { m_eOnEventSkillType = eOnEventSkillType.OnStartTurn, m_oSkill = disabled(add<Skill>(l_oCommonSkills, "Blight100")) };
         foreach (string l_sPool in new[] { "m_aoDeathWardPool", "m_aoShockPool", "m_aoQuickStepPool", "m_aoStumblePool" })
         {
-            SkillPool l_oPool = add<SkillPool>(l_oCommonSkills, l_sPool);
+            SkillPool l_oPool = add<SkillPool>(l_oManagers, l_sPool);
+            l_oPool.m_iAmountToPool = 0;
             Skill l_oPooled = add<Skill>(l_oCommonSkills, l_sPool + "Skill");
             l_oPool.m_oObjectToPool = l_oPooled.gameObject;
             if (l_sPool == "m_aoDeathWardPool")
@@ -246,6 +249,23 @@ public class CombatScene
                 GameObject l_oRevive = child(l_oPooled, "Revive");
                 l_oRevive.AddComponent<SequencedState>();
                 l_oRevive.AddComponent<StepRevive>().m_sTargets = "owner";
+            }
+            else if (l_sPool == "m_aoStumblePool")
+            {
+                // The stumble: the pushed one moves to the point it is pushed to
+                l_oPooled.m_bProcessAllChildren = true;
+                GameObject l_oTarget = child(l_oPooled, "Target");
+                l_oTarget.AddComponent<SequencedState>();
+                Target l_oPoint = l_oTarget.AddComponent<StepTarget>().m_oTarget;
+                l_oPoint.m_oRadius.m_afRadius = new[] { 0f, 20f };
+                l_oPoint.m_bFree = true;
+                l_oPoint.m_aoFilters = new List<SkillTargetFilterList>();
+                GameObject l_oMove = child(l_oPooled, "Move");
+                l_oMove.AddComponent<SequencedState>();
+                StepMove l_oStepMove = l_oMove.AddComponent<StepMove>();
+                l_oStepMove.m_fSpeed = 4f;
+                l_oStepMove.m_oSkillActionOnHit = l_oMove.AddComponent<SkillAction>();
+                l_oStepMove.m_oSkillActionOnHit.m_aoActions.Add(new SkillAction.Action());
             }
             GameTest.set(l_oStats, l_sPool, l_oPool);
         }
@@ -343,6 +363,7 @@ public class CombatScene
         GameObject l_oCombatManager = child((Component)null, "CombatManager", false);
         l_oScene.m_oCombat = l_oCombatManager.AddComponent<CombatManager>();
         l_oScene.m_oCombat.m_oCombatData = new CombatData();
+        GameTest.set(l_oScene.m_oCombat, "m_aoMaterials", new[] { new PhysicsMaterial { dynamicFriction = 1f } });
         l_oScene.m_oCombat.m_oEscapeGrabSkill = disabled(add<Skill>(l_oCommonSkills, "EscapeGrab"));
         l_oScene.m_oCombat.m_oUnsinkSkill = disabled(add<Skill>(l_oCommonSkills, "Unsink"));
         l_oScene.m_oCombat.m_oTeamPrefab = team(l_oPrefabs);
@@ -425,7 +446,7 @@ public class CombatScene
     public void pointAt(GameEntity _oEntity)
     {
         Physics.standInHits.Clear();
-        foreach (GameEntity l_oEntity in m_oCombat.getAllEntities())
+        foreach (GameEntity l_oEntity in m_oCombat.getAllEntities().Where(e => e.m_oSelectable != null))
         {
             Physics.standInHits.Add(l_oEntity.m_oSelectable.m_oCursorTarget.GetComponent<Collider>());
         }

@@ -75,4 +75,31 @@ public class CombatZonesTests : GameTest
         Assert.Equal(0, l_oFighter.m_oCombat.getActionPointsLeft());
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void aBanditShovedOffTheEdgeFallsToItsDeathAndTheHeroesWin()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        zone(l_oScene, eZoneType.Precipice, new Vector3(0f, 0f, 7.5f), 2f);
+        CommonStats l_oStats = SceneSingleton<CommonStats>.Instance;
+        l_oStats.m_oPushThrowTable = new PushThrowTable();
+        l_oStats.m_oPushThrowTable.m_aoRows.Add(new PushThrowTable.Row { m_fStrengthDifference = -100f, m_fPushDistance = 3f, m_fDamage = 1f });
+        // The fighter's slash shoves instead
+        ((Skill)l_oScene.m_oHeroPrefab.m_oSkills.m_aoInitialSkills.getRewards()[0]).GetComponentInChildren<SkillAction>(true).m_aoActions[0].m_eActionTypeCombat = eActionTypeCombat.STUMBLE;
+        l_oScene.start();
+        GameEntity l_oBandit = l_oScene.m_oCombat.getAllEnemies()[0];
+
+        EngineLoop.hold("UINum2");
+        EngineLoop.runFrames(3);
+        l_oScene.pointAt(l_oBandit);
+        EngineLoop.runFrames(2);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(3);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(240);
+        Assert.False(l_oBandit.m_oCombat.isAlive());
+        Assert.False(l_oScene.m_oCombat.isInCombat());
+        Assert.True(l_oScene.m_oCombat.m_oCombatData.m_bVictoryOrDefeat);
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }
