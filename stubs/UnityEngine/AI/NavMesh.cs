@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AI.NavMesh: no baking; paths go straight from start to target, sampled points are the points themselves, loaded data is kept as state.
+// Stand-in for UnityEngine.AI.NavMesh: no baking; the navmesh is the ground plane (y = 0): paths go straight from start to target, a sampled point drops onto the plane if that is within maxDistance; loaded data is kept as state.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -16,8 +16,9 @@ namespace UnityEngine.AI
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, mask = areaMask == AllAreas ? 1 : areaMask, hit = true };
-            return true;
+            float l_fDistance = Mathf.Abs(sourcePosition.y);
+            hit = new NavMeshHit { position = new Vector3(sourcePosition.x, 0f, sourcePosition.z), normal = Vector3.up, distance = l_fDistance, mask = areaMask == AllAreas ? 1 : areaMask, hit = l_fDistance <= maxDistance };
+            return hit.hit;
         }
 
         public static NavMeshDataInstance AddNavMeshData(NavMeshData navMeshData)

@@ -16,7 +16,7 @@ namespace UnityEngine
         {
             if (_oOriginal == null)
             {
-                throw new ArgumentException("The Object you want to instantiate is null.");
+                throw new ArgumentException("Instantiate: no original");
             }
             GameObject l_oSource = _oOriginal as GameObject ?? (_oOriginal as Component)?.gameObject;
             Dictionary<object, object> l_dMap = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);

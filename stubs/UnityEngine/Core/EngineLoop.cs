@@ -444,7 +444,7 @@ namespace UnityEngine
             }
             else if (_oObject is Transform)
             {
-                Debug.LogError("Destroying the transform component is not allowed.");
+                Debug.LogError("Destroy: a Transform goes only with its GameObject");
             }
             else if (_oObject is Component l_oComponent)
             {

@@ -317,7 +317,7 @@ namespace UnityEngine
             }
             if (!l_bFound && _eOptions == SendMessageOptions.RequireReceiver)
             {
-                Debug.LogError("SendMessage " + _sMethod + " has no receiver!");
+                Debug.LogError("SendMessage: no receiver for " + _sMethod);
             }
         }
 

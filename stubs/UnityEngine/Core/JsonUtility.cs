@@ -43,7 +43,7 @@ namespace UnityEngine
             }
             if (typeof(Object).IsAssignableFrom(_oType) && !typeof(ScriptableObject).IsAssignableFrom(_oType))
             {
-                throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + _oType.Name + ".'");
+                throw new ArgumentException("FromJson: cannot create a " + _oType.Name);
             }
             object l_oResult = typeof(ScriptableObject).IsAssignableFrom(_oType) ? ScriptableObject.CreateInstance(_oType) : create(_oType);
             using (JsonDocument l_oDocument = parse(_sJson))
@@ -72,7 +72,7 @@ namespace UnityEngine
             }
             catch (JsonException l_oException)
             {
-                throw new ArgumentException("JSON parse error: " + l_oException.Message);
+                throw new ArgumentException(l_oException.Message, l_oException);
             }
         }
 

@@ -13,11 +13,11 @@ namespace UnityEngine
         {
             if (_oRoutine == null)
             {
-                throw new NullReferenceException("routine is null");
+                throw new NullReferenceException("StartCoroutine: no routine");
             }
             if (m_oGameObject == null || !m_oGameObject.activeInHierarchy || m_bDestroyed)
             {
-                Debug.LogWarning("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+                Debug.LogWarning("StartCoroutine: " + name + " is inactive");
                 return null;
             }
             Coroutine l_oCoroutine = new Coroutine(this, _oRoutine);
@@ -34,7 +34,7 @@ namespace UnityEngine
             MethodInfo l_oMethod = EngineLoop.findMethod(GetType(), _sMethodName, _oValue != null);
             if (l_oMethod == null)
             {
-                Debug.LogError("Coroutine '" + _sMethodName + "' couldn't be started!");
+                Debug.LogError("StartCoroutine: no method " + _sMethodName);
                 return null;
             }
             Coroutine l_oCoroutine = StartCoroutine((IEnumerator)l_oMethod.Invoke(this, _oValue != null ? new[] { _oValue } : null));

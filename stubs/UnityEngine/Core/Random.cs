@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random: seedable xorshift128 generator with a serializable State.
+// Stand-in for UnityEngine.Random: one seedable generator (System.Random) shared by the game; its State is the seed and the count of numbers drawn.
 using System;
 
 namespace UnityEngine
@@ -8,13 +8,12 @@ namespace UnityEngine
         [Serializable]
         public struct State
         {
-            [SerializeField] internal int s0;
-            [SerializeField] internal int s1;
-            [SerializeField] internal int s2;
-            [SerializeField] internal int s3;
+            [SerializeField] internal int m_iSeed;
+            [SerializeField] internal int m_iCount;
         }
 
         static State ms_oState;
+        static System.Random ms_oRandom;
 
         static Random()
         {
@@ -24,44 +23,34 @@ namespace UnityEngine
         public static State state
         {
             get { return ms_oState; }
-            set { ms_oState = value; }
+            set
+            {
+                InitState(value.m_iSeed);
+                for (int i = 0; i < value.m_iCount; i++)
+                {
+                    draw();
+                }
+            }
         }
 
         public static void InitState(int _iSeed)
         {
-            ms_oState.s0 = _iSeed;
-            ms_oState.s1 = unchecked(ms_oState.s0 * 1812433253 + 1);
-            ms_oState.s2 = unchecked(ms_oState.s1 * 1812433253 + 1);
-            ms_oState.s3 = unchecked(ms_oState.s2 * 1812433253 + 1);
+            ms_oState = new State { m_iSeed = _iSeed };
+            ms_oRandom = new System.Random(_iSeed);
         }
 
-        static uint next()
+        static double draw()
         {
-            uint l_uT = (uint)ms_oState.s0;
-            uint l_uS = (uint)ms_oState.s3;
-            ms_oState.s0 = ms_oState.s1;
-            ms_oState.s1 = ms_oState.s2;
-            ms_oState.s2 = (int)l_uS;
-            l_uT ^= l_uT << 11;
-            l_uT ^= l_uT >> 8;
-            ms_oState.s3 = (int)(l_uT ^ l_uS ^ (l_uS >> 19));
-            return (uint)ms_oState.s3;
+            ms_oState.m_iCount++;
+            return ms_oRandom.NextDouble();
         }
 
-        public static float value => (next() & 0x7FFFFFu) / 8388607f;
+        public static float value => (float)draw();
 
         public static float Range(float _fMin, float _fMax) => _fMin + (_fMax - _fMin) * value;
 
-        public static int Range(int _iMin, int _iMax)
-        {
-            if (_iMin == _iMax)
-            {
-                return _iMin;
-            }
-            long l_lSpan = (long)_iMax - _iMin;
-            long l_lOffset = (long)(next() % (ulong)Math.Abs(l_lSpan));
-            return (int)(l_lSpan > 0 ? _iMin + l_lOffset : _iMin - l_lOffset);
-        }
+        // max is excluded; with max below min the result lies in (max, min].
+        public static int Range(int _iMin, int _iMax) => _iMin + (int)((_iMax - (long)_iMin) * draw());
 
         public static Vector2 insideUnitCircle
         {

@@ -13,7 +13,7 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float fixedTime { get; internal set; }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float realtimeSinceStartup => unscaledTime;
         public static double realtimeSinceStartupAsDouble => unscaledTime;
         public static float timeSinceLevelLoad => time - ms_fLevelLoadTime;

@@ -266,7 +266,7 @@ namespace UnityEngine
         {
             if (_iIndex < 0 || _iIndex >= m_aoChildren.Count)
             {
-                throw new UnityException("Transform child out of bounds");
+                throw new UnityException("GetChild: no child " + _iIndex + " under " + name);
             }
             return m_aoChildren[_iIndex];
         }

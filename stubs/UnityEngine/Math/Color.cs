@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Color: RGBA float colour, computed for real.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -29,8 +28,8 @@ namespace UnityEngine
 
         public float this[int index]
         {
-            get { switch (index) { case 0: return r; case 1: return g; case 2: return b; case 3: return a; default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); } }
-            set { switch (index) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); } }
+            get { switch (index) { case 0: return r; case 1: return g; case 2: return b; case 3: return a; default: throw new IndexOutOfRangeException(); } }
+            set { switch (index) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException(); } }
         }
 
         public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
@@ -90,7 +89,7 @@ namespace UnityEngine
 
         public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override bool Equals(object other) => other is Color l_c && Equals(l_c);
-        public override int GetHashCode() => ((Vector4)this).GetHashCode();
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+        public override string ToString() => FormattableString.Invariant($"({r}, {g}, {b}, {a})");
     }
 }

@@ -10,12 +10,12 @@ namespace UnityEngine
             "Trigger", "CombatColliders", "CombatCollidersProjectiles", "2DColliders", "Scene", "Selectable", "XRay", "XRayUI",
             "Hidden", "UI_dont_overlap", "UI_SpriteMergeCache", "", "", "", "", "", "", "", "", "", "", "", "", "" };
 
-        [SerializeField] private int m_Mask;
+        [SerializeField] private int m_iMask;
 
-        public int value { get => m_Mask; set => m_Mask = value; }
+        public int value { get => m_iMask; set => m_iMask = value; }
 
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+        public static implicit operator int(LayerMask mask) => mask.m_iMask;
+        public static implicit operator LayerMask(int intVal) => new LayerMask { m_iMask = intVal };
 
         public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? ms_asNames[layer] : "";
 

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Quaternion: rotations (Unity's Z-X-Y Euler order), computed for real.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -164,7 +163,7 @@ namespace UnityEngine
 
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
         public override bool Equals(object other) => other is Quaternion l_q && Equals(l_q);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
+        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        public override string ToString() => FormattableString.Invariant($"({x}, {y}, {z}, {w})");
     }
 }

@@ -5,14 +5,13 @@ namespace UnityEngine
 {
     public struct Ray
     {
-        private Vector3 m_Origin;
-        private Vector3 m_Direction;
+        private Vector3 m_vOrigin;
+        private Vector3 m_vDirection;
 
-        public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
+        public Ray(Vector3 origin, Vector3 direction) { m_vOrigin = origin; m_vDirection = direction.normalized; }
 
-        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-        public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
+        public Vector3 origin { get => m_vOrigin; set => m_vOrigin = value; }
+        public Vector3 direction { get => m_vDirection; set => m_vDirection = value.normalized; }
+        public Vector3 GetPoint(float distance) => m_vOrigin + m_vDirection * distance;
     }
 }

@@ -1,35 +1,31 @@
 // Stand-in for UnityEngine.Rect: 2D rectangle (x, y, width, height).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
     public struct Rect : IEquatable<Rect>
     {
-        [SerializeField] private float m_XMin;
-        [SerializeField] private float m_YMin;
-        [SerializeField] private float m_Width;
-        [SerializeField] private float m_Height;
+        [SerializeField] private float m_fX, m_fY, m_fWidth, m_fHeight;
 
-        public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
+        public Rect(float x, float y, float width, float height) { m_fX = x; m_fY = y; m_fWidth = width; m_fHeight = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
         public static Rect zero => new Rect(0f, 0f, 0f, 0f);
 
-        public float x { get => m_XMin; set => m_XMin = value; }
-        public float y { get => m_YMin; set => m_YMin = value; }
-        public float width { get => m_Width; set => m_Width = value; }
-        public float height { get => m_Height; set => m_Height = value; }
-        public Vector2 position { get => new Vector2(m_XMin, m_YMin); set { m_XMin = value.x; m_YMin = value.y; } }
-        public Vector2 size { get => new Vector2(m_Width, m_Height); set { m_Width = value.x; m_Height = value.y; } }
-        public Vector2 center { get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; } }
+        public float x { get => m_fX; set => m_fX = value; }
+        public float y { get => m_fY; set => m_fY = value; }
+        public float width { get => m_fWidth; set => m_fWidth = value; }
+        public float height { get => m_fHeight; set => m_fHeight = value; }
+        public Vector2 position { get => new Vector2(m_fX, m_fY); set { m_fX = value.x; m_fY = value.y; } }
+        public Vector2 size { get => new Vector2(m_fWidth, m_fHeight); set { m_fWidth = value.x; m_fHeight = value.y; } }
+        public Vector2 center { get => new Vector2(m_fX + m_fWidth / 2f, m_fY + m_fHeight / 2f); set { m_fX = value.x - m_fWidth / 2f; m_fY = value.y - m_fHeight / 2f; } }
         public Vector2 min { get => new Vector2(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
         public Vector2 max { get => new Vector2(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
-        public float xMin { get => Math.Min(m_XMin, m_XMin + m_Width); set { float l_f = xMax; m_XMin = value; m_Width = l_f - m_XMin; } }
-        public float yMin { get => Math.Min(m_YMin, m_YMin + m_Height); set { float l_f = yMax; m_YMin = value; m_Height = l_f - m_YMin; } }
-        public float xMax { get => Math.Max(m_XMin, m_XMin + m_Width); set => m_Width = value - m_XMin; }
-        public float yMax { get => Math.Max(m_YMin, m_YMin + m_Height); set => m_Height = value - m_YMin; }
+        public float xMin { get => Math.Min(m_fX, m_fX + m_fWidth); set { float l_f = xMax; m_fX = value; m_fWidth = l_f - m_fX; } }
+        public float yMin { get => Math.Min(m_fY, m_fY + m_fHeight); set { float l_f = yMax; m_fY = value; m_fHeight = l_f - m_fY; } }
+        public float xMax { get => Math.Max(m_fX, m_fX + m_fWidth); set => m_fWidth = value - m_fX; }
+        public float yMax { get => Math.Max(m_fY, m_fY + m_fHeight); set => m_fHeight = value - m_fY; }
 
         public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         public bool Contains(Vector3 point) => Contains((Vector2)point);
@@ -38,7 +34,7 @@ namespace UnityEngine
         public static bool operator !=(Rect a, Rect b) => !(a == b);
         public bool Equals(Rect other) => this == other;
         public override bool Equals(object other) => other is Rect l_o && Equals(l_o);
-        public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+        public override int GetHashCode() => HashCode.Combine(m_fX, m_fY, m_fWidth, m_fHeight);
+        public override string ToString() => "(" + position + ", " + size + ")";
     }
 }

@@ -15,8 +15,8 @@ namespace UnityEngine
 
         public float this[int index]
         {
-            get { switch (index) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException("Invalid Vector2 index!"); } }
-            set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException("Invalid Vector2 index!"); } }
+            get { switch (index) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException(); } }
+            set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException(); } }
         }
 
         public static Vector2 zero => new Vector2(0f, 0f);
@@ -79,8 +79,8 @@ namespace UnityEngine
 
         public bool Equals(Vector2 other) => x == other.x && y == other.y;
         public override bool Equals(object other) => other is Vector2 l_v && Equals(l_v);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
-        public override string ToString() => ToString("F2");
+        public override int GetHashCode() => HashCode.Combine(x, y);
+        public override string ToString() => FormattableString.Invariant($"({x}, {y})");
         public string ToString(string format) => string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x.ToString(format, CultureInfo.InvariantCulture), y.ToString(format, CultureInfo.InvariantCulture));
     }
 }

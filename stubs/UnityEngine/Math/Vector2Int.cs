@@ -13,8 +13,8 @@ namespace UnityEngine
 
         public int this[int index]
         {
-            get { switch (index) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException("Invalid Vector2Int index!"); } }
-            set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException("Invalid Vector2Int index!"); } }
+            get { switch (index) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException(); } }
+            set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException(); } }
         }
 
         public static Vector2Int zero => new Vector2Int(0, 0);
@@ -43,7 +43,7 @@ namespace UnityEngine
 
         public bool Equals(Vector2Int other) => x == other.x && y == other.y;
         public override bool Equals(object other) => other is Vector2Int l_v && Equals(l_v);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+        public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => "(" + x + ", " + y + ")";
     }
 }

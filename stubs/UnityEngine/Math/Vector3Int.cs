@@ -26,7 +26,7 @@ namespace UnityEngine
 
         public bool Equals(Vector3Int other) => this == other;
         public override bool Equals(object other) => other is Vector3Int l_v && Equals(l_v);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 4) ^ (z.GetHashCode() >> 4);
+        public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
     }
 }

@@ -94,7 +94,7 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        static string nameOf(int _iBuildIndex) => _iBuildIndex >= 0 && _iBuildIndex < buildScenes.Count ? buildScenes[_iBuildIndex] : throw new ArgumentException("Scene with build index " + _iBuildIndex + " is not in the build settings");
+        static string nameOf(int _iBuildIndex) => _iBuildIndex >= 0 && _iBuildIndex < buildScenes.Count ? buildScenes[_iBuildIndex] : throw new ArgumentException("no scene at build index " + _iBuildIndex);
 
         public static void LoadScene(string _sName) => LoadSceneAsync(_sName, LoadSceneMode.Single);
         public static void LoadScene(string _sName, LoadSceneMode _eMode) => LoadSceneAsync(_sName, _eMode);
