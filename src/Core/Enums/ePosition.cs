@@ -1,7 +1,5 @@
 public enum ePosition
 {
     FixedColumn,
-    FixedRange,
-    GameEntity,
-    Reference
+    FixedRange
 }

@@ -2,12 +2,6 @@ using UnityEngine;
 
 public class Timer
 {
-    public enum eType
-    {
-        Normal,
-        StopWhenPaused,
-    }
-
     private eType m_eType;
     private float m_fDuration;
     private float m_fStartTime;
@@ -19,13 +13,14 @@ public class Timer
         m_eType = eType.Normal;
     }
 
-    public Timer(float _fDuration, System.Enum _eType)
+    public Timer(float _fDuration, eType _eType)
     {
         m_fDuration = _fDuration;
-        m_eType = (eType)System.Convert.ToInt32(_eType);
+        m_eType = _eType;
     }
 
-    public Timer(System.Enum _eType) : this(0f, _eType) { }
+    // Enum, not eType: new Timer(0) stays a duration
+    public Timer(System.Enum _eType) : this(0f, (eType)_eType) { }
 
     private float now()
     {

@@ -48,7 +48,7 @@ public class PauseManagerTests : GameTest
         Assert.True(l_oRunning.enabled);
         Assert.False(l_oPause.isGamePaused());
 
-        Timer l_oTimer = new Timer(1f, Timer.eType.StopWhenPaused);
+        Timer l_oTimer = new Timer(1f, eType.StopWhenPaused);
         l_oTimer.start();
         EngineLoop.runFrames(6);
         l_oPaused.changeToMe();

@@ -119,7 +119,7 @@ public class TeamCheckStatus : TeamBehavior
     {
         base.Awake();
 
-        m_oTimer = new Timer(m_fTimeBetweenApply, Timer.eType.StopWhenPaused);
+        m_oTimer = new Timer(m_fTimeBetweenApply, eType.StopWhenPaused);
     }
 
     public override void activate()

@@ -38,7 +38,7 @@ public class EntityStateOnDie : EntityBehavior
 
         if(m_fDuration > 0)
         {
-            m_oTimer = new Timer(m_fDuration, Timer.eType.StopWhenPaused);
+            m_oTimer = new Timer(m_fDuration, eType.StopWhenPaused);
             m_oTimer.start(0f);
         }
         else

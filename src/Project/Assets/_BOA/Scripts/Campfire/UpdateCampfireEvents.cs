@@ -18,7 +18,7 @@ public class UpdateCampfireEvents : SequentialBehavior
 	protected override void	Start()
 	{
 		base.Start();
-		m_oTimer = new Timer(Timer.eType.StopWhenPaused);
+		m_oTimer = new Timer(eType.StopWhenPaused);
 	}
 
 	//--------------------------------------------------------------

@@ -16,7 +16,7 @@ public class UpdateCampfireLightFire : Behavior
 	protected override void	Start()
 	{
 		base.Start();
-		m_oTimer = new Timer(Timer.eType.StopWhenPaused);
+		m_oTimer = new Timer(eType.StopWhenPaused);
 	}
 
 	//--------------------------------------------------------------

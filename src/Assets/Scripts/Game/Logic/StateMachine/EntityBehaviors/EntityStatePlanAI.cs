@@ -177,7 +177,7 @@ public class EntityStatePlanAI : EntityBehavior
 
 			m_bSkillCalculated = true;
 
-			m_oTimer = new Timer(SceneSingleton<CombatUI>.Instance.m_fAIWaitingTime, Timer.eType.StopWhenPaused);
+			m_oTimer = new Timer(SceneSingleton<CombatUI>.Instance.m_fAIWaitingTime, eType.StopWhenPaused);
 			m_oTimer.start(0f);
 		}
 
