@@ -96,16 +96,6 @@ public class Unlockable : MonoBehaviour, ILevelUpReward, IIdentifiable
         return Reward != null ? Reward.getDescription() : "";
     }
 
-    public string getSkillDescription()
-    {
-        return getDescription();
-    }
-
-    public string getI2Key()
-    {
-        return m_sName;
-    }
-
     public Sprite getIcon()
     {
         if (m_oIcon != null)
@@ -113,16 +103,6 @@ public class Unlockable : MonoBehaviour, ILevelUpReward, IIdentifiable
             return m_oIcon;
         }
         return Reward != null ? Reward.getIcon() : null;
-    }
-
-    public int getRank()
-    {
-        return (int)m_eRarity;
-    }
-
-    public int getCost()
-    {
-        return m_aoRequirements.Length > 0 && m_aoRequirements[0] != null ? m_aoRequirements[0].m_iCost : 0;
     }
 
     public eSkillRarity getRarity()

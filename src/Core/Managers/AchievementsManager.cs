@@ -12,7 +12,6 @@ public class AchievementsManager : StateMachineSingleton<AchievementsManager>
     }
 
     public List<KillAchievement> m_aoKillAchievements = new List<KillAchievement>();
-    public event Action<string> OnAchievementUnlocked;
     private readonly List<string> m_asUnlocked = new List<string>();
 
     public bool isUnlocked(string _sAchievementID)
@@ -37,7 +36,6 @@ public class AchievementsManager : StateMachineSingleton<AchievementsManager>
                 && DataManager.SaveDataProgression.getNumberOfEnemyKilled(_oEntity, true) >= l_oAchievement.m_iKills)
             {
                 m_asUnlocked.Add(l_oAchievement.m_sAchievementID);
-                OnAchievementUnlocked?.Invoke(l_oAchievement.m_sAchievementID);
             }
         }
     }

@@ -176,18 +176,6 @@ public class AudioManager : SceneSingleton<AudioManager>
         }
     }
 
-    public bool isPlaying(SoundUnit _oUnit)
-    {
-        foreach (KeyValuePair<AudioSource, PlayingSound> l_oPair in m_dPlaying)
-        {
-            if (l_oPair.Value.m_oUnit == _oUnit && !l_oPair.Value.m_bFading)
-            {
-                return true;
-            }
-        }
-        return false;
-    }
-
     public void setMusicVolume(float _fVolume)
     {
         m_fMusicVolume = Mathf.Clamp01(_fVolume);

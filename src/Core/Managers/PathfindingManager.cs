@@ -28,11 +28,6 @@ public class PathfindingManager : SceneSingleton<PathfindingManager>
         get { return m_oCustomAttackDirection; }
     }
 
-    public NavMeshAgent CurrentAgent
-    {
-        get { return m_oCurrentAgent; }
-    }
-
     public bool tryRequestPathfinding(GameEntity _oEntity)
     {
         if (_oEntity == null || _oEntity.m_oPathfinding == null || m_aoReady.Contains(_oEntity))

@@ -11,11 +11,6 @@ public class TimerManager : SceneSingleton<TimerManager>
         get { return (m_bPaused ? m_fPauseStart : Time.unscaledTime) - m_fPausedTotal; }
     }
 
-    public bool isPaused()
-    {
-        return m_bPaused;
-    }
-
     public void pause()
     {
         if (!m_bPaused)

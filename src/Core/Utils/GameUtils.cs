@@ -48,19 +48,6 @@ public static class GameUtils
         _dValues[_oKey] = l_iCurrent + _iAmount;
     }
 
-    public static void add(List<ResourceCount> _aoResources, emItem _eResource, int _iAmount)
-    {
-        for (int i = 0; i < _aoResources.Count; i++)
-        {
-            if (_aoResources[i].getResource() == _eResource)
-            {
-                _aoResources[i] = new ResourceCount(_eResource, _aoResources[i].getNumberOfResources() + _iAmount);
-                return;
-            }
-        }
-        _aoResources.Add(new ResourceCount(_eResource, _iAmount));
-    }
-
     public static void add(List<Move.CollisionedTarget> _aoTargets, GameEntity _oEntity, Vector2 _vPosition)
     {
         _aoTargets.Add(new Move.CollisionedTarget { m_oEntity = _oEntity, m_vCollisionedPosition = _vPosition });

@@ -162,11 +162,6 @@ public static class RandomUtils
         return l_iIndex < 0 ? default(T) : _aoList[l_iIndex];
     }
 
-    public static T getRandomElement<T>(this IEnumerable<T> _aoList, string _sName = null, string _sLogReason = null)
-    {
-        return getRandomElement<T>(_aoList == null ? null : _aoList.ToList(), _sName, _sLogReason);
-    }
-
     public static T getRandomWithoutRepeating<T>(IList<T> _aoList, IList<T> _aoExcluded, string _sName = null, string _sLogReason = null)
     {
         List<T> l_aoCandidates = new List<T>();

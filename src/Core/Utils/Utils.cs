@@ -342,11 +342,6 @@ public static class Utils
         return xz(_oComponent.transform.position);
     }
 
-    public static Vector2 posXZ(this GameObject _oObject)
-    {
-        return xz(_oObject.transform.position);
-    }
-
     public static Vector2 posXY(this Component _oComponent)
     {
         return xy(_oComponent.transform.position);
@@ -365,11 +360,6 @@ public static class Utils
     public static float distance(Vector3 _vA, Vector3 _vB)
     {
         return Vector3.Distance(_vA, _vB);
-    }
-
-    public static float distance(Component _oA, Component _oB)
-    {
-        return Vector2.Distance(posXZ(_oA), posXZ(_oB));
     }
 
     public static Vector2 rotateClockwise(this Vector2 _vVector, float _fDegrees)
@@ -765,11 +755,6 @@ public static class Utils
         return _oParent.GetChild(_iIndex).gameObject;
     }
 
-    public static GameObject getOrCreateChild(GameObject _oParent, int _iIndex)
-    {
-        return getOrCreateChild(_oParent.transform, _iIndex);
-    }
-
     public static T[] getChilds<T>(Transform _oParent) where T : Component
     {
         List<T> l_aoResult = new List<T>();
@@ -933,16 +918,6 @@ public static class Utils
         }
     }
 
-    public static void setAlpha(this SpriteRenderer _oRenderer, float _fAlpha)
-    {
-        if (_oRenderer != null)
-        {
-            Color l_oColor = _oRenderer.color;
-            l_oColor.a = _fAlpha;
-            _oRenderer.color = l_oColor;
-        }
-    }
-
     // animation
     public static void play(Animator _oAnimator, string _sState, bool _bDontPlayIfAlreadyPlaying = false, int _iLayer = 0, float _fNormalizedTime = 0f)
     {
@@ -1026,14 +1001,6 @@ public static class Utils
     public static void setActiveDelayed(this GameObject _oObject, bool _bActive)
     {
         StateChangeCollapse.GameObjectStateContextUtils.setActiveDelayed(_oObject, _bActive);
-    }
-
-    public static void setActiveDelayed(this Component _oComponent, bool _bActive)
-    {
-        if (_oComponent != null)
-        {
-            StateChangeCollapse.GameObjectStateContextUtils.setActiveDelayed(_oComponent.gameObject, _bActive);
-        }
     }
 
     public static void setTextDelayed(this TMP_Text _oText, string _sText, params object[] _aoArgs)

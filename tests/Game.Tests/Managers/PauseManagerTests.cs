@@ -55,7 +55,6 @@ public class PauseManagerTests : GameTest
         EngineLoop.runFrame();
         Assert.True(l_oPause.isGamePaused());
         Assert.Equal(0f, Time.timeScale);
-        Assert.True(l_oTimers.isPaused());
         Assert.True(StateMachineSingleton<GameStateManager>.Instance.isPaused);
         Assert.False(l_oUI.m_oPauseCombatControls.activeSelf);
         EngineLoop.runFrames(60);
@@ -68,7 +67,6 @@ public class PauseManagerTests : GameTest
         EngineLoop.runFrame();
         Assert.False(l_oPause.isGamePaused());
         Assert.Equal(1f, Time.timeScale);
-        Assert.False(l_oTimers.isPaused());
         Assert.True(StateMachineSingleton<GameStateManager>.Instance.isPlaying);
         EngineLoop.runFrame();
         Assert.Equal(8f / 60f, l_oTimer.getTime(), 3);

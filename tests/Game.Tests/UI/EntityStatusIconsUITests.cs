@@ -8,6 +8,11 @@ public class EntityStatusIconsUITests : GameTest
         return _oIcon.m_oIconContainer.GetComponentsInChildren<UnityEngine.UI.Image>(false).Length;
     }
 
+    private static EntityStatusIconsUI[] icons(GameEntityUI _oUI, eStatus _eStatus)
+    {
+        return System.Array.FindAll(_oUI.GetComponentsInChildren<EntityStatusIconsUI>(true), i => i.m_eStatusIcon == _eStatus);
+    }
+
     [Fact]
     public void statusIconsFollowTheEntityStatuses()
     {
@@ -23,7 +28,7 @@ public class EntityStatusIconsUITests : GameTest
         ImpassStatus l_oPoison = new ImpassStatus(eStatus.Poisoned, 3) { m_iCurrentDuration = 3 };
         l_oPoison.setLevel(2);
         l_oUI.setStatus(l_oPoison, true);
-        EntityStatusIconsUI l_oIcon = l_oUI.getStatusIcon(eStatus.Poisoned);
+        EntityStatusIconsUI l_oIcon = Assert.Single(icons(l_oUI, eStatus.Poisoned));
         Assert.True(l_oIcon.gameObject.activeInHierarchy);
         Assert.Equal("3", l_oIcon.m_oDurationText.text);
         Assert.Equal(2, activeIcons(l_oIcon));
@@ -32,7 +37,7 @@ public class EntityStatusIconsUITests : GameTest
         l_oPoison.addLevel(1);
         l_oPoison.m_iCurrentDuration = 2;
         l_oUI.setStatus(l_oPoison, true);
-        Assert.Same(l_oIcon, l_oUI.getStatusIcon(eStatus.Poisoned));
+        Assert.Same(l_oIcon, Assert.Single(icons(l_oUI, eStatus.Poisoned)));
         Assert.Equal(3, activeIcons(l_oIcon));
         Assert.Equal("2", l_oIcon.m_oDurationText.text);
 
@@ -40,17 +45,16 @@ public class EntityStatusIconsUITests : GameTest
         ImpassStatus l_oMarked = new ImpassStatus(eStatus.Marked);
         l_oMarked.setLevel(4);
         l_oUI.setStatus(l_oMarked, true, true, 0.5f);
-        EntityStatusIconsUI l_oMarkedIcon = l_oUI.getStatusIcon(eStatus.Marked, true);
+        EntityStatusIconsUI l_oMarkedIcon = Assert.Single(icons(l_oUI, eStatus.Marked));
         Assert.Equal(1, activeIcons(l_oMarkedIcon));
         Assert.Equal("4", l_oMarkedIcon.m_oStackNumberText.text);
         Assert.Equal("50%", l_oMarkedIcon.m_oChanceText.text);
-        Assert.Null(l_oUI.getStatusIcon(eStatus.Marked));
 
         l_oUI.setStatus(l_oPoison, false);
         EngineLoop.runFrame();
-        Assert.Null(l_oUI.getStatusIcon(eStatus.Poisoned));
+        Assert.Empty(icons(l_oUI, eStatus.Poisoned));
         Assert.True(l_oIcon == null);
-        Assert.Equal(1, l_oUI.getStatusIconsCount());
+        Assert.Single(l_oUI.GetComponentsInChildren<EntityStatusIconsUI>(true));
         Assert.Empty(EngineLoop.exceptions);
     }
 }

@@ -241,21 +241,6 @@ public class GameEntityUI : MonoBehaviour
             _aoPoints.AddRange(_oContainer.GetComponentsInChildren<ActionPointUI>(true));
     }
 
-    public EntityStatusIconsUI getStatusIcon(eStatus _eStatus, bool _bPreview = false)
-    {
-        foreach (KeyValuePair<(bool, object), EntityStatusIconsUI> l_oPair in m_dStatusIcons)
-        {
-            if (l_oPair.Key.Item1 == _bPreview && l_oPair.Value != null && l_oPair.Value.m_eStatusIcon == _eStatus)
-                return l_oPair.Value;
-        }
-        return null;
-    }
-
-    public int getStatusIconsCount()
-    {
-        return m_dStatusIcons.Count;
-    }
-
     public void setStatus(ImpassStatus _oStatus, bool _bShow, bool _bPreview = false, float _fChance = 0f, bool _bSeparate = false)
     {
         if (_oStatus == null)

@@ -129,14 +129,4 @@ public class VisualEntity : MonoBehaviour
         }
         return l_oBounds;
     }
-
-    public void setSpritesAlphaTo(float _fAlpha)
-    {
-        foreach (SpriteRenderer l_oRenderer in GetComponentsInChildren<SpriteRenderer>(true))
-        {
-            Color l_oColor = l_oRenderer.color;
-            l_oColor.a = Mathf.Clamp01(_fAlpha);
-            l_oRenderer.color = l_oColor;
-        }
-    }
 }

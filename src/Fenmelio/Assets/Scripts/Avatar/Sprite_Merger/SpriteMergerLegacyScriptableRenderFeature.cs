@@ -6,10 +6,6 @@ public class SpriteMergerLegacyScriptableRenderFeature : ScriptableObject
     private RenderTexture m_oNormalTarget;
     private RenderTexture m_oEmissiveTarget;
 
-    public RenderTexture DiffuseTarget => m_oDiffuseTarget;
-    public RenderTexture NormalTarget => m_oNormalTarget;
-    public RenderTexture EmissiveTarget => m_oEmissiveTarget;
-
     public void setup(RenderTexture _oDiffuse, RenderTexture _oNormal, RenderTexture _oEmissive)
     {
         m_oDiffuseTarget = _oDiffuse;

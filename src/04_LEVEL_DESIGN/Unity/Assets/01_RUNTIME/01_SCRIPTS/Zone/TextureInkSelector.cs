@@ -13,12 +13,6 @@ public class TextureInkSelector : MonoBehaviour
         apply();
     }
 
-    public void select(int _iIndex)
-    {
-        m_iSelected = _iIndex;
-        apply();
-    }
-
     public void apply()
     {
         Texture2D l_oTexture = Selected;
