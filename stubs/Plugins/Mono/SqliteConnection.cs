@@ -22,7 +22,6 @@ namespace Mono.Data.Sqlite
 
         public override string ConnectionString
         {
-            get { return base.ConnectionString; }
             set { base.ConnectionString = translate(value); }
         }
 

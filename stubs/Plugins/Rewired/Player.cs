@@ -25,7 +25,6 @@ namespace Rewired
             return false;
         }
 
-        public bool GetButton(string _sAction) { return known(_sAction) && Input.isHeld(_sAction); }
         public bool GetButtonDown(string _sAction) { return known(_sAction) && Input.isDown(_sAction); }
         public bool GetAnyButton() { return any(Input.isHeld); }
         public bool GetAnyButtonDown() { return any(Input.isDown); }

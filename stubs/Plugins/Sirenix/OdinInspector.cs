@@ -11,7 +11,6 @@ namespace Sirenix.OdinInspector
         public object Value;
         public bool Animate;
         public ShowIfAttribute(string condition, bool animate = true) { Condition = condition; Animate = animate; }
-        public ShowIfAttribute(string condition, object optionalValue, bool animate = true) { Condition = condition; Value = optionalValue; Animate = animate; }
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
@@ -21,7 +20,6 @@ namespace Sirenix.OdinInspector
         public object Value;
         public bool Animate;
         public HideIfAttribute(string condition, bool animate = true) { Condition = condition; Animate = animate; }
-        public HideIfAttribute(string condition, object optionalValue, bool animate = true) { Condition = condition; Value = optionalValue; Animate = animate; }
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
@@ -64,14 +62,11 @@ namespace Sirenix.OdinInspector
         public string Text;
         public T Value;
         public ValueDropdownItem(string text, T value) { Text = text; Value = value; }
-        public string GetText() { return Text; }
-        public object GetValue() { return Value; }
         public override string ToString() { return Text ?? (Value == null ? "" : Value.ToString()); }
     }
 
     public class ValueDropdownList<T> : List<ValueDropdownItem<T>>
     {
-        public void Add(string text, T value) { Add(new ValueDropdownItem<T>(text, value)); }
         public void Add(T value) { Add(new ValueDropdownItem<T>(value == null ? "" : value.ToString(), value)); }
     }
 }

@@ -8,30 +8,11 @@ namespace UnityEngine.AI
         private Vector3 m_vDestination;
         private NavMeshPath m_oPath = new NavMeshPath();
 
-        public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
-        public float stoppingDistance { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public float baseOffset { get; set; }
         public int areaMask { get; set; } = NavMesh.AllAreas;
         public int agentTypeID { get; set; }
-        public int avoidancePriority { get; set; } = 50;
-        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
-        public bool autoBraking { get; set; } = true;
-        public bool autoRepath { get; set; } = true;
-        public bool updatePosition { get; set; } = true;
-        public bool updateRotation { get; set; } = true;
-        public bool updateUpAxis { get; set; } = true;
-        public bool isStopped { get; set; }
-        public Vector3 velocity { get; set; }
-        public Vector3 nextPosition { get => transform.position; set => transform.position = value; }
-        public bool pathPending => false;
-        public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
         public bool hasPath => m_oPath.status != NavMeshPathStatus.PathInvalid;
-        public NavMeshPathStatus pathStatus => m_oPath.status;
-        public Vector3 steeringTarget => hasPath ? m_vDestination : transform.position;
         public float remainingDistance => hasPath ? Vector3.Distance(transform.position, m_vDestination) : 0f;
 
         public Vector3 destination
@@ -52,7 +33,6 @@ namespace UnityEngine.AI
             return NavMesh.CalculatePath(transform.position, target, areaMask, m_oPath);
         }
 
-        public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(transform.position, targetPosition, areaMask, path);
 
         public bool SetPath(NavMeshPath path)
         {
@@ -71,7 +51,6 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public void Move(Vector3 offset) => transform.position += offset;
 
         public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit)
         {

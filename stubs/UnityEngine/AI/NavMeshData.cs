@@ -5,7 +5,6 @@ namespace UnityEngine.AI
     {
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; } = Quaternion.identity;
-        public Bounds sourceBounds { get; set; }
 
         public NavMeshData() { }
         public NavMeshData(int agentTypeID) { }

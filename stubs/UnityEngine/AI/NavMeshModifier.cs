@@ -5,10 +5,5 @@ namespace Unity.AI.Navigation
 {
     public class NavMeshModifier : MonoBehaviour
     {
-        public bool overrideArea { get; set; }
-        public int area { get; set; }
-        public bool ignoreFromBuild { get; set; }
-        public bool overrideGenerateLinks { get; set; }
-        public bool generateLinks { get; set; }
     }
 }

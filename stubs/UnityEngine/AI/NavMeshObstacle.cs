@@ -8,11 +8,6 @@ namespace UnityEngine.AI
         public NavMeshObstacleShape shape { get; set; } = NavMeshObstacleShape.Capsule;
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        public bool carving { get; set; }
-        public bool carveOnlyStationary { get; set; } = true;
-        public float carvingMoveThreshold { get; set; } = 0.1f;
-        public float carvingTimeToStationary { get; set; } = 0.5f;
-        public Vector3 velocity { get; set; }
 
         public float radius
         {

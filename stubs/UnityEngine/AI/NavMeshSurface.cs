@@ -11,18 +11,6 @@ namespace Unity.AI.Navigation
         private NavMeshDataInstance m_oInstance;
 
         public int agentTypeID { get; set; }
-        public CollectObjects collectObjects { get; set; } = CollectObjects.All;
-        public Vector3 size { get; set; } = new Vector3(10f, 10f, 10f);
-        public Vector3 center { get; set; } = new Vector3(0f, 2f, 0f);
-        public LayerMask layerMask { get; set; } = -1;
-        public int defaultArea { get; set; }
-        public bool ignoreNavMeshAgent { get; set; } = true;
-        public bool ignoreNavMeshObstacle { get; set; } = true;
-        public bool overrideTileSize { get; set; }
-        public int tileSize { get; set; } = 256;
-        public bool overrideVoxelSize { get; set; }
-        public float voxelSize { get; set; }
-        public bool buildHeightMesh { get; set; }
         public NavMeshData navMeshData { get; set; }
 
         private void OnEnable() => AddData();

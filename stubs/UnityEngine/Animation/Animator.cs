@@ -45,12 +45,6 @@ namespace UnityEngine
 
         private string currentStateName => m_dStateNames.TryGetValue(m_iStateHash, out string l_s) ? l_s : "";
 
-        public void SetFloat(string _sName, float _fValue) { m_dFloats[StringToHash(_sName)] = _fValue; }
-        public float GetFloat(string _sName) { return m_dFloats.TryGetValue(StringToHash(_sName), out float l_f) ? l_f : 0f; }
-        public void SetInteger(string _sName, int _iValue) { m_dInts[StringToHash(_sName)] = _iValue; }
-        public int GetInteger(string _sName) { return m_dInts.TryGetValue(StringToHash(_sName), out int l_i) ? l_i : 0; }
-        public void SetBool(string _sName, bool _bValue) { m_dBools[StringToHash(_sName)] = _bValue; }
-        public bool GetBool(string _sName) { return m_dBools.TryGetValue(StringToHash(_sName), out bool l_b) && l_b; }
         public void SetTrigger(string _sName) { m_aiTriggers.Add(StringToHash(_sName)); }
         public void ResetTrigger(string _sName) { m_aiTriggers.Remove(StringToHash(_sName)); }
 

@@ -22,14 +22,7 @@ namespace UnityEngine.Assertions
             Debug.LogAssertion(_sMessage + " " + _sUserMessage);
         }
 
-        public static void IsTrue(bool _bCondition, string _sMessage = null) { if (!_bCondition) fail("Value was False", _sMessage); }
-        public static void IsFalse(bool _bCondition, string _sMessage = null) { if (_bCondition) fail("Value was True", _sMessage); }
-        public static void IsNull<T>(T _oValue, string _sMessage = null) where T : class { if (!isNull(_oValue)) fail("Value was not Null", _sMessage); }
-        public static void IsNotNull<T>(T _oValue, string _sMessage = null) where T : class { if (isNull(_oValue)) fail("Value was Null", _sMessage); }
-        public static void AreEqual<T>(T _oExpected, T _oActual, string _sMessage = null) { if (!equal(_oExpected, _oActual)) fail("Values are not equal. Expected: " + _oExpected + " But was: " + _oActual, _sMessage); }
-        public static void AreNotEqual<T>(T _oExpected, T _oActual, string _sMessage = null) { if (equal(_oExpected, _oActual)) fail("Values are equal: " + _oActual, _sMessage); }
         public static void AreApproximatelyEqual(float _fExpected, float _fActual, float _fTolerance = 1e-5f, string _sMessage = null) { if (Math.Abs(_fExpected - _fActual) > _fTolerance) fail("Values are not close enough. Expected: " + _fExpected + " But was: " + _fActual, _sMessage); }
-        public static void AreApproximatelyEqual(float _fExpected, float _fActual, string _sMessage) => AreApproximatelyEqual(_fExpected, _fActual, 1e-5f, _sMessage);
 
         static bool isNull(object _oValue) => _oValue is Object l_oObject ? l_oObject == null : _oValue == null;
         static bool equal<T>(T _oA, T _oB) => _oA is Object || _oB is Object ? (_oA as Object) == (_oB as Object) : EqualityComparer<T>.Default.Equals(_oA, _oB);
@@ -40,9 +33,5 @@ namespace UnityEngine.Profiling
 {
     public static class Profiler
     {
-        public static bool enabled { get; set; }
-        public static void BeginSample(string _sName) { }
-        public static void BeginSample(string _sName, Object _oTarget) { }
-        public static void EndSample() { }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Coroutine and the yield instructions (WaitForSeconds, WaitUntil, WaitWhile, WaitForEndOfFrame ...).
+// Stand-in for UnityEngine.Coroutine and the yield instructions the game uses (WaitForSeconds, AsyncOperation).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,12 +33,8 @@ namespace UnityEngine
             {
                 case null:
                     return _ePhase != ePhase.Update;
-                case WaitForEndOfFrame _:
-                    return _ePhase != ePhase.EndOfFrame;
                 case WaitForSeconds _:
                     return _ePhase != ePhase.Update || Time.time < m_fWaitUntil;
-                case CustomYieldInstruction l_oCustom:
-                    return _ePhase != ePhase.Update || l_oCustom.keepWaiting;
                 case Coroutine l_oOther:
                     return !l_oOther.m_bDone;
                 case AsyncOperation l_oOperation:
@@ -75,7 +71,7 @@ namespace UnityEngine
                     continue;
                 }
                 object l_oCurrent = l_oTop.Current;
-                if (l_oCurrent is IEnumerator l_oNested && !(l_oCurrent is CustomYieldInstruction))
+                if (l_oCurrent is IEnumerator l_oNested)
                 {
                     m_aoStack.Push(l_oNested);
                     continue;
@@ -106,91 +102,16 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_fUntil = -1f;
-
-        public WaitForSecondsRealtime(float _fTime)
-        {
-            waitTime = _fTime;
-        }
-
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_fUntil < 0f)
-                {
-                    m_fUntil = Time.realtimeSinceStartup + waitTime;
-                }
-                if (Time.realtimeSinceStartup < m_fUntil)
-                {
-                    return true;
-                }
-                m_fUntil = -1f;
-                return false;
-            }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        Func<bool> m_oPredicate;
-
-        public WaitUntil(Func<bool> _oPredicate)
-        {
-            m_oPredicate = _oPredicate;
-        }
-
-        public override bool keepWaiting => !m_oPredicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        Func<bool> m_oPredicate;
-
-        public WaitWhile(Func<bool> _oPredicate)
-        {
-            m_oPredicate = _oPredicate;
-        }
-
-        public override bool keepWaiting => m_oPredicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
-        internal Action m_oOnComplete;
         bool m_bDone;
 
         public bool isDone => m_bDone;
-        public float progress => m_bDone ? 1f : (allowSceneActivation ? 0f : 0.9f);
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed;
 
         internal void finish()
         {
             m_bDone = true;
-            completed?.Invoke(this);
         }
     }
 }

@@ -9,13 +9,10 @@ namespace UnityEngine
     {
         public UnityException() { }
         public UnityException(string _sMessage) : base(_sMessage) { }
-        public UnityException(string _sMessage, Exception _oInner) : base(_sMessage, _oInner) { }
     }
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
 
         static void write(LogType _eType, object _oMessage, string _sStack = "")
         {
@@ -26,22 +23,14 @@ namespace UnityEngine
         }
 
         public static void Log(object _oMessage) => write(LogType.Log, _oMessage);
-        public static void Log(object _oMessage, Object _oContext) => write(LogType.Log, _oMessage);
-        public static void LogFormat(string _sFormat, params object[] _aoArgs) => write(LogType.Log, string.Format(_sFormat, _aoArgs));
-        public static void LogFormat(Object _oContext, string _sFormat, params object[] _aoArgs) => write(LogType.Log, string.Format(_sFormat, _aoArgs));
         public static void LogWarning(object _oMessage) => write(LogType.Warning, _oMessage);
-        public static void LogWarning(object _oMessage, Object _oContext) => write(LogType.Warning, _oMessage);
-        public static void LogWarningFormat(string _sFormat, params object[] _aoArgs) => write(LogType.Warning, string.Format(_sFormat, _aoArgs));
         public static void LogError(object _oMessage) => write(LogType.Error, _oMessage);
-        public static void LogError(object _oMessage, Object _oContext) => write(LogType.Error, _oMessage);
-        public static void LogErrorFormat(string _sFormat, params object[] _aoArgs) => write(LogType.Error, string.Format(_sFormat, _aoArgs));
         public static void LogException(Exception _oException)
         {
             write(LogType.Exception, _oException?.GetType().Name + ": " + _oException?.Message, _oException?.StackTrace ?? "");
             Console.Error.WriteLine(_oException);
         }
 
-        public static void LogException(Exception _oException, Object _oContext) => LogException(_oException);
         public static void LogAssertion(object _oMessage) => write(LogType.Assert, _oMessage);
 
         public static void Assert(bool _bCondition)
@@ -54,14 +43,10 @@ namespace UnityEngine
             if (!_bCondition) write(LogType.Assert, _oMessage);
         }
 
-        public static void Assert(bool _bCondition, object _oMessage, Object _oContext) => Assert(_bCondition, _oMessage);
-        public static void AssertFormat(bool _bCondition, string _sFormat, params object[] _aoArgs) => Assert(_bCondition, string.Format(_sFormat, _aoArgs));
 
         public static void DrawLine(Vector3 _vStart, Vector3 _vEnd) { }
         public static void DrawLine(Vector3 _vStart, Vector3 _vEnd, Color _oColor, float _fDuration = 0f, bool _bDepthTest = true) { }
-        public static void DrawRay(Vector3 _vStart, Vector3 _vDirection) { }
         public static void DrawRay(Vector3 _vStart, Vector3 _vDirection, Color _oColor, float _fDuration = 0f, bool _bDepthTest = true) { }
         public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 }

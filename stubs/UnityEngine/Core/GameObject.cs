@@ -107,12 +107,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent l_oRequire in _oType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type l_oRequired in new[] { l_oRequire.m_Type0, l_oRequire.m_Type1, l_oRequire.m_Type2 })
+                if (GetComponent(l_oRequire.m_oType) == null && !l_oRequire.m_oType.IsAbstract)
                 {
-                    if (l_oRequired != null && GetComponent(l_oRequired) == null && !l_oRequired.IsAbstract)
-                    {
-                        AddComponent(l_oRequired);
-                    }
+                    AddComponent(l_oRequire.m_oType);
                 }
             }
             Component l_oComponent = (Component)Activator.CreateInstance(_oType, true);

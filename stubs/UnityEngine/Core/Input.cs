@@ -20,12 +20,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
-        public static bool mousePresent => true;
-        public static int touchCount => 0;
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static string compositionString => "";
-        public static bool imeIsSelected => false;
 
         internal static void holdNext(string[] _asNames)
         {
@@ -82,15 +76,9 @@ namespace UnityEngine
         public static bool GetKey(KeyCode _eKey) => contains(ms_asHeld, _eKey);
         public static bool GetKeyDown(KeyCode _eKey) => contains(ms_asHeld, _eKey) && !contains(ms_asPrevious, _eKey);
         public static bool GetKeyUp(KeyCode _eKey) => !contains(ms_asHeld, _eKey) && contains(ms_asPrevious, _eKey);
-        public static bool GetKey(string _sName) => isHeld(keyName(_sName));
-        public static bool GetKeyDown(string _sName) => isDown(keyName(_sName));
-        public static bool GetKeyUp(string _sName) => isUp(keyName(_sName));
         public static bool GetMouseButton(int _iButton) => isHeld("Mouse" + _iButton);
         public static bool GetMouseButtonDown(int _iButton) => isDown("Mouse" + _iButton);
         public static bool GetMouseButtonUp(int _iButton) => isUp("Mouse" + _iButton);
-        public static bool GetButton(string _sName) => isHeld(_sName);
-        public static bool GetButtonDown(string _sName) => isDown(_sName);
-        public static bool GetButtonUp(string _sName) => isUp(_sName);
 
         public static float GetAxisRaw(string _sName)
         {
@@ -101,7 +89,6 @@ namespace UnityEngine
             return (isHeld(_sName) || isHeld(_sName + "+") ? 1f : 0f) - (isHeld(_sName + "-") ? 1f : 0f);
         }
 
-        public static float GetAxis(string _sName) => GetAxisRaw(_sName);
 
         public static bool anyKey => ms_asHeld.Count > 0;
         public static bool anyKeyDown => ms_asHeld.Any(n => !ms_asPrevious.Contains(n));

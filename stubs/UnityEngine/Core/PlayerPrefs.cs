@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public class PlayerPrefsException : Exception
     {
-        public PlayerPrefsException(string _sError) : base(_sError) { }
     }
 
     public static class PlayerPrefs
@@ -39,8 +38,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static void SetInt(string _sKey, int _iValue) => set(_sKey, "i" + _iValue.ToString(CultureInfo.InvariantCulture));
-        public static void SetFloat(string _sKey, float _fValue) => set(_sKey, "f" + _fValue.ToString("R", CultureInfo.InvariantCulture));
         public static void SetString(string _sKey, string _sValue) => set(_sKey, "s" + _sValue);
 
         static bool get(string _sKey, char _cKind, out string _sValue)
@@ -54,10 +51,7 @@ namespace UnityEngine
             return false;
         }
 
-        public static int GetInt(string _sKey, int _iDefault = 0) => get(_sKey, 'i', out string l_sValue) ? int.Parse(l_sValue, CultureInfo.InvariantCulture) : _iDefault;
-        public static float GetFloat(string _sKey, float _fDefault = 0f) => get(_sKey, 'f', out string l_sValue) ? float.Parse(l_sValue, CultureInfo.InvariantCulture) : _fDefault;
         public static string GetString(string _sKey, string _sDefault = "") => get(_sKey, 's', out string l_sValue) ? l_sValue : _sDefault;
-        public static bool HasKey(string _sKey) => values.ContainsKey(_sKey);
 
         public static void DeleteKey(string _sKey)
         {

@@ -73,12 +73,9 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
 
         public static Quaternion rotation => Quaternion.AngleAxis(Range(0f, 360f), onUnitSphere);
-        public static Quaternion rotationUniform => rotation;
 
-        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
         public static Color ColorHSV(float _fHueMin, float _fHueMax, float _fSatMin, float _fSatMax, float _fValMin, float _fValMax, float _fAlphaMin = 1f, float _fAlphaMax = 1f)
         {
             Color l_oColor = Color.HSVToRGB(Mathf.Lerp(_fHueMin, _fHueMax, value), Mathf.Lerp(_fSatMin, _fSatMax, value), Mathf.Lerp(_fValMin, _fValMax, value));

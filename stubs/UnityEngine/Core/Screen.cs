@@ -21,13 +21,8 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout { get; set; }
-        public static Rect safeArea => new Rect(0f, 0f, width, height);
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateValue = 60.0 };
 
         public static Resolution[] resolutions => new[]
         {
@@ -51,7 +46,6 @@ namespace UnityEngine
             fullScreenMode = _eMode;
         }
 
-        public static void SetResolution(int _iWidth, int _iHeight, FullScreenMode _eMode, int _iRefreshRate) => SetResolution(_iWidth, _iHeight, _eMode);
     }
 
     public static class Cursor

@@ -4,22 +4,14 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; private set; }
-        public static double timeAsDouble => time;
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float fixedTime { get; internal set; }
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float realtimeSinceStartup => unscaledTime;
-        public static double realtimeSinceStartupAsDouble => unscaledTime;
-        public static float timeSinceLevelLoad => time - ms_fLevelLoadTime;
         public static int frameCount { get; private set; }
-        public static bool inFixedTimeStep => false;
-        public static int captureFramerate { get; set; }
         internal static float ms_fLevelLoadTime;
 
         internal static void advance(float _fDelta)

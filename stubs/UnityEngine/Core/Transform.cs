@@ -73,13 +73,11 @@ namespace UnityEngine
 
         public Vector3 right
         {
-            get { return rotation * Vector3.right; }
             set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
         }
 
         public Vector3 up
         {
-            get { return rotation * Vector3.up; }
             set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
         }
 
@@ -106,7 +104,6 @@ namespace UnityEngine
             return m_oParent == null ? l_vInParent : m_oParent.TransformPoint(l_vInParent);
         }
 
-        public Vector3 TransformPoint(float _fX, float _fY, float _fZ) => TransformPoint(new Vector3(_fX, _fY, _fZ));
 
         public Vector3 InverseTransformPoint(Vector3 _vPoint)
         {
@@ -114,10 +111,7 @@ namespace UnityEngine
             return divide(Quaternion.Inverse(localRotation) * (l_vInParent - localPosition), localScale);
         }
 
-        public Vector3 InverseTransformPoint(float _fX, float _fY, float _fZ) => InverseTransformPoint(new Vector3(_fX, _fY, _fZ));
         public Vector3 TransformDirection(Vector3 _vDirection) => rotation * _vDirection;
-        public Vector3 TransformDirection(float _fX, float _fY, float _fZ) => TransformDirection(new Vector3(_fX, _fY, _fZ));
-        public Vector3 InverseTransformDirection(Vector3 _vDirection) => Quaternion.Inverse(rotation) * _vDirection;
 
         public Vector3 TransformVector(Vector3 _vVector)
         {
@@ -136,7 +130,6 @@ namespace UnityEngine
             position += _eRelativeTo == Space.World ? _vTranslation : TransformDirection(_vTranslation);
         }
 
-        public void Translate(float _fX, float _fY, float _fZ, Space _eRelativeTo = Space.Self) => Translate(new Vector3(_fX, _fY, _fZ), _eRelativeTo);
 
         public void Translate(Vector3 _vTranslation, Transform _oRelativeTo)
         {
@@ -156,7 +149,6 @@ namespace UnityEngine
             }
         }
 
-        public void Rotate(float _fX, float _fY, float _fZ, Space _eRelativeTo = Space.Self) => Rotate(new Vector3(_fX, _fY, _fZ), _eRelativeTo);
 
         public void Rotate(Vector3 _vAxis, float _fAngle, Space _eRelativeTo = Space.Self)
         {
@@ -181,7 +173,6 @@ namespace UnityEngine
         }
 
         public void LookAt(Vector3 _vWorldPosition) => LookAt(_vWorldPosition, Vector3.up);
-        public void LookAt(Transform _oTarget) => LookAt(_oTarget.position, Vector3.up);
         public void LookAt(Transform _oTarget, Vector3 _vWorldUp) => LookAt(_oTarget.position, _vWorldUp);
 
         // Hierarchy
@@ -298,7 +289,6 @@ namespace UnityEngine
             return l_oCurrent;
         }
 
-        public Transform FindChild(string _sPath) => Find(_sPath);
 
         public bool IsChildOf(Transform _oParent)
         {

@@ -36,7 +36,6 @@ namespace UnityEngine.Events
 
         protected Delegate[] snapshot() => listeners.ToArray();
 
-        public void RemoveAllListeners() => listeners.Clear();
     }
 
     [Serializable]
@@ -66,8 +65,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1> _oCall) => add(_oCall);
-        public void RemoveListener(UnityAction<T0, T1> _oCall) => remove(_oCall);
 
         public void Invoke(T0 _oArg0, T1 _oArg1)
         {
@@ -78,8 +75,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1, T2> _oCall) => add(_oCall);
-        public void RemoveListener(UnityAction<T0, T1, T2> _oCall) => remove(_oCall);
 
         public void Invoke(T0 _oArg0, T1 _oArg1, T2 _oArg2)
         {
@@ -90,8 +85,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1, T2, T3> _oCall) => add(_oCall);
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> _oCall) => remove(_oCall);
 
         public void Invoke(T0 _oArg0, T1 _oArg1, T2 _oArg2, T3 _oArg3)
         {

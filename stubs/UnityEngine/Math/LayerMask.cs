@@ -14,10 +14,8 @@ namespace UnityEngine
 
         public int value { get => m_iMask; set => m_iMask = value; }
 
-        public static implicit operator int(LayerMask mask) => mask.m_iMask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_iMask = intVal };
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? ms_asNames[layer] : "";
 
         public static int NameToLayer(string layerName)
         {

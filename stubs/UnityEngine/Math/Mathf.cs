@@ -17,7 +17,6 @@ namespace UnityEngine
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Tan(float f) => (float)Math.Tan(f);
         public static float Asin(float f) => (float)Math.Asin(f);
-        public static float Acos(float f) => (float)Math.Acos(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Abs(float f) => Math.Abs(f);
@@ -27,15 +26,9 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
 
-        public static float Min(params float[] values) => values.Length == 0 ? 0f : values.Aggregate((m, v) => Min(v, m));
-        public static int Min(params int[] values) => values.Length == 0 ? 0 : values.Aggregate((m, v) => Min(v, m));
-        public static float Max(params float[] values) => values.Length == 0 ? 0f : values.Aggregate((m, v) => Max(v, m));
-        public static int Max(params int[] values) => values.Length == 0 ? 0 : values.Aggregate((m, v) => Max(v, m));
 
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Log(float f, float p) => (float)Math.Log(f, p);
-        public static float Log(float f) => (float)Math.Log(f);
-        public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Round(float f) => (float)Math.Round(f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);

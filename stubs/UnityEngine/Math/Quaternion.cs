@@ -39,7 +39,6 @@ namespace UnityEngine
             set { this = Euler(value); }
         }
 
-        public Quaternion normalized => Normalize(this);
 
         private static float wrap(float _fAngle)
         {

@@ -12,6 +12,5 @@ namespace UnityEngine
 
         public Vector3 origin { get => m_vOrigin; set => m_vOrigin = value; }
         public Vector3 direction { get => m_vDirection; set => m_vDirection = value.normalized; }
-        public Vector3 GetPoint(float distance) => m_vOrigin + m_vDirection * distance;
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { m_fX = x; m_fY = y; m_fWidth = width; m_fHeight = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
-        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
 
         public float x { get => m_fX; set => m_fX = value; }
         public float y { get => m_fY; set => m_fY = value; }
@@ -19,16 +18,12 @@ namespace UnityEngine
         public float height { get => m_fHeight; set => m_fHeight = value; }
         public Vector2 position { get => new Vector2(m_fX, m_fY); set { m_fX = value.x; m_fY = value.y; } }
         public Vector2 size { get => new Vector2(m_fWidth, m_fHeight); set { m_fWidth = value.x; m_fHeight = value.y; } }
-        public Vector2 center { get => new Vector2(m_fX + m_fWidth / 2f, m_fY + m_fHeight / 2f); set { m_fX = value.x - m_fWidth / 2f; m_fY = value.y - m_fHeight / 2f; } }
-        public Vector2 min { get => new Vector2(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
-        public Vector2 max { get => new Vector2(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
         public float xMin { get => Math.Min(m_fX, m_fX + m_fWidth); set { float l_f = xMax; m_fX = value; m_fWidth = l_f - m_fX; } }
         public float yMin { get => Math.Min(m_fY, m_fY + m_fHeight); set { float l_f = yMax; m_fY = value; m_fHeight = l_f - m_fY; } }
         public float xMax { get => Math.Max(m_fX, m_fX + m_fWidth); set => m_fWidth = value - m_fX; }
         public float yMax { get => Math.Max(m_fY, m_fY + m_fHeight); set => m_fHeight = value - m_fY; }
 
         public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        public bool Contains(Vector3 point) => Contains((Vector2)point);
 
         public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
         public static bool operator !=(Rect a, Rect b) => !(a == b);

@@ -41,7 +41,6 @@ namespace UnityEngine
             else this = zero;
         }
 
-        public void Set(float newX, float newY) { x = newX; y = newY; }
         public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
 
         public static float Dot(Vector2 lhs, Vector2 rhs) => lhs.x * rhs.x + lhs.y * rhs.y;
@@ -67,7 +66,6 @@ namespace UnityEngine
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-        public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
         public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
@@ -81,6 +79,5 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Vector2 l_v && Equals(l_v);
         public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => FormattableString.Invariant($"({x}, {y})");
-        public string ToString(string format) => string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x.ToString(format, CultureInfo.InvariantCulture), y.ToString(format, CultureInfo.InvariantCulture));
     }
 }

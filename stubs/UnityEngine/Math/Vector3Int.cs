@@ -12,17 +12,10 @@ namespace UnityEngine
 
         public Vector3Int(int x, int y, int z = 0) { this.x = x; this.y = y; this.z = z; }
 
-        public static Vector3Int zero => new Vector3Int(0, 0, 0);
-        public static Vector3Int one => new Vector3Int(1, 1, 1);
 
-        public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
 
-        public static Vector3Int operator +(Vector3Int a, Vector3Int b) => new Vector3Int(a.x + b.x, a.y + b.y, a.z + b.z);
-        public static Vector3Int operator -(Vector3Int a, Vector3Int b) => new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z);
         public static bool operator ==(Vector3Int a, Vector3Int b) => a.x == b.x && a.y == b.y && a.z == b.z;
         public static bool operator !=(Vector3Int a, Vector3Int b) => !(a == b);
-        public static implicit operator Vector3(Vector3Int v) => new Vector3(v.x, v.y, v.z);
-        public static explicit operator Vector2Int(Vector3Int v) => new Vector2Int(v.x, v.y);
 
         public bool Equals(Vector3Int other) => this == other;
         public override bool Equals(object other) => other is Vector3Int l_v && Equals(l_v);

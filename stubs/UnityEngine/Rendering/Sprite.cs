@@ -39,7 +39,6 @@ namespace UnityEngine
             return l_oSprite;
         }
 
-        public void setSecondaryTextures(params SecondarySpriteTexture[] _aoTextures) { m_aoSecondary = _aoTextures ?? new SecondarySpriteTexture[0]; }
 
         public int GetSecondaryTextures(SecondarySpriteTexture[] _aoTextures)
         {
@@ -57,7 +56,6 @@ namespace UnityEngine
 
         public Vector2 size
         {
-            get => sprite != null ? (Vector2)sprite.bounds.size : m_vSize;
             set => m_vSize = value;
         }
 

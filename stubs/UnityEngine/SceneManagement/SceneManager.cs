@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
     public struct LoadSceneParameters
     {
         public LoadSceneMode loadSceneMode;
-        public LoadSceneParameters(LoadSceneMode _eMode) { loadSceneMode = _eMode; }
     }
 
     public struct Scene : IEquatable<Scene>
@@ -19,13 +18,9 @@ namespace UnityEngine.SceneManagement
         internal int m_iHandle;
         internal string m_sName;
 
-        public int handle => m_iHandle;
         public string name => m_sName;
-        public string path => m_sName == null ? null : "Assets/Scenes/" + m_sName + ".unity";
         public int buildIndex => m_sName == null ? -1 : SceneManager.buildScenes.IndexOf(m_sName);
         public bool isLoaded => IsValid() && (m_iHandle == SceneManager.ms_oDontDestroyScene.m_iHandle || SceneManager.ms_aoScenes.Contains(this));
-        public bool isDirty => false;
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => m_iHandle != 0;
 
         public GameObject[] GetRootGameObjects()
@@ -75,8 +70,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => ms_aoScenes.Count;
-        public static int loadedSceneCount => ms_aoScenes.Count;
-        public static int sceneCountInBuildSettings => buildScenes.Count;
         public static Scene GetActiveScene() => ms_oActive;
         public static Scene GetSceneAt(int _iIndex) => ms_aoScenes[_iIndex];
         public static Scene GetSceneByName(string _sName) => ms_aoScenes.FirstOrDefault(s => s.m_sName == _sName);
@@ -97,11 +90,6 @@ namespace UnityEngine.SceneManagement
         static string nameOf(int _iBuildIndex) => _iBuildIndex >= 0 && _iBuildIndex < buildScenes.Count ? buildScenes[_iBuildIndex] : throw new ArgumentException("no scene at build index " + _iBuildIndex);
 
         public static void LoadScene(string _sName) => LoadSceneAsync(_sName, LoadSceneMode.Single);
-        public static void LoadScene(string _sName, LoadSceneMode _eMode) => LoadSceneAsync(_sName, _eMode);
-        public static void LoadScene(int _iBuildIndex) => LoadSceneAsync(nameOf(_iBuildIndex), LoadSceneMode.Single);
-        public static void LoadScene(int _iBuildIndex, LoadSceneMode _eMode) => LoadSceneAsync(nameOf(_iBuildIndex), _eMode);
-        public static AsyncOperation LoadSceneAsync(int _iBuildIndex, LoadSceneMode _eMode = LoadSceneMode.Single) => LoadSceneAsync(nameOf(_iBuildIndex), _eMode);
-        public static AsyncOperation LoadSceneAsync(string _sName, LoadSceneParameters _oParameters) => LoadSceneAsync(_sName, _oParameters.loadSceneMode);
 
         public static AsyncOperation LoadSceneAsync(string _sName, LoadSceneMode _eMode = LoadSceneMode.Single)
         {
@@ -110,9 +98,6 @@ namespace UnityEngine.SceneManagement
             return l_oOperation;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string _sName) => UnloadSceneAsync(GetSceneByName(_sName));
-        public static AsyncOperation UnloadSceneAsync(int _iBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(_iBuildIndex));
-        public static AsyncOperation UnloadSceneAsync(Scene _oScene, UnloadSceneOptions _eOptions) => UnloadSceneAsync(_oScene);
 
         public static AsyncOperation UnloadSceneAsync(Scene _oScene)
         {

@@ -22,9 +22,7 @@ namespace TMPro
         public TMP_Text captionText;
         public DropdownEvent onValueChanged = new DropdownEvent();
 
-        public int value { get => m_iValue; set => set(value, true); }
 
-        public void SetValueWithoutNotify(int _iValue) { set(_iValue, false); }
 
         private void set(int _iValue, bool _bNotify)
         {

@@ -39,7 +39,6 @@ namespace TMPro
             }
         }
 
-        public bool isFocused => focused == this;
         public int caretPosition { get => m_iCaret; set { m_iCaret = Mathf.Clamp(value, 0, m_sText.Length); m_iAnchor = m_iCaret; } }
         public int selectionAnchorPosition { get => m_iAnchor; set => m_iAnchor = Mathf.Clamp(value, 0, m_sText.Length); }
         public int selectionFocusPosition { get => m_iCaret; set => m_iCaret = Mathf.Clamp(value, 0, m_sText.Length); }

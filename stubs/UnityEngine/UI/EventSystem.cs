@@ -43,7 +43,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject => m_oSelected;
 
         protected virtual void OnEnable() { current = this; }
 
@@ -71,7 +70,6 @@ namespace UnityEngine.EventSystems
             return standInHits.FindAll(l_o => l_o != null && l_o.activeInHierarchy);
         }
 
-        public bool IsPointerOverGameObject(int _iPointerId = -1) { return hits().Count > 0; }
 
         public void RaycastAll(PointerEventData _oData, List<RaycastResult> _aoResults)
         {

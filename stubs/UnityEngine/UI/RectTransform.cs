@@ -12,11 +12,8 @@ namespace UnityEngine
         private Vector2 m_vAnchoredPosition;
         private float m_fZ;
 
-        public Vector2 anchorMin { get => m_vAnchorMin; set => m_vAnchorMin = value; }
-        public Vector2 anchorMax { get => m_vAnchorMax; set => m_vAnchorMax = value; }
         public Vector2 pivot { get => m_vPivot; set => m_vPivot = value; }
         public Vector2 sizeDelta { get => m_vSizeDelta; set => m_vSizeDelta = value; }
-        public Vector2 anchoredPosition { get => m_vAnchoredPosition; set { m_vAnchoredPosition = value; hasChanged = true; } }
 
         private Rect parentRect => parent is RectTransform l_oParent ? l_oParent.rect : new Rect(0f, 0f, 0f, 0f);
 

@@ -66,23 +66,18 @@ namespace UnityEngine.UI
     {
         public class SliderEvent : UnityEvent<float> { }
 
-        private float m_fMinValue;
         private float m_fMaxValue = 1f;
-        private bool m_bWholeNumbers;
         private float m_fValue;
         public SliderEvent onValueChanged = new SliderEvent();
 
-        public float minValue { get => m_fMinValue; set { m_fMinValue = value; set(m_fValue, true); } }
-        public float maxValue { get => m_fMaxValue; set { m_fMaxValue = value; set(m_fValue, true); } }
-        public bool wholeNumbers { get => m_bWholeNumbers; set { m_bWholeNumbers = value; set(m_fValue, true); } }
         public float value { get => m_fValue; set => set(value, true); }
+        public float maxValue { get => m_fMaxValue; set { m_fMaxValue = value; set(m_fValue, true); } }
 
         public void SetValueWithoutNotify(float _fValue) { set(_fValue, false); }
 
         private void set(float _fValue, bool _bNotify)
         {
-            float l_fValue = Mathf.Clamp(_fValue, Mathf.Min(m_fMinValue, m_fMaxValue), Mathf.Max(m_fMinValue, m_fMaxValue));
-            if (m_bWholeNumbers) l_fValue = Mathf.Round(l_fValue);
+            float l_fValue = Mathf.Clamp(_fValue, 0f, m_fMaxValue);
             if (m_fValue == l_fValue) return;
             m_fValue = l_fValue;
             if (_bNotify) onValueChanged.Invoke(l_fValue);
@@ -96,16 +91,16 @@ namespace UnityEngine.UI
         private float m_fValue;
         public ScrollEvent onValueChanged = new ScrollEvent();
 
-        public float value { get => m_fValue; set => set(value, true); }
-
-        public void SetValueWithoutNotify(float _fValue) { set(_fValue, false); }
-
-        private void set(float _fValue, bool _bNotify)
+        public float value
         {
-            float l_fValue = Mathf.Clamp01(_fValue);
-            if (m_fValue == l_fValue) return;
-            m_fValue = l_fValue;
-            if (_bNotify) onValueChanged.Invoke(l_fValue);
+            get => m_fValue;
+            set
+            {
+                float l_fValue = Mathf.Clamp01(value);
+                if (m_fValue == l_fValue) return;
+                m_fValue = l_fValue;
+                onValueChanged.Invoke(l_fValue);
+            }
         }
     }
 }
