@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events (UnityAction, UnityEvent and its generic forms): plain listener lists.
+// Stand-in for UnityEngine.Events (UnityAction, UnityEvent, UnityEvent<T0>): plain listener lists.
 using System;
 using System.Collections.Generic;
 
@@ -6,9 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 _oArg0);
-    public delegate void UnityAction<T0, T1>(T0 _oArg0, T1 _oArg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 _oArg0, T1 _oArg1, T2 _oArg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 _oArg0, T1 _oArg1, T2 _oArg2, T3 _oArg3);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -35,7 +32,6 @@ namespace UnityEngine.Events
         protected List<Delegate> listeners => m_aoListeners ?? (m_aoListeners = new List<Delegate>());
 
         protected Delegate[] snapshot() => listeners.ToArray();
-
     }
 
     [Serializable]
@@ -59,36 +55,6 @@ namespace UnityEngine.Events
         public void Invoke(T0 _oArg0)
         {
             foreach (Delegate l_oListener in snapshot()) ((UnityAction<T0>)l_oListener)(_oArg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-
-        public void Invoke(T0 _oArg0, T1 _oArg1)
-        {
-            foreach (Delegate l_oListener in snapshot()) ((UnityAction<T0, T1>)l_oListener)(_oArg0, _oArg1);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-
-        public void Invoke(T0 _oArg0, T1 _oArg1, T2 _oArg2)
-        {
-            foreach (Delegate l_oListener in snapshot()) ((UnityAction<T0, T1, T2>)l_oListener)(_oArg0, _oArg1, _oArg2);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-    {
-
-        public void Invoke(T0 _oArg0, T1 _oArg1, T2 _oArg2, T3 _oArg3)
-        {
-            foreach (Delegate l_oListener in snapshot()) ((UnityAction<T0, T1, T2, T3>)l_oListener)(_oArg0, _oArg1, _oArg2, _oArg3);
         }
     }
 }
