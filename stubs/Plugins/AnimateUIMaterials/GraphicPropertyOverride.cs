@@ -6,12 +6,6 @@ namespace Plugins.Animate_UI_Materials
     public abstract class GraphicPropertyOverride : MonoBehaviour
     {
         [SerializeField] private string m_sPropertyName;
-
-        public string PropertyName
-        {
-            get { return m_sPropertyName; }
-            set { m_sPropertyName = value; }
-        }
     }
 
     public abstract class GraphicPropertyOverride<T> : GraphicPropertyOverride

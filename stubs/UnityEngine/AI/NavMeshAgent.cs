@@ -15,18 +15,6 @@ namespace UnityEngine.AI
         public bool hasPath => m_oPath.status != NavMeshPathStatus.PathInvalid;
         public float remainingDistance => hasPath ? Vector3.Distance(transform.position, m_vDestination) : 0f;
 
-        public Vector3 destination
-        {
-            get => hasPath ? m_vDestination : transform.position;
-            set => SetDestination(value);
-        }
-
-        public NavMeshPath path
-        {
-            get => m_oPath;
-            set => SetPath(value);
-        }
-
         public bool SetDestination(Vector3 target)
         {
             m_vDestination = target;
@@ -44,21 +32,5 @@ namespace UnityEngine.AI
 
         public void ResetPath() => m_oPath.ClearCorners();
 
-        public bool Warp(Vector3 newPosition)
-        {
-            transform.position = newPosition;
-            ResetPath();
-            return true;
-        }
-
-
-        public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit)
-        {
-            Vector3 l_vFrom = transform.position;
-            float l_fDistance = Mathf.Min(maxDistance, remainingDistance);
-            Vector3 l_vPoint = hasPath ? Vector3.MoveTowards(l_vFrom, m_vDestination, l_fDistance) : l_vFrom;
-            hit = new NavMeshHit { position = l_vPoint, normal = Vector3.up, distance = l_fDistance, mask = 1, hit = false };
-            return false;
-        }
     }
 }

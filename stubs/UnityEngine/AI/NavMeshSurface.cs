@@ -24,15 +24,6 @@ namespace Unity.AI.Navigation
             AddData();
         }
 
-        public AsyncOperation UpdateNavMesh(NavMeshData data)
-        {
-            data.position = transform.position;
-            data.rotation = transform.rotation;
-            AsyncOperation l_oOperation = new AsyncOperation();
-            l_oOperation.finish();
-            return l_oOperation;
-        }
-
         public void AddData()
         {
             if (navMeshData == null || m_oInstance.valid) return;

@@ -13,16 +13,6 @@ namespace UnityEngine
         public GameObject gameObject => m_oGameObject;
         public Transform transform => m_oGameObject?.m_oTransform;
 
-        public override string name
-        {
-            set { if (m_oGameObject != null) m_oGameObject.name = value; else base.name = value; }
-        }
-
-        public string tag
-        {
-            set { m_oGameObject.tag = value; }
-        }
-
         public bool CompareTag(string _sTag) => m_oGameObject.CompareTag(_sTag);
         public T GetComponent<T>() => m_oGameObject.GetComponent<T>();
         public bool TryGetComponent<T>(out T _oComponent) => m_oGameObject.TryGetComponent(out _oComponent);

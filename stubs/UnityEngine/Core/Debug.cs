@@ -31,18 +31,6 @@ namespace UnityEngine
             Console.Error.WriteLine(_oException);
         }
 
-        public static void LogAssertion(object _oMessage) => write(LogType.Assert, _oMessage);
-
-        public static void Assert(bool _bCondition)
-        {
-            if (!_bCondition) write(LogType.Assert, "Assertion failed");
-        }
-
-        public static void Assert(bool _bCondition, object _oMessage)
-        {
-            if (!_bCondition) write(LogType.Assert, _oMessage);
-        }
-
 
         public static void DrawLine(Vector3 _vStart, Vector3 _vEnd) { }
         public static void DrawLine(Vector3 _vStart, Vector3 _vEnd, Color _oColor, float _fDuration = 0f, bool _bDepthTest = true) { }

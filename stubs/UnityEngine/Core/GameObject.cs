@@ -23,14 +23,6 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string _sName, params Type[] _aoComponents) : this(_sName, true)
-        {
-            foreach (Type l_oType in _aoComponents)
-            {
-                AddComponent(l_oType);
-            }
-        }
-
         internal GameObject(string _sName, bool _bWithTransform, Type _oTransformType = null)
         {
             name = _sName;
@@ -142,20 +134,9 @@ namespace UnityEngine
             return (T)(object)GetComponent(typeof(T));
         }
 
-        public Component GetComponent(string _sType)
-        {
-            return m_aoComponents.FirstOrDefault(c => !c.m_bDestroyed && c.GetType().Name == _sType);
-        }
-
         public bool TryGetComponent<T>(out T _oComponent)
         {
             _oComponent = GetComponent<T>();
-            return _oComponent != null;
-        }
-
-        public bool TryGetComponent(Type _oType, out Component _oComponent)
-        {
-            _oComponent = GetComponent(_oType);
             return _oComponent != null;
         }
 
@@ -209,11 +190,6 @@ namespace UnityEngine
             return l_aoResults.FirstOrDefault();
         }
 
-        public Component GetComponentInChildren(Type _oType)
-        {
-            return GetComponentInChildren(_oType, false);
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
@@ -247,11 +223,6 @@ namespace UnityEngine
             _aoResults.AddRange(GetComponentsInChildren<T>(includeInactive));
         }
 
-        public void GetComponentsInChildren<T>(List<T> _aoResults)
-        {
-            GetComponentsInChildren(false, _aoResults);
-        }
-
         public Component GetComponentInParent(Type _oType, bool includeInactive)
         {
             for (Transform l_oCurrent = m_oTransform; l_oCurrent != null; l_oCurrent = l_oCurrent.m_oParent)
@@ -267,11 +238,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public Component GetComponentInParent(Type _oType)
-        {
-            return GetComponentInParent(_oType, false);
         }
 
         public T GetComponentInParent<T>(bool includeInactive)
@@ -318,19 +284,6 @@ namespace UnityEngine
             }
         }
 
-        public void SendMessage(string _sMethod, SendMessageOptions _eOptions)
-        {
-            SendMessage(_sMethod, null, _eOptions);
-        }
-
-        public void BroadcastMessage(string _sMethod, object _oValue = null, SendMessageOptions _eOptions = SendMessageOptions.RequireReceiver)
-        {
-            foreach (Transform l_oChild in m_oTransform.GetComponentsInChildren<Transform>(true))
-            {
-                l_oChild.gameObject.SendMessage(_sMethod, _oValue, SendMessageOptions.DontRequireReceiver);
-            }
-        }
-
         // Search
 
         public static GameObject Find(string _sName)
@@ -370,11 +323,6 @@ namespace UnityEngine
         public static GameObject FindWithTag(string _sTag)
         {
             return FindGameObjectsWithTag(_sTag).FirstOrDefault();
-        }
-
-        public static GameObject FindGameObjectWithTag(string _sTag)
-        {
-            return FindWithTag(_sTag);
         }
 
         public static GameObject[] FindGameObjectsWithTag(string _sTag)

@@ -51,23 +51,6 @@ namespace UnityEngine
         public static bool isDown(string _sName) => ms_asHeld.Contains(_sName) && !ms_asPrevious.Contains(_sName);
         public static bool isUp(string _sName) => !ms_asHeld.Contains(_sName) && ms_asPrevious.Contains(_sName);
 
-        static string keyName(string _sName)
-        {
-            if (ms_dKeyNames.TryGetValue(_sName, out string l_sKey))
-            {
-                return l_sKey;
-            }
-            if (_sName.Length == 1 && char.IsDigit(_sName[0]))
-            {
-                return "Alpha" + _sName;
-            }
-            if (_sName.Length == 3 && _sName[0] == '[' && _sName[2] == ']')
-            {
-                return "Keypad" + _sName[1];
-            }
-            return _sName.Replace(" ", "");
-        }
-
         static bool contains(HashSet<string> _asNames, KeyCode _eKey)
         {
             return _asNames.Contains(_eKey.ToString()) || _asNames.Any(n => Enum.TryParse(n, true, out KeyCode l_eKey) && l_eKey == _eKey && !int.TryParse(n, out _));
@@ -123,11 +106,6 @@ namespace UnityEngine
                 }
                 return l_sText;
             }
-        }
-
-        public static void ResetInputAxes()
-        {
-            ms_asHeld.Clear();
         }
     }
 }

@@ -119,11 +119,6 @@ namespace UnityEngine
             return (T)Instantiate((Object)_oOriginal, _oParent);
         }
 
-        public static T Instantiate<T>(T _oOriginal, Transform _oParent, bool _bInstantiateInWorldSpace) where T : Object
-        {
-            return (T)Instantiate((Object)_oOriginal, _oParent, _bInstantiateInWorldSpace);
-        }
-
         public static T Instantiate<T>(T _oOriginal, Vector3 _vPosition, Quaternion _qRotation) where T : Object
         {
             return (T)Instantiate((Object)_oOriginal, _vPosition, _qRotation);
@@ -160,11 +155,6 @@ namespace UnityEngine
         }
 
         public static void DestroyImmediate(Object _oObject)
-        {
-            EngineLoop.destroyNow(_oObject);
-        }
-
-        public static void DestroyImmediate(Object _oObject, bool _bAllowDestroyingAssets)
         {
             EngineLoop.destroyNow(_oObject);
         }
@@ -215,11 +205,6 @@ namespace UnityEngine
             }
         }
 
-        public static Object FindObjectOfType(Type _oType)
-        {
-            return liveObjects(_oType, false).FirstOrDefault();
-        }
-
         public static Object FindObjectOfType(Type _oType, bool includeInactive)
         {
             return liveObjects(_oType, includeInactive).FirstOrDefault();
@@ -233,16 +218,6 @@ namespace UnityEngine
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object
         {
             return (T)FindObjectOfType(typeof(T), includeInactive);
-        }
-
-        public static Object[] FindObjectsOfType(Type _oType)
-        {
-            return liveObjects(_oType, false).ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type _oType, bool includeInactive)
-        {
-            return liveObjects(_oType, includeInactive).ToArray();
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -260,26 +235,6 @@ namespace UnityEngine
             return (T)FindObjectOfType(typeof(T), false);
         }
 
-        public static T FindAnyObjectByType<T>(FindObjectsInactive _eInactive) where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), _eInactive == FindObjectsInactive.Include);
-        }
-
-        public static Object FindAnyObjectByType(Type _oType)
-        {
-            return FindObjectOfType(_oType, false);
-        }
-
-        public static T FindFirstObjectByType<T>() where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), false);
-        }
-
-        public static T FindFirstObjectByType<T>(FindObjectsInactive _eInactive) where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), _eInactive == FindObjectsInactive.Include);
-        }
-
         static T[] sorted<T>(IEnumerable<Object> _aoObjects, FindObjectsSortMode _eSort) where T : Object
         {
             IEnumerable<T> l_aoTyped = _aoObjects.Cast<T>();
@@ -294,16 +249,6 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsInactive _eInactive, FindObjectsSortMode _eSort) where T : Object
         {
             return sorted<T>(liveObjects(typeof(T), _eInactive == FindObjectsInactive.Include), _eSort);
-        }
-
-        public static Object[] FindObjectsByType(Type _oType, FindObjectsSortMode _eSort)
-        {
-            return sorted<Object>(liveObjects(_oType, false), _eSort);
-        }
-
-        public static Object[] FindObjectsByType(Type _oType, FindObjectsInactive _eInactive, FindObjectsSortMode _eSort)
-        {
-            return sorted<Object>(liveObjects(_oType, _eInactive == FindObjectsInactive.Include), _eSort);
         }
     }
 }

@@ -53,18 +53,6 @@ namespace UnityEngine
 
         public static string GetString(string _sKey, string _sDefault = "") => get(_sKey, 's', out string l_sValue) ? l_sValue : _sDefault;
 
-        public static void DeleteKey(string _sKey)
-        {
-            values.Remove(_sKey);
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            values.Clear();
-            Save();
-        }
-
         public static void Save()
         {
             File.WriteAllText(path, JsonSerializer.Serialize(values));

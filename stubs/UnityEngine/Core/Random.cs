@@ -20,19 +20,6 @@ namespace UnityEngine
             InitState(Environment.TickCount);
         }
 
-        public static State state
-        {
-            get { return ms_oState; }
-            set
-            {
-                InitState(value.m_iSeed);
-                for (int i = 0; i < value.m_iCount; i++)
-                {
-                    draw();
-                }
-            }
-        }
-
         public static void InitState(int _iSeed)
         {
             ms_oState = new State { m_iSeed = _iSeed };
@@ -73,14 +60,5 @@ namespace UnityEngine
             }
         }
 
-
-        public static Quaternion rotation => Quaternion.AngleAxis(Range(0f, 360f), onUnitSphere);
-
-        public static Color ColorHSV(float _fHueMin, float _fHueMax, float _fSatMin, float _fSatMax, float _fValMin, float _fValMax, float _fAlphaMin = 1f, float _fAlphaMax = 1f)
-        {
-            Color l_oColor = Color.HSVToRGB(Mathf.Lerp(_fHueMin, _fHueMax, value), Mathf.Lerp(_fSatMin, _fSatMax, value), Mathf.Lerp(_fValMin, _fValMax, value));
-            l_oColor.a = Mathf.Lerp(_fAlphaMin, _fAlphaMax, value);
-            return l_oColor;
-        }
     }
 }

@@ -24,26 +24,11 @@ namespace UnityEngine
         public static bool fullScreen { get; set; } = true;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 
-        public static Resolution[] resolutions => new[]
-        {
-            new Resolution { width = 1280, height = 720, refreshRateValue = 60.0 },
-            new Resolution { width = 1600, height = 900, refreshRateValue = 60.0 },
-            new Resolution { width = 1920, height = 1080, refreshRateValue = 60.0 },
-            new Resolution { width = 2560, height = 1440, refreshRateValue = 60.0 },
-            new Resolution { width = 3840, height = 2160, refreshRateValue = 60.0 },
-        };
-
         public static void SetResolution(int _iWidth, int _iHeight, bool _bFullScreen)
         {
             width = _iWidth;
             height = _iHeight;
             fullScreen = _bFullScreen;
-        }
-
-        public static void SetResolution(int _iWidth, int _iHeight, FullScreenMode _eMode)
-        {
-            SetResolution(_iWidth, _iHeight, _eMode != FullScreenMode.Windowed);
-            fullScreenMode = _eMode;
         }
 
     }

@@ -18,21 +18,6 @@ namespace UnityEngine
             return l_oInstance;
         }
 
-        public static ScriptableObject CreateInstance(string _sClassName)
-        {
-            foreach (System.Reflection.Assembly l_oAssembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                foreach (Type l_oType in l_oAssembly.GetTypes())
-                {
-                    if (l_oType.Name == _sClassName && typeof(ScriptableObject).IsAssignableFrom(l_oType))
-                    {
-                        return CreateInstance(l_oType);
-                    }
-                }
-            }
-            return null;
-        }
-
         public static T CreateInstance<T>() where T : ScriptableObject
         {
             return (T)CreateInstance(typeof(T));

@@ -71,16 +71,6 @@ namespace UnityEngine
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public Vector3 right
-        {
-            set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        }
-
-        public Vector3 up
-        {
-            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        }
-
         public void SetPositionAndRotation(Vector3 _vPosition, Quaternion _qRotation)
         {
             position = _vPosition;
@@ -113,55 +103,7 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 _vDirection) => rotation * _vDirection;
 
-        public Vector3 TransformVector(Vector3 _vVector)
-        {
-            Vector3 l_vInParent = localRotation * Vector3.Scale(localScale, _vVector);
-            return m_oParent == null ? l_vInParent : m_oParent.TransformVector(l_vInParent);
-        }
 
-        public Vector3 InverseTransformVector(Vector3 _vVector)
-        {
-            Vector3 l_vInParent = m_oParent == null ? _vVector : m_oParent.InverseTransformVector(_vVector);
-            return divide(Quaternion.Inverse(localRotation) * l_vInParent, localScale);
-        }
-
-        public void Translate(Vector3 _vTranslation, Space _eRelativeTo = Space.Self)
-        {
-            position += _eRelativeTo == Space.World ? _vTranslation : TransformDirection(_vTranslation);
-        }
-
-
-        public void Translate(Vector3 _vTranslation, Transform _oRelativeTo)
-        {
-            position += _oRelativeTo == null ? _vTranslation : _oRelativeTo.TransformDirection(_vTranslation);
-        }
-
-        public void Rotate(Vector3 _vEulers, Space _eRelativeTo = Space.Self)
-        {
-            Quaternion l_qRotation = Quaternion.Euler(_vEulers);
-            if (_eRelativeTo == Space.Self)
-            {
-                localRotation = localRotation * l_qRotation;
-            }
-            else
-            {
-                rotation = l_qRotation * rotation;
-            }
-        }
-
-
-        public void Rotate(Vector3 _vAxis, float _fAngle, Space _eRelativeTo = Space.Self)
-        {
-            Vector3 l_vAxis = _eRelativeTo == Space.Self ? TransformDirection(_vAxis) : _vAxis;
-            rotation = Quaternion.AngleAxis(_fAngle, l_vAxis) * rotation;
-        }
-
-        public void RotateAround(Vector3 _vPoint, Vector3 _vAxis, float _fAngle)
-        {
-            Quaternion l_qRotation = Quaternion.AngleAxis(_fAngle, _vAxis);
-            position = _vPoint + l_qRotation * (position - _vPoint);
-            rotation = l_qRotation * rotation;
-        }
 
         public void LookAt(Vector3 _vWorldPosition, Vector3 _vWorldUp)
         {
@@ -300,14 +242,6 @@ namespace UnityEngine
                 }
             }
             return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform l_oChild in m_aoChildren.ToArray())
-            {
-                l_oChild.SetParent(null, true);
-            }
         }
 
         List<Transform> siblings => m_oParent != null ? m_oParent.m_aoChildren : EngineLoop.rootTransforms();

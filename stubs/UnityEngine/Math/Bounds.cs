@@ -21,12 +21,6 @@ namespace UnityEngine
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
         public void Encapsulate(Bounds bounds) { Encapsulate(bounds.min); Encapsulate(bounds.max); }
 
-        public bool Contains(Vector3 point)
-        {
-            Vector3 l_vMin = min, l_vMax = max;
-            return point.x >= l_vMin.x && point.x <= l_vMax.x && point.y >= l_vMin.y && point.y <= l_vMax.y && point.z >= l_vMin.z && point.z <= l_vMax.z;
-        }
-
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
 
         public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;

@@ -35,16 +35,5 @@ namespace UnityEngine
                 return -1;
             }
         }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int l_iMask = 0;
-            foreach (string l_sName in layerNames)
-            {
-                int l_iLayer = NameToLayer(l_sName);
-                if (l_iLayer >= 0) l_iMask |= 1 << l_iLayer;
-            }
-            return l_iMask;
-        }
     }
 }

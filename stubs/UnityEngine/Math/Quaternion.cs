@@ -132,12 +132,6 @@ namespace UnityEngine
 
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float l_fDot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return l_fDot > 1f - kEpsilon ? 0f : (float)Math.Acos(l_fDot) * 2f * Mathf.Rad2Deg;
-        }
-
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
             => new Quaternion(
                 lhs.w * rhs.x + lhs.x * rhs.w + lhs.y * rhs.z - lhs.z * rhs.y,

@@ -23,8 +23,6 @@ namespace UnityEngine
         public float xMax { get => Math.Max(m_fX, m_fX + m_fWidth); set => m_fWidth = value - m_fX; }
         public float yMax { get => Math.Max(m_fY, m_fY + m_fHeight); set => m_fHeight = value - m_fY; }
 
-        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-
         public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
         public static bool operator !=(Rect a, Rect b) => !(a == b);
         public bool Equals(Rect other) => this == other;

@@ -10,8 +10,6 @@ namespace UnityEngine
         public int y;
         public int z;
 
-        public Vector3Int(int x, int y, int z = 0) { this.x = x; this.y = y; this.z = z; }
-
 
 
         public static bool operator ==(Vector3Int a, Vector3Int b) => a.x == b.x && a.y == b.y && a.z == b.z;

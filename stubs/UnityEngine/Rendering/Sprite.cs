@@ -54,11 +54,6 @@ namespace UnityEngine
         public Sprite sprite;
         public Color color = Color.white;
 
-        public Vector2 size
-        {
-            set => m_vSize = value;
-        }
-
         protected override Bounds getLocalBounds()
         {
             return sprite != null ? sprite.bounds : base.getLocalBounds();

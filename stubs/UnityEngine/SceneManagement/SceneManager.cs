@@ -73,7 +73,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => ms_oActive;
         public static Scene GetSceneAt(int _iIndex) => ms_aoScenes[_iIndex];
         public static Scene GetSceneByName(string _sName) => ms_aoScenes.FirstOrDefault(s => s.m_sName == _sName);
-        public static Scene GetSceneByBuildIndex(int _iIndex) => ms_aoScenes.FirstOrDefault(s => s.buildIndex == _iIndex && _iIndex >= 0);
 
         public static bool SetActiveScene(Scene _oScene)
         {
@@ -86,8 +85,6 @@ namespace UnityEngine.SceneManagement
             activeSceneChanged?.Invoke(l_oPrevious, _oScene);
             return true;
         }
-
-        static string nameOf(int _iBuildIndex) => _iBuildIndex >= 0 && _iBuildIndex < buildScenes.Count ? buildScenes[_iBuildIndex] : throw new ArgumentException("no scene at build index " + _iBuildIndex);
 
         public static void LoadScene(string _sName) => LoadSceneAsync(_sName, LoadSceneMode.Single);
 

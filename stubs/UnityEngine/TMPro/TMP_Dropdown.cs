@@ -24,31 +24,10 @@ namespace TMPro
 
 
 
-        private void set(int _iValue, bool _bNotify)
-        {
-            if (options.Count == 0 || _iValue == m_iValue) return;
-            m_iValue = Mathf.Clamp(_iValue, 0, options.Count - 1);
-            RefreshShownValue();
-            if (_bNotify) onValueChanged.Invoke(m_iValue);
-        }
-
         public void RefreshShownValue()
         {
             OptionData l_oOption = m_iValue >= 0 && m_iValue < options.Count ? options[m_iValue] : null;
             if (captionText != null) captionText.text = l_oOption != null ? l_oOption.text ?? "" : "";
-        }
-
-        public void AddOptions(List<string> _asOptions)
-        {
-            foreach (string l_sOption in _asOptions) options.Add(new OptionData(l_sOption));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_iValue = 0;
-            RefreshShownValue();
         }
     }
 }

@@ -31,25 +31,9 @@ namespace TMPro
             set { string l_sOld = m_sText; m_sText = value ?? ""; if (l_sOld != m_sText) TMPro_EventManager.TEXT_CHANGED_EVENT.Call(this); }
         }
 
-        public TMP_TextInfo textInfo
-        {
-            get { ForceMeshUpdate(); return m_oTextInfo; }
-        }
-
         public string GetParsedText() { return ms_oTags.Replace(m_sText, ""); }
 
         public void SetText(string _sText) { text = _sText; }
-
-        public void SetText(string _sFormat, float _fArg0, float _fArg1 = 0f, float _fArg2 = 0f)
-        {
-            float[] l_afArgs = { _fArg0, _fArg1, _fArg2 };
-            text = Regex.Replace(_sFormat, @"\{([0-2])(?::(\d+))?\}", l_oMatch =>
-            {
-                float l_fValue = l_afArgs[l_oMatch.Groups[1].Value[0] - '0'];
-                int l_iDecimals = l_oMatch.Groups[2].Success ? int.Parse(l_oMatch.Groups[2].Value) : 0;
-                return l_fValue.ToString("F" + l_iDecimals, CultureInfo.InvariantCulture);
-            });
-        }
 
         public void ForceMeshUpdate(bool _bIgnoreActiveState = false, bool _bForceTextReparsing = false)
         {

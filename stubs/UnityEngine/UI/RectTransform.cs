@@ -72,23 +72,5 @@ namespace UnityEngine
                 m_vAnchoredPosition += Vector2.Scale(l_vOffset, m_vPivot);
             }
         }
-
-        public void SetSizeWithCurrentAnchors(Axis _eAxis, float _fSize)
-        {
-            int i = (int)_eAxis;
-            Vector2 l_vSizeDelta = m_vSizeDelta;
-            l_vSizeDelta[i] = _fSize - parentRect.size[i] * (m_vAnchorMax[i] - m_vAnchorMin[i]);
-            m_vSizeDelta = l_vSizeDelta;
-        }
-
-        public void GetWorldCorners(Vector3[] _avCorners)
-        {
-            Rect l_oRect = rect;
-            _avCorners[0] = new Vector3(l_oRect.xMin, l_oRect.yMin, 0f);
-            _avCorners[1] = new Vector3(l_oRect.xMin, l_oRect.yMax, 0f);
-            _avCorners[2] = new Vector3(l_oRect.xMax, l_oRect.yMax, 0f);
-            _avCorners[3] = new Vector3(l_oRect.xMax, l_oRect.yMin, 0f);
-            for (int i = 0; i < 4; i++) _avCorners[i] = TransformPoint(_avCorners[i]);
-        }
     }
 }

@@ -36,11 +36,6 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-
-        public void OnPointerClick(PointerEventData _oData)
-        {
-            if (IsActive() && IsInteractable()) onClick.Invoke();
-        }
     }
 
     public class Toggle : Selectable
@@ -49,17 +44,6 @@ namespace UnityEngine.UI
 
         private bool m_bIsOn;
         public ToggleEvent onValueChanged = new ToggleEvent();
-
-        public bool isOn
-        {
-            get => m_bIsOn;
-            set
-            {
-                if (m_bIsOn == value) return;
-                m_bIsOn = value;
-                onValueChanged.Invoke(m_bIsOn);
-            }
-        }
     }
 
     public class Slider : Selectable
@@ -71,7 +55,6 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged = new SliderEvent();
 
         public float value { get => m_fValue; set => set(value, true); }
-        public float maxValue { get => m_fMaxValue; set { m_fMaxValue = value; set(m_fValue, true); } }
 
         public void SetValueWithoutNotify(float _fValue) { set(_fValue, false); }
 
