@@ -20,6 +20,11 @@ namespace Mono.Data.Sqlite
                 SQLitePCL.raw.sqlite3_db_config(Handle, 1002, 0, out int _);
         }
 
+        public override string ConnectionString
+        {
+            set { base.ConnectionString = translate(value); }
+        }
+
         public static string translate(string _sConnectionString)
         {
             if (string.IsNullOrEmpty(_sConnectionString))

@@ -13,6 +13,12 @@ namespace UnityEngine
         public GameObject gameObject => m_oGameObject;
         public Transform transform => m_oGameObject?.m_oTransform;
 
+        public override string name
+        {
+            get { return m_oGameObject != null ? m_oGameObject.name : base.name; }
+            set { if (m_oGameObject != null) m_oGameObject.name = value; else base.name = value; }
+        }
+
         public bool CompareTag(string _sTag) => m_oGameObject.CompareTag(_sTag);
         public T GetComponent<T>() => m_oGameObject.GetComponent<T>();
         public bool TryGetComponent<T>(out T _oComponent) => m_oGameObject.TryGetComponent(out _oComponent);

@@ -44,6 +44,7 @@ namespace UnityEngine
     {
         private bool m_bReadable = true;
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
+        public override bool isReadable => m_bReadable;
 
         public Texture2D(int _iWidth, int _iHeight)
         {
