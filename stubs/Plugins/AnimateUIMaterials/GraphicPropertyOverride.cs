@@ -3,12 +3,7 @@ using UnityEngine;
 
 namespace Plugins.Animate_UI_Materials
 {
-    public abstract class GraphicPropertyOverride : MonoBehaviour
-    {
-        [SerializeField] private string m_sPropertyName;
-    }
-
-    public abstract class GraphicPropertyOverride<T> : GraphicPropertyOverride
+    public abstract class GraphicPropertyOverride<T> : MonoBehaviour
     {
         [SerializeField] private T m_oPropertyValue;
 
@@ -18,6 +13,4 @@ namespace Plugins.Animate_UI_Materials
             set { m_oPropertyValue = value; }
         }
     }
-
-    public class GraphicPropertyOverrideFloat : GraphicPropertyOverride<float> { }
 }

@@ -4,7 +4,6 @@ using UnityEngine.AI;
 
 namespace Unity.AI.Navigation
 {
-    public enum CollectObjects { All, Volume, Children, MarkedWithModifier }
 
     public class NavMeshSurface : MonoBehaviour
     {

@@ -134,10 +134,10 @@ namespace UnityEngine
     }
 }
 
+// the game only names this namespace
 namespace UnityEngine.Animations
 {
-    [System.Flags]
-    public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+    public enum Axis { }
 }
 
 namespace UnityEngine.U2D.Animation

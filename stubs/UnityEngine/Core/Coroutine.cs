@@ -18,7 +18,6 @@ namespace UnityEngine
         internal object m_oWait;
         internal float m_fWaitUntil;
         internal bool m_bDone;
-        internal string m_sMethodName;
         internal int m_iYieldFrame = -1;
 
         internal Coroutine(MonoBehaviour _oOwner, IEnumerator _oRoutine)

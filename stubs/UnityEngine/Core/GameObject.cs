@@ -217,12 +217,6 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(false);
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> _aoResults)
-        {
-            _aoResults.Clear();
-            _aoResults.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
         public Component GetComponentInParent(Type _oType, bool includeInactive)
         {
             for (Transform l_oCurrent = m_oTransform; l_oCurrent != null; l_oCurrent = l_oCurrent.m_oParent)
@@ -268,22 +262,6 @@ namespace UnityEngine
             return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
         }
 
-        public void SendMessage(string _sMethod, object _oValue = null, SendMessageOptions _eOptions = SendMessageOptions.RequireReceiver)
-        {
-            bool l_bFound = false;
-            foreach (Component l_oComponent in m_aoComponents.ToArray())
-            {
-                if (l_oComponent is MonoBehaviour && !l_oComponent.m_bDestroyed)
-                {
-                    l_bFound |= EngineLoop.invokeByName(l_oComponent, _sMethod, _oValue);
-                }
-            }
-            if (!l_bFound && _eOptions == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage: no receiver for " + _sMethod);
-            }
-        }
-
         // Search
 
         public static GameObject Find(string _sName)
@@ -318,11 +296,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string _sTag)
-        {
-            return FindGameObjectsWithTag(_sTag).FirstOrDefault();
         }
 
         public static GameObject[] FindGameObjectsWithTag(string _sTag)

@@ -94,11 +94,6 @@ namespace UnityEngine
             return Cloner.clone(_oOriginal, _oParent, false, Vector3.zero, Quaternion.identity, false);
         }
 
-        public static Object Instantiate(Object _oOriginal, Transform _oParent, bool _bInstantiateInWorldSpace)
-        {
-            return Cloner.clone(_oOriginal, _oParent, _bInstantiateInWorldSpace, Vector3.zero, Quaternion.identity, false);
-        }
-
         public static Object Instantiate(Object _oOriginal, Vector3 _vPosition, Quaternion _qRotation)
         {
             return Cloner.clone(_oOriginal, null, false, _vPosition, _qRotation, true);

@@ -7,10 +7,6 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception
-    {
-    }
-
     public static class PlayerPrefs
     {
         static Dictionary<string, string> ms_dValues;

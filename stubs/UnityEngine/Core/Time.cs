@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float fixedTime { get; internal set; }
         public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
-        internal static float ms_fLevelLoadTime;
 
         internal static void advance(float _fDelta)
         {
@@ -25,7 +24,7 @@ namespace UnityEngine
 
         internal static void reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = ms_fLevelLoadTime = 0f;
+            time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
             frameCount = 0;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform m_oParent;
@@ -100,8 +98,6 @@ namespace UnityEngine
             Vector3 l_vInParent = m_oParent == null ? _vPoint : m_oParent.InverseTransformPoint(_vPoint);
             return divide(Quaternion.Inverse(localRotation) * (l_vInParent - localPosition), localScale);
         }
-
-        public Vector3 TransformDirection(Vector3 _vDirection) => rotation * _vDirection;
 
 
 

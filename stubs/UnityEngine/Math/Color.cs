@@ -28,8 +28,6 @@ namespace UnityEngine
 
         public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
 
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-
         public static Color HSVToRGB(float H, float S, float V, bool hdr)
         {
             if (S == 0f) return new Color(V, V, V, 1f);

@@ -16,6 +16,5 @@ namespace UnityEngine
         private static byte toByte(float _f) => (byte)Math.Round(Mathf.Clamp01(_f) * 255f);
 
         public static implicit operator Color32(Color c) => new Color32(toByte(c.r), toByte(c.g), toByte(c.b), toByte(c.a));
-        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
     }
 }

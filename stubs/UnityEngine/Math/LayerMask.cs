@@ -16,24 +16,5 @@ namespace UnityEngine
 
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_iMask = intVal };
 
-
-        public static int NameToLayer(string layerName)
-        {
-            if (string.IsNullOrEmpty(layerName)) return -1;
-            lock (ms_asNames)
-            {
-                int l_iIndex = Array.IndexOf(ms_asNames, layerName);
-                if (l_iIndex >= 0) return l_iIndex;
-                for (int i = 8; i < 32; i++)
-                {
-                    if (ms_asNames[i] == "")
-                    {
-                        ms_asNames[i] = layerName;
-                        return i;
-                    }
-                }
-                return -1;
-            }
-        }
     }
 }

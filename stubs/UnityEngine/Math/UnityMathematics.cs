@@ -1,9 +1,7 @@
-// Stand-in for Unity.Mathematics: the namespace is only imported by src; math keeps the constants.
+// Stand-in for Unity.Mathematics: the game only names the namespace.
 namespace Unity.Mathematics
 {
     public static class math
     {
-        public const float PI = 3.14159274f;
-        public const float EPSILON = 1.1920929E-07f;
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
         private Material[] m_aoMaterials = new Material[1];
         private readonly MaterialPropertyBlock m_oPropertyBlock = new MaterialPropertyBlock();
         public bool enabled = true;
-        public int sortingOrder;
         public uint renderingLayerMask = 1;
 
         public Material sharedMaterial

@@ -50,7 +50,6 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        private Vector2 m_vSize;
         public Sprite sprite;
         public Color color = Color.white;
 

@@ -6,12 +6,6 @@ using System.Linq;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
-
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-    }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -19,7 +13,6 @@ namespace UnityEngine.SceneManagement
         internal string m_sName;
 
         public string name => m_sName;
-        public int buildIndex => m_sName == null ? -1 : SceneManager.buildScenes.IndexOf(m_sName);
         public bool isLoaded => IsValid() && (m_iHandle == SceneManager.ms_oDontDestroyScene.m_iHandle || SceneManager.ms_aoScenes.Contains(this));
         public bool IsValid() => m_iHandle != 0;
 
@@ -53,8 +46,6 @@ namespace UnityEngine.SceneManagement
         static List<(string, LoadSceneMode, AsyncOperation)> ms_aoPending = new List<(string, LoadSceneMode, AsyncOperation)>();
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         static SceneManager()
         {
@@ -80,9 +71,7 @@ namespace UnityEngine.SceneManagement
             {
                 return false;
             }
-            Scene l_oPrevious = ms_oActive;
             ms_oActive = _oScene;
-            activeSceneChanged?.Invoke(l_oPrevious, _oScene);
             return true;
         }
 
@@ -119,7 +108,6 @@ namespace UnityEngine.SceneManagement
                 EngineLoop.destroyNow(l_oRoot);
             }
             ms_aoScenes.Remove(_oScene);
-            sceneUnloaded?.Invoke(_oScene);
         }
 
         internal static int activeHandle => ms_oActive.m_iHandle;
@@ -144,10 +132,7 @@ namespace UnityEngine.SceneManagement
                     }
                     EngineLoop.destroySceneObjects();
                     ms_aoScenes.Add(l_oScene);
-                    Scene l_oPrevious = ms_oActive;
                     ms_oActive = l_oScene;
-                    Time.ms_fLevelLoadTime = Time.time;
-                    activeSceneChanged?.Invoke(l_oPrevious, l_oScene);
                 }
                 else
                 {

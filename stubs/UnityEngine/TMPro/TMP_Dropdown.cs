@@ -23,11 +23,5 @@ namespace TMPro
         public DropdownEvent onValueChanged = new DropdownEvent();
 
 
-
-        public void RefreshShownValue()
-        {
-            OptionData l_oOption = m_iValue >= 0 && m_iValue < options.Count ? options[m_iValue] : null;
-            if (captionText != null) captionText.text = l_oOption != null ? l_oOption.text ?? "" : "";
-        }
     }
 }

@@ -13,6 +13,5 @@ namespace UnityEngine.UI
     public class CanvasScaler : EventSystems.UIBehaviour
     {
         public Vector2 referenceResolution = new Vector2(800f, 600f);
-        public float matchWidthOrHeight;
     }
 }

@@ -27,12 +27,8 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         private float m_fFillAmount = 1f;
         public Sprite sprite;
-        public Type type;
-        public bool preserveAspect;
 
         public float fillAmount { get => m_fFillAmount; set => m_fFillAmount = Mathf.Clamp01(value); }
     }

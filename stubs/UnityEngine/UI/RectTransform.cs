@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal, Vertical }
-
         private Vector2 m_vAnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_vAnchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 m_vPivot = new Vector2(0.5f, 0.5f);

@@ -8,8 +8,6 @@ namespace UnityEngine.UI
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         private Vector2 m_vNormalizedPosition = new Vector2(0f, 1f);
-        public RectTransform content;
-        public RectTransform viewport;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
         public Vector2 normalizedPosition

@@ -42,7 +42,6 @@ namespace UnityEngine.UI
     {
         public class ToggleEvent : UnityEvent<bool> { }
 
-        private bool m_bIsOn;
         public ToggleEvent onValueChanged = new ToggleEvent();
     }
 
