@@ -1,4 +1,4 @@
-// Stand-in for Sirenix.OdinInspector (Odin Inspector): inspector attributes and ValueDropdownList, no editor behaviour.
+// Stand-in for Sirenix.OdinInspector (Odin Inspector): the inspector attributes the game puts on its fields and ValueDropdownList; there is no inspector here, so their arguments are taken and not kept.
 using System;
 using System.Collections.Generic;
 
@@ -7,66 +7,36 @@ namespace Sirenix.OdinInspector
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class ShowIfAttribute : Attribute
     {
-        public string Condition;
-        public object Value;
-        public bool Animate;
-        public ShowIfAttribute(string condition, bool animate = true) { Condition = condition; Animate = animate; }
+        public ShowIfAttribute(string condition, bool animate = true) { }
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class HideIfAttribute : Attribute
     {
-        public string Condition;
-        public object Value;
-        public bool Animate;
-        public HideIfAttribute(string condition, bool animate = true) { Condition = condition; Animate = animate; }
+        public HideIfAttribute(string condition, bool animate = true) { }
     }
 
-    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class TitleAttribute : Attribute
     {
-        public string Title;
-        public string Subtitle;
-        public bool Bold;
-        public bool HorizontalLine;
-        public TitleAttribute(string title, string subtitle = null, bool horizontalLine = true, bool bold = true)
-        {
-            Title = title; Subtitle = subtitle; HorizontalLine = horizontalLine; Bold = bold;
-        }
+        public TitleAttribute(string title, string subtitle = null, bool horizontalLine = true, bool bold = true) { }
     }
 
-    [AttributeUsage(AttributeTargets.All)]
     public class ReadOnlyAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.All)]
     public class ShowInInspectorAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class OnValueChangedAttribute : Attribute
     {
-        public string Action;
-        public bool IncludeChildren;
-        public OnValueChangedAttribute(string action, bool includeChildren = false) { Action = action; IncludeChildren = includeChildren; }
+        public OnValueChangedAttribute(string action, bool includeChildren = false) { }
     }
 
-    [AttributeUsage(AttributeTargets.Method)]
     public class ButtonAttribute : Attribute
     {
-        public string Name;
-        public ButtonAttribute() { }
-        public ButtonAttribute(string name) { Name = name; }
+        public ButtonAttribute(string name) { }
     }
 
-    public class ValueDropdownItem<T>
+    // the values an inspector dropdown offers
+    public class ValueDropdownList<T> : List<T>
     {
-        public string Text;
-        public T Value;
-        public ValueDropdownItem(string text, T value) { Text = text; Value = value; }
-        public override string ToString() { return Text ?? (Value == null ? "" : Value.ToString()); }
-    }
-
-    public class ValueDropdownList<T> : List<ValueDropdownItem<T>>
-    {
-        public void Add(T value) { Add(new ValueDropdownItem<T>(value == null ? "" : value.ToString(), value)); }
     }
 }

@@ -4,7 +4,6 @@ using UnityEngine.AI;
 
 namespace Unity.AI.Navigation
 {
-
     public class NavMeshSurface : MonoBehaviour
     {
         private NavMeshDataInstance m_oInstance;

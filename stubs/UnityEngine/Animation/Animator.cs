@@ -20,9 +20,6 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private readonly Dictionary<int, float> m_dFloats = new Dictionary<int, float>();
-        private readonly Dictionary<int, int> m_dInts = new Dictionary<int, int>();
-        private readonly Dictionary<int, bool> m_dBools = new Dictionary<int, bool>();
         private readonly HashSet<int> m_aiTriggers = new HashSet<int>();
         private readonly HashSet<int> m_aiKnownStates = new HashSet<int>();
         private readonly Dictionary<int, string> m_dStateNames = new Dictionary<int, string>();
@@ -93,7 +90,6 @@ namespace UnityEngine
         }
 
         public AnimatorStateInfo GetNextAnimatorStateInfo(int _iLayer) { return default(AnimatorStateInfo); }
-
 
         private AnimationClip clipFor(int _iStateHash)
         {

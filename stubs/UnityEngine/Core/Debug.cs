@@ -13,7 +13,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-
         static void write(LogType _eType, object _oMessage, string _sStack = "")
         {
             string l_sText = _oMessage == null ? "Null" : _oMessage.ToString();
@@ -30,7 +29,6 @@ namespace UnityEngine
             write(LogType.Exception, _oException?.GetType().Name + ": " + _oException?.Message, _oException?.StackTrace ?? "");
             Console.Error.WriteLine(_oException);
         }
-
 
         public static void DrawLine(Vector3 _vStart, Vector3 _vEnd) { }
         public static void DrawLine(Vector3 _vStart, Vector3 _vEnd, Color _oColor, float _fDuration = 0f, bool _bDepthTest = true) { }

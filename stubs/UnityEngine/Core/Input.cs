@@ -10,13 +10,6 @@ namespace UnityEngine
         static HashSet<string> ms_asHeld = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         static HashSet<string> ms_asPrevious = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         static HashSet<string> ms_asNext = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        static readonly Dictionary<string, string> ms_dKeyNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "left ctrl", "LeftControl" }, { "right ctrl", "RightControl" }, { "left shift", "LeftShift" }, { "right shift", "RightShift" },
-            { "left alt", "LeftAlt" }, { "right alt", "RightAlt" }, { "left cmd", "LeftCommand" }, { "right cmd", "RightCommand" },
-            { "enter", "KeypadEnter" }, { "up", "UpArrow" }, { "down", "DownArrow" }, { "left", "LeftArrow" }, { "right", "RightArrow" },
-            { "page up", "PageUp" }, { "page down", "PageDown" }, { "caps lock", "CapsLock" }, { "`", "BackQuote" }, { "-", "Minus" }, { "=", "Equals" },
-        };
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
@@ -72,40 +65,7 @@ namespace UnityEngine
             return (isHeld(_sName) || isHeld(_sName + "+") ? 1f : 0f) - (isHeld(_sName + "-") ? 1f : 0f);
         }
 
-
         public static bool anyKey => ms_asHeld.Count > 0;
         public static bool anyKeyDown => ms_asHeld.Any(n => !ms_asPrevious.Contains(n));
-
-        public static string inputString
-        {
-            get
-            {
-                string l_sText = "";
-                foreach (string l_sName in ms_asHeld.Where(n => !ms_asPrevious.Contains(n)))
-                {
-                    if (l_sName.Length == 1 && char.IsLetter(l_sName[0]))
-                    {
-                        l_sText += (isHeld("LeftShift") || isHeld("RightShift")) ? char.ToUpperInvariant(l_sName[0]) : char.ToLowerInvariant(l_sName[0]);
-                    }
-                    else if (l_sName.StartsWith("Alpha") && l_sName.Length == 6)
-                    {
-                        l_sText += l_sName[5];
-                    }
-                    else if (l_sName == "Space")
-                    {
-                        l_sText += " ";
-                    }
-                    else if (l_sName == "Return" || l_sName == "KeypadEnter")
-                    {
-                        l_sText += "\n";
-                    }
-                    else if (l_sName == "Backspace")
-                    {
-                        l_sText += "\b";
-                    }
-                }
-                return l_sText;
-            }
-        }
     }
 }

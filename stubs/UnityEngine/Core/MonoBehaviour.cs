@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-
         public Coroutine StartCoroutine(IEnumerator _oRoutine)
         {
             if (_oRoutine == null)

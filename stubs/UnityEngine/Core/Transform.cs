@@ -92,14 +92,11 @@ namespace UnityEngine
             return m_oParent == null ? l_vInParent : m_oParent.TransformPoint(l_vInParent);
         }
 
-
         public Vector3 InverseTransformPoint(Vector3 _vPoint)
         {
             Vector3 l_vInParent = m_oParent == null ? _vPoint : m_oParent.InverseTransformPoint(_vPoint);
             return divide(Quaternion.Inverse(localRotation) * (l_vInParent - localPosition), localScale);
         }
-
-
 
         public void LookAt(Vector3 _vWorldPosition, Vector3 _vWorldUp)
         {
@@ -226,7 +223,6 @@ namespace UnityEngine
             }
             return l_oCurrent;
         }
-
 
         public bool IsChildOf(Transform _oParent)
         {

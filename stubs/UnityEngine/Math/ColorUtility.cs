@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public static class ColorUtility
     {
-
         public static string ToHtmlStringRGBA(Color color)
         {
             Color32 l_c = color;

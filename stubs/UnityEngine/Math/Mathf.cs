@@ -26,7 +26,6 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
 
-
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Log(float f, float p) => (float)Math.Log(f, p);
         public static float Floor(float f) => (float)Math.Floor(f);

@@ -39,7 +39,6 @@ namespace UnityEngine
             set { this = Euler(value); }
         }
 
-
         private static float wrap(float _fAngle)
         {
             _fAngle %= 360f;

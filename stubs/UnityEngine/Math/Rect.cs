@@ -11,7 +11,6 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { m_fX = x; m_fY = y; m_fWidth = width; m_fHeight = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
-
         public float x { get => m_fX; set => m_fX = value; }
         public float y { get => m_fY; set => m_fY = value; }
         public float width { get => m_fWidth; set => m_fWidth = value; }

@@ -33,7 +33,6 @@ namespace UnityEngine
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public Vector3 normalized => Normalize(this);
 
-
         public static Vector3 Normalize(Vector3 value)
         {
             float l_fMag = value.magnitude;

@@ -39,7 +39,6 @@ namespace UnityEngine
             return l_oSprite;
         }
 
-
         public int GetSecondaryTextures(SecondarySpriteTexture[] _aoTextures)
         {
             int l_iCount = System.Math.Min(_aoTextures.Length, m_aoSecondary.Length);

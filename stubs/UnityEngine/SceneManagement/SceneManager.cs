@@ -38,7 +38,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public const string FIRST_SCENE = "Main";
-        public static List<string> buildScenes = new List<string>();
         internal static List<Scene> ms_aoScenes = new List<Scene>();
         internal static Scene ms_oDontDestroyScene = new Scene { m_iHandle = -1, m_sName = "DontDestroyOnLoad" };
         static Scene ms_oActive;
@@ -83,7 +82,6 @@ namespace UnityEngine.SceneManagement
             ms_aoPending.Add((System.IO.Path.GetFileNameWithoutExtension(_sName), _eMode, l_oOperation));
             return l_oOperation;
         }
-
 
         public static AsyncOperation UnloadSceneAsync(Scene _oScene)
         {

@@ -6,24 +6,13 @@ using UnityEngine;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516, BottomLeft = 1025, Bottom = 1026, BottomRight = 1028 }
-
-    public class TMP_TextInfo
-    {
-        public int characterCount;
-        public int lineCount;
-    }
-
     public class TMP_Text : UnityEngine.UI.MaskableGraphic
     {
         private static readonly Regex ms_oTags = new Regex("<[^>]*>");
         private string m_sText = "";
-        private readonly TMP_TextInfo m_oTextInfo = new TMP_TextInfo();
         public float fontSize = 36f;
-        public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
         public bool enableWordWrapping = true;
         public Vector4 margin;
-        public int maxVisibleCharacters = 99999;
 
         public virtual string text
         {
@@ -35,11 +24,9 @@ namespace TMPro
 
         public void SetText(string _sText) { text = _sText; }
 
+        // no mesh is built here: the sizes below are worked out from the text when read
         public void ForceMeshUpdate(bool _bIgnoreActiveState = false, bool _bForceTextReparsing = false)
         {
-            string l_sParsed = GetParsedText();
-            m_oTextInfo.characterCount = l_sParsed.Length;
-            m_oTextInfo.lineCount = l_sParsed.Length == 0 ? 0 : lines(l_sParsed).Length;
         }
 
         private float charWidth => fontSize * 0.5f;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Canvas and UnityEngine.UI.CanvasScaler: render settings kept as state.
+// Stand-in for UnityEngine.Canvas (render settings kept as state) and UnityEngine.UI.CanvasScaler (only named).
 namespace UnityEngine
 {
     public class Canvas : Behaviour
@@ -12,6 +12,5 @@ namespace UnityEngine.UI
 {
     public class CanvasScaler : EventSystems.UIBehaviour
     {
-        public Vector2 referenceResolution = new Vector2(800f, 600f);
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public int index;
-        public Vector2 screenPosition;
     }
 
     public class PointerEventData : BaseEventData
@@ -43,7 +41,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-
         protected virtual void OnEnable() { current = this; }
 
         protected virtual void OnDisable() { ms_aoSystems.Remove(this); }
@@ -70,14 +67,13 @@ namespace UnityEngine.EventSystems
             return standInHits.FindAll(l_o => l_o != null && l_o.activeInHierarchy);
         }
 
-
         public void RaycastAll(PointerEventData _oData, List<RaycastResult> _aoResults)
         {
             _aoResults.Clear();
             List<GameObject> l_aoHits = hits();
             for (int i = 0; i < l_aoHits.Count; i++)
             {
-                _aoResults.Add(new RaycastResult { gameObject = l_aoHits[i], index = i, screenPosition = _oData != null ? _oData.position : Vector2.zero });
+                _aoResults.Add(new RaycastResult { gameObject = l_aoHits[i] });
             }
         }
     }

@@ -13,7 +13,6 @@ namespace UnityEngine.UI
     {
         private static Material ms_oDefaultMaterial;
         private Material m_oMaterial;
-        public bool raycastTarget = true;
 
         public virtual Color color { get; set; } = Color.white;
         public virtual Material defaultMaterial => ms_oDefaultMaterial ?? (ms_oDefaultMaterial = new Material(Shader.Find("UI/Default")));

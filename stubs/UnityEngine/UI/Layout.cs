@@ -21,7 +21,6 @@ namespace UnityEngine
     {
         private float m_fAlpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
 
         public float alpha { get => m_fAlpha; set => m_fAlpha = Mathf.Clamp01(value); }

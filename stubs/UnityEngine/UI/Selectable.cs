@@ -33,16 +33,10 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
-
-        public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
     public class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
-
-        public ToggleEvent onValueChanged = new ToggleEvent();
     }
 
     public class Slider : Selectable
