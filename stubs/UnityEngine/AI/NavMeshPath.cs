@@ -10,12 +10,6 @@ namespace UnityEngine.AI
         public Vector3[] corners => (Vector3[])m_avCorners.Clone();
         public NavMeshPathStatus status { get; private set; } = NavMeshPathStatus.PathInvalid;
 
-        public void ClearCorners()
-        {
-            m_avCorners = new Vector3[0];
-            status = NavMeshPathStatus.PathInvalid;
-        }
-
         internal void setStraight(Vector3 _vFrom, Vector3 _vTo)
         {
             m_avCorners = _vFrom == _vTo ? new[] { _vFrom } : new[] { _vFrom, _vTo };

@@ -10,13 +10,6 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        internal class Invocation
-        {
-            public MonoBehaviour m_oOwner;
-            public string m_sMethodName;
-            public float m_fDue;
-            public float m_fRepeat;
-        }
 
         class Messages
         {
@@ -32,7 +25,6 @@ namespace UnityEngine
         internal static List<Object> ms_aoPendingDestroy = new List<Object>();
         internal static List<(Object, float)> ms_aoDelayedDestroy = new List<(Object, float)>();
         internal static List<Coroutine> ms_aoCoroutines = new List<Coroutine>();
-        internal static List<Invocation> ms_aoInvokes = new List<Invocation>();
         internal static int ms_iSuppressLifecycle;
         static Dictionary<Type, Messages> ms_dMessages = new Dictionary<Type, Messages>();
         static Dictionary<(Type, string, bool), MethodInfo> ms_dMethods = new Dictionary<(Type, string, bool), MethodInfo>();
@@ -56,7 +48,6 @@ namespace UnityEngine
             ms_aoPendingDestroy.Clear();
             ms_aoDelayedDestroy.Clear();
             ms_aoCoroutines.Clear();
-            ms_aoInvokes.Clear();
             exceptions.Clear();
             ms_iSuppressLifecycle = 0;
             Time.reset();
@@ -90,7 +81,6 @@ namespace UnityEngine
                 callOnAll(m => m.FixedUpdate);
             }
             callOnAll(m => m.Update);
-            runInvokes();
             runCoroutines(Coroutine.ePhase.Update);
             callOnAll(m => m.LateUpdate);
             runCoroutines(Coroutine.ePhase.EndOfFrame);
@@ -167,26 +157,6 @@ namespace UnityEngine
                 report(l_oException);
                 return null;
             }
-        }
-
-        internal static bool invokeByName(object _oTarget, string _sName, object _oValue)
-        {
-            MethodInfo l_oMethod = findMethod(_oTarget.GetType(), _sName, true);
-            bool l_bWithArgument = l_oMethod != null;
-            l_oMethod = l_oMethod ?? findMethod(_oTarget.GetType(), _sName, false);
-            if (l_oMethod == null)
-            {
-                return false;
-            }
-            try
-            {
-                l_oMethod.Invoke(_oTarget, l_bWithArgument ? new[] { _oValue } : null);
-            }
-            catch (Exception l_oException)
-            {
-                report(l_oException);
-            }
-            return true;
         }
 
         internal static void callMessage(Object _oTarget, string _sName)
@@ -353,34 +323,6 @@ namespace UnityEngine
             }
         }
 
-        static void runInvokes()
-        {
-            foreach (Invocation l_oInvocation in ms_aoInvokes.ToArray())
-            {
-                if (!ms_aoInvokes.Contains(l_oInvocation) || Time.time + 1e-6f < l_oInvocation.m_fDue)
-                {
-                    continue;
-                }
-                if (l_oInvocation.m_oOwner == null)
-                {
-                    ms_aoInvokes.Remove(l_oInvocation);
-                    continue;
-                }
-                if (l_oInvocation.m_fRepeat > 0f)
-                {
-                    l_oInvocation.m_fDue += l_oInvocation.m_fRepeat;
-                }
-                else
-                {
-                    ms_aoInvokes.Remove(l_oInvocation);
-                }
-                if (l_oInvocation.m_oOwner.isActiveAndEnabled)
-                {
-                    invokeByName(l_oInvocation.m_oOwner, l_oInvocation.m_sMethodName, null);
-                }
-            }
-        }
-
         static void runCoroutines(Coroutine.ePhase _ePhase)
         {
             foreach (Coroutine l_oCoroutine in ms_aoCoroutines.ToArray())
@@ -479,7 +421,6 @@ namespace UnityEngine
                     call(l_oBehaviour, messages(l_oBehaviour.GetType()).OnDestroy);
                 }
                 ms_aoBehaviours.Remove(l_oBehaviour);
-                ms_aoInvokes.RemoveAll(i => i.m_oOwner == l_oBehaviour);
             }
             _oComponent.m_bDestroyed = true;
         }

@@ -31,10 +31,5 @@ namespace UnityEngine
         {
             EngineLoop.stopCoroutines(this);
         }
-
-        public void Invoke(string _sMethodName, float _fTime)
-        {
-            EngineLoop.ms_aoInvokes.Add(new EngineLoop.Invocation { m_oOwner = this, m_sMethodName = _sMethodName, m_fDue = Time.time + _fTime, m_fRepeat = -1f });
-        }
     }
 }

@@ -3,7 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
     public enum CursorLockMode { None, Locked, Confined }
     public enum CursorMode { Auto, ForceSoftware }
 

@@ -50,7 +50,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
-        public Color color = Color.white;
 
         protected override Bounds getLocalBounds()
         {
