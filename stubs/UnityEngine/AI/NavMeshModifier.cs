@@ -1,4 +1,4 @@
-// Stand-in for Unity.AI.Navigation.NavMeshModifier: per-object navmesh build settings (state only).
+// Stand-in for Unity.AI.Navigation.NavMeshModifier: the game only names the type.
 using UnityEngine;
 
 namespace Unity.AI.Navigation

@@ -7,15 +7,16 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        [SerializeField] private List<Keyframe> m_aoKeys = new List<Keyframe>();
-
-        public AnimationCurve() { }
-
-        public AnimationCurve(params Keyframe[] keys)
+        [Serializable]
+        private struct Key
         {
-            m_aoKeys = new List<Keyframe>(keys);
-            m_aoKeys.Sort((_oA, _oB) => _oA.time.CompareTo(_oB.time));
+            public float time;
+            public float value;
+            public float inTangent;
+            public float outTangent;
         }
+
+        [SerializeField] private List<Key> m_aoKeys = new List<Key>();
 
         public float Evaluate(float time)
         {
@@ -25,7 +26,7 @@ namespace UnityEngine
             if (time >= m_aoKeys[l_iCount - 1].time) return m_aoKeys[l_iCount - 1].value;
             int l_iNext = 1;
             while (m_aoKeys[l_iNext].time < time) l_iNext++;
-            Keyframe l_oK0 = m_aoKeys[l_iNext - 1], l_oK1 = m_aoKeys[l_iNext];
+            Key l_oK0 = m_aoKeys[l_iNext - 1], l_oK1 = m_aoKeys[l_iNext];
             float l_fDt = l_oK1.time - l_oK0.time;
             if (l_fDt <= 0f) return l_oK1.value;
             if (float.IsInfinity(l_oK0.outTangent) || float.IsInfinity(l_oK1.inTangent)) return l_oK0.value;
@@ -36,9 +37,17 @@ namespace UnityEngine
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            AnimationCurve l_oCurve = new AnimationCurve();
+            if (timeStart == timeEnd)
+            {
+                l_oCurve.m_aoKeys.Add(new Key { time = timeStart, value = valueStart });
+                return l_oCurve;
+            }
             float l_fTangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, l_fTangent), new Keyframe(timeEnd, valueEnd, l_fTangent, 0f));
+            Key l_oStart = new Key { time = timeStart, value = valueStart, outTangent = l_fTangent };
+            Key l_oEnd = new Key { time = timeEnd, value = valueEnd, inTangent = l_fTangent };
+            l_oCurve.m_aoKeys.AddRange(timeStart < timeEnd ? new[] { l_oStart, l_oEnd } : new[] { l_oEnd, l_oStart });
+            return l_oCurve;
         }
     }
 }

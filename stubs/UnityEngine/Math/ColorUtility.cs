@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.ColorUtility: HTML colour strings.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -8,8 +7,9 @@ namespace UnityEngine
     {
         public static string ToHtmlStringRGBA(Color color)
         {
-            Color32 l_c = color;
-            return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", l_c.r, l_c.g, l_c.b, l_c.a);
+            return toHex(color.r) + toHex(color.g) + toHex(color.b) + toHex(color.a);
         }
+
+        static string toHex(float _fChannel) => ((int)Math.Round(Mathf.Clamp01(_fChannel) * 255f)).ToString("X2");
     }
 }
