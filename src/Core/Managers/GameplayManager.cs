@@ -62,6 +62,11 @@ public class GameplayManager : SceneSingleton<GameplayManager>
         return m_eLocation;
     }
 
+    public void setGameLocation(eGameLocation _eLocation)
+    {
+        m_eLocation = _eLocation;
+    }
+
     public void initSessionID(bool _bForce)
     {
         if (_bForce || string.IsNullOrEmpty(m_sSessionID))

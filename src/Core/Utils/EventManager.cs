@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 
 public class EventManager : Singleton<EventManager>
 {
     private Dictionary<string, UnityAction> m_dEvents = new Dictionary<string, UnityAction>();
+    private static Dictionary<Type, Delegate> ms_dEventsWithArgs = new Dictionary<Type, Delegate>();
 
     public void StartListening(string _sEvent, UnityAction _oListener)
     {
@@ -38,8 +40,28 @@ public class EventManager : Singleton<EventManager>
         }
     }
 
-    // Footstep and arc-selection signals: nothing in the project listens for them, so there is no one to hand them to
+    public static void StartListening<T>(UnityAction<T> _oListener)
+    {
+        Delegate l_oEvent;
+        ms_dEventsWithArgs.TryGetValue(typeof(T), out l_oEvent);
+        ms_dEventsWithArgs[typeof(T)] = Delegate.Combine(l_oEvent, _oListener);
+    }
+
+    public static void StopListening<T>(UnityAction<T> _oListener)
+    {
+        Delegate l_oEvent;
+        if (ms_dEventsWithArgs.TryGetValue(typeof(T), out l_oEvent))
+        {
+            ms_dEventsWithArgs[typeof(T)] = Delegate.Remove(l_oEvent, _oListener);
+        }
+    }
+
     public static void TriggerEventsWithArgs<T>(T _oArgs)
     {
+        Delegate l_oEvent;
+        if (ms_dEventsWithArgs.TryGetValue(typeof(T), out l_oEvent) && l_oEvent != null)
+        {
+            ((UnityAction<T>)l_oEvent)(_oArgs);
+        }
     }
 }

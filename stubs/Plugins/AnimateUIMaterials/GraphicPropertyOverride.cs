@@ -13,4 +13,6 @@ namespace Plugins.Animate_UI_Materials
             set { m_oPropertyValue = value; }
         }
     }
+
+    public class GraphicPropertyOverrideFloat : GraphicPropertyOverride<float> { }
 }

@@ -48,6 +48,7 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged = new SliderEvent();
 
         public float value { get => m_fValue; set => set(value, true); }
+        public float maxValue { get => m_fMaxValue; set { m_fMaxValue = value; set(m_fValue, true); } }
 
         public void SetValueWithoutNotify(float _fValue) { set(_fValue, false); }
 
