@@ -41,7 +41,6 @@ public class ManagementUITests : GameTest
         GameCommon.CurrentRun.consumeMaterials(emItem.Food, 3);
         GameCommon.CurrentRun.addMaterials(emItem.StrandsOfTime, 3);
         DataManager.SaveDataProgression.m_iStrandsOfTime = 4;
-        l_oGameplay.toMap();
         l_oUI.updateTexts();
         Assert.Equal("7", l_oUI.m_oGold.m_oText.text);
         Assert.Equal("0", l_oUI.m_oFood.m_oText.text);
@@ -51,6 +50,7 @@ public class ManagementUITests : GameTest
         Object.DontDestroyOnLoad(l_oHud);
         SceneManager.LoadScene("MainMenu");
         EngineLoop.runFrame();
+        l_oGameplay.setGameLocation(eGameLocation.MainMenu);
         l_oUI.updateTexts();
         Assert.Equal("20", l_oUI.m_oGold.m_oText.text);
         Assert.Equal("9", l_oUI.m_oScrap.m_oText.text);
