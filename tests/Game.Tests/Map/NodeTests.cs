@@ -1,0 +1,263 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Entering a node and leaving it: the node's scene holds its info, its main sub-scene and its own machine
+// (prepare, boss check, end of node), which takes the party back to the map.
+public class NodeTests : GameTest
+{
+    private static void buildNodeScene(Scene _oScene, LoadSceneMode _eMode)
+    {
+        new GameObject("NodeInfo").AddComponent<NodeInfo>();
+        SubScene oSubScene = new GameObject("SubScene").AddComponent<SubScene>();
+        oSubScene.m_bMainSubScene = true;
+        oSubScene.m_aoRandomWeather.Add(new ProbabilityPair<eWeather>(eWeather.Clear, 1f));
+        foreach (string sField in new[] { "m_oHumanTeamSpawnPointGeneric", "m_oEnemiesTransform", "m_oPropsTransform", "m_oSceneEntitiesTransform", "m_oSceneZonesTransform", "m_oSceneAssetsTransform", "m_oAlliesInCombatTransform" })
+        {
+            MapScene.set(oSubScene, sField, MapScene.child<Transform>(oSubScene.transform, sField));
+        }
+
+        // Its lights, one per time of day
+        LightConfigurator oLights = MapScene.child<LightConfigurator>(oSubScene.transform, "Lights");
+        oLights.m_oWaterLakeMaterial = new Material(Shader.Find("Standard"));
+        for (int i = 0; i < 4; i++)
+        {
+            oLights.m_aoLights.Add(new LightConfiguration { m_oGameObject = MapScene.child<Light>(oLights.transform, "Light" + i).gameObject });
+        }
+        oSubScene.m_oLightConfiguration = oLights;
+        MapScene.child<SubSceneDifficulty>(oSubScene.transform, "Difficulty");
+
+        GameObject oFlow = new GameObject("NodeFlow");
+        oFlow.SetActive(false);
+        oFlow.AddComponent<StateMachine>();
+        State oPrepare = MapScene.child<State>(oFlow.transform, "Prepare");
+        State oBoss = MapScene.child<State>(oFlow.transform, "CheckBoss");
+        State oEnd = MapScene.child<TransitionToConditional>(oFlow.transform, "EndNode");
+        State oToMap = MapScene.child<State>(oFlow.transform, "ToMap");
+        oPrepare.gameObject.AddComponent<PrepareNode>().m_oNextState = oBoss;
+        CheckIfBossNode oCheck = oBoss.gameObject.AddComponent<CheckIfBossNode>();
+        MapScene.set(oCheck, "m_oTransitionToIfTrue", oEnd);
+        MapScene.set(oCheck, "m_oTransitionToIfFalse", oEnd);
+        MapScene.set(oEnd, "m_oTransitionToMap", oToMap);
+        MapScene.set(oEnd, "m_oTransitionToEndRun", oToMap);
+        oToMap.gameObject.AddComponent<ToMap>().m_fTime = 0.5f;
+        oFlow.SetActive(true);
+    }
+
+    // Through the first next node of each node, into its scene and back to the map
+    private static void travel(MapScene _oScene, int _iNodes)
+    {
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            for (int i = 0; i < _iNodes; i++)
+            {
+                Assert.False(SceneSingleton<ManagementUI>.Instance.m_oCampButton.gameObject.activeSelf);
+                MapScene.click(_oScene.m_oManager.CurrentNode.getNextConnections()[0]);
+                EngineLoop.runFrames(120);
+                Assert.True(_oScene.m_oUpdateMap.enabled);
+            }
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
+    }
+
+    // The game scene with what every node needs from it: the dialogue box, the combat side, the run's act
+    private static MapScene mainScene()
+    {
+        MapScene oScene = new MapScene();
+        // The main scene's dialogue box with its nine anchors
+        GameObject oDialogue = new GameObject("DialogueManager");
+        oDialogue.SetActive(false);
+        DialoguePositioner oPositioner = MapScene.child<DialoguePositioner>(oDialogue.transform, "Positioner");
+        oPositioner.m_aoPositions = Enumerable.Range(0, 9).Select(_i => MapScene.child<Transform>(oPositioner.transform, "Anchor" + _i)).ToArray();
+        oPositioner.m_oDialoguePopup = MapScene.child<Transform>(oDialogue.transform, "Popup");
+        oDialogue.AddComponent<DialogueManager>();
+        oDialogue.SetActive(true);
+        // The combat side of the main scene, which prepares every node's sub-scene
+        GameObject oTeam = new GameObject("Team");
+        oTeam.SetActive(false);
+        oTeam.AddComponent<Team>().m_oEntitiesParent = MapScene.child<Transform>(oTeam.transform, "Entities");
+        StateMachineSingleton<CombatManager>.Instance.m_oTeamPrefab = oTeam.GetComponent<Team>();
+        MapScene.placed<BarkManager>();
+        MapScene.placed<ZoneManager>();
+        MapScene.placed<PathfindingManager>();
+        MapScene.placed<SoundManager>();
+        CommonStats oStats = MapScene.placed<CommonStats>();
+        foreach (string sPool in new[] { "m_aoShockPool", "m_aoStumblePool", "m_aoDeathWardPool", "m_aoQuickStepPool" })
+        {
+            GameObject oSkill = new GameObject(sPool);
+            oSkill.SetActive(false);
+            oSkill.AddComponent<Skill>();
+            Pool oPool = MapScene.child<Pool>(oStats.transform, sPool);
+            oPool.m_oObjectToPool = oSkill;
+            MapScene.set(oStats, sPool, oPool);
+        }
+        // The run's act, as the run's start sets it (nothing in the code calls setCurrentAct)
+        ActManager oActs = MapScene.placed<ActManager>();
+        oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First, m_avDifficulty = new[] { new Vector2(1f, 3f) }, m_aoDifficultyCurve = new[] { AnimationCurve.Linear(0f, 0f, 1f, 1f) } });
+        oActs.setCurrentAct(eActs.First);
+        return oScene;
+    }
+
+    [Fact]
+    public void aNodeIsPreparedFromItsSceneAndLeftBackToTheMap()
+    {
+        MapScene oScene = mainScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        MapManager oManager = oScene.m_oManager;
+        MapNode oNext = oManager.CurrentNode.getNextConnections()[0];
+        string sScene = oNext.SceneName;
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            MapScene.click(oNext);
+            for (int i = 0; i < 200 && NodeInfo.NodeInfoMap == null; i++)
+            {
+                EngineLoop.runFrame();
+            }
+            Assert.Equal(sScene, NodeInfo.NodeInfoMap.getSceneName());
+            Assert.True(SceneSingleton<GameplayManager>.Instance.m_bInNodeScene);
+            Assert.Same(Object.FindObjectOfType<SubScene>(), SubScene.m_oCurrent);
+            Assert.False(oManager.m_oMapParty.gameObject.activeInHierarchy);
+            EngineLoop.runFrames(40);
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.Null(NodeInfo.NodeInfoMap);
+        Assert.True(oManager.m_oMapParty.gameObject.activeInHierarchy);
+        Assert.True(oScene.m_oUpdateMap.enabled);
+        Assert.Equal(eGameLocation.Map, SceneSingleton<GameplayManager>.Instance.getGameLocation());
+        Assert.False(SceneManager.GetSceneByName(sScene).isLoaded);
+        Assert.Contains(oNext.m_iIndexInMap, oManager.PassedNodes);
+    }
+
+    [Fact]
+    public void aFixedArcOnTheWayStopsThePartyHalfWayForItsSceneAndIsNotMetTwiceInTheRun()
+    {
+        MapScene oScene = mainScene();
+        NodeInfoSO oArcScene = ScriptableObject.CreateInstance<NodeInfoSO>();
+        oArcScene.name = "scn_moor_arc_ayanur";
+        SceneSingleton<NodeInfoManager>.Instance.m_aoScenesHiddenNode.Add(oArcScene);
+        ArcNode oArc = new ArcNode();
+        MapScene.set(oArc, "m_aoArcScenesPrefabs", new[] { oArcScene });
+        MapScene.set(oArc, "m_eType", eArcNodeType.Fixed);
+        MapScene.set(oArc, "m_iProbability", 1f);
+        MapScene.set(oArc, "m_fColumnRangeMin", 0.1f);
+        MapScene.set(oArc, "m_fColumnRangeMax", 0.21f);
+        MapScene.set(oScene.m_oManager.ArcNodesController, "m_aoArcNodes", new[] { oArc });
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        MapManager oManager = oScene.m_oManager;
+        Assert.Equal(1, oArc.ColumnToAppear);
+        MapNode oStart = oManager.CurrentNode;
+        MapNode oNext = oStart.getNextConnections()[0];
+        string sScene = oNext.SceneName;
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            MapScene.click(oNext);
+            for (int i = 0; i < 200 && NodeInfo.NodeInfoMap == null; i++)
+            {
+                EngineLoop.runFrame();
+            }
+            // The arc's scene, entered half way, its icon placed there
+            Assert.Equal("scn_moor_arc_ayanur", NodeInfo.NodeInfoMap.getSceneName());
+            Assert.Same(oStart, oManager.CurrentNode);
+            Assert.True(DataManager.SaveDataRun.m_bPartyStopped);
+            GameObject oIcon = oManager.m_aoObjectsToRemoveOnGenerateNewMap.Single();
+            Assert.Equal(Vector3.Lerp(oStart.transform.position, oNext.transform.position, 0.5f), oIcon.transform.position);
+            Assert.Equal(1, oManager.ArcNodesController.getArcEventsTriggeredThisRun(default(eArc)));
+            EngineLoop.runFrames(40);
+
+            // Back on the map the same node takes the party on, with no second stop
+            Assert.True(oScene.m_oUpdateMap.enabled);
+            MapScene.click(oNext);
+            for (int i = 0; i < 200 && NodeInfo.NodeInfoMap == null; i++)
+            {
+                EngineLoop.runFrame();
+            }
+            Assert.Equal(sScene, NodeInfo.NodeInfoMap.getSceneName());
+            Assert.Same(oNext, oManager.CurrentNode);
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void atNightTheCampButtonTakesThePartyToACampfireOfItsBiomeAndTheNextMorning()
+    {
+        MapScene oScene = mainScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        MapManager oManager = oScene.m_oManager;
+        CursorTarget oCamp = SceneSingleton<ManagementUI>.Instance.m_oCampButton;
+        // Four nodes: the first leaves the start, each next one moves the day on
+        travel(oScene, 4);
+        Assert.Equal(eTimeOfDay.Night, DataManager.SaveDataRun.m_eTimeOfDay);
+        Assert.True(oCamp.gameObject.activeSelf);
+        // At night the party camps before it goes on
+        MapScene.click(oManager.CurrentNode.getNextConnections()[0]);
+        Assert.True(oScene.m_oUpdateMap.enabled);
+        Assert.True(oManager.m_oMapParty.isIdle());
+
+        MapScene.click(oCamp);
+        Assert.True(oScene.m_oToCampfire.enabled);
+        EngineLoop.runFrame();
+        Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
+        Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        Assert.Equal("scn_" + oManager.CurrentNode.m_eBiome.ToString().ToLower() + "_campfire", DataManager.SaveDataRun.m_sCampfireScene);
+        EngineLoop.runFrame();
+        Assert.True(SceneManager.GetSceneByName(DataManager.SaveDataRun.m_sCampfireScene).isLoaded);
+        Assert.False(oCamp.gameObject.activeSelf);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void theLastNodeOfTheFirstPartLeadsToANewMapOfTheSecondPart()
+    {
+        MapScene oScene = mainScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        MapManager oManager = oScene.m_oManager;
+        int iFirstSeed = DataManager.SaveDataRun.m_iMapSeed;
+        travel(oScene, 4);
+        MapScene.click(SceneSingleton<ManagementUI>.Instance.m_oCampButton);
+        SceneManager.sceneLoaded += buildNodeScene;
+        EngineLoop.runFrames(60);
+        SceneManager.sceneLoaded -= buildNodeScene;
+        Assert.Equal(4, oManager.CurrentNode.m_iColumn);
+        travel(oScene, 1);
+
+        Assert.Equal(eMapPart.Second, DataManager.SaveDataRun.m_eMapPart);
+        Assert.NotEqual(iFirstSeed, DataManager.SaveDataRun.m_iMapSeed);
+        Assert.Same(oManager.MapNodes[0], oManager.CurrentNode);
+        Assert.Equal(new List<int> { 0 }, oManager.PassedNodes);
+        Assert.True(oScene.m_oSecondMap.gameObject.activeInHierarchy);
+        Assert.Equal(2, DataManager.SaveDataRun.m_aoVisitedMaps.Count);
+        Assert.Equal(1, oManager.getCurrentMapIndex());
+        Assert.Empty(EngineLoop.exceptions);
+
+        // Saved as it was made: the next session loads the same second map
+        List<string> asSecond = MapScene.layout(oManager);
+        EngineLoop.reset();
+        oScene = new MapScene();
+        oScene.startRun(true);
+        Assert.Equal(eMapPart.Second, DataManager.SaveDataRun.m_eMapPart);
+        Assert.True(oScene.m_oSecondMap.gameObject.activeInHierarchy);
+        Assert.Equal(asSecond, MapScene.layout(oScene.m_oManager));
+        Assert.Empty(EngineLoop.exceptions);
+    }
+}
