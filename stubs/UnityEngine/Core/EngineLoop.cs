@@ -27,7 +27,6 @@ namespace UnityEngine
         internal static List<Coroutine> ms_aoCoroutines = new List<Coroutine>();
         internal static int ms_iSuppressLifecycle;
         static Dictionary<Type, Messages> ms_dMessages = new Dictionary<Type, Messages>();
-        static Dictionary<(Type, string, bool), MethodInfo> ms_dMethods = new Dictionary<(Type, string, bool), MethodInfo>();
         static bool ms_bBehavioursSorted = true;
 
         public static List<Exception> exceptions { get; } = new List<Exception>();
@@ -116,20 +115,6 @@ namespace UnityEngine
                 ms_dMessages[_oType] = l_oMessages;
             }
             return l_oMessages;
-        }
-
-        internal static MethodInfo findMethod(Type _oType, string _sName, bool _bWithArgument)
-        {
-            if (ms_dMethods.TryGetValue((_oType, _sName, _bWithArgument), out MethodInfo l_oFound))
-            {
-                return l_oFound;
-            }
-            for (Type l_oType = _oType; l_oType != null && l_oFound == null; l_oType = l_oType.BaseType)
-            {
-                l_oFound = l_oType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(m => m.Name == _sName && m.GetParameters().Length == (_bWithArgument ? 1 : 0));
-            }
-            return ms_dMethods[(_oType, _sName, _bWithArgument)] = l_oFound;
         }
 
         internal static void report(Exception _oException)

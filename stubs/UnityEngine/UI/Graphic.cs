@@ -3,7 +3,6 @@ namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour
     {
-        public virtual bool IsActive() { return isActiveAndEnabled; }
     }
 }
 
