@@ -6,7 +6,7 @@ namespace UnityEngine
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion>
     {
-        public const float kEpsilon = 1E-06f;
+        private const float EPSILON = 1e-6f;
         public float x;
         public float y;
         public float z;
@@ -115,7 +115,7 @@ namespace UnityEngine
             if (l_fDot < -0.999999f)
             {
                 Vector3 l_vAxis = Vector3.Cross(Vector3.right, l_vFrom);
-                if (l_vAxis.sqrMagnitude < 1E-06f) l_vAxis = Vector3.Cross(Vector3.up, l_vFrom);
+                if (l_vAxis.sqrMagnitude < 1e-6f) l_vAxis = Vector3.Cross(Vector3.up, l_vFrom);
                 return AngleAxis(180f, l_vAxis);
             }
             Vector3 l_vCross = Vector3.Cross(l_vFrom, l_vTo);
@@ -150,7 +150,7 @@ namespace UnityEngine
                 (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
         }
 
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 1f - kEpsilon;
+        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 1f - EPSILON;
         public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
 
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;

@@ -7,7 +7,7 @@ namespace UnityEngine
     [Serializable]
     public struct Vector2 : IEquatable<Vector2>
     {
-        public const float kEpsilon = 1E-05f;
+        private const float EPSILON = 1e-5f;
         public float x;
         public float y;
 
@@ -31,7 +31,7 @@ namespace UnityEngine
         public void Normalize()
         {
             float l_fMag = magnitude;
-            if (l_fMag > kEpsilon) this = this / l_fMag;
+            if (l_fMag > EPSILON) this = this / l_fMag;
             else this = zero;
         }
 
@@ -50,7 +50,7 @@ namespace UnityEngine
         public static float Angle(Vector2 from, Vector2 to)
         {
             float l_fDenominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (l_fDenominator < 1E-15f) return 0f;
+            if (l_fDenominator < 1e-15f) return 0f;
             float l_fDot = Mathf.Clamp(Dot(from, to) / l_fDenominator, -1f, 1f);
             return (float)Math.Acos(l_fDot) * Mathf.Rad2Deg;
         }
@@ -64,7 +64,7 @@ namespace UnityEngine
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-        public static bool operator ==(Vector2 lhs, Vector2 rhs) => (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
+        public static bool operator ==(Vector2 lhs, Vector2 rhs) => (lhs - rhs).sqrMagnitude < EPSILON * EPSILON;
         public static bool operator !=(Vector2 lhs, Vector2 rhs) => !(lhs == rhs);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);

@@ -7,7 +7,7 @@ namespace UnityEngine
     [Serializable]
     public struct Vector3 : IEquatable<Vector3>
     {
-        public const float kEpsilon = 1E-05f;
+        private const float EPSILON = 1e-5f;
         public float x;
         public float y;
         public float z;
@@ -36,7 +36,7 @@ namespace UnityEngine
         public static Vector3 Normalize(Vector3 value)
         {
             float l_fMag = value.magnitude;
-            return l_fMag > kEpsilon ? value / l_fMag : zero;
+            return l_fMag > EPSILON ? value / l_fMag : zero;
         }
 
         public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
@@ -61,7 +61,7 @@ namespace UnityEngine
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-        public static bool operator ==(Vector3 lhs, Vector3 rhs) => (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
+        public static bool operator ==(Vector3 lhs, Vector3 rhs) => (lhs - rhs).sqrMagnitude < EPSILON * EPSILON;
         public static bool operator !=(Vector3 lhs, Vector3 rhs) => !(lhs == rhs);
 
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
