@@ -27,7 +27,7 @@ namespace UnityEngine
         public static bool operator !=(Bounds a, Bounds b) => !(a == b);
         public bool Equals(Bounds other) => m_vCenter.Equals(other.m_vCenter) && m_vExtents.Equals(other.m_vExtents);
         public override bool Equals(object other) => other is Bounds l_o && Equals(l_o);
-        public override int GetHashCode() => HashCode.Combine(m_vCenter, m_vExtents);
+        public override int GetHashCode() => unchecked(m_vCenter.GetHashCode() * 31 + m_vExtents.GetHashCode());
         public override string ToString() => "(" + m_vCenter + ", " + m_vExtents + ")";
     }
 }

@@ -71,7 +71,7 @@ namespace UnityEngine
 
         public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override bool Equals(object other) => other is Color l_c && Equals(l_c);
-        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+        public override int GetHashCode() => unchecked(((r.GetHashCode() * 31 + g.GetHashCode()) * 31 + b.GetHashCode()) * 31 + a.GetHashCode());
         public override string ToString() => FormattableString.Invariant($"({r}, {g}, {b}, {a})");
     }
 }

@@ -155,7 +155,7 @@ namespace UnityEngine
 
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
         public override bool Equals(object other) => other is Quaternion l_q && Equals(l_q);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        public override int GetHashCode() => unchecked(((x.GetHashCode() * 31 + y.GetHashCode()) * 31 + z.GetHashCode()) * 31 + w.GetHashCode());
         public override string ToString() => FormattableString.Invariant($"({x}, {y}, {z}, {w})");
     }
 }

@@ -26,7 +26,7 @@ namespace UnityEngine
         public static bool operator !=(Rect a, Rect b) => !(a == b);
         public bool Equals(Rect other) => this == other;
         public override bool Equals(object other) => other is Rect l_o && Equals(l_o);
-        public override int GetHashCode() => HashCode.Combine(m_fX, m_fY, m_fWidth, m_fHeight);
+        public override int GetHashCode() => unchecked(((m_fX.GetHashCode() * 31 + m_fY.GetHashCode()) * 31 + m_fWidth.GetHashCode()) * 31 + m_fHeight.GetHashCode());
         public override string ToString() => "(" + position + ", " + size + ")";
     }
 }

@@ -71,7 +71,7 @@ namespace UnityEngine
 
         public bool Equals(Vector2 other) => x == other.x && y == other.y;
         public override bool Equals(object other) => other is Vector2 l_v && Equals(l_v);
-        public override int GetHashCode() => HashCode.Combine(x, y);
+        public override int GetHashCode() => unchecked(x.GetHashCode() * 31 + y.GetHashCode());
         public override string ToString() => FormattableString.Invariant($"({x}, {y})");
     }
 }

@@ -66,7 +66,7 @@ namespace UnityEngine
 
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
         public override bool Equals(object other) => other is Vector3 l_v && Equals(l_v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        public override int GetHashCode() => unchecked((x.GetHashCode() * 31 + y.GetHashCode()) * 31 + z.GetHashCode());
         public override string ToString() => FormattableString.Invariant($"({x}, {y}, {z})");
     }
 }

@@ -22,7 +22,7 @@ namespace UnityEngine
 
         public bool Equals(Vector4 other) => x == other.x && y == other.y && z == other.z && w == other.w;
         public override bool Equals(object other) => other is Vector4 l_v && Equals(l_v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        public override int GetHashCode() => unchecked(((x.GetHashCode() * 31 + y.GetHashCode()) * 31 + z.GetHashCode()) * 31 + w.GetHashCode());
         public override string ToString() => FormattableString.Invariant($"({x}, {y}, {z}, {w})");
     }
 }
