@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-
         class Messages
         {
             public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnTransformParentChanged;
