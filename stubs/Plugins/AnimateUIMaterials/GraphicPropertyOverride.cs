@@ -3,18 +3,7 @@ using UnityEngine;
 
 namespace Plugins.Animate_UI_Materials
 {
-    public abstract class GraphicPropertyOverride : MonoBehaviour
-    {
-        [SerializeField] private string m_sPropertyName;
-
-        public string PropertyName
-        {
-            get { return m_sPropertyName; }
-            set { m_sPropertyName = value; }
-        }
-    }
-
-    public abstract class GraphicPropertyOverride<T> : GraphicPropertyOverride
+    public abstract class GraphicPropertyOverride<T> : MonoBehaviour
     {
         [SerializeField] private T m_oPropertyValue;
 

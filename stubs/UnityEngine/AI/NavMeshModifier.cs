@@ -1,14 +1,9 @@
-// Stand-in for Unity.AI.Navigation.NavMeshModifier: per-object navmesh build settings (state only).
+// Stand-in for Unity.AI.Navigation.NavMeshModifier: the game only names the type.
 using UnityEngine;
 
 namespace Unity.AI.Navigation
 {
     public class NavMeshModifier : MonoBehaviour
     {
-        public bool overrideArea { get; set; }
-        public int area { get; set; }
-        public bool ignoreFromBuild { get; set; }
-        public bool overrideGenerateLinks { get; set; }
-        public bool generateLinks { get; set; }
     }
 }

@@ -20,9 +20,6 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private readonly Dictionary<int, float> m_dFloats = new Dictionary<int, float>();
-        private readonly Dictionary<int, int> m_dInts = new Dictionary<int, int>();
-        private readonly Dictionary<int, bool> m_dBools = new Dictionary<int, bool>();
         private readonly HashSet<int> m_aiTriggers = new HashSet<int>();
         private readonly HashSet<int> m_aiKnownStates = new HashSet<int>();
         private readonly Dictionary<int, string> m_dStateNames = new Dictionary<int, string>();
@@ -45,12 +42,6 @@ namespace UnityEngine
 
         private string currentStateName => m_dStateNames.TryGetValue(m_iStateHash, out string l_s) ? l_s : "";
 
-        public void SetFloat(string _sName, float _fValue) { m_dFloats[StringToHash(_sName)] = _fValue; }
-        public float GetFloat(string _sName) { return m_dFloats.TryGetValue(StringToHash(_sName), out float l_f) ? l_f : 0f; }
-        public void SetInteger(string _sName, int _iValue) { m_dInts[StringToHash(_sName)] = _iValue; }
-        public int GetInteger(string _sName) { return m_dInts.TryGetValue(StringToHash(_sName), out int l_i) ? l_i : 0; }
-        public void SetBool(string _sName, bool _bValue) { m_dBools[StringToHash(_sName)] = _bValue; }
-        public bool GetBool(string _sName) { return m_dBools.TryGetValue(StringToHash(_sName), out bool l_b) && l_b; }
         public void SetTrigger(string _sName) { m_aiTriggers.Add(StringToHash(_sName)); }
         public void ResetTrigger(string _sName) { m_aiTriggers.Remove(StringToHash(_sName)); }
 
@@ -100,7 +91,6 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetNextAnimatorStateInfo(int _iLayer) { return default(AnimatorStateInfo); }
 
-
         private AnimationClip clipFor(int _iStateHash)
         {
             if (runtimeAnimatorController == null) return null;
@@ -140,10 +130,10 @@ namespace UnityEngine
     }
 }
 
+// the game only names this namespace
 namespace UnityEngine.Animations
 {
-    [System.Flags]
-    public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+    public enum Axis { }
 }
 
 namespace UnityEngine.U2D.Animation

@@ -23,14 +23,6 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string _sName, params Type[] _aoComponents) : this(_sName, true)
-        {
-            foreach (Type l_oType in _aoComponents)
-            {
-                AddComponent(l_oType);
-            }
-        }
-
         internal GameObject(string _sName, bool _bWithTransform, Type _oTransformType = null)
         {
             name = _sName;
@@ -107,12 +99,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent l_oRequire in _oType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type l_oRequired in new[] { l_oRequire.m_Type0, l_oRequire.m_Type1, l_oRequire.m_Type2 })
+                if (GetComponent(l_oRequire.m_oType) == null && !l_oRequire.m_oType.IsAbstract)
                 {
-                    if (l_oRequired != null && GetComponent(l_oRequired) == null && !l_oRequired.IsAbstract)
-                    {
-                        AddComponent(l_oRequired);
-                    }
+                    AddComponent(l_oRequire.m_oType);
                 }
             }
             Component l_oComponent = (Component)Activator.CreateInstance(_oType, true);
@@ -145,20 +134,9 @@ namespace UnityEngine
             return (T)(object)GetComponent(typeof(T));
         }
 
-        public Component GetComponent(string _sType)
-        {
-            return m_aoComponents.FirstOrDefault(c => !c.m_bDestroyed && c.GetType().Name == _sType);
-        }
-
         public bool TryGetComponent<T>(out T _oComponent)
         {
             _oComponent = GetComponent<T>();
-            return _oComponent != null;
-        }
-
-        public bool TryGetComponent(Type _oType, out Component _oComponent)
-        {
-            _oComponent = GetComponent(_oType);
             return _oComponent != null;
         }
 
@@ -212,11 +190,6 @@ namespace UnityEngine
             return l_aoResults.FirstOrDefault();
         }
 
-        public Component GetComponentInChildren(Type _oType)
-        {
-            return GetComponentInChildren(_oType, false);
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
@@ -244,17 +217,6 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(false);
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> _aoResults)
-        {
-            _aoResults.Clear();
-            _aoResults.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
-        public void GetComponentsInChildren<T>(List<T> _aoResults)
-        {
-            GetComponentsInChildren(false, _aoResults);
-        }
-
         public Component GetComponentInParent(Type _oType, bool includeInactive)
         {
             for (Transform l_oCurrent = m_oTransform; l_oCurrent != null; l_oCurrent = l_oCurrent.m_oParent)
@@ -270,11 +232,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public Component GetComponentInParent(Type _oType)
-        {
-            return GetComponentInParent(_oType, false);
         }
 
         public T GetComponentInParent<T>(bool includeInactive)
@@ -303,35 +260,6 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {
             return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
-        }
-
-        public void SendMessage(string _sMethod, object _oValue = null, SendMessageOptions _eOptions = SendMessageOptions.RequireReceiver)
-        {
-            bool l_bFound = false;
-            foreach (Component l_oComponent in m_aoComponents.ToArray())
-            {
-                if (l_oComponent is MonoBehaviour && !l_oComponent.m_bDestroyed)
-                {
-                    l_bFound |= EngineLoop.invokeByName(l_oComponent, _sMethod, _oValue);
-                }
-            }
-            if (!l_bFound && _eOptions == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + _sMethod + " has no receiver!");
-            }
-        }
-
-        public void SendMessage(string _sMethod, SendMessageOptions _eOptions)
-        {
-            SendMessage(_sMethod, null, _eOptions);
-        }
-
-        public void BroadcastMessage(string _sMethod, object _oValue = null, SendMessageOptions _eOptions = SendMessageOptions.RequireReceiver)
-        {
-            foreach (Transform l_oChild in m_oTransform.GetComponentsInChildren<Transform>(true))
-            {
-                l_oChild.gameObject.SendMessage(_sMethod, _oValue, SendMessageOptions.DontRequireReceiver);
-            }
         }
 
         // Search
@@ -368,16 +296,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string _sTag)
-        {
-            return FindGameObjectsWithTag(_sTag).FirstOrDefault();
-        }
-
-        public static GameObject FindGameObjectWithTag(string _sTag)
-        {
-            return FindWithTag(_sTag);
         }
 
         public static GameObject[] FindGameObjectsWithTag(string _sTag)

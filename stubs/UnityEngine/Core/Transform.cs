@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform m_oParent;
@@ -71,18 +69,6 @@ namespace UnityEngine
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-            set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        }
-
         public void SetPositionAndRotation(Vector3 _vPosition, Quaternion _qRotation)
         {
             position = _vPosition;
@@ -106,69 +92,10 @@ namespace UnityEngine
             return m_oParent == null ? l_vInParent : m_oParent.TransformPoint(l_vInParent);
         }
 
-        public Vector3 TransformPoint(float _fX, float _fY, float _fZ) => TransformPoint(new Vector3(_fX, _fY, _fZ));
-
         public Vector3 InverseTransformPoint(Vector3 _vPoint)
         {
             Vector3 l_vInParent = m_oParent == null ? _vPoint : m_oParent.InverseTransformPoint(_vPoint);
             return divide(Quaternion.Inverse(localRotation) * (l_vInParent - localPosition), localScale);
-        }
-
-        public Vector3 InverseTransformPoint(float _fX, float _fY, float _fZ) => InverseTransformPoint(new Vector3(_fX, _fY, _fZ));
-        public Vector3 TransformDirection(Vector3 _vDirection) => rotation * _vDirection;
-        public Vector3 TransformDirection(float _fX, float _fY, float _fZ) => TransformDirection(new Vector3(_fX, _fY, _fZ));
-        public Vector3 InverseTransformDirection(Vector3 _vDirection) => Quaternion.Inverse(rotation) * _vDirection;
-
-        public Vector3 TransformVector(Vector3 _vVector)
-        {
-            Vector3 l_vInParent = localRotation * Vector3.Scale(localScale, _vVector);
-            return m_oParent == null ? l_vInParent : m_oParent.TransformVector(l_vInParent);
-        }
-
-        public Vector3 InverseTransformVector(Vector3 _vVector)
-        {
-            Vector3 l_vInParent = m_oParent == null ? _vVector : m_oParent.InverseTransformVector(_vVector);
-            return divide(Quaternion.Inverse(localRotation) * l_vInParent, localScale);
-        }
-
-        public void Translate(Vector3 _vTranslation, Space _eRelativeTo = Space.Self)
-        {
-            position += _eRelativeTo == Space.World ? _vTranslation : TransformDirection(_vTranslation);
-        }
-
-        public void Translate(float _fX, float _fY, float _fZ, Space _eRelativeTo = Space.Self) => Translate(new Vector3(_fX, _fY, _fZ), _eRelativeTo);
-
-        public void Translate(Vector3 _vTranslation, Transform _oRelativeTo)
-        {
-            position += _oRelativeTo == null ? _vTranslation : _oRelativeTo.TransformDirection(_vTranslation);
-        }
-
-        public void Rotate(Vector3 _vEulers, Space _eRelativeTo = Space.Self)
-        {
-            Quaternion l_qRotation = Quaternion.Euler(_vEulers);
-            if (_eRelativeTo == Space.Self)
-            {
-                localRotation = localRotation * l_qRotation;
-            }
-            else
-            {
-                rotation = l_qRotation * rotation;
-            }
-        }
-
-        public void Rotate(float _fX, float _fY, float _fZ, Space _eRelativeTo = Space.Self) => Rotate(new Vector3(_fX, _fY, _fZ), _eRelativeTo);
-
-        public void Rotate(Vector3 _vAxis, float _fAngle, Space _eRelativeTo = Space.Self)
-        {
-            Vector3 l_vAxis = _eRelativeTo == Space.Self ? TransformDirection(_vAxis) : _vAxis;
-            rotation = Quaternion.AngleAxis(_fAngle, l_vAxis) * rotation;
-        }
-
-        public void RotateAround(Vector3 _vPoint, Vector3 _vAxis, float _fAngle)
-        {
-            Quaternion l_qRotation = Quaternion.AngleAxis(_fAngle, _vAxis);
-            position = _vPoint + l_qRotation * (position - _vPoint);
-            rotation = l_qRotation * rotation;
         }
 
         public void LookAt(Vector3 _vWorldPosition, Vector3 _vWorldUp)
@@ -181,7 +108,6 @@ namespace UnityEngine
         }
 
         public void LookAt(Vector3 _vWorldPosition) => LookAt(_vWorldPosition, Vector3.up);
-        public void LookAt(Transform _oTarget) => LookAt(_oTarget.position, Vector3.up);
         public void LookAt(Transform _oTarget, Vector3 _vWorldUp) => LookAt(_oTarget.position, _vWorldUp);
 
         // Hierarchy
@@ -266,7 +192,7 @@ namespace UnityEngine
         {
             if (_iIndex < 0 || _iIndex >= m_aoChildren.Count)
             {
-                throw new UnityException("Transform child out of bounds");
+                throw new UnityException("GetChild: no child " + _iIndex + " under " + name);
             }
             return m_aoChildren[_iIndex];
         }
@@ -298,8 +224,6 @@ namespace UnityEngine
             return l_oCurrent;
         }
 
-        public Transform FindChild(string _sPath) => Find(_sPath);
-
         public bool IsChildOf(Transform _oParent)
         {
             for (Transform l_oCurrent = this; l_oCurrent != null; l_oCurrent = l_oCurrent.m_oParent)
@@ -310,14 +234,6 @@ namespace UnityEngine
                 }
             }
             return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform l_oChild in m_aoChildren.ToArray())
-            {
-                l_oChild.SetParent(null, true);
-            }
         }
 
         List<Transform> siblings => m_oParent != null ? m_oParent.m_aoChildren : EngineLoop.rootTransforms();

@@ -1,13 +1,12 @@
 // Stand-in for UnityEngine.Quaternion: rotations (Unity's Z-X-Y Euler order), computed for real.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion>
     {
-        public const float kEpsilon = 1E-06f;
+        private const float EPSILON = 1e-6f;
         public float x;
         public float y;
         public float z;
@@ -39,8 +38,6 @@ namespace UnityEngine
             }
             set { this = Euler(value); }
         }
-
-        public Quaternion normalized => Normalize(this);
 
         private static float wrap(float _fAngle)
         {
@@ -118,7 +115,7 @@ namespace UnityEngine
             if (l_fDot < -0.999999f)
             {
                 Vector3 l_vAxis = Vector3.Cross(Vector3.right, l_vFrom);
-                if (l_vAxis.sqrMagnitude < 1E-06f) l_vAxis = Vector3.Cross(Vector3.up, l_vFrom);
+                if (l_vAxis.sqrMagnitude < 1e-6f) l_vAxis = Vector3.Cross(Vector3.up, l_vFrom);
                 return AngleAxis(180f, l_vAxis);
             }
             Vector3 l_vCross = Vector3.Cross(l_vFrom, l_vTo);
@@ -133,12 +130,6 @@ namespace UnityEngine
         }
 
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float l_fDot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return l_fDot > 1f - kEpsilon ? 0f : (float)Math.Acos(l_fDot) * 2f * Mathf.Rad2Deg;
-        }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
             => new Quaternion(
@@ -159,12 +150,12 @@ namespace UnityEngine
                 (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
         }
 
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 1f - kEpsilon;
+        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 1f - EPSILON;
         public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
 
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
         public override bool Equals(object other) => other is Quaternion l_q && Equals(l_q);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
+        public override int GetHashCode() => unchecked(((x.GetHashCode() * 31 + y.GetHashCode()) * 31 + z.GetHashCode()) * 31 + w.GetHashCode());
+        public override string ToString() => FormattableString.Invariant($"({x}, {y}, {z}, {w})");
     }
 }

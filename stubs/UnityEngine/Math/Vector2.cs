@@ -7,17 +7,11 @@ namespace UnityEngine
     [Serializable]
     public struct Vector2 : IEquatable<Vector2>
     {
-        public const float kEpsilon = 1E-05f;
+        private const float EPSILON = 1e-5f;
         public float x;
         public float y;
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-
-        public float this[int index]
-        {
-            get { switch (index) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException("Invalid Vector2 index!"); } }
-            set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException("Invalid Vector2 index!"); } }
-        }
 
         public static Vector2 zero => new Vector2(0f, 0f);
         public static Vector2 one => new Vector2(1f, 1f);
@@ -37,11 +31,10 @@ namespace UnityEngine
         public void Normalize()
         {
             float l_fMag = magnitude;
-            if (l_fMag > kEpsilon) this = this / l_fMag;
+            if (l_fMag > EPSILON) this = this / l_fMag;
             else this = zero;
         }
 
-        public void Set(float newX, float newY) { x = newX; y = newY; }
         public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
 
         public static float Dot(Vector2 lhs, Vector2 rhs) => lhs.x * rhs.x + lhs.y * rhs.y;
@@ -57,7 +50,7 @@ namespace UnityEngine
         public static float Angle(Vector2 from, Vector2 to)
         {
             float l_fDenominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (l_fDenominator < 1E-15f) return 0f;
+            if (l_fDenominator < 1e-15f) return 0f;
             float l_fDot = Mathf.Clamp(Dot(from, to) / l_fDenominator, -1f, 1f);
             return (float)Math.Acos(l_fDot) * Mathf.Rad2Deg;
         }
@@ -67,20 +60,18 @@ namespace UnityEngine
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-        public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
         public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-        public static bool operator ==(Vector2 lhs, Vector2 rhs) => (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
+        public static bool operator ==(Vector2 lhs, Vector2 rhs) => (lhs - rhs).sqrMagnitude < EPSILON * EPSILON;
         public static bool operator !=(Vector2 lhs, Vector2 rhs) => !(lhs == rhs);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
 
         public bool Equals(Vector2 other) => x == other.x && y == other.y;
         public override bool Equals(object other) => other is Vector2 l_v && Equals(l_v);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
-        public override string ToString() => ToString("F2");
-        public string ToString(string format) => string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x.ToString(format, CultureInfo.InvariantCulture), y.ToString(format, CultureInfo.InvariantCulture));
+        public override int GetHashCode() => unchecked(x.GetHashCode() * 31 + y.GetHashCode());
+        public override string ToString() => FormattableString.Invariant($"({x}, {y})");
     }
 }

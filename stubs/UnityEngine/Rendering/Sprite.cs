@@ -39,8 +39,6 @@ namespace UnityEngine
             return l_oSprite;
         }
 
-        public void setSecondaryTextures(params SecondarySpriteTexture[] _aoTextures) { m_aoSecondary = _aoTextures ?? new SecondarySpriteTexture[0]; }
-
         public int GetSecondaryTextures(SecondarySpriteTexture[] _aoTextures)
         {
             int l_iCount = System.Math.Min(_aoTextures.Length, m_aoSecondary.Length);
@@ -51,15 +49,7 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        private Vector2 m_vSize;
         public Sprite sprite;
-        public Color color = Color.white;
-
-        public Vector2 size
-        {
-            get => sprite != null ? (Vector2)sprite.bounds.size : m_vSize;
-            set => m_vSize = value;
-        }
 
         protected override Bounds getLocalBounds()
         {

@@ -6,26 +6,14 @@ using System.Linq;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
-
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-        public LoadSceneParameters(LoadSceneMode _eMode) { loadSceneMode = _eMode; }
-    }
 
     public struct Scene : IEquatable<Scene>
     {
         internal int m_iHandle;
         internal string m_sName;
 
-        public int handle => m_iHandle;
         public string name => m_sName;
-        public string path => m_sName == null ? null : "Assets/Scenes/" + m_sName + ".unity";
-        public int buildIndex => m_sName == null ? -1 : SceneManager.buildScenes.IndexOf(m_sName);
         public bool isLoaded => IsValid() && (m_iHandle == SceneManager.ms_oDontDestroyScene.m_iHandle || SceneManager.ms_aoScenes.Contains(this));
-        public bool isDirty => false;
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => m_iHandle != 0;
 
         public GameObject[] GetRootGameObjects()
@@ -50,7 +38,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public const string FIRST_SCENE = "Main";
-        public static List<string> buildScenes = new List<string>();
         internal static List<Scene> ms_aoScenes = new List<Scene>();
         internal static Scene ms_oDontDestroyScene = new Scene { m_iHandle = -1, m_sName = "DontDestroyOnLoad" };
         static Scene ms_oActive;
@@ -58,8 +45,6 @@ namespace UnityEngine.SceneManagement
         static List<(string, LoadSceneMode, AsyncOperation)> ms_aoPending = new List<(string, LoadSceneMode, AsyncOperation)>();
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         static SceneManager()
         {
@@ -75,12 +60,9 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => ms_aoScenes.Count;
-        public static int loadedSceneCount => ms_aoScenes.Count;
-        public static int sceneCountInBuildSettings => buildScenes.Count;
         public static Scene GetActiveScene() => ms_oActive;
         public static Scene GetSceneAt(int _iIndex) => ms_aoScenes[_iIndex];
         public static Scene GetSceneByName(string _sName) => ms_aoScenes.FirstOrDefault(s => s.m_sName == _sName);
-        public static Scene GetSceneByBuildIndex(int _iIndex) => ms_aoScenes.FirstOrDefault(s => s.buildIndex == _iIndex && _iIndex >= 0);
 
         public static bool SetActiveScene(Scene _oScene)
         {
@@ -88,20 +70,11 @@ namespace UnityEngine.SceneManagement
             {
                 return false;
             }
-            Scene l_oPrevious = ms_oActive;
             ms_oActive = _oScene;
-            activeSceneChanged?.Invoke(l_oPrevious, _oScene);
             return true;
         }
 
-        static string nameOf(int _iBuildIndex) => _iBuildIndex >= 0 && _iBuildIndex < buildScenes.Count ? buildScenes[_iBuildIndex] : throw new ArgumentException("Scene with build index " + _iBuildIndex + " is not in the build settings");
-
         public static void LoadScene(string _sName) => LoadSceneAsync(_sName, LoadSceneMode.Single);
-        public static void LoadScene(string _sName, LoadSceneMode _eMode) => LoadSceneAsync(_sName, _eMode);
-        public static void LoadScene(int _iBuildIndex) => LoadSceneAsync(nameOf(_iBuildIndex), LoadSceneMode.Single);
-        public static void LoadScene(int _iBuildIndex, LoadSceneMode _eMode) => LoadSceneAsync(nameOf(_iBuildIndex), _eMode);
-        public static AsyncOperation LoadSceneAsync(int _iBuildIndex, LoadSceneMode _eMode = LoadSceneMode.Single) => LoadSceneAsync(nameOf(_iBuildIndex), _eMode);
-        public static AsyncOperation LoadSceneAsync(string _sName, LoadSceneParameters _oParameters) => LoadSceneAsync(_sName, _oParameters.loadSceneMode);
 
         public static AsyncOperation LoadSceneAsync(string _sName, LoadSceneMode _eMode = LoadSceneMode.Single)
         {
@@ -109,10 +82,6 @@ namespace UnityEngine.SceneManagement
             ms_aoPending.Add((System.IO.Path.GetFileNameWithoutExtension(_sName), _eMode, l_oOperation));
             return l_oOperation;
         }
-
-        public static AsyncOperation UnloadSceneAsync(string _sName) => UnloadSceneAsync(GetSceneByName(_sName));
-        public static AsyncOperation UnloadSceneAsync(int _iBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(_iBuildIndex));
-        public static AsyncOperation UnloadSceneAsync(Scene _oScene, UnloadSceneOptions _eOptions) => UnloadSceneAsync(_oScene);
 
         public static AsyncOperation UnloadSceneAsync(Scene _oScene)
         {
@@ -137,7 +106,6 @@ namespace UnityEngine.SceneManagement
                 EngineLoop.destroyNow(l_oRoot);
             }
             ms_aoScenes.Remove(_oScene);
-            sceneUnloaded?.Invoke(_oScene);
         }
 
         internal static int activeHandle => ms_oActive.m_iHandle;
@@ -162,10 +130,7 @@ namespace UnityEngine.SceneManagement
                     }
                     EngineLoop.destroySceneObjects();
                     ms_aoScenes.Add(l_oScene);
-                    Scene l_oPrevious = ms_oActive;
                     ms_oActive = l_oScene;
-                    Time.ms_fLevelLoadTime = Time.time;
-                    activeSceneChanged?.Invoke(l_oPrevious, l_oScene);
                 }
                 else
                 {

@@ -6,24 +6,13 @@ using UnityEngine;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516, BottomLeft = 1025, Bottom = 1026, BottomRight = 1028 }
-
-    public class TMP_TextInfo
-    {
-        public int characterCount;
-        public int lineCount;
-    }
-
     public class TMP_Text : UnityEngine.UI.MaskableGraphic
     {
         private static readonly Regex ms_oTags = new Regex("<[^>]*>");
         private string m_sText = "";
-        private readonly TMP_TextInfo m_oTextInfo = new TMP_TextInfo();
         public float fontSize = 36f;
-        public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
         public bool enableWordWrapping = true;
         public Vector4 margin;
-        public int maxVisibleCharacters = 99999;
 
         public virtual string text
         {
@@ -31,31 +20,13 @@ namespace TMPro
             set { string l_sOld = m_sText; m_sText = value ?? ""; if (l_sOld != m_sText) TMPro_EventManager.TEXT_CHANGED_EVENT.Call(this); }
         }
 
-        public TMP_TextInfo textInfo
-        {
-            get { ForceMeshUpdate(); return m_oTextInfo; }
-        }
-
         public string GetParsedText() { return ms_oTags.Replace(m_sText, ""); }
 
         public void SetText(string _sText) { text = _sText; }
 
-        public void SetText(string _sFormat, float _fArg0, float _fArg1 = 0f, float _fArg2 = 0f)
-        {
-            float[] l_afArgs = { _fArg0, _fArg1, _fArg2 };
-            text = Regex.Replace(_sFormat, @"\{([0-2])(?::(\d+))?\}", l_oMatch =>
-            {
-                float l_fValue = l_afArgs[l_oMatch.Groups[1].Value[0] - '0'];
-                int l_iDecimals = l_oMatch.Groups[2].Success ? int.Parse(l_oMatch.Groups[2].Value) : 0;
-                return l_fValue.ToString("F" + l_iDecimals, CultureInfo.InvariantCulture);
-            });
-        }
-
+        // no mesh is built here: the sizes below are worked out from the text when read
         public void ForceMeshUpdate(bool _bIgnoreActiveState = false, bool _bForceTextReparsing = false)
         {
-            string l_sParsed = GetParsedText();
-            m_oTextInfo.characterCount = l_sParsed.Length;
-            m_oTextInfo.lineCount = l_sParsed.Length == 0 ? 0 : lines(l_sParsed).Length;
         }
 
         private float charWidth => fontSize * 0.5f;

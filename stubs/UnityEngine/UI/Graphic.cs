@@ -3,7 +3,6 @@ namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour
     {
-        public virtual bool IsActive() { return isActiveAndEnabled; }
     }
 }
 
@@ -13,7 +12,6 @@ namespace UnityEngine.UI
     {
         private static Material ms_oDefaultMaterial;
         private Material m_oMaterial;
-        public bool raycastTarget = true;
 
         public virtual Color color { get; set; } = Color.white;
         public virtual Material defaultMaterial => ms_oDefaultMaterial ?? (ms_oDefaultMaterial = new Material(Shader.Find("UI/Default")));
@@ -27,12 +25,8 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         private float m_fFillAmount = 1f;
         public Sprite sprite;
-        public Type type;
-        public bool preserveAspect;
 
         public float fillAmount { get => m_fFillAmount; set => m_fFillAmount = Mathf.Clamp01(value); }
     }

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal, Vertical }
-
         private Vector2 m_vAnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_vAnchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 m_vPivot = new Vector2(0.5f, 0.5f);
@@ -12,11 +10,8 @@ namespace UnityEngine
         private Vector2 m_vAnchoredPosition;
         private float m_fZ;
 
-        public Vector2 anchorMin { get => m_vAnchorMin; set => m_vAnchorMin = value; }
-        public Vector2 anchorMax { get => m_vAnchorMax; set => m_vAnchorMax = value; }
         public Vector2 pivot { get => m_vPivot; set => m_vPivot = value; }
         public Vector2 sizeDelta { get => m_vSizeDelta; set => m_vSizeDelta = value; }
-        public Vector2 anchoredPosition { get => m_vAnchoredPosition; set { m_vAnchoredPosition = value; hasChanged = true; } }
 
         private Rect parentRect => parent is RectTransform l_oParent ? l_oParent.rect : new Rect(0f, 0f, 0f, 0f);
 
@@ -74,24 +69,6 @@ namespace UnityEngine
                 m_vSizeDelta += l_vOffset;
                 m_vAnchoredPosition += Vector2.Scale(l_vOffset, m_vPivot);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis _eAxis, float _fSize)
-        {
-            int i = (int)_eAxis;
-            Vector2 l_vSizeDelta = m_vSizeDelta;
-            l_vSizeDelta[i] = _fSize - parentRect.size[i] * (m_vAnchorMax[i] - m_vAnchorMin[i]);
-            m_vSizeDelta = l_vSizeDelta;
-        }
-
-        public void GetWorldCorners(Vector3[] _avCorners)
-        {
-            Rect l_oRect = rect;
-            _avCorners[0] = new Vector3(l_oRect.xMin, l_oRect.yMin, 0f);
-            _avCorners[1] = new Vector3(l_oRect.xMin, l_oRect.yMax, 0f);
-            _avCorners[2] = new Vector3(l_oRect.xMax, l_oRect.yMax, 0f);
-            _avCorners[3] = new Vector3(l_oRect.xMax, l_oRect.yMin, 0f);
-            for (int i = 0; i < 4; i++) _avCorners[i] = TransformPoint(_avCorners[i]);
         }
     }
 }

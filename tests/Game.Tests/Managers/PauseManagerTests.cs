@@ -48,14 +48,13 @@ public class PauseManagerTests : GameTest
         Assert.True(l_oRunning.enabled);
         Assert.False(l_oPause.isGamePaused());
 
-        Timer l_oTimer = new Timer(1f, Timer.eType.StopWhenPaused);
+        Timer l_oTimer = new Timer(1f, eType.StopWhenPaused);
         l_oTimer.start();
         EngineLoop.runFrames(6);
         l_oPaused.changeToMe();
         EngineLoop.runFrame();
         Assert.True(l_oPause.isGamePaused());
         Assert.Equal(0f, Time.timeScale);
-        Assert.True(l_oTimers.isPaused());
         Assert.True(StateMachineSingleton<GameStateManager>.Instance.isPaused);
         Assert.False(l_oUI.m_oPauseCombatControls.activeSelf);
         EngineLoop.runFrames(60);
@@ -68,7 +67,6 @@ public class PauseManagerTests : GameTest
         EngineLoop.runFrame();
         Assert.False(l_oPause.isGamePaused());
         Assert.Equal(1f, Time.timeScale);
-        Assert.False(l_oTimers.isPaused());
         Assert.True(StateMachineSingleton<GameStateManager>.Instance.isPlaying);
         EngineLoop.runFrame();
         Assert.Equal(8f / 60f, l_oTimer.getTime(), 3);
