@@ -28,11 +28,6 @@ public class CharacterInUI : MonoBehaviour
         return m_oEntity;
     }
 
-    public GameEntity createVisualEntity(GameEntity _oEntity, bool _bHideEntityUI = false)
-    {
-        return createVisualEntity(_oEntity != null ? _oEntity.m_oCharacter : null, _bHideEntityUI);
-    }
-
     public void clear()
     {
         if (m_oEntity != null)
