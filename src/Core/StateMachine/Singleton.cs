@@ -25,8 +25,4 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         SingletonRegistry<T>.register(this);
     }
-
-    public virtual void update()
-    {
-    }
 }
