@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
         public PhysicsMaterial2D sharedMaterial { get; set; }
 

@@ -4,7 +4,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
 
         public override Bounds bounds => sharedMesh == null ? base.bounds : worldBox(sharedMesh.bounds.center, sharedMesh.bounds.size);
     }

@@ -1,13 +1,8 @@
-// Stand-in for UnityEngine.PhysicsMaterial: friction and bounciness settings (state only).
+// Stand-in for UnityEngine.PhysicsMaterial: its friction setting (state only).
 namespace UnityEngine
 {
     public class PhysicsMaterial : Object
     {
         public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
-        public float bounciness { get; set; }
-
-        public PhysicsMaterial() { }
-        public PhysicsMaterial(string name) { this.name = name; }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RaycastHit2D: the result of a 2D query (true when it hit something).
+// Stand-in for UnityEngine.RaycastHit2D: the result of a 2D query.
 namespace UnityEngine
 {
     public struct RaycastHit2D
@@ -7,8 +7,5 @@ namespace UnityEngine
         public Vector2 normal { get; set; }
         public float distance { get; set; }
         public Collider2D collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 }
