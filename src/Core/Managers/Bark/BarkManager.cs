@@ -167,11 +167,23 @@ public class BarkManager : SceneSingleton<BarkManager>
             return;
         }
         bool l_bClose = GameUtils.acceptButtonIgnoringLock();
-        m_aoCurrentPopupsPlaying.RemoveAll(l_oEvent => l_oEvent.m_oBarkerEntity == null || ((l_oEvent.isInteractable() ? l_bClose && l_oEvent.m_fEndTime < Time.time : !l_oEvent.isPlaying()) && showBark(l_oEvent.m_oBarkerEntity, null)));
+        for (int i = m_aoCurrentPopupsPlaying.Count - 1; i >= 0; --i)
+        {
+            BarkEvent l_oEvent = m_aoCurrentPopupsPlaying[i];
+            if (l_oEvent.m_oBarkerEntity == null)
+            {
+                m_aoCurrentPopupsPlaying.RemoveAt(i);
+            }
+            else if (l_oEvent.isInteractable() ? l_bClose && l_oEvent.m_fEndTime < Time.time : !l_oEvent.isPlaying())
+            {
+                showBark(l_oEvent.m_oBarkerEntity, null);
+                m_aoCurrentPopupsPlaying.RemoveAt(i);
+            }
+        }
     }
 
     // The barker's pop-up shows the text while the bark plays; null hides it
-    private static bool showBark(GameEntity _oBarker, string _sText)
+    private static void showBark(GameEntity _oBarker, string _sText)
     {
         Transform l_oPopUp = _oBarker.m_oElementUI != null ? _oBarker.m_oElementUI.m_oBarksPopUp : null;
         if (l_oPopUp != null)
@@ -183,6 +195,5 @@ public class BarkManager : SceneSingleton<BarkManager>
             }
             l_oPopUp.gameObject.SetActive(_sText != null);
         }
-        return true;
     }
 }
