@@ -35,6 +35,28 @@ public class HubTests : GameTest
         Assert.Empty(EngineLoop.exceptions);
     }
 
+    [Fact]
+    public void aLaterVisitWithTheFirstVisitSeenReachesTheTowerAndItsStartButtonStartsARun()
+    {
+        HubScene.boot(() =>
+        {
+            HubScene.crystalPrefab();
+            HubScene.heroPrefab("warrior", (eAdventurerClass)1);
+        });
+        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        DataManager.SaveDataProgression.m_asCinematicsInGameDone.Add("first_visit");
+        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
+        FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
+        HubScene.towerCinematic(l_oTower, l_oFormation.GetComponent<State>());
+        l_oTower.transform.parent.gameObject.SetActive(true);
+        Assert.True(HubScene.runUntil(() => l_oFormation.isEnabledAndRunning(), 200));
+
+        HubScene.click((CursorTarget)HubScene.get(l_oTower, "m_oStartRunButton"));
+        Assert.True(l_oStartRun.enabled);
+        Assert.True(JsonUtility.FromJson<SaveDataRun>(File.ReadAllText(DataManager.getSavePath(DataManager.RUN_FILE))).m_bRunStarted);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
     // A hero of the tower's spot: where it stands when not in the party
     private static AdventurerHUBPositionComponent towerSpot(HubScreenState _oTower, GameEntity _oPrefab, float _fX)
     {

@@ -42,7 +42,11 @@ public class PlayInGameCinematicState : SequencedState
 
     public override void activate(bool _bActivateChildren = true)
     {
-        activateNextCinematic();
+        if (!activateNextCinematic())
+        {
+            m_oTransitionTo.changeToMe();
+            return;
+        }
         base.activate(_bActivateChildren);
     }
 
