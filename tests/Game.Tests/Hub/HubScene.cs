@@ -233,7 +233,7 @@ public static class HubScene
     }
 
     // The tower opens with its in-game cinematics (fading its heroes in), then goes to _oNext; counted by the cinematics parent
-    public static void towerCinematic(HubScreenState _oTower, State _oNext)
+    public static PlayInGameCinematicState towerCinematic(HubScreenState _oTower, State _oNext)
     {
         fadeManager();
         PlayInGameCinematicState l_oCinematics = add<PlayInGameCinematicState>("cinematics", _oTower);
@@ -242,6 +242,7 @@ public static class HubScene
         cinematic("first_visit", l_oCinematics);
         GameTest.set(l_oCinematics, "m_oTransitionTo", _oNext);
         GameTest.set(_oTower, "m_oCinematicsParent", l_oCinematics.transform);
+        return l_oCinematics;
     }
 
     public static FadeManager fadeManager()

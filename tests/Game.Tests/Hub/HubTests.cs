@@ -57,6 +57,29 @@ public class HubTests : GameTest
         Assert.Empty(EngineLoop.exceptions);
     }
 
+    [Fact]
+    public void theNewCinematicsOfAVisitPlayAndThenTheTowerIsReachedThoughTheLastOneWasSeen()
+    {
+        HubScene.boot(() =>
+        {
+            HubScene.crystalPrefab();
+            HubScene.heroPrefab("warrior", (eAdventurerClass)1);
+        });
+        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        DataManager.SaveDataProgression.m_asCinematicsInGameDone.Add("xander_speaks");
+        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
+        FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
+        PlayInGameCinematicState l_oCinematics = HubScene.towerCinematic(l_oTower, l_oFormation.GetComponent<State>());
+        HubScene.cinematic("ayanur_arrives", l_oCinematics);
+        HubScene.cinematic("xander_speaks", l_oCinematics);
+        l_oTower.transform.parent.gameObject.SetActive(true);
+        Assert.True(HubScene.runUntil(() => l_oFormation.isEnabledAndRunning(), 600));
+
+        HubScene.click((CursorTarget)HubScene.get(l_oTower, "m_oStartRunButton"));
+        Assert.Equal(new[] { "xander_speaks", "first_visit", "ayanur_arrives" }, DataManager.SaveDataProgression.m_asCinematicsInGameDone);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
     // A hero of the tower's spot: where it stands when not in the party
     private static AdventurerHUBPositionComponent towerSpot(HubScreenState _oTower, GameEntity _oPrefab, float _fX)
     {

@@ -59,8 +59,7 @@ public class PlayInGameCinematicState : SequencedState
             // New state has been activate thus update called through activate
             base.activate();
         }
-        else if (m_aoPlayedCinematics.isNullOrEmpty()
-            || m_aoPlayedCinematics[m_aoPlayedCinematics.Count - 1] == m_aoInGameCinematics[m_aoInGameCinematics.Length - 1])
+        else
         {
             m_oTransitionTo.changeToMe();
         }
