@@ -88,6 +88,12 @@ public class GameCommon : SceneSingleton<GameCommon>
         {
             CurrentRun.addMaterials(l_eItem, l_oActs.getInitialResources(l_eItem) + l_iExtra, false);
         }
+        List<(eArc, eArcTriggerEvent)> l_aoArcs = SceneSingleton<GameplayManager>.Instance.m_aoArcsToTriggerOnStartNewRun;
+        foreach ((eArc l_eArc, eArcTriggerEvent l_eEvent) in l_aoArcs)
+        {
+            DataManager.SaveDataRun.m_aoArcTriggersThisRun.addArcTrigger(l_eArc, l_eEvent);
+        }
+        l_aoArcs.Clear();
         DataManager.SaveDataRun.m_bRunStarted = true;
         SceneSingleton<RiftAnalytics.AnalyticsManager>.Instance.handleRiftEvent(new start_run(true));
         SceneSingleton<DataManager>.Instance.saveGame(false, true, true);

@@ -80,6 +80,32 @@ public class HubTests : GameTest
         Assert.Empty(EngineLoop.exceptions);
     }
 
+    [Fact]
+    public void anArcQueuedByATowerCinematicForTheNextRunIsTriggeredInTheRunStarted()
+    {
+        HubScene.boot(() =>
+        {
+            HubScene.crystalPrefab();
+            HubScene.heroPrefab("warrior", (eAdventurerClass)1);
+        });
+        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
+        FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
+        PlayInGameCinematicState l_oCinematics = HubScene.towerCinematic(l_oTower, l_oFormation.GetComponent<State>());
+        TriggerCinematicAct l_oArc = l_oCinematics.GetComponentInChildren<InGameCinematic>(true).gameObject.AddComponent<TriggerCinematicAct>();
+        set(l_oArc, "m_eArc", (eArc)2);
+        set(l_oArc, "m_eArcTriggerEvent", eArcTriggerEvent.onWin);
+        set(l_oArc, "m_eTrigger", TriggerCinematicAct.Trigger.OnStartNewRun);
+        l_oTower.transform.parent.gameObject.SetActive(true);
+        Assert.True(HubScene.runUntil(() => l_oFormation.isEnabledAndRunning(), 200));
+
+        HubScene.click((CursorTarget)HubScene.get(l_oTower, "m_oStartRunButton"));
+        SaveDataRun l_oRun = JsonUtility.FromJson<SaveDataRun>(File.ReadAllText(DataManager.getSavePath(DataManager.RUN_FILE)));
+        Assert.Equal(1, l_oRun.m_aoArcTriggersThisRun.getArcEventTriggeredTimes((eArc)2, eActs.First, eArcTriggerEvent.onWin));
+        Assert.Empty(SceneSingleton<GameplayManager>.Instance.m_aoArcsToTriggerOnStartNewRun);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
     // A hero of the tower's spot: where it stands when not in the party
     private static AdventurerHUBPositionComponent towerSpot(HubScreenState _oTower, GameEntity _oPrefab, float _fX)
     {
