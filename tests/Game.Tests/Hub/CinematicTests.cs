@@ -43,8 +43,8 @@ public class CinematicTests : GameTest
         Assert.Empty(EngineLoop.exceptions);
     }
 
-    [Fact]
-    public void theIntroCinematicPlaysOnceIsCountedAndHoldingAKeySkipsItToTheNextState()
+    // The intro scene: the intro (one fragment of the given length), the analytics consent, then the main menu
+    private static (CinematicFragment, State) introScene(float _fDuration)
     {
         HubScene.boot();
         CinematicManager l_oManager = HubScene.add<CinematicManager>("cinematics", null, false);
@@ -56,10 +56,9 @@ public class CinematicTests : GameTest
         set(l_oIntro, "m_eCinematicGroup", eCinematicGroup.Intro);
         set(l_oIntro, "m_eCinematicType", eCinematic.StartAct1);
         CinematicFragment l_oFragment = HubScene.add<CinematicFragment>("fragment", l_oIntro, false);
-        set(l_oFragment, "m_fDuration", 30f);
+        set(l_oFragment, "m_fDuration", _fDuration);
         l_oManager.gameObject.SetActive(true);
 
-        // The intro scene: the intro, the analytics consent, then the main menu
         StateMachine l_oScene = HubScene.add<StateMachine>("introScene", null, false);
         UpdateIntroCinematic l_oIntroState = HubScene.add<UpdateIntroCinematic>("intro", l_oScene);
         State l_oConsent = HubScene.add<State>("consent", l_oScene);
@@ -73,17 +72,33 @@ public class CinematicTests : GameTest
         l_oAnalyticsConsent.m_oNextState = l_oMainMenu;
         HubScene.add<RiftAnalytics.AnalyticsManager>("analytics", null, false);
         l_oScene.gameObject.SetActive(true);
+        return (l_oFragment, l_oMainMenu);
+    }
 
+    [Fact]
+    public void theIntroCinematicPlaysOnceIsCountedAndHoldingAKeySkipsItToTheNextState()
+    {
+        (CinematicFragment l_oFragment, State l_oMainMenu) = introScene(30f);
         EngineLoop.runFrames(10);
         Assert.True(l_oFragment.gameObject.activeSelf);
-        Assert.Equal(1, l_oManager.getCinematicTypeTimesPlayed(eCinematic.StartAct1));
-        Assert.False(l_oIntro.canBeShown());
+        Assert.Equal(1, SceneSingleton<CinematicManager>.Instance.getCinematicTypeTimesPlayed(eCinematic.StartAct1));
+        Assert.False(l_oFragment.GetComponentInParent<SingleCinematic>().canBeShown());
 
         Assert.True(HubScene.runUntil(() =>
         {
             EngineLoop.hold("Space");
             return l_oMainMenu.enabled;
         }, 60));
+        Assert.False(l_oFragment.gameObject.activeSelf);
+        Assert.True(DataManager.SaveDataOptions.m_bSendAnalyticsData);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void theIntroWatchedToItsEndHandsOnToTheConsentThenTheMainMenu()
+    {
+        (CinematicFragment l_oFragment, State l_oMainMenu) = introScene(0.5f);
+        Assert.True(HubScene.runUntil(() => l_oMainMenu.enabled, 300));
         Assert.False(l_oFragment.gameObject.activeSelf);
         Assert.True(DataManager.SaveDataOptions.m_bSendAnalyticsData);
         Assert.Empty(EngineLoop.exceptions);

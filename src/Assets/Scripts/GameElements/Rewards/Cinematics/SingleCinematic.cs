@@ -56,6 +56,7 @@ public class SingleCinematic : Cinematic
             m_bIsPlaying = false;
             m_aoCinematicFragment[^1].disappear();
             CinematicManager.Instance.endCinematic();
+            CinematicManager.Instance.onEndCinematic();
         }
 
     }
