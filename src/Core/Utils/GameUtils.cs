@@ -19,7 +19,7 @@ public static class GameUtils
         public Transform m_oTransform;
     }
 
-    private static readonly string[] ms_asPreGameScenes = { "Boot", "Splash", "Loading", "MainMenu", "Intro" };
+    private static readonly string[] ms_asPreGameScenes = { "intro_scene" };
 
     // lists and lambdas
     public static List<T> mixWithLamba<T>(IEnumerable<T> _aoList, Func<T, bool> _oCondition)

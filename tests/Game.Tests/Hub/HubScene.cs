@@ -29,11 +29,11 @@ public static class HubScene
         return l_oObject;
     }
 
-    // The main menu scene after boot: the kept managers with an empty save, the cursor and the HUD
+    // The intro scene (intro, consent and the main menu hub) after boot: the kept managers with an empty save, the cursor and the HUD
     // _oContent fills the content (its prefabs) before the save is loaded
     public static void boot(System.Action _oContent = null)
     {
-        UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+        UnityEngine.SceneManagement.SceneManager.LoadScene("intro_scene");
         EngineLoop.runFrame();
         GameObject l_oSystem = new GameObject("SystemManager");
         l_oSystem.SetActive(false);

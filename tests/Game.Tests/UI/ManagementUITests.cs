@@ -48,7 +48,7 @@ public class ManagementUITests : GameTest
 
         Object.DontDestroyOnLoad(l_oManagers);
         Object.DontDestroyOnLoad(l_oHud);
-        SceneManager.LoadScene("MainMenu");
+        SceneManager.LoadScene("intro_scene");
         EngineLoop.runFrame();
         l_oGameplay.setGameLocation(eGameLocation.MainMenu);
         l_oUI.updateTexts();
