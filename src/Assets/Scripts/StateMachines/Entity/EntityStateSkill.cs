@@ -40,6 +40,11 @@ public class EntityStateSkill : EntityBehavior
         if (l_bAlive && l_aoLeft.Count == 0 && _oE.m_oMachine.isActive(EMachine.Skill))
         {
             _oE.m_oMachine.setState(EMachine.Idle);
+            Team l_oTeam = StateMachineSingleton<CombatManager>.Instance.getCurrentTeam();
+            if (l_oTeam != null && l_oTeam.getSelectedActor() == _oE)
+            {
+                l_oTeam.setCharacterUnselected(false, true, true);
+            }
         }
     }
 }
