@@ -303,7 +303,16 @@ public class CombatScene
             GameTest.set(l_oUI, l_oPool.Item1, l_oUIPool);
         }
         GameTest.set(l_oUI, "m_oInterruptionWarning", template<UIInterruptionAttack>(l_oUI.gameObject, "InterruptionWarning").gameObject);
+        l_oUI.m_oRangeOnMouseOver = template<RangeUI>(l_oUI.gameObject, "RangeOnMouseOver").gameObject;
         fill(l_oUI, l_oUI.transform, 2);
+        foreach (ActionUI l_oAction in l_oUI.GetComponentsInChildren<ActionUI>(true))
+        {
+            l_oAction.gameObject.AddComponent<CursorTarget>().m_goSelectableTarget = l_oAction.gameObject;
+        }
+        foreach (ActionInfoPopUpUI l_oInfo in l_oUI.GetComponentsInChildren<ActionInfoPopUpUI>(true))
+        {
+            fill(l_oInfo, l_oInfo.transform);
+        }
         l_oUI.m_fAIWaitingTime = 0.5f;
         fill(l_oManagers.GetComponent<WeatherManager>(), l_oManagers.transform);
         DamageManager l_oDamage = l_oManagers.GetComponent<DamageManager>();
@@ -331,7 +340,10 @@ public class CombatScene
         GameTest.set(l_oManagers.GetComponent<DialogueManager>(), "m_oDialogueCanvas", l_oManagers.AddComponent<Canvas>());
         GameTest.set(l_oManagers.GetComponent<DialogueManager>(), "m_oVisual", child(l_oManagers, "DialogueVisual"));
         l_oManagers.AddComponent<UnityEngine.EventSystems.EventSystem>();
-        l_oManagers.GetComponent<PopUpManager>().m_oPopupContainerTemplate = template<PopupContainers>(l_oManagers, "PopupContainer");
+        PopUpManager l_oPopUps = l_oManagers.GetComponent<PopUpManager>();
+        l_oPopUps.m_oPopupContainerTemplate = template<PopupContainers>(l_oManagers, "PopupContainer");
+        l_oPopUps.m_oPopClickFX = template<NumbersUI>(l_oManagers, "PopClickFX");
+        l_oPopUps.m_oPopSpecialClickFX = template<NumbersUI>(l_oManagers, "PopSpecialClickFX");
         DialogueManager l_oDialogues = l_oManagers.GetComponent<DialogueManager>();
         l_oDialogues.m_oDialoguePopupsContainer = child(l_oManagers, "DialoguePopups").transform;
         DialoguePositioner l_oPositioner = add<DialoguePositioner>(l_oManagers, "DialoguePositioner");

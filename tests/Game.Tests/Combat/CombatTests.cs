@@ -139,4 +139,47 @@ public class CombatTests : GameTest
         Assert.Contains(36f - l_oFighter.m_oCombat.m_fCurrentLife - l_oArcher.m_oCombat.m_fCurrentLife, new[] { 3f, 5f });
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void aHeroWithAPLeftActsAgainAfterASkillAndAfterCancellingOne()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        l_oScene.start();
+        CombatManager l_oCombat = l_oScene.m_oCombat;
+        GameEntity l_oFighter = l_oCombat.getCurrentTeam().getSelectedActor(), l_oBandit = l_oCombat.getAllEnemies()[0];
+        // The slash picked and cancelled, then two slashes (6 each) on the bandit's 10 life with the fighter's 2 AP
+        EngineLoop.hold("UINum2");
+        EngineLoop.runFrames(3);
+        EngineLoop.hold("UICancel");
+        EngineLoop.runFrames(30);
+        attack(l_oScene, l_oBandit);
+        attack(l_oScene, l_oBandit);
+        Assert.False(l_oBandit.m_oCombat.isAlive());
+        Assert.Equal(0, l_oFighter.m_oCombat.getActionPointsLeft());
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void aSkillWithTooFewAPAndATargetOutOfRangeAreRefusedAndChangeNothing()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        ((Skill)l_oScene.m_oHeroPrefab.m_oSkills.m_aoInitialSkills.getRewards()[0]).m_iActionPoints = 3;
+        // The fighter's slash costs more than its 2 AP; the bandit stands beyond the archer's range of 10
+        l_oScene.m_oSubScene.m_oEnemiesTransform.GetChild(0).position = new Vector3(0f, 0f, 14f);
+        l_oScene.start();
+        CombatManager l_oCombat = l_oScene.m_oCombat;
+        GameEntity l_oFighter = l_oCombat.getAllAllies()[1], l_oArcher = l_oCombat.getAllAllies()[2], l_oBandit = l_oCombat.getAllEnemies()[0];
+        EngineLoop.hold("UINum2");
+        EngineLoop.runFrames(3);
+        Assert.True(l_oFighter.m_oMachine.isActive(EMachine.Plan));
+
+        l_oScene.pointAt(l_oArcher);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(3);
+        attack(l_oScene, l_oBandit);
+        Assert.Equal(10f, l_oBandit.m_oCombat.m_fCurrentLife);
+        Assert.Equal(2, l_oArcher.m_oCombat.getActionPointsLeft());
+        Assert.Equal(2, l_oFighter.m_oCombat.getActionPointsLeft());
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }
