@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -54,15 +55,17 @@ public class CombatTests : GameTest
         Assert.True(l_oScene.m_oDialogueCombat.transform.parent.Find("NodeEnd").GetComponent<State>().enabled);
         Assert.Empty(EngineLoop.exceptions);
 
-        // Played back: the node's scene again, its replay manager set to reproduce what end_combat recorded on the recorded seed
+        // Played back: the node's scene again (on another node seed), its replay manager set to reproduce, holding the seed and
+        // actions the end of combat handed to this one
         int l_iSeed = RiftAnalytics.CombatReplayManager.Instance.Seed;
         RiftAnalytics.Action[] l_aoActions = RiftAnalytics.CombatReplayManager.Instance.Actions;
-        float l_fHeroesLife = l_oArcher.m_oCombat.m_fCurrentLife + l_oFighter.m_oCombat.m_fCurrentLife;
+        float[] l_afLives = l_oCombat.getAllEntities().Select(e => e.m_oCombat.m_fCurrentLife).ToArray();
         Assert.NotEmpty(l_aoActions);
         EngineLoop.reset();
         l_oScene = CombatScene.build(77);
         set(RiftAnalytics.CombatReplayManager.Instance, "m_bReproduceCombat", true);
-        RiftAnalytics.CombatReplayManager.Instance.initializeReplay(l_iSeed, l_aoActions);
+        set(RiftAnalytics.CombatReplayManager.Instance, "m_iSeed", l_iSeed);
+        set(RiftAnalytics.CombatReplayManager.Instance, "m_aoActions", l_aoActions.ToList());
         l_oScene.start();
         Assert.Equal(l_iSeed, RandomUtils.getRandoms()["NODE"].m_iSeed);
         Physics.standInHits.Clear();
@@ -72,7 +75,7 @@ public class CombatTests : GameTest
         l_oCombat = l_oScene.m_oCombat;
         Assert.False(l_oCombat.isInCombat());
         Assert.True(l_oCombat.m_oCombatData.m_bVictoryOrDefeat);
-        Assert.Equal(l_fHeroesLife, l_oCombat.getAllAllies()[1].m_oCombat.m_fCurrentLife + l_oCombat.getAllAllies()[2].m_oCombat.m_fCurrentLife);
+        Assert.Equal(l_afLives, l_oCombat.getAllEntities().Select(e => e.m_oCombat.m_fCurrentLife));
         Assert.Empty(EngineLoop.exceptions);
     }
 

@@ -224,7 +224,7 @@ namespace RiftAnalytics {
 
 		public void startRecording() {
 			if (this.m_bReproduceCombat) {
-				RandomUtils.initializeSeed("NODE", this.m_iSeed);
+				RandomUtils.getRandoms()["NODE"].m_iSeed = this.m_iSeed;
 				return;
 			}
 
