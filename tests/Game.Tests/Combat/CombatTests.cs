@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -54,15 +55,17 @@ public class CombatTests : GameTest
         Assert.True(l_oScene.m_oDialogueCombat.transform.parent.Find("NodeEnd").GetComponent<State>().enabled);
         Assert.Empty(EngineLoop.exceptions);
 
-        // Played back: the node's scene again, its replay manager set to reproduce what end_combat recorded on the recorded seed
+        // Played back: the node's scene again (on another node seed), its replay manager set to reproduce, holding the seed and
+        // actions the end of combat handed to this one
         int l_iSeed = RiftAnalytics.CombatReplayManager.Instance.Seed;
         RiftAnalytics.Action[] l_aoActions = RiftAnalytics.CombatReplayManager.Instance.Actions;
-        float l_fHeroesLife = l_oArcher.m_oCombat.m_fCurrentLife + l_oFighter.m_oCombat.m_fCurrentLife;
+        float[] l_afLives = l_oCombat.getAllEntities().Select(e => e.m_oCombat.m_fCurrentLife).ToArray();
         Assert.NotEmpty(l_aoActions);
         EngineLoop.reset();
         l_oScene = CombatScene.build(77);
         set(RiftAnalytics.CombatReplayManager.Instance, "m_bReproduceCombat", true);
-        RiftAnalytics.CombatReplayManager.Instance.initializeReplay(l_iSeed, l_aoActions);
+        set(RiftAnalytics.CombatReplayManager.Instance, "m_iSeed", l_iSeed);
+        set(RiftAnalytics.CombatReplayManager.Instance, "m_aoActions", l_aoActions.ToList());
         l_oScene.start();
         Assert.Equal(l_iSeed, RandomUtils.getRandoms()["NODE"].m_iSeed);
         Physics.standInHits.Clear();
@@ -72,7 +75,7 @@ public class CombatTests : GameTest
         l_oCombat = l_oScene.m_oCombat;
         Assert.False(l_oCombat.isInCombat());
         Assert.True(l_oCombat.m_oCombatData.m_bVictoryOrDefeat);
-        Assert.Equal(l_fHeroesLife, l_oCombat.getAllAllies()[1].m_oCombat.m_fCurrentLife + l_oCombat.getAllAllies()[2].m_oCombat.m_fCurrentLife);
+        Assert.Equal(l_afLives, l_oCombat.getAllEntities().Select(e => e.m_oCombat.m_fCurrentLife));
         Assert.Empty(EngineLoop.exceptions);
     }
 
@@ -137,6 +140,49 @@ public class CombatTests : GameTest
         Assert.False(l_oCombat.getCurrentTeam().m_oStateInterruption.IsPlayingInterruptionSkill);
         // One hit of the ambush: 3, or 5 on a critical
         Assert.Contains(36f - l_oFighter.m_oCombat.m_fCurrentLife - l_oArcher.m_oCombat.m_fCurrentLife, new[] { 3f, 5f });
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void aHeroWithAPLeftActsAgainAfterASkillAndAfterCancellingOne()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        l_oScene.start();
+        CombatManager l_oCombat = l_oScene.m_oCombat;
+        GameEntity l_oFighter = l_oCombat.getCurrentTeam().getSelectedActor(), l_oBandit = l_oCombat.getAllEnemies()[0];
+        // The slash picked and cancelled, then two slashes (6 each) on the bandit's 10 life with the fighter's 2 AP
+        EngineLoop.hold("UINum2");
+        EngineLoop.runFrames(3);
+        EngineLoop.hold("UICancel");
+        EngineLoop.runFrames(30);
+        attack(l_oScene, l_oBandit);
+        attack(l_oScene, l_oBandit);
+        Assert.False(l_oBandit.m_oCombat.isAlive());
+        Assert.Equal(0, l_oFighter.m_oCombat.getActionPointsLeft());
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void aSkillWithTooFewAPAndATargetOutOfRangeAreRefusedAndChangeNothing()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        ((Skill)l_oScene.m_oHeroPrefab.m_oSkills.m_aoInitialSkills.getRewards()[0]).m_iActionPoints = 3;
+        // The fighter's slash costs more than its 2 AP; the bandit stands beyond the archer's range of 10
+        l_oScene.m_oSubScene.m_oEnemiesTransform.GetChild(0).position = new Vector3(0f, 0f, 14f);
+        l_oScene.start();
+        CombatManager l_oCombat = l_oScene.m_oCombat;
+        GameEntity l_oFighter = l_oCombat.getAllAllies()[1], l_oArcher = l_oCombat.getAllAllies()[2], l_oBandit = l_oCombat.getAllEnemies()[0];
+        EngineLoop.hold("UINum2");
+        EngineLoop.runFrames(3);
+        Assert.True(l_oFighter.m_oMachine.isActive(EMachine.Plan));
+
+        l_oScene.pointAt(l_oArcher);
+        EngineLoop.hold("Mouse0");
+        EngineLoop.runFrames(3);
+        attack(l_oScene, l_oBandit);
+        Assert.Equal(10f, l_oBandit.m_oCombat.m_fCurrentLife);
+        Assert.Equal(2, l_oArcher.m_oCombat.getActionPointsLeft());
+        Assert.Equal(2, l_oFighter.m_oCombat.getActionPointsLeft());
         Assert.Empty(EngineLoop.exceptions);
     }
 }
