@@ -243,8 +243,8 @@ public class UpdateTeamScreenInventory : Behavior
 		}
 		if (_oItemVisual.m_oItem.getSelectionTarget() != eSelectionTarget.NONE)
 		{
-			Singleton<EventManager>.Instance.TriggerEvent("start_inventory_target_selection");
 			this.m_oClickedItem = _oItemVisual;
+			Singleton<EventManager>.Instance.TriggerEvent("start_inventory_target_selection");
 			return;
 		}
 		if (_oItemVisual.m_oItem.m_iType == emItem.EquipmentCache)

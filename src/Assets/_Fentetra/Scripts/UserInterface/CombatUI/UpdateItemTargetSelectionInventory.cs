@@ -35,6 +35,24 @@ public class UpdateItemTargetSelectionInventory : Behavior
     #endregion
 
     #region Main Methods
+    private void OnEnable()
+    {
+        Singleton<EventManager>.Instance.StartListening("start_inventory_target_selection", startTargetSelection);
+    }
+
+    private void OnDisable()
+    {
+        if (Singleton<EventManager>.isNull())
+            return;
+
+        Singleton<EventManager>.Instance.StopListening("start_inventory_target_selection", startTargetSelection);
+    }
+
+    private void startTargetSelection()
+    {
+        m_oState.changeToMe();
+    }
+
     public override void activate()
 	{
 		base.activate();
