@@ -32,11 +32,12 @@ public class LevelUpTests : GameTest
     }
 
     [Fact]
-    public void aTomeLevelUpOffersThreeSkillsARerollOffersAgainAndTheClickedOneIsLearnt()
+    public void aTomeUsedOnAHeroFromTheTeamScreenOffersThreeSkillsARerollOffersAgainAndTheClickedOneIsLearnt()
     {
         managers();
         inactive<CombatUI>();
-        hud().m_oLevelUpSkillsRerollPick3 = button(null, "Reroll");
+        ManagementUI l_oUI = hud();
+        l_oUI.m_oLevelUpSkillsRerollPick3 = button(null, "Reroll");
         SkillProbabilityTable l_oTable = inactive<SkillProbabilityTable>();
         l_oTable.m_aoTableRows = new List<ProbabilityTable.TableRow> { new ProbabilityTable.TableRow { m_f1 = 1f } };
         LevelUpManager l_oLevelUp = new GameObject("LevelUpManager").AddComponent<LevelUpManager>();
@@ -45,13 +46,23 @@ public class LevelUpTests : GameTest
 
         PartyCharacterData l_oHero = PartyCharacterData.createCharacter(hero("hero_fighter", skill("cleave"), skill("parry"), skill("shout"), skill("charge")), true, true);
         DataManager.SaveDataRun.addCharacter(l_oHero);
-        EngineLoop.runFrame();
+        Item l_oTome = inactive<Item>();
+        l_oTome.ID = "skill_tome";
+        l_oTome.m_iType = emItem.SkillTome;
+        set(l_oTome, "m_eSelectionTarget", eSelectionTarget.Adventurer);
+        Object.FindObjectOfType<ContentManager>().m_aoAllItems.Add(l_oTome);
+        GameCommon.CurrentRun.addItem(l_oTome);
+        TeamScreenNS l_oTeam = openTeamScreen(l_oUI);
 
-        // A skill tome used on the hero
-        l_oLevelUp.showPick3Skills(l_oHero);
+        // The tome clicked in the inventory, then the hero
+        click(System.Array.Find(l_oUI.m_oInventoryScreen.getItemsVisuals(), v => v.m_oItem.ID == "skill_tome").m_oCursorTarget, 3);
+        Assert.True(l_oTeam.GetComponentInChildren<UpdateItemTargetSelectionInventory>().m_oState.enabled);
+        clickHero(l_oTeam, l_oHero);
+        Assert.True(l_oLevelUp.isPickingSkill());
+        Assert.DoesNotContain(SceneSingleton<GameCommon>.Instance.getInventory(), i => i.ID == "skill_tome");
         EngineLoop.runFrames(60);
         int l_iRerolls = GameCommon.CurrentRun.m_iRerollsUsed;
-        click(SceneSingleton<ManagementUI>.Instance.m_oLevelUpSkillsRerollPick3);
+        click(l_oUI.m_oLevelUpSkillsRerollPick3);
         Assert.Equal(l_iRerolls + 1, GameCommon.CurrentRun.m_iRerollsUsed);
         EngineLoop.runFrames(60);
         Assert.True(l_oLevelUp.isPickingSkill());
@@ -62,6 +73,7 @@ public class LevelUpTests : GameTest
         Assert.False(l_oLevelUp.isLevelingUp());
         Assert.Equal(new[] { l_sPicked }, l_oHero.m_asLevelUpRewardsObtained);
         Assert.DoesNotContain(l_sPicked, l_oHero.m_asAvailableLevelUpRewards);
+        Assert.True(l_oTeam.GetComponentInChildren<UpdateInventoryIdle>().m_oState.enabled);
         Assert.Empty(EngineLoop.exceptions);
     }
 }
