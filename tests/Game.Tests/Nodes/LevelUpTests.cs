@@ -46,18 +46,13 @@ public class LevelUpTests : GameTest
 
         PartyCharacterData l_oHero = PartyCharacterData.createCharacter(hero("hero_fighter", skill("cleave"), skill("parry"), skill("shout"), skill("charge")), true, true);
         DataManager.SaveDataRun.addCharacter(l_oHero);
-        Item l_oTome = inactive<Item>();
-        l_oTome.ID = "skill_tome";
-        l_oTome.m_iType = emItem.SkillTome;
-        set(l_oTome, "m_eSelectionTarget", eSelectionTarget.Adventurer);
-        Object.FindObjectOfType<ContentManager>().m_aoAllItems.Add(l_oTome);
-        GameCommon.CurrentRun.addItem(l_oTome);
+        inventoryItem("skill_tome", emItem.SkillTome, eSelectionTarget.Adventurer);
         TeamScreenNS l_oTeam = openTeamScreen(l_oUI);
 
         // The tome clicked in the inventory, then the hero
-        click(System.Array.Find(l_oUI.m_oInventoryScreen.getItemsVisuals(), v => v.m_oItem.ID == "skill_tome").m_oCursorTarget, 3);
+        click(inventoryButton("skill_tome"), 3);
         Assert.True(l_oTeam.GetComponentInChildren<UpdateItemTargetSelectionInventory>().m_oState.enabled);
-        clickHero(l_oTeam, l_oHero);
+        clickEntity(l_oTeam, l_oHero);
         Assert.True(l_oLevelUp.isPickingSkill());
         Assert.DoesNotContain(SceneSingleton<GameCommon>.Instance.getInventory(), i => i.ID == "skill_tome");
         EngineLoop.runFrames(60);

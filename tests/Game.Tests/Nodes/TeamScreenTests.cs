@@ -31,18 +31,49 @@ public class TeamScreenTests : GameTest
     {
         PartyCharacterData l_oHero = fighterAndSword();
         TeamScreenNS l_oTeam = openTeamScreen(hud());
-        UpdateTeamScreenInventory l_oItems = SceneSingleton<ManagementUI>.Instance.m_oInventoryScreen;
         Assert.True(l_oTeam.isActiveAndEnabled);
         Assert.Equal(l_oHero, l_oTeam.getSelectedGameEntity().m_oCharacter);
         Assert.True(l_oTeam.GetComponentInChildren<UpdateInventoryIdle>().m_oState.enabled);
-        InventoryItemVisual l_oSwordButton = System.Array.Find(l_oItems.getItemsVisuals(), v => v.m_oItem.ID == "sword");
         Assert.Equal("stick", l_oHero.m_oWeapon.Item.ID);
 
-        click(l_oSwordButton.m_oCursorTarget, 3);
+        click(inventoryButton("sword"), 3);
         Assert.True(l_oTeam.GetComponentInChildren<UpdateInventoryEquipAction>().enabled);
         click(l_oTeam.m_oWeapon.m_oCursorTarget, 3);
         Assert.Equal("sword", l_oHero.m_oWeapon.Item.ID);
         Assert.True(l_oTeam.GetComponentInChildren<UpdateInventoryIdle>().m_oState.enabled);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void anUpgradeStoneClickedThenAnInventoryWeaponUpgradesItAndIsUsed()
+    {
+        fighterAndSword();
+        inventoryItem("upgrade_stone", emItem.UpgradeStone, eSelectionTarget.Equipment);
+        TeamScreenNS l_oTeam = openTeamScreen(hud());
+
+        click(inventoryButton("upgrade_stone"), 3);
+        click(inventoryButton("sword"), 3);
+        Item l_oSword = SceneSingleton<GameCommon>.Instance.getInventory().Find(i => i.ID == "sword");
+        Assert.Equal(1, GameCommon.CurrentRun.getTimesUpgraded(l_oSword));
+        Assert.DoesNotContain(SceneSingleton<GameCommon>.Instance.getInventory(), i => i.ID == "upgrade_stone");
+        Assert.False(l_oTeam.GetComponentInChildren<UpdateItemTargetSelectionInventory>().m_oState.enabled);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void anElixirClickedThenTheCrystalWhichCannotTakeItIsRefusedAndKept()
+    {
+        fighterAndSword();
+        PartyCharacterData l_oCrystal = PartyCharacterData.createCharacter(crystal(), true, true);
+        DataManager.SaveDataRun.addCharacter(l_oCrystal);
+        inventoryItem("skill_elixir", emItem.SkillElixir, eSelectionTarget.Adventurer);
+        TeamScreenNS l_oTeam = openTeamScreen(hud());
+
+        click(inventoryButton("skill_elixir"), 3);
+        clickEntity(l_oTeam, l_oCrystal);
+        Assert.Single(CursorManager.Instance.GetComponentsInChildren<NumbersUI>(true));
+        Assert.Contains(SceneSingleton<GameCommon>.Instance.getInventory(), i => i.ID == "skill_elixir");
+        Assert.True(l_oTeam.GetComponentInChildren<UpdateItemTargetSelectionInventory>().m_oState.enabled);
         Assert.Empty(EngineLoop.exceptions);
     }
 }
