@@ -1,4 +1,4 @@
-// Stand-in for Rewired.ReInput (Rewired): one player; the last active controller is the keyboard or the mouse, from the names the host holds (UnityEngine.Input).
+// Stand-in for Rewired.ReInput (Rewired): one player; the last active controller is the keyboard, the mouse or a joystick (a held JoystickButtonN), from the names the host holds (UnityEngine.Input).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,8 +34,9 @@ namespace Rewired
                         continue;
                     if (l_sKey.StartsWith("Mouse"))
                         return m_eLastActive = ControllerType.Mouse;
-                    if (!l_sKey.StartsWith("Joystick"))
-                        l_bKeyboard = true;
+                    if (l_sKey.StartsWith("Joystick"))
+                        return m_eLastActive = ControllerType.Joystick;
+                    l_bKeyboard = true;
                 }
                 if (l_bKeyboard)
                     m_eLastActive = ControllerType.Keyboard;
