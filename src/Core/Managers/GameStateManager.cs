@@ -17,6 +17,15 @@ public class GameStateManager : StateMachineSingleton<GameStateManager>
         get { return !isPaused; }
     }
 
+    public override void activate(bool _bActivateChildren = true)
+    {
+        base.activate(_bActivateChildren);
+        if (!SceneSingleton<MenuManager>.isNull())
+        {
+            SceneSingleton<MenuManager>.Instance.initialize();
+        }
+    }
+
     public void toPlaying()
     {
         if (m_oPlayingState != null && !m_oPlayingState.isActiveAndEnabled)

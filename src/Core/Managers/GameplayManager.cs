@@ -143,7 +143,15 @@ public class GameplayManager : SceneSingleton<GameplayManager>
             DataManager.SaveDataRun.m_bInMapOrNode = true;
         }
         MapManager l_oMap = StateMachineSingleton<MapManager>.Instance;
-        if (l_oMap != null)
+        if (l_oMap != null && m_bExitRun)
+        {
+            l_oMap.toSaveAndExitState();
+        }
+        else if (l_oMap != null && m_bAbandonRun)
+        {
+            l_oMap.toEndRunState();
+        }
+        else if (l_oMap != null)
         {
             l_oMap.changeToMe();
         }

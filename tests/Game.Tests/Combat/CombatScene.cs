@@ -227,6 +227,7 @@ public class CombatScene
             l_oManagers.AddComponent(l_oType);
         }
         child((Component)null, "Map", false).AddComponent<MapManager>();
+        child((Component)null, "PauseManager").AddComponent<PauseManager>();
         child((Component)null, "Campfire", false).AddComponent<Campfire>();
         child((Component)null, "Achievements", false).AddComponent<AchievementsManager>();
         ActManager l_oActs = l_oManagers.GetComponent<ActManager>();

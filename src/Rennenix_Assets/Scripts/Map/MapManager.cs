@@ -140,6 +140,7 @@ public class MapManager : StateMachineSingleton<MapManager> {
 
 	public override void activate(bool _bActivateChildren = true) {
 		showMaps();
+		StateMachineSingleton<PauseManager>.Instance.enablePause();
 		DataManager.SaveDataRun.m_bInSpecialNode = false;
 
 		for(int i = 0; i < m_aoStatesToReset.Length; i++) {
@@ -1636,6 +1637,7 @@ public class MapManager : StateMachineSingleton<MapManager> {
 	}
 
 	public void toSaveAndExitState() {
+		SceneSingleton<DataManager>.Instance.saveGame(false, false, true);
 		m_oSaveAndExitState.changeToMe(false);
 	}
 	#endregion

@@ -27,6 +27,7 @@ public class PrepareNode : Behavior
     public void prepareNode()
     {
         SceneSingleton<GameplayManager>.Instance.m_bInNodeScene = true;
+        StateMachineSingleton<PauseManager>.Instance.enablePause();
         SceneSingleton<DialogueManager>.Instance.prepareDialogue();
 
         SubScene[] aoSubScenes = FindObjectsByType<SubScene>(FindObjectsInactive.Include, FindObjectsSortMode.None);

@@ -13,6 +13,7 @@ public class PauseManager : StateMachineSingleton<PauseManager>
 		SceneSingleton<CursorManager>.Instance.resetTargets();
 
 		SceneSingleton<PopUpManager>.Instance.hidePopUp();
+		SceneSingleton<ManagementUI>.Instance.m_oPauseScreen.SetActive(true);
 
 		m_bIsGamePaused = true;
 	}
@@ -24,8 +25,19 @@ public class PauseManager : StateMachineSingleton<PauseManager>
 		StateMachineSingleton<GameStateManager>.Instance.toPlaying();
 
 		SceneSingleton<TimerManager>.Instance.unpause();
+		SceneSingleton<ManagementUI>.Instance.m_oPauseScreen.SetActive(false);
 		
 		m_bIsGamePaused = false;
+	}
+
+	public override void update()
+	{
+		base.update();
+
+		if (GameUtils.pauseButton() && canPause() && StateMachineSingleton<GameStateManager>.Instance.isPlaying)
+		{
+			StateMachineSingleton<GameStateManager>.Instance.m_oPausedState.changeToMe();
+		}
 	}
 
 	public void enablePause()
