@@ -9,7 +9,7 @@ using Xunit;
 // (prepare, boss check, end of node), which takes the party back to the map.
 public class NodeTests : GameTest
 {
-    private static void buildNodeScene(Scene _oScene, LoadSceneMode _eMode)
+    internal static void buildNodeScene(Scene _oScene, LoadSceneMode _eMode)
     {
         new GameObject("NodeInfo").AddComponent<NodeInfo>();
         SubScene oSubScene = new GameObject("SubScene").AddComponent<SubScene>();
@@ -68,7 +68,7 @@ public class NodeTests : GameTest
     }
 
     // The game scene with what every node needs from it: the dialogue box, the combat side
-    private static MapScene mainScene()
+    internal static MapScene mainScene()
     {
         MapScene oScene = new MapScene();
         // The main scene's dialogue box with its nine anchors
