@@ -11,6 +11,8 @@ public class NodeTests : GameTest
 {
     private static void buildNodeScene(Scene _oScene, LoadSceneMode _eMode)
     {
+        Scene oMain = SceneManager.GetActiveScene();
+        SceneManager.SetActiveScene(_oScene);
         new GameObject("NodeInfo").AddComponent<NodeInfo>();
         SubScene oSubScene = new GameObject("SubScene").AddComponent<SubScene>();
         oSubScene.m_bMainSubScene = true;
@@ -45,6 +47,7 @@ public class NodeTests : GameTest
         set(oEnd, "m_oTransitionToEndRun", oToMap);
         oToMap.gameObject.AddComponent<ToMap>().m_fTime = 0.5f;
         oFlow.SetActive(true);
+        SceneManager.SetActiveScene(oMain);
     }
 
     // Through the first next node of each node, into its scene and back to the map
