@@ -96,6 +96,7 @@ public class GameplayManager : SceneSingleton<GameplayManager>
         {
             DataManager.SaveDataRun.m_bInMapOrNode = false;
         }
+        SceneSingleton<DataManager>.Instance.saveGame(false, false, true);
         if (StateMachineSingleton<LoadingManager>.Instance != null)
         {
             StateMachineSingleton<LoadingManager>.Instance.loadScene(_sScene);
@@ -142,6 +143,7 @@ public class GameplayManager : SceneSingleton<GameplayManager>
         {
             DataManager.SaveDataRun.m_bInMapOrNode = true;
         }
+        SceneSingleton<DataManager>.Instance.saveGame(false, false, true);
         MapManager l_oMap = StateMachineSingleton<MapManager>.Instance;
         if (l_oMap != null)
         {

@@ -431,7 +431,10 @@ public class CombatScene
         l_oScene.m_oDialogueCombat = l_oEnter.gameObject.AddComponent<DialogueCombat>();
         l_oScene.m_oDialogueCombat.m_oWinDialogue = add<Dialogue>(l_oNode, "Win");
         l_oScene.m_oDialogueCombat.m_oWinDialogue.gameObject.AddComponent<CinematicLoot>().m_eGuaranteedLootPack = eLootPack.Combat;
-        GameTest.set(l_oNode, "m_oFinishEndNodeState", add<State>(l_oNode, "NodeEnd"));
+        // Its end takes the party back to the map
+        State l_oNodeEnd = add<State>(l_oNode, "NodeEnd");
+        l_oNodeEnd.gameObject.AddComponent<ToMap>();
+        GameTest.set(l_oNode, "m_oFinishEndNodeState", l_oNodeEnd);
         return l_oScene;
     }
 

@@ -50,8 +50,13 @@ public class CombatTests : GameTest
         EngineLoop.runFrames(60);
         EngineLoop.hold("Mouse0");
         EngineLoop.runFrames(10);
-        Assert.Equal(5, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
         Assert.True(l_oScene.m_oDialogueCombat.transform.parent.Find("NodeEnd").GetComponent<State>().enabled);
+        // Back on the map the run is saved: a continued run has the combat's gold and the heroes' life
+        float[] l_afLife = DataManager.SaveDataRun.m_aoCharacters.ConvertAll(c => c.m_fPercentageLife).ToArray();
+        SceneSingleton<DataManager>.Instance.loadRun();
+        Assert.Equal(5, GameCommon.CurrentRun.getMaterialQuantity(emItem.Gold));
+        Assert.Equal(l_afLife, DataManager.SaveDataRun.m_aoCharacters.ConvertAll(c => c.m_fPercentageLife).ToArray());
+        Assert.Contains(l_afLife, f => f < 1f);
         Assert.Empty(EngineLoop.exceptions);
 
         // Played back: the node's scene again, its replay manager set to reproduce what end_combat recorded on the recorded seed
@@ -59,6 +64,7 @@ public class CombatTests : GameTest
         RiftAnalytics.Action[] l_aoActions = RiftAnalytics.CombatReplayManager.Instance.Actions;
         float l_fHeroesLife = l_oArcher.m_oCombat.m_fCurrentLife + l_oFighter.m_oCombat.m_fCurrentLife;
         Assert.NotEmpty(l_aoActions);
+        File.Delete(DataManager.getSavePath(DataManager.RUN_FILE));
         EngineLoop.reset();
         l_oScene = CombatScene.build(77);
         set(RiftAnalytics.CombatReplayManager.Instance, "m_bReproduceCombat", true);

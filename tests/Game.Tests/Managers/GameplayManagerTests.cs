@@ -8,6 +8,7 @@ public class GameplayManagerTests : GameTest
     public void gameLocationFollowsLoadNodeAndToMap()
     {
         DataManager.SaveDataRun = new SaveDataRun();
+        new GameObject("DataManager").AddComponent<DataManager>();
         LoadingManager l_oLoading = new GameObject("LoadingManager").AddComponent<LoadingManager>();
         GameplayManager l_oGameplay = new GameObject("GameplayManager").AddComponent<GameplayManager>();
         int l_iExited = 0;

@@ -141,6 +141,40 @@ public class NodeTests : GameTest
     }
 
     [Fact]
+    public void aRunContinuedAfterTwoNodesResumesOnTheNodeWhereThePartyWas()
+    {
+        MapScene oScene = mainScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        travel(oScene, 1);
+        // The second node entered, and the game left there
+        MapNode oSecond = oScene.m_oManager.CurrentNode.getNextConnections()[0];
+        int iSecond = oSecond.m_iIndexInMap;
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            MapScene.click(oSecond);
+            for (int i = 0; i < 200 && NodeInfo.NodeInfoMap == null; i++)
+            {
+                EngineLoop.runFrame();
+            }
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
+        List<int> aiPassed = new List<int>(oScene.m_oManager.PassedNodes);
+        Assert.Equal(3, aiPassed.Count);
+
+        EngineLoop.reset();
+        oScene = mainScene();
+        oScene.startRun(true);
+        Assert.Equal(iSecond, oScene.m_oManager.CurrentNode.m_iIndexInMap);
+        Assert.Equal(aiPassed, oScene.m_oManager.PassedNodes);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void aFixedArcOnTheWayStopsThePartyHalfWayForItsSceneAndIsNotMetTwiceInTheRun()
     {
         MapScene oScene = mainScene();
