@@ -218,7 +218,6 @@ public class GameplayManager : SceneSingleton<GameplayManager>
         if (_bToCamp)
         {
             l_oRun.m_eTimeOfDay = eTimeOfDay.Morning;
-            l_oRun.m_iDay++;
         }
         else if (l_oRun.m_eTimeOfDay != eTimeOfDay.Night)
         {

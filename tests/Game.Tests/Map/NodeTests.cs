@@ -250,7 +250,7 @@ public class NodeTests : GameTest
         Assert.True(oScene.m_oToCampfire.enabled);
         EngineLoop.runFrame();
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
-        Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
         Assert.Equal("scn_" + oManager.CurrentNode.m_eBiome.ToString().ToLower() + "_campfire", DataManager.SaveDataRun.m_sCampfireScene);
         EngineLoop.runFrame();
         Assert.True(SceneManager.GetSceneByName(DataManager.SaveDataRun.m_sCampfireScene).isLoaded);

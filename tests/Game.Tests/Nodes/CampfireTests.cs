@@ -31,7 +31,7 @@ public class CampfireTests : GameTest
         return l_oSkill;
     }
 
-    // The campfire scene with two heroes and the crystal, and its night state by state, entered as ToCampfireTimedEvent leaves it (the next day counted); gives the night's last state
+    // The campfire scene with two heroes and the crystal, and its night state by state, entered as ToCampfireTimedEvent leaves it (the day not yet counted); gives the night's last state
     private static State night(int _iWood, int _iFood, float _fInitialRisk, out CombatUI _oCombatUI, out PartyCharacterData[] _aoHeroes, Skill _oGenericSkill = null)
     {
         managers();
@@ -125,8 +125,9 @@ public class CampfireTests : GameTest
     [Fact]
     public void aCampfireNightTakesExtraWoodOnAClickBurnsItsWoodFeedsTheHeroesAddsBlightAndTheNextMorningComes()
     {
-        State l_oEnd = night(5, 1, 0f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);
+        State l_oEnd = night(5, 1, 0.3f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);
         Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
+        Assert.Equal("30%", l_oCombatUI.m_sRisk.text);
         Assert.Equal(3, l_oCampfire.m_aoMembers.Count);
         Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
 
@@ -146,6 +147,7 @@ public class CampfireTests : GameTest
         Assert.False(SceneSingleton<GameplayManager>.Instance.isCampingTime());
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        Assert.EndsWith(" II", SceneSingleton<ManagementUI>.Instance.m_oDayText.text);
         NodeInfo.NodeInfoMap = null;
     }
 
@@ -221,7 +223,7 @@ public class CampfireTests : GameTest
     }
 
     [Fact]
-    public void mapMovesWalkTheDayToNightWhereItStaysUntilTheCampWhichCountsTheNextDay()
+    public void mapMovesWalkTheDayToNightWhereItStaysUntilTheCampWhichLeavesTheDayToTheNightsEnd()
     {
         GameplayManager l_oGameplay = new GameObject("GameplayManager").AddComponent<GameplayManager>();
         new GameObject("DataManager").AddComponent<DataManager>().createEmptySaveData();
@@ -238,6 +240,6 @@ public class CampfireTests : GameTest
 
         l_oGameplay.advanceTimeOfDay(true);
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
-        Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
     }
 }

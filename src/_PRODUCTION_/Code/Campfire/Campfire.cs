@@ -488,6 +488,7 @@ public class Campfire : SceneSingleton<Campfire>
     {
         m_bInCampfire = false;
         DataManager.SaveDataRun.m_eTimeOfDay = eTimeOfDay.Morning;
+        DataManager.SaveDataRun.m_iDay++;
 
         this.m_iDeadPerDay = 0;
 
