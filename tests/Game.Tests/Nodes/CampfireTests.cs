@@ -105,6 +105,9 @@ public class CampfireTests : GameTest
         UpdateCampfireDinnerTime l_oDinner = step<UpdateCampfireDinnerTime>(l_oNight, "Dinner");
         UpdateCampfireAddCorruption l_oBlight = step<UpdateCampfireAddCorruption>(l_oNight, "Blight");
         UpdateCampfireDawn l_oDawn = step<UpdateCampfireDawn>(l_oNight, "Dawn");
+        State l_oRemove = child<State>(l_oNight, "RemoveCharacters");
+        set(l_oRemove.gameObject.AddComponent<UpdateRemoveCharacters>(), "m_oOnEndState", l_oSkills.GetComponent<State>());
+        set(l_oSkills, "m_oRemoveCharactersState", l_oRemove);
         State l_oEnd = child<State>(l_oNight, "End");
         l_oEnd.gameObject.AddComponent<EndCampfire>();
         l_oEnd.gameObject.AddComponent<FinishCampfire>();
@@ -202,11 +205,15 @@ public class CampfireTests : GameTest
     }
 
     [Fact]
-    public void aRecruitingCampfireSkillBringsARecruitIntoTheCampAndTheParty()
+    public void aRecruitingCampfireSkillPastThePartyLimitBringsARecruitThenTheClickedAdventurerLeavesTheCampAndTheParty()
     {
         Skill l_oCall = actionSkill("call_for_help", eActionTypeNotCombat.RECRUIT, emItem.None, 0);
         l_oCall.m_bGenericCampfireSkill = true;
-        night(0, 0, 0f, out CombatUI l_oCombatUI, out _, l_oCall);
+        State l_oEnd = night(0, 0, 0f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes, l_oCall);
+        // The HUD's removal screen; the common stats (party limit, skill pools) and shakes a hero taken out of the camp reads
+        removeScreen(SceneSingleton<ManagementUI>.Instance);
+        fill(SceneSingleton<CommonStats>.Instance).m_iMaxCharactersIncludingCrystal = 3;
+        inactive<ShakeManager>();
         GameEntity l_oRanger = hero("hero_ranger");
         l_oRanger.m_oHero.m_eAdventurerClass = (eAdventurerClass)2;
         DataManager.SaveDataProgression.m_aeClassesUnlocked.Add(l_oRanger.m_oHero.m_eAdventurerClass);
@@ -219,6 +226,17 @@ public class CampfireTests : GameTest
         Assert.Equal(4, DataManager.SaveDataRun.m_aoCharacters.Count);
         Assert.Equal("hero_ranger", DataManager.SaveDataRun.m_aoCharacters[3].EntityPrefab.ID);
         Assert.Equal(4, SceneSingleton<Campfire>.Instance.m_aoMembers.Count);
+        RemoveCharacter[] l_aoButtons = SceneSingleton<ManagementUI>.Instance.m_oRemoveCharactersButtonContainer.GetComponentsInChildren<RemoveCharacter>();
+        Assert.Equal(3, l_aoButtons.Length);
+
+        click(l_aoButtons[0].Target);
+        Assert.Equal(3, SceneSingleton<Campfire>.Instance.m_aoMembers.Count);
+        click(l_oCombatUI.m_oCampfireSleepButton);
+        EngineLoop.runFrames(600);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.True(l_oEnd.enabled);
+        Assert.Equal(3, DataManager.SaveDataRun.m_aoCharacters.Count);
+        Assert.DoesNotContain(l_aoHeroes[0], DataManager.SaveDataRun.m_aoCharacters);
         NodeInfo.NodeInfoMap = null;
     }
 

@@ -134,11 +134,7 @@ public class StoreTests : GameTest
     {
         managers();
         ManagementUI l_oUI = hud();
-        l_oUI.m_oRemoveCharactersButtonContainer = new GameObject("RemoveButtons").transform;
-        RemoveCharacter l_oTemplate = inactive<RemoveCharacter>();
-        set(l_oTemplate, "m_oCharacterUI", child<CharacterInUI>(l_oTemplate, "Character"));
-        set(l_oTemplate, "m_oCursorTarget", button(l_oTemplate, "Button"));
-        l_oUI.m_oRemoveCharacterButton = l_oTemplate;
+        removeScreen(l_oUI);
         SceneSingleton<CommonStats>.Instance.m_iMaxCharactersIncludingCrystal = 2;
         GameEntity l_oFighter = hero("hero_fighter");
         PartyCharacterData l_oFirst = PartyCharacterData.createCharacter(l_oFighter, true, true);

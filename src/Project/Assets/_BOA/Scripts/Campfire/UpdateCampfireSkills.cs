@@ -5,9 +5,28 @@ public class UpdateCampfireSkills : Behavior
 {
 	[SerializeField] private State m_oNextState			= null;
 	[SerializeField] private State m_oTeamscreenState	    = null;
+	[SerializeField] private State m_oRemoveCharactersState = null;
 
 	//--------------------------------------------------------------
 	private bool m_bSkillsUpdated = false;
+
+	//--------------------------------------------------------------
+	public override void	activate()
+	{
+		base.activate();
+		Singleton<EventManager>.Instance.StartListening("adventurer_to_remove_start", toRemoveCharacters);
+	}
+
+	public override void	deactivate()
+	{
+		base.deactivate();
+		Singleton<EventManager>.Instance.StopListening("adventurer_to_remove_start", toRemoveCharacters);
+	}
+
+	private void	toRemoveCharacters()
+	{
+		m_oRemoveCharactersState.changeToMe();
+	}
 
 	//--------------------------------------------------------------
 	public override void	update()
