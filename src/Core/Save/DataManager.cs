@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using RiftAnalytics;
 using UnityEngine;
 
 public class DataManager : SceneSingleton<DataManager>
@@ -66,6 +67,7 @@ public class DataManager : SceneSingleton<DataManager>
             SaveDataRun.prepareSave();
             write(RUN_FILE, SaveDataRun);
         }
+        SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new save_game(true));
     }
 
     public void load()
@@ -86,6 +88,10 @@ public class DataManager : SceneSingleton<DataManager>
     {
         m_bLoadDone = false;
         SaveDataRun = read<SaveDataRun>(RUN_FILE) ?? createEmptyRun();
+        if (SaveDataRun.Version != null && SaveDataRun.Version != CurrentVersion)
+        {
+            SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new apply_version_change(new GameVersion(SaveDataRun.Version), new GameVersion(CurrentVersion), new GameVersion(CurrentVersion)));
+        }
         SceneSingleton<GameCommon>.Instance.clearInventory();
         SceneSingleton<ActManager>.Instance.setCurrentAct(SaveDataProgression.m_eCurrentAct);
         SaveDataRun.load();

@@ -8,7 +8,7 @@ public class GameplayManagerTests : GameTest
     public void gameLocationFollowsLoadNodeAndToMap()
     {
         DataManager.SaveDataRun = new SaveDataRun();
-        new GameObject("DataManager").AddComponent<DataManager>();
+        new GameObject("DataManager").AddComponent<DataManager>().gameObject.AddComponent<RiftAnalytics.AnalyticsManager>();
         LoadingManager l_oLoading = new GameObject("LoadingManager").AddComponent<LoadingManager>();
         GameplayManager l_oGameplay = new GameObject("GameplayManager").AddComponent<GameplayManager>();
         int l_iExited = 0;

@@ -175,6 +175,45 @@ public class NodeTests : GameTest
     }
 
     [Fact]
+    public void theImportedEventsOfAPlayedRunHoldItsVersionChangeNodeEndsSavesAndEnd()
+    {
+        MapScene oScene = mainScene();
+        DataManager.SaveDataOptions.m_bSendAnalyticsData = true;
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        travel(oScene, 1);
+
+        // A later version of the game continues the run, whose next node is lost
+        EngineLoop.reset();
+        oScene = mainScene();
+        DataManager.SaveDataOptions.m_bSendAnalyticsData = true;
+        set(DataManager.Instance, "m_sCurrentVersion", "1.1.0");
+        oScene.startRun(true);
+        StateMachineSingleton<CombatManager>.Instance.m_oCombatData.setDefeat();
+        travel(oScene, 1);
+        Assert.Empty(EngineLoop.exceptions);
+
+        string sWorkingFolder = System.IO.Directory.GetCurrentDirectory();
+        System.IO.Directory.SetCurrentDirectory(m_sDataPath);
+        try
+        {
+            MySQLiteManager.deleteAndCreateDatabase(eDatabaseType.Global);
+            MySQLiteManager.handleData(true, eDatabaseType.Global);
+            MySQLiteManager.openDatabase(eDatabaseType.Global);
+            List<string> asEvents = DatabaseUtils.getAllEvents(MySQLiteManager.DatabaseConnection.getRun(1).ID).Select(_oEvent => _oEvent.GetType().Name).ToList();
+            Assert.Equal(2, asEvents.Count(_sEvent => _sEvent == "end_node"));
+            Assert.Contains("save_game", asEvents);
+            Assert.Contains("apply_version_change", asEvents);
+            Assert.Contains("end_run", asEvents);
+        }
+        finally
+        {
+            MySQLiteManager.closeDatabase();
+            System.IO.Directory.SetCurrentDirectory(sWorkingFolder);
+        }
+    }
+
+    [Fact]
     public void aFixedArcOnTheWayStopsThePartyHalfWayForItsSceneAndIsNotMetTwiceInTheRun()
     {
         MapScene oScene = mainScene();

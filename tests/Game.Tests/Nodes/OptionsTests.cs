@@ -9,6 +9,7 @@ public class OptionsTests : GameTest
     {
         new GameObject("SystemManager").AddComponent<SystemManager>();
         new GameObject("GameOptionsManager").AddComponent<GameOptionsManager>();
+        new GameObject("Managers").AddComponent<RiftAnalytics.AnalyticsManager>().gameObject.AddComponent<GameplayManager>();
         EngineLoop.runFrames(2);
     }
 

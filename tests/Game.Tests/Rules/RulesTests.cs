@@ -39,6 +39,7 @@ public class RulesTests : GameTest
     public void crystalLevelConditionFollowsTheSavedProgressionBothWays()
     {
         DataManager l_oData = new GameObject("Data").AddComponent<DataManager>();
+        new GameObject("Managers").AddComponent<RiftAnalytics.AnalyticsManager>().gameObject.AddComponent<GameplayManager>();
         l_oData.createEmptySaveData();
         IsCrystalLevelEqualOrHigher l_oAtLeast3 = new IsCrystalLevelEqualOrHigher();
         JsonUtility.FromJsonOverwrite("{\"m_iValue\":3}", l_oAtLeast3);

@@ -8,6 +8,7 @@ public class SaveTests : GameTest
     private static DataManager boot()
     {
         new GameObject("SystemManager").AddComponent<SystemManager>();
+        new GameObject("Managers").AddComponent<RiftAnalytics.AnalyticsManager>().gameObject.AddComponent<GameplayManager>();
         EngineLoop.runFrames(2);
         Assert.Empty(EngineLoop.exceptions);
         Assert.True(SceneSingleton<DataManager>.Instance.IsLoadDone());

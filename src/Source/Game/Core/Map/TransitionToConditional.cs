@@ -1,3 +1,4 @@
+using RiftAnalytics;
 using UnityEngine;
 
 public class TransitionToConditional : State
@@ -11,14 +12,21 @@ public class TransitionToConditional : State
     {
         base.activate(_bActivateChildren);
 
+        if (Utils.isNullOrEmpty(StateMachineSingleton<CombatManager>.Instance.m_oCombatData.m_aoCombatObjectives) && !SceneSingleton<GameplayManager>.Instance.isCamping())
+        {
+            SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new end_node(true));
+        }
+
         if(!StateMachineSingleton<CombatManager>.Instance.m_oCombatData.m_bVictoryOrDefeat)
         {
+            SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new end_run(false));
             m_oTransitionToEndRun.changeToMe(false);
             return;
         }
 
         if (StateMachineSingleton<MapManager>.Instance.isRunLastNode())
         {
+            SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new end_run(true));
             m_oTransitionToEndRun.changeToMe(false);
             return;
         }
