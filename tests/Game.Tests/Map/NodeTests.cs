@@ -11,6 +11,8 @@ public class NodeTests : GameTest
 {
     internal static void buildNodeScene(Scene _oScene, LoadSceneMode _eMode)
     {
+        Scene oMain = SceneManager.GetActiveScene();
+        SceneManager.SetActiveScene(_oScene);
         new GameObject("NodeInfo").AddComponent<NodeInfo>();
         SubScene oSubScene = new GameObject("SubScene").AddComponent<SubScene>();
         oSubScene.m_bMainSubScene = true;
@@ -45,6 +47,7 @@ public class NodeTests : GameTest
         set(oEnd, "m_oTransitionToEndRun", oToMap);
         oToMap.gameObject.AddComponent<ToMap>().m_fTime = 0.5f;
         oFlow.SetActive(true);
+        SceneManager.SetActiveScene(oMain);
     }
 
     // Through the first next node of each node, into its scene and back to the map
@@ -138,6 +141,79 @@ public class NodeTests : GameTest
     }
 
     [Fact]
+    public void aRunContinuedAfterTwoNodesResumesOnTheNodeWhereThePartyWas()
+    {
+        MapScene oScene = mainScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        travel(oScene, 1);
+        // The second node entered, and the game left there
+        MapNode oSecond = oScene.m_oManager.CurrentNode.getNextConnections()[0];
+        int iSecond = oSecond.m_iIndexInMap;
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            MapScene.click(oSecond);
+            for (int i = 0; i < 200 && NodeInfo.NodeInfoMap == null; i++)
+            {
+                EngineLoop.runFrame();
+            }
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
+        List<int> aiPassed = new List<int>(oScene.m_oManager.PassedNodes);
+        Assert.Equal(3, aiPassed.Count);
+
+        EngineLoop.reset();
+        oScene = mainScene();
+        oScene.startRun(true);
+        Assert.Equal(iSecond, oScene.m_oManager.CurrentNode.m_iIndexInMap);
+        Assert.Equal(aiPassed, oScene.m_oManager.PassedNodes);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void theImportedEventsOfAPlayedRunHoldItsVersionChangeNodeEndsSavesAndEnd()
+    {
+        MapScene oScene = mainScene();
+        DataManager.SaveDataOptions.m_bSendAnalyticsData = true;
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        travel(oScene, 1);
+
+        // A later version of the game continues the run, whose next node is lost
+        EngineLoop.reset();
+        oScene = mainScene();
+        DataManager.SaveDataOptions.m_bSendAnalyticsData = true;
+        set(DataManager.Instance, "m_sCurrentVersion", "1.1.0");
+        oScene.startRun(true);
+        StateMachineSingleton<CombatManager>.Instance.m_oCombatData.setDefeat();
+        travel(oScene, 1);
+        Assert.Empty(EngineLoop.exceptions);
+
+        string sWorkingFolder = System.IO.Directory.GetCurrentDirectory();
+        System.IO.Directory.SetCurrentDirectory(m_sDataPath);
+        try
+        {
+            MySQLiteManager.deleteAndCreateDatabase(eDatabaseType.Global);
+            MySQLiteManager.handleData(true, eDatabaseType.Global);
+            MySQLiteManager.openDatabase(eDatabaseType.Global);
+            List<string> asEvents = DatabaseUtils.getAllEvents(MySQLiteManager.DatabaseConnection.getRun(1).ID).Select(_oEvent => _oEvent.GetType().Name).ToList();
+            Assert.Equal(2, asEvents.Count(_sEvent => _sEvent == "end_node"));
+            Assert.Contains("save_game", asEvents);
+            Assert.Contains("apply_version_change", asEvents);
+            Assert.Contains("end_run", asEvents);
+        }
+        finally
+        {
+            MySQLiteManager.closeDatabase();
+            System.IO.Directory.SetCurrentDirectory(sWorkingFolder);
+        }
+    }
+
+    [Fact]
     public void aFixedArcOnTheWayStopsThePartyHalfWayForItsSceneAndIsNotMetTwiceInTheRun()
     {
         MapScene oScene = mainScene();
@@ -213,7 +289,7 @@ public class NodeTests : GameTest
         Assert.True(oScene.m_oToCampfire.enabled);
         EngineLoop.runFrame();
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
-        Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
         Assert.Equal("scn_" + oManager.CurrentNode.m_eBiome.ToString().ToLower() + "_campfire", DataManager.SaveDataRun.m_sCampfireScene);
         EngineLoop.runFrame();
         Assert.True(SceneManager.GetSceneByName(DataManager.SaveDataRun.m_sCampfireScene).isLoaded);

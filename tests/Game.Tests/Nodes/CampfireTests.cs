@@ -31,7 +31,7 @@ public class CampfireTests : GameTest
         return l_oSkill;
     }
 
-    // The campfire scene with two heroes and the crystal, and its night state by state, entered as ToCampfireTimedEvent leaves it (the next day counted); gives the night's last state
+    // The campfire scene with two heroes and the crystal, and its night state by state, entered as ToCampfireTimedEvent leaves it (the day not yet counted); gives the night's last state
     private static State night(int _iWood, int _iFood, float _fInitialRisk, out CombatUI _oCombatUI, out PartyCharacterData[] _aoHeroes, Skill _oGenericSkill = null)
     {
         managers();
@@ -105,6 +105,9 @@ public class CampfireTests : GameTest
         UpdateCampfireDinnerTime l_oDinner = step<UpdateCampfireDinnerTime>(l_oNight, "Dinner");
         UpdateCampfireAddCorruption l_oBlight = step<UpdateCampfireAddCorruption>(l_oNight, "Blight");
         UpdateCampfireDawn l_oDawn = step<UpdateCampfireDawn>(l_oNight, "Dawn");
+        State l_oRemove = child<State>(l_oNight, "RemoveCharacters");
+        set(l_oRemove.gameObject.AddComponent<UpdateRemoveCharacters>(), "m_oOnEndState", l_oSkills.GetComponent<State>());
+        set(l_oSkills, "m_oRemoveCharactersState", l_oRemove);
         State l_oEnd = child<State>(l_oNight, "End");
         l_oEnd.gameObject.AddComponent<EndCampfire>();
         l_oEnd.gameObject.AddComponent<FinishCampfire>();
@@ -125,8 +128,9 @@ public class CampfireTests : GameTest
     [Fact]
     public void aCampfireNightTakesExtraWoodOnAClickBurnsItsWoodFeedsTheHeroesAddsBlightAndTheNextMorningComes()
     {
-        State l_oEnd = night(5, 1, 0f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);
+        State l_oEnd = night(5, 1, 0.3f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);
         Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
+        Assert.Equal("30%", l_oCombatUI.m_sRisk.text);
         Assert.Equal(3, l_oCampfire.m_aoMembers.Count);
         Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
 
@@ -146,6 +150,7 @@ public class CampfireTests : GameTest
         Assert.False(SceneSingleton<GameplayManager>.Instance.isCampingTime());
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        Assert.EndsWith(" II", SceneSingleton<ManagementUI>.Instance.m_oDayText.text);
         NodeInfo.NodeInfoMap = null;
     }
 
@@ -200,11 +205,15 @@ public class CampfireTests : GameTest
     }
 
     [Fact]
-    public void aRecruitingCampfireSkillBringsARecruitIntoTheCampAndTheParty()
+    public void aRecruitingCampfireSkillPastThePartyLimitBringsARecruitThenTheClickedAdventurerLeavesTheCampAndTheParty()
     {
         Skill l_oCall = actionSkill("call_for_help", eActionTypeNotCombat.RECRUIT, emItem.None, 0);
         l_oCall.m_bGenericCampfireSkill = true;
-        night(0, 0, 0f, out CombatUI l_oCombatUI, out _, l_oCall);
+        State l_oEnd = night(0, 0, 0f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes, l_oCall);
+        // The HUD's removal screen; the common stats (party limit, skill pools) and shakes a hero taken out of the camp reads
+        removeScreen(SceneSingleton<ManagementUI>.Instance);
+        fill(SceneSingleton<CommonStats>.Instance).m_iMaxCharactersIncludingCrystal = 3;
+        inactive<ShakeManager>();
         GameEntity l_oRanger = hero("hero_ranger");
         l_oRanger.m_oHero.m_eAdventurerClass = (eAdventurerClass)2;
         DataManager.SaveDataProgression.m_aeClassesUnlocked.Add(l_oRanger.m_oHero.m_eAdventurerClass);
@@ -217,11 +226,22 @@ public class CampfireTests : GameTest
         Assert.Equal(4, DataManager.SaveDataRun.m_aoCharacters.Count);
         Assert.Equal("hero_ranger", DataManager.SaveDataRun.m_aoCharacters[3].EntityPrefab.ID);
         Assert.Equal(4, SceneSingleton<Campfire>.Instance.m_aoMembers.Count);
+        RemoveCharacter[] l_aoButtons = SceneSingleton<ManagementUI>.Instance.m_oRemoveCharactersButtonContainer.GetComponentsInChildren<RemoveCharacter>();
+        Assert.Equal(3, l_aoButtons.Length);
+
+        click(l_aoButtons[0].Target);
+        Assert.Equal(3, SceneSingleton<Campfire>.Instance.m_aoMembers.Count);
+        click(l_oCombatUI.m_oCampfireSleepButton);
+        EngineLoop.runFrames(600);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.True(l_oEnd.enabled);
+        Assert.Equal(3, DataManager.SaveDataRun.m_aoCharacters.Count);
+        Assert.DoesNotContain(l_aoHeroes[0], DataManager.SaveDataRun.m_aoCharacters);
         NodeInfo.NodeInfoMap = null;
     }
 
     [Fact]
-    public void mapMovesWalkTheDayToNightWhereItStaysUntilTheCampWhichCountsTheNextDay()
+    public void mapMovesWalkTheDayToNightWhereItStaysUntilTheCampWhichLeavesTheDayToTheNightsEnd()
     {
         GameplayManager l_oGameplay = new GameObject("GameplayManager").AddComponent<GameplayManager>();
         new GameObject("DataManager").AddComponent<DataManager>().createEmptySaveData();
@@ -238,6 +258,6 @@ public class CampfireTests : GameTest
 
         l_oGameplay.advanceTimeOfDay(true);
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
-        Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
+        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
     }
 }
