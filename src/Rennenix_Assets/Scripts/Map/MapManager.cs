@@ -1637,7 +1637,6 @@ public class MapManager : StateMachineSingleton<MapManager> {
 	}
 
 	public void toSaveAndExitState() {
-		SceneSingleton<DataManager>.Instance.saveGame(false, false, true);
 		m_oSaveAndExitState.changeToMe(false);
 	}
 	#endregion
