@@ -4,19 +4,26 @@ using Xunit;
 
 public class HubTests : GameTest
 {
-    [Fact]
-    public void theStartButtonOfXanderTowerStartsANewRunSaveWithTheChosenParty()
+    // Xander Tower with the crystal and a warrior, the tutorial over, its formation behind the tower's in-game cinematics (first_visit)
+    private static HubScreenState tower(out FormationComponent _oFormation, out PlayInGameCinematicState _oCinematics, out State _oStartRun)
     {
         HubScene.boot(() =>
         {
             HubScene.crystalPrefab();
             HubScene.heroPrefab("warrior", (eAdventurerClass)1);
         });
-        SceneSingleton<ActManager>.Instance.m_aoActs[0].m_iInitialGold = 20;
         DataManager.SaveDataProgression.m_bTutorialActive = false;
-        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
-        FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
-        HubScene.towerCinematic(l_oTower, l_oFormation.GetComponent<State>());
+        HubScreenState l_oTower = HubScene.hub(out _oStartRun);
+        _oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
+        _oCinematics = HubScene.towerCinematic(l_oTower, _oFormation.GetComponent<State>());
+        return l_oTower;
+    }
+
+    [Fact]
+    public void theStartButtonOfXanderTowerStartsANewRunSaveWithTheChosenParty()
+    {
+        HubScreenState l_oTower = tower(out FormationComponent l_oFormation, out _, out State l_oStartRun);
+        SceneSingleton<ActManager>.Instance.m_aoActs[0].m_iInitialGold = 20;
         l_oTower.transform.parent.gameObject.SetActive(true);
         Assert.True(HubScene.runUntil(() => l_oFormation.isEnabledAndRunning(), 200));
         Assert.Equal(2, l_oFormation.EntitiesInFormation.Length);
@@ -38,16 +45,8 @@ public class HubTests : GameTest
     [Fact]
     public void aLaterVisitWithTheFirstVisitSeenReachesTheTowerAndItsStartButtonStartsARun()
     {
-        HubScene.boot(() =>
-        {
-            HubScene.crystalPrefab();
-            HubScene.heroPrefab("warrior", (eAdventurerClass)1);
-        });
-        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        HubScreenState l_oTower = tower(out FormationComponent l_oFormation, out _, out State l_oStartRun);
         DataManager.SaveDataProgression.m_asCinematicsInGameDone.Add("first_visit");
-        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
-        FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
-        HubScene.towerCinematic(l_oTower, l_oFormation.GetComponent<State>());
         l_oTower.transform.parent.gameObject.SetActive(true);
         Assert.True(HubScene.runUntil(() => l_oFormation.isEnabledAndRunning(), 200));
 
@@ -60,16 +59,8 @@ public class HubTests : GameTest
     [Fact]
     public void theNewCinematicsOfAVisitPlayAndThenTheTowerIsReachedThoughTheLastOneWasSeen()
     {
-        HubScene.boot(() =>
-        {
-            HubScene.crystalPrefab();
-            HubScene.heroPrefab("warrior", (eAdventurerClass)1);
-        });
-        DataManager.SaveDataProgression.m_bTutorialActive = false;
+        HubScreenState l_oTower = tower(out FormationComponent l_oFormation, out PlayInGameCinematicState l_oCinematics, out _);
         DataManager.SaveDataProgression.m_asCinematicsInGameDone.Add("xander_speaks");
-        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
-        FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
-        PlayInGameCinematicState l_oCinematics = HubScene.towerCinematic(l_oTower, l_oFormation.GetComponent<State>());
         HubScene.cinematic("ayanur_arrives", l_oCinematics);
         HubScene.cinematic("xander_speaks", l_oCinematics);
         l_oTower.transform.parent.gameObject.SetActive(true);
@@ -83,15 +74,7 @@ public class HubTests : GameTest
     [Fact]
     public void anArcQueuedByATowerCinematicForTheNextRunIsTriggeredInTheRunStarted()
     {
-        HubScene.boot(() =>
-        {
-            HubScene.crystalPrefab();
-            HubScene.heroPrefab("warrior", (eAdventurerClass)1);
-        });
-        DataManager.SaveDataProgression.m_bTutorialActive = false;
-        HubScreenState l_oTower = HubScene.hub(out State l_oStartRun);
-        FormationComponent l_oFormation = (FormationComponent)HubScene.get(l_oTower, "m_oFormationComponent");
-        PlayInGameCinematicState l_oCinematics = HubScene.towerCinematic(l_oTower, l_oFormation.GetComponent<State>());
+        HubScreenState l_oTower = tower(out FormationComponent l_oFormation, out PlayInGameCinematicState l_oCinematics, out _);
         TriggerCinematicAct l_oArc = l_oCinematics.GetComponentInChildren<InGameCinematic>(true).gameObject.AddComponent<TriggerCinematicAct>();
         set(l_oArc, "m_eArc", (eArc)2);
         set(l_oArc, "m_eArcTriggerEvent", eArcTriggerEvent.onWin);
