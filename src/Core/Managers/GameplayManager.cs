@@ -39,7 +39,7 @@ public class GameplayManager : SceneSingleton<GameplayManager>
 
     public eGameLocation getGameLocation()
     {
-        if (m_bInventoryOpen)
+        if (isInventoryOpen())
         {
             return eGameLocation.Inventory;
         }
@@ -161,7 +161,7 @@ public class GameplayManager : SceneSingleton<GameplayManager>
 
     public bool isInventoryButtonAvailable()
     {
-        if (m_bInventoryOpen || m_eLocation == eGameLocation.Loading || m_eLocation == eGameLocation.MainMenu)
+        if (isInventoryOpen() || m_eLocation == eGameLocation.Loading || m_eLocation == eGameLocation.MainMenu)
         {
             return false;
         }
@@ -171,7 +171,7 @@ public class GameplayManager : SceneSingleton<GameplayManager>
 
     public void toInventory()
     {
-        if (m_bInventoryOpen)
+        if (isInventoryOpen())
         {
             return;
         }
@@ -187,7 +187,7 @@ public class GameplayManager : SceneSingleton<GameplayManager>
 
     public void toBack()
     {
-        if (!m_bInventoryOpen)
+        if (!isInventoryOpen())
         {
             return;
         }
@@ -198,6 +198,13 @@ public class GameplayManager : SceneSingleton<GameplayManager>
         {
             l_oUI.m_oTeamScreen.deactivate();
         }
+    }
+
+    // The team screen also closes itself (the gamepad's cancel, its close button, the pause's quit)
+    private bool isInventoryOpen()
+    {
+        ManagementUI l_oUI = SceneSingleton<ManagementUI>.Instance;
+        return m_bInventoryOpen && (l_oUI == null || l_oUI.m_oTeamScreen == null || l_oUI.m_oTeamScreen.isActiveAndEnabled);
     }
 
     public void startCampfire()

@@ -17,9 +17,9 @@ public class PauseTests : GameTest
     }
 
     // The game scene (map, node managers) with its menus, timers, pause states and the HUD's pause screen
-    public PauseTests()
+    internal static MapScene pauseScene()
     {
-        m_oScene = NodeTests.mainScene();
+        MapScene oScene = NodeTests.mainScene();
         new GameObject("MenuManager").AddComponent<MenuManager>();
         new GameObject("TimerManager").AddComponent<TimerManager>();
         new GameObject("GameOptionsManager").AddComponent<GameOptionsManager>();
@@ -44,25 +44,31 @@ public class PauseTests : GameTest
         oGameState.m_oPausedState = oPaused;
 
         // The pause screen: a menu of four buttons, then the options screen
-        m_oUI = SceneSingleton<ManagementUI>.Instance;
-        m_oUI.m_oPauseScreen = new GameObject("PauseScreen");
-        m_oUI.m_oPauseScreen.AddComponent<Menu>();
-        MenuModule oButtons = child<MenuModule>(m_oUI.m_oPauseScreen.transform, "Buttons");
-        m_oUI.m_oPauseContinueButton = button(oButtons, "Continue");
-        m_oUI.m_oPauseOptionsButton = button(oButtons, "Options");
-        m_oUI.m_oPauseAbandonButton = button(oButtons, "Abandon");
-        m_oUI.m_oPauseExitButton = button(oButtons, "Exit");
-        m_oUI.m_oPauseCombatControls = child<Transform>(m_oUI.m_oPauseScreen.transform, "CombatControls").gameObject;
-        m_oUI.m_oPauseScreen.SetActive(false);
-        m_oUI.m_oPauseOptionsScreen = new GameObject("PauseOptionsScreen");
-        m_oUI.m_oPauseOptionsMusicSlider = child<Slider>(m_oUI.m_oPauseOptionsScreen.transform, "Music");
-        m_oUI.m_oPauseOptionsSFXSlider = child<Slider>(m_oUI.m_oPauseOptionsScreen.transform, "SFX");
-        m_oUI.m_oPauseOptionsMusicSlider.maxValue = m_oUI.m_oPauseOptionsSFXSlider.maxValue = 10f;
-        m_oUI.m_oPauseOptionsBackButton = child<CursorTarget>(m_oUI.m_oPauseOptionsScreen.transform, "Back");
+        ManagementUI oUI = SceneSingleton<ManagementUI>.Instance;
+        oUI.m_oPauseScreen = new GameObject("PauseScreen");
+        oUI.m_oPauseScreen.AddComponent<Menu>();
+        MenuModule oButtons = child<MenuModule>(oUI.m_oPauseScreen.transform, "Buttons");
+        oUI.m_oPauseContinueButton = button(oButtons, "Continue");
+        oUI.m_oPauseOptionsButton = button(oButtons, "Options");
+        oUI.m_oPauseAbandonButton = button(oButtons, "Abandon");
+        oUI.m_oPauseExitButton = button(oButtons, "Exit");
+        oUI.m_oPauseCombatControls = child<Transform>(oUI.m_oPauseScreen.transform, "CombatControls").gameObject;
+        oUI.m_oPauseScreen.SetActive(false);
+        oUI.m_oPauseOptionsScreen = new GameObject("PauseOptionsScreen");
+        oUI.m_oPauseOptionsMusicSlider = child<Slider>(oUI.m_oPauseOptionsScreen.transform, "Music");
+        oUI.m_oPauseOptionsSFXSlider = child<Slider>(oUI.m_oPauseOptionsScreen.transform, "SFX");
+        oUI.m_oPauseOptionsMusicSlider.maxValue = oUI.m_oPauseOptionsSFXSlider.maxValue = 10f;
+        oUI.m_oPauseOptionsBackButton = child<CursorTarget>(oUI.m_oPauseOptionsScreen.transform, "Back");
         GameObject oTeamScreen = new GameObject("TeamScreen");
         oTeamScreen.SetActive(false);
-        m_oUI.m_oTeamScreen = oTeamScreen.AddComponent<TeamScreenNS>();
+        oUI.m_oTeamScreen = oTeamScreen.AddComponent<TeamScreenNS>();
+        return oScene;
+    }
 
+    public PauseTests()
+    {
+        m_oScene = pauseScene();
+        m_oUI = SceneSingleton<ManagementUI>.Instance;
         // Into the first node of a new run, its entry dialogue waiting for the player
         RandomUtils.initializeSeed("RUN", 4242);
         m_oScene.startRun(false);
@@ -106,7 +112,7 @@ public class PauseTests : GameTest
         oDialogues.SetActive(true);
     }
 
-    private static void press(params string[] _asNames)
+    internal static void press(params string[] _asNames)
     {
         EngineLoop.hold(_asNames);
         EngineLoop.runFrames(2);
@@ -168,7 +174,7 @@ public class PauseTests : GameTest
     }
 
     [Fact]
-    public void withAJoystickThePauseMenuIsMovedThroughAndAbandonRunEndsTheRun()
+    public void withAJoystickThePauseMenuIsMovedThroughAndAbandonRunEndsTheRunWhereEscapeNoLongerPauses()
     {
         DataManager.SaveDataOptions.m_bSendAnalyticsData = true;
         try
@@ -192,6 +198,9 @@ public class PauseTests : GameTest
         Assert.True(SceneSingleton<GameplayManager>.Instance.m_bAbandonRun);
         Assert.Contains("AbandonRun", File.ReadAllText(AmplitudeManager.getAnalyticsFilePath()));
         Assert.Equal(1f, Time.timeScale);
+        press("Escape");
+        Assert.False(StateMachineSingleton<PauseManager>.Instance.isGamePaused());
+        Assert.False(m_oUI.m_oPauseScreen.activeSelf);
         Assert.Empty(EngineLoop.exceptions);
     }
 }

@@ -14,10 +14,15 @@ public class TeamScreenTests : GameTest
         return l_oWeapon;
     }
 
-    // A fighter with a stick in the run's party and a sword in the inventory
     private static PartyCharacterData fighterAndSword()
     {
         managers();
+        return stickAndSword();
+    }
+
+    // A fighter with a stick in the run's party and a sword in the inventory
+    internal static PartyCharacterData stickAndSword()
+    {
         GameEntity l_oFighter = hero("hero_fighter");
         l_oFighter.m_oHero.m_oInitialWeapon = weapon("stick", true);
         PartyCharacterData l_oHero = PartyCharacterData.createCharacter(l_oFighter, true, true);

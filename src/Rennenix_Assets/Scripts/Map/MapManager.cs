@@ -1634,6 +1634,7 @@ public class MapManager : StateMachineSingleton<MapManager> {
 
 	public void toEndRunState() {
 		m_oAbandonState.changeToMe(false);
+		StateMachineSingleton<PauseManager>.Instance.disablePause();
 	}
 
 	public void toSaveAndExitState() {

@@ -20,6 +20,7 @@ public class TransitionToConditional : State
         if(!StateMachineSingleton<CombatManager>.Instance.m_oCombatData.m_bVictoryOrDefeat)
         {
             SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new end_run(false));
+            StateMachineSingleton<PauseManager>.Instance.disablePause();
             m_oTransitionToEndRun.changeToMe(false);
             return;
         }
@@ -27,6 +28,7 @@ public class TransitionToConditional : State
         if (StateMachineSingleton<MapManager>.Instance.isRunLastNode())
         {
             SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new end_run(true));
+            StateMachineSingleton<PauseManager>.Instance.disablePause();
             m_oTransitionToEndRun.changeToMe(false);
             return;
         }

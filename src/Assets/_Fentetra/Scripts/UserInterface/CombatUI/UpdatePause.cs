@@ -80,7 +80,10 @@ public class UpdatePause : SequentialBehavior
         if (DataManager.SaveDataRun.m_bInMapOrNode)
         {
             if (SceneSingleton<GameplayManager>.Instance.m_bExitRun)
+            {
+                SceneSingleton<DataManager>.Instance.saveGame(false, false, true);
                 StateMachineSingleton<MapManager>.Instance.toSaveAndExitState();
+            }
             else
                 StateMachineSingleton<MapManager>.Instance.toEndRunState();
         }
