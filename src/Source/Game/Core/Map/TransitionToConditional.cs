@@ -20,16 +20,16 @@ public class TransitionToConditional : State
         if(!StateMachineSingleton<CombatManager>.Instance.m_oCombatData.m_bVictoryOrDefeat)
         {
             SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new end_run(false));
-            StateMachineSingleton<PauseManager>.Instance.disablePause();
             m_oTransitionToEndRun.changeToMe(false);
+            StateMachineSingleton<PauseManager>.Instance.disablePause();
             return;
         }
 
         if (StateMachineSingleton<MapManager>.Instance.isRunLastNode())
         {
             SceneSingleton<AnalyticsManager>.Instance.handleRiftEvent(new end_run(true));
-            StateMachineSingleton<PauseManager>.Instance.disablePause();
             m_oTransitionToEndRun.changeToMe(false);
+            StateMachineSingleton<PauseManager>.Instance.disablePause();
             return;
         }
 
