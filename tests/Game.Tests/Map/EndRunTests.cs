@@ -95,6 +95,9 @@ public class EndRunTests : GameTest
 
         EngineLoop.runFrames(200);
         Assert.True(oUnlocks.enabled);
+        EngineLoop.hold("Escape");
+        EngineLoop.runFrame();
+        Assert.False(StateMachineSingleton<PauseManager>.Instance.isGamePaused());
         Assert.NotEqual(0, oStats.transform.Find("m_oParent").childCount);
         Assert.Equal(1, DataManager.SaveDataProgression.m_iCrystalLevel);
         Assert.Equal(15, DataManager.SaveDataProgression.m_iCrystalExp);
