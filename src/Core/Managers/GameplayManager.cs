@@ -225,7 +225,7 @@ public class GameplayManager : SceneSingleton<GameplayManager>
         }
         if (_bToCamp)
         {
-            l_oRun.m_eTimeOfDay = eTimeOfDay.Morning;
+            l_oRun.m_eTimeOfDay = eTimeOfDay.Night;
         }
         else if (l_oRun.m_eTimeOfDay != eTimeOfDay.Night)
         {

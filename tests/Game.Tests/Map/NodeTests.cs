@@ -46,6 +46,12 @@ public class NodeTests : GameTest
         set(oEnd, "m_oTransitionToMap", oToMap);
         set(oEnd, "m_oTransitionToEndRun", oToMap);
         oToMap.gameObject.AddComponent<ToMap>().m_fTime = 0.5f;
+        // A campfire's node holds its night between its preparation and its end
+        if (_oScene.name.EndsWith("_campfire"))
+        {
+            CampfireTests.campfireNight(oSubScene, oFlow.transform, out State oNight).gameObject.AddComponent<TransitionOnCondition>().m_oNextState = oEnd;
+            oPrepare.GetComponent<PrepareNode>().m_oNextState = oNight;
+        }
         oFlow.SetActive(true);
         SceneManager.SetActiveScene(oMain);
     }
@@ -102,6 +108,46 @@ public class NodeTests : GameTest
             set(oStats, sPool, oPool);
         }
         return oScene;
+    }
+
+    // The game scene with what a camp night needs from it too: the combat UI's campfire objects, the campfire, the managers the night reads,
+    // the human team prefab (prepareAI turns copies into enemies), the HUD's day, the combat camera; the crystal in the content and in the
+    // party of a new run, as the hub starts it (a continued run loads its own)
+    private static MapScene campScene()
+    {
+        MapScene oScene = mainScene();
+        CampfireTests.campfireInGameScene();
+        NodeScene.inactive<EquipmentManager>();
+        NodeScene.inactive<Raycast>();
+        NodeScene.inactive<AIManager>();
+        NodeScene.inactive<RiftAnalytics.CombatReplayManager>();
+        StateMachineSingleton<CombatManager>.Instance.m_oTeamPrefab.m_bHumanTeam = true;
+        ManagementUI oUI = SceneSingleton<ManagementUI>.Instance;
+        oUI.m_oResourcesModule = NodeScene.child(NodeScene.child(oUI, "TopBar").transform, "Resources");
+        NodeScene.fill(oUI);
+        GameplayManager oGameplay = SceneSingleton<GameplayManager>.Instance;
+        oGameplay.m_oCombatCamera = MapScene.child<Camera>(oGameplay.transform, "CombatCamera");
+        oGameplay.m_oCombatCameraTransform = oGameplay.m_oCombatCamera.transform;
+        DataManager.SaveDataRun.addCharacter(PartyCharacterData.createCharacter(NodeScene.crystal(), true, true));
+        return oScene;
+    }
+
+    // The camp button clicked and the night slept through, back on the map
+    private static void camp(MapScene _oScene)
+    {
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            MapScene.click(SceneSingleton<ManagementUI>.Instance.m_oCampButton);
+            EngineLoop.runFrames(10);
+            MapScene.click(SceneSingleton<CombatUI>.Instance.m_oCampfireSleepButton);
+            EngineLoop.runFrames(600);
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
+        Assert.True(_oScene.m_oUpdateMap.enabled, string.Join("\n", EngineLoop.exceptions));
     }
 
     [Fact]
@@ -269,9 +315,9 @@ public class NodeTests : GameTest
     }
 
     [Fact]
-    public void atNightTheCampButtonTakesThePartyToACampfireOfItsBiomeAndTheNextMorning()
+    public void atNightTheCampButtonTakesThePartyToACampfireOfItsBiomeAndARunLeftThereComesBackToTheNight()
     {
-        MapScene oScene = mainScene();
+        MapScene oScene = campScene();
         RandomUtils.initializeSeed("RUN", 4242);
         oScene.startRun(false);
         MapManager oManager = oScene.m_oManager;
@@ -285,31 +331,42 @@ public class NodeTests : GameTest
         Assert.True(oScene.m_oUpdateMap.enabled);
         Assert.True(oManager.m_oMapParty.isIdle());
 
+        // The run written on the way to camp keeps the night
         MapScene.click(oCamp);
         Assert.True(oScene.m_oToCampfire.enabled);
         EngineLoop.runFrame();
-        Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
-        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
+        SaveDataRun oSaved = JsonUtility.FromJson<SaveDataRun>(System.IO.File.ReadAllText(DataManager.getSavePath(DataManager.RUN_FILE)));
+        Assert.Equal(new[] { eTimeOfDay.Night, eTimeOfDay.Night }, new[] { DataManager.SaveDataRun.m_eTimeOfDay, oSaved.m_eTimeOfDay });
+        Assert.Equal(new[] { 1, 1 }, new[] { DataManager.SaveDataRun.m_iDay, oSaved.m_iDay });
         Assert.Equal("scn_" + oManager.CurrentNode.m_eBiome.ToString().ToLower() + "_campfire", DataManager.SaveDataRun.m_sCampfireScene);
         EngineLoop.runFrame();
         Assert.True(SceneManager.GetSceneByName(DataManager.SaveDataRun.m_sCampfireScene).isLoaded);
         Assert.False(oCamp.gameObject.activeSelf);
+        Assert.Empty(EngineLoop.exceptions);
+
+        // The game closed in the camp: the continued run is on the map that night, the camp offered, and its night counts the day once
+        EngineLoop.reset();
+        oScene = campScene();
+        oScene.startRun(true);
+        Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
+        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
+        Assert.True(SceneSingleton<ManagementUI>.Instance.m_oCampButton.gameObject.activeSelf);
+        camp(oScene);
+        Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
+        Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
         Assert.Empty(EngineLoop.exceptions);
     }
 
     [Fact]
     public void theLastNodeOfTheFirstPartLeadsToANewMapOfTheSecondPart()
     {
-        MapScene oScene = mainScene();
+        MapScene oScene = campScene();
         RandomUtils.initializeSeed("RUN", 4242);
         oScene.startRun(false);
         MapManager oManager = oScene.m_oManager;
         int iFirstSeed = DataManager.SaveDataRun.m_iMapSeed;
         travel(oScene, 4);
-        MapScene.click(SceneSingleton<ManagementUI>.Instance.m_oCampButton);
-        SceneManager.sceneLoaded += buildNodeScene;
-        EngineLoop.runFrames(60);
-        SceneManager.sceneLoaded -= buildNodeScene;
+        camp(oScene);
         Assert.Equal(4, oManager.CurrentNode.m_iColumn);
         travel(oScene, 1);
 

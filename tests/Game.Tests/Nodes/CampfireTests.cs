@@ -6,7 +6,7 @@ using static NodeScene;
 
 public class CampfireTests : GameTest
 {
-    private static T step<T>(State _oMachine, string _sName) where T : Behavior
+    private static T step<T>(Component _oMachine, string _sName) where T : Behavior
     {
         return child<State>(_oMachine, _sName).gameObject.AddComponent<T>();
     }
@@ -31,48 +31,20 @@ public class CampfireTests : GameTest
         return l_oSkill;
     }
 
-    // The campfire scene with two heroes and the crystal, and its night state by state, entered as ToCampfireTimedEvent leaves it (the day not yet counted); gives the night's last state
-    private static State night(int _iWood, int _iFood, float _fInitialRisk, out CombatUI _oCombatUI, out PartyCharacterData[] _aoHeroes, Skill _oGenericSkill = null)
+    // What the game scene holds for a camp night: the combat UI's campfire objects (sleep, extra wood, a spot's actions each), the campfire, the damage numbers, the blight event
+    internal static CombatUI campfireInGameScene()
     {
-        managers();
-        hud();
-        CombatUI l_oCombatUI = _oCombatUI = fill(inactive<CombatUI>());
+        CombatUI l_oCombatUI = fill(inactive<CombatUI>());
         l_oCombatUI.m_oCampfireSleepButton = button(null, "Sleep");
         l_oCombatUI.m_oAddWoodButton = button(null, "AddWood").gameObject;
         l_oCombatUI.m_aoStatusKeyWordsUI.Add(new CombatUI.StatusKeywordUI { m_eKeyword = eStatus.Blighted });
-        Campfire l_oCampfire = SceneSingleton<Campfire>.Instance;
-        fill(l_oCampfire);
-        if (_oGenericSkill != null)
-        {
-            l_oCampfire.m_aoGenericSkills.Add(_oGenericSkill);
-        }
-        fill(inactive<SoundManager>());
-        ActManager l_oActs = inactive<ActManager>();
-        l_oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First, m_fInitialBadRisk = _fInitialRisk });
-        l_oActs.setCurrentAct(eActs.First);
+        fill(SceneSingleton<Campfire>.Instance ?? inactive<Campfire>());
         DamageManager l_oDamage = fill(inactive<DamageManager>());
         l_oDamage.m_oStatusFX = fill(child<StatusNumbersUI>(l_oDamage, "StatusFX"));
         l_oDamage.m_oBlightedStatusFX = fill(child<StatusNumbersUI>(l_oDamage, "BlightFX"));
-        MapManager l_oMap = inactive<MapManager>();
-        l_oMap.m_oMapParty = child<MapParty>(l_oMap, "Party");
-        Team l_oTeam = inactive<Team>();
-        l_oTeam.m_bHumanTeam = true;
-        SceneSingleton<CombatManager>.Instance.m_oTeamPrefab = l_oTeam;
-        NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
         inactive<RunStateMachine>();
-
-        SubScene l_oSubScene = inactive<SubScene>();
-        fill(l_oSubScene).m_oLightConfiguration = fill(l_oSubScene.m_oLightConfiguration);
-        foreach (string l_sLight in new[] { "morning", "noon", "evening", "night" })
-        {
-            l_oSubScene.m_oLightConfiguration.m_aoLights.Add(new LightConfiguration { m_sName = l_sLight, m_oGameObject = child<Light>(l_oSubScene.m_oLightConfiguration, l_sLight).gameObject });
-        }
-        l_oSubScene.m_oLightConfiguration.m_oWaterLakeMaterial = new Material((Shader)null);
-        Transform l_oSpawns = child(l_oSubScene, "CampfireSpawns").transform;
-        set(l_oSubScene, "m_oHumanTeamSpawnPointCampfire", l_oSpawns);
         for (int i = 0; i < 4; i++)
         {
-            child(child(l_oSpawns, "spot" + i).transform, "follower");
             CampfireActionsContainer l_oActions = fill(child<CampfireActionsContainer>(l_oCombatUI, "actions" + i));
             l_oCombatUI.m_aoCampfireActionsContainer.Add(l_oActions);
             CampfireActionUI l_oAction = fill(child<CampfireActionUI>(null, "action" + i));
@@ -81,34 +53,34 @@ public class CampfireTests : GameTest
             l_oAction.gameObject.AddComponent<CursorTarget>().m_goSelectableTarget = l_oAction.gameObject;
             l_oActions.m_aoCampfireActions.Add(l_oAction);
         }
-        child<CampfirePosition>(l_oSubScene, "Fire");
-        l_oSubScene.gameObject.SetActive(true);
-
         SceneSingleton<CommonStats>.Instance.m_oStatusBlight100Event = new ImpassOnEventSkill { m_oSkill = inactive<Skill>() };
-        DataManager.SaveDataRun.addCharacter(PartyCharacterData.createCharacter(crystal(), true, true));
-        GameEntity l_oFighter = hero("hero_fighter");
-        PartyCharacterData[] l_aoHeroes = _aoHeroes = new[] { PartyCharacterData.createCharacter(l_oFighter, true, true), PartyCharacterData.createCharacter(l_oFighter, true, true) };
-        DataManager.SaveDataRun.addCharacter(l_aoHeroes[0]);
-        DataManager.SaveDataRun.addCharacter(l_aoHeroes[1]);
-        GameCommon.CurrentRun.addMaterials(emItem.Wood, _iWood);
-        GameCommon.CurrentRun.addMaterials(emItem.Food, _iFood);
-        DataManager.SaveDataRun.m_eTimeOfDay = eTimeOfDay.Night;
-        SceneSingleton<GameplayManager>.Instance.advanceTimeOfDay(true);
+        return l_oCombatUI;
+    }
 
-        StateMachine l_oNight = inactive<StateMachine>();
-        PrepareCampfire l_oPrepare = step<PrepareCampfire>(l_oNight, "Prepare");
-        InitCampfireSkills l_oInit = step<InitCampfireSkills>(l_oNight, "InitSkills");
-        UpdateCampfireSkills l_oSkills = step<UpdateCampfireSkills>(l_oNight, "Skills");
+    // A campfire scene's spots round the fire (in its sub-scene) and its night state by state under _oFlow; gives the night's last state, its first in _oFirst
+    internal static State campfireNight(SubScene _oSubScene, Component _oFlow, out State _oFirst)
+    {
+        Transform l_oSpawns = child(_oSubScene, "CampfireSpawns").transform;
+        set(_oSubScene, "m_oHumanTeamSpawnPointCampfire", l_oSpawns);
+        for (int i = 0; i < 4; i++)
+        {
+            child(child(l_oSpawns, "spot" + i).transform, "follower");
+        }
+        child<CampfirePosition>(_oSubScene, "Fire");
+
+        PrepareCampfire l_oPrepare = step<PrepareCampfire>(_oFlow, "PrepareCampfire");
+        InitCampfireSkills l_oInit = step<InitCampfireSkills>(_oFlow, "InitSkills");
+        UpdateCampfireSkills l_oSkills = step<UpdateCampfireSkills>(_oFlow, "Skills");
         l_oSkills.gameObject.AddComponent<StartCampfireSkills>();
-        UpdateCampfireLightFire l_oFire = step<UpdateCampfireLightFire>(l_oNight, "LightFire");
-        UpdateCampfireEvents l_oEvents = step<UpdateCampfireEvents>(l_oNight, "Events");
-        UpdateCampfireDinnerTime l_oDinner = step<UpdateCampfireDinnerTime>(l_oNight, "Dinner");
-        UpdateCampfireAddCorruption l_oBlight = step<UpdateCampfireAddCorruption>(l_oNight, "Blight");
-        UpdateCampfireDawn l_oDawn = step<UpdateCampfireDawn>(l_oNight, "Dawn");
-        State l_oRemove = child<State>(l_oNight, "RemoveCharacters");
+        UpdateCampfireLightFire l_oFire = step<UpdateCampfireLightFire>(_oFlow, "LightFire");
+        UpdateCampfireEvents l_oEvents = step<UpdateCampfireEvents>(_oFlow, "Events");
+        UpdateCampfireDinnerTime l_oDinner = step<UpdateCampfireDinnerTime>(_oFlow, "Dinner");
+        UpdateCampfireAddCorruption l_oBlight = step<UpdateCampfireAddCorruption>(_oFlow, "Blight");
+        UpdateCampfireDawn l_oDawn = step<UpdateCampfireDawn>(_oFlow, "Dawn");
+        State l_oRemove = child<State>(_oFlow, "RemoveCharacters");
         set(l_oRemove.gameObject.AddComponent<UpdateRemoveCharacters>(), "m_oOnEndState", l_oSkills.GetComponent<State>());
         set(l_oSkills, "m_oRemoveCharactersState", l_oRemove);
-        State l_oEnd = child<State>(l_oNight, "End");
+        State l_oEnd = child<State>(_oFlow, "End");
         l_oEnd.gameObject.AddComponent<EndCampfire>();
         l_oEnd.gameObject.AddComponent<FinishCampfire>();
         l_oPrepare.m_oNextState = l_oInit.GetComponent<State>();
@@ -119,9 +91,55 @@ public class CampfireTests : GameTest
         l_oDinner.m_oNextState = l_oBlight.GetComponent<State>();
         l_oBlight.m_oNextState = l_oDawn.GetComponent<State>();
         l_oDawn.m_oNextState = l_oEnd;
+        _oFirst = l_oPrepare.GetComponent<State>();
+        return l_oEnd;
+    }
+
+    // The campfire scene with two heroes and the crystal, and its night state by state, entered as ToCampfireTimedEvent leaves it (the day not yet counted); gives the night's last state
+    private static State night(int _iWood, int _iFood, float _fInitialRisk, out CombatUI _oCombatUI, out PartyCharacterData[] _aoHeroes, Skill _oGenericSkill = null)
+    {
+        managers();
+        hud();
+        CombatUI l_oCombatUI = _oCombatUI = campfireInGameScene();
+        if (_oGenericSkill != null)
+        {
+            SceneSingleton<Campfire>.Instance.m_aoGenericSkills.Add(_oGenericSkill);
+        }
+        fill(inactive<SoundManager>());
+        ActManager l_oActs = inactive<ActManager>();
+        l_oActs.m_aoActs.Add(new ActManager.ActClass { m_eAct = eActs.First, m_fInitialBadRisk = _fInitialRisk });
+        l_oActs.setCurrentAct(eActs.First);
+        MapManager l_oMap = inactive<MapManager>();
+        l_oMap.m_oMapParty = child<MapParty>(l_oMap, "Party");
+        Team l_oTeam = inactive<Team>();
+        l_oTeam.m_bHumanTeam = true;
+        SceneSingleton<CombatManager>.Instance.m_oTeamPrefab = l_oTeam;
+        NodeInfo.NodeInfoMap = ScriptableObject.CreateInstance<NodeInfoSO>();
+
+        SubScene l_oSubScene = inactive<SubScene>();
+        fill(l_oSubScene).m_oLightConfiguration = fill(l_oSubScene.m_oLightConfiguration);
+        foreach (string l_sLight in new[] { "morning", "noon", "evening", "night" })
+        {
+            l_oSubScene.m_oLightConfiguration.m_aoLights.Add(new LightConfiguration { m_sName = l_sLight, m_oGameObject = child<Light>(l_oSubScene.m_oLightConfiguration, l_sLight).gameObject });
+        }
+        l_oSubScene.m_oLightConfiguration.m_oWaterLakeMaterial = new Material((Shader)null);
+        StateMachine l_oNight = inactive<StateMachine>();
+        State l_oEnd = campfireNight(l_oSubScene, l_oNight, out _);
+        l_oSubScene.gameObject.SetActive(true);
+
+        DataManager.SaveDataRun.addCharacter(PartyCharacterData.createCharacter(crystal(), true, true));
+        GameEntity l_oFighter = hero("hero_fighter");
+        PartyCharacterData[] l_aoHeroes = _aoHeroes = new[] { PartyCharacterData.createCharacter(l_oFighter, true, true), PartyCharacterData.createCharacter(l_oFighter, true, true) };
+        DataManager.SaveDataRun.addCharacter(l_aoHeroes[0]);
+        DataManager.SaveDataRun.addCharacter(l_aoHeroes[1]);
+        GameCommon.CurrentRun.addMaterials(emItem.Wood, _iWood);
+        GameCommon.CurrentRun.addMaterials(emItem.Food, _iFood);
+        DataManager.SaveDataRun.m_eTimeOfDay = eTimeOfDay.Night;
+        SceneSingleton<GameplayManager>.Instance.advanceTimeOfDay(true);
+
         l_oNight.gameObject.SetActive(true);
         EngineLoop.runFrames(3);
-        Assert.True(l_oSkills.isEnabledAndRunning(), string.Join("\n", EngineLoop.exceptions));
+        Assert.True(l_oNight.GetComponentInChildren<UpdateCampfireSkills>().isEnabledAndRunning(), string.Join("\n", EngineLoop.exceptions));
         return l_oEnd;
     }
 
@@ -257,7 +275,7 @@ public class CampfireTests : GameTest
         Assert.Equal(1, l_oGameplay.getCampfiresLeft(1));
 
         l_oGameplay.advanceTimeOfDay(true);
-        Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
+        Assert.Equal(eTimeOfDay.Night, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
     }
 }
