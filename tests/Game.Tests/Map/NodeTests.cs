@@ -112,10 +112,10 @@ public class NodeTests : GameTest
 
     // The game scene with what a camp night needs from it too: the combat UI's campfire objects, the campfire, the managers the night reads,
     // the human team prefab (prepareAI turns copies into enemies), the HUD's day, the combat camera; the crystal in the content and in the
-    // party of a new run, as the hub starts it (a continued run loads its own)
-    private static MapScene campScene()
+    // party of a new run, as the hub starts it (a continued run loads its own); with the pause's states and screen when asked
+    private static MapScene campScene(bool _bPause = false)
     {
-        MapScene oScene = mainScene();
+        MapScene oScene = _bPause ? PauseTests.pauseScene() : mainScene();
         CampfireTests.campfireInGameScene();
         NodeScene.inactive<EquipmentManager>();
         NodeScene.inactive<Raycast>();
@@ -355,6 +355,61 @@ public class NodeTests : GameTest
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
         Assert.Empty(EngineLoop.exceptions);
+    }
+
+    // A new run taken to its first night, the camp button clicked, and Escape pressed in the camp's night
+    private static MapScene pausedInCamp()
+    {
+        MapScene oScene = campScene(true);
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        travel(oScene, 4);
+        SceneManager.sceneLoaded += buildNodeScene;
+        try
+        {
+            MapScene.click(SceneSingleton<ManagementUI>.Instance.m_oCampButton);
+            EngineLoop.runFrames(10);
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+        }
+        Assert.True(SceneSingleton<Campfire>.Instance.isInCampfire());
+        PauseTests.press("Escape");
+        Assert.True(StateMachineSingleton<PauseManager>.Instance.isGamePaused());
+        return oScene;
+    }
+
+    [Fact]
+    public void saveAndExitInACampLeavesTheRunWhoseContinuationIsOnTheMapThatNightWithTheCampOffered()
+    {
+        MapScene oScene = pausedInCamp();
+        MapScene.click(SceneSingleton<ManagementUI>.Instance.m_oPauseExitButton);
+        EngineLoop.runFrames(60);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.True(oScene.m_oSaveAndExit.enabled);
+        Assert.False(StateMachineSingleton<PauseManager>.Instance.isGamePaused());
+
+        EngineLoop.reset();
+        oScene = campScene();
+        oScene.startRun(true);
+        Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
+        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
+        Assert.True(SceneSingleton<ManagementUI>.Instance.m_oCampButton.gameObject.activeSelf);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void abandonRunInACampEndsTheRunWhereEscapeNoLongerPauses()
+    {
+        MapScene oScene = pausedInCamp();
+        MapScene.click(SceneSingleton<ManagementUI>.Instance.m_oPauseAbandonButton);
+        EngineLoop.runFrames(60);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.True(oScene.m_oEndRun.enabled);
+        PauseTests.press("Escape");
+        Assert.False(StateMachineSingleton<PauseManager>.Instance.isGamePaused());
+        Assert.False(SceneSingleton<ManagementUI>.Instance.m_oPauseScreen.activeSelf);
     }
 
     [Fact]

@@ -532,6 +532,7 @@ public class Campfire : SceneSingleton<Campfire>
         m_bInCampfire = false;
         SceneSingleton<CombatUI>.Instance.hideCampfire();
         SceneSingleton<CombatUI>.Instance.m_oVignetteCampfireObject.SetActive(false);
+        SceneSingleton<GameplayManager>.Instance.toMap();
     }
     #endregion
 

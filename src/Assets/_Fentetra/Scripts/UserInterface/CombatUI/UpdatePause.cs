@@ -87,7 +87,7 @@ public class UpdatePause : SequentialBehavior
             else
                 StateMachineSingleton<MapManager>.Instance.toEndRunState();
         }
-        else if (SceneSingleton<GameplayManager>.Instance.m_bInNodeScene)
+        else if (SceneSingleton<GameplayManager>.Instance.m_bInNodeScene && !SceneSingleton<GameplayManager>.Instance.isCamping())
         {
             if (SceneSingleton<GameplayManager>.Instance.isInStore())
             {
