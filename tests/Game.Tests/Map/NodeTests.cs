@@ -345,16 +345,23 @@ public class NodeTests : GameTest
         Assert.Empty(EngineLoop.exceptions);
 
         // The game closed in the camp: the continued run is on the map that night, the camp offered, and its night counts the day once
-        EngineLoop.reset();
-        oScene = campScene();
-        oScene.startRun(true);
-        Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
-        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
-        Assert.True(SceneSingleton<ManagementUI>.Instance.m_oCampButton.gameObject.activeSelf);
+        oScene = continuedAtNight();
         camp(oScene);
         Assert.Equal(eTimeOfDay.Morning, DataManager.SaveDataRun.m_eTimeOfDay);
         Assert.Equal(2, DataManager.SaveDataRun.m_iDay);
         Assert.Empty(EngineLoop.exceptions);
+    }
+
+    // The game started again on the saved run: it is on the map that night of day 1, the camp offered
+    private static MapScene continuedAtNight()
+    {
+        EngineLoop.reset();
+        MapScene oScene = campScene();
+        oScene.startRun(true);
+        Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
+        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
+        Assert.True(SceneSingleton<ManagementUI>.Instance.m_oCampButton.gameObject.activeSelf);
+        return oScene;
     }
 
     // A new run taken to its first night, the camp button clicked, and Escape pressed in the camp's night
@@ -390,12 +397,7 @@ public class NodeTests : GameTest
         Assert.True(oScene.m_oSaveAndExit.enabled);
         Assert.False(StateMachineSingleton<PauseManager>.Instance.isGamePaused());
 
-        EngineLoop.reset();
-        oScene = campScene();
-        oScene.startRun(true);
-        Assert.True(SceneSingleton<GameplayManager>.Instance.isCampingTime());
-        Assert.Equal(1, DataManager.SaveDataRun.m_iDay);
-        Assert.True(SceneSingleton<ManagementUI>.Instance.m_oCampButton.gameObject.activeSelf);
+        continuedAtNight();
         Assert.Empty(EngineLoop.exceptions);
     }
 
