@@ -466,7 +466,7 @@ public class SubScene : MonoBehaviour
     }
     public int getCampfireIndividualPositionsCount()
     {
-        return m_aoIndividualPositionsCampfire.Count;
+        return m_aoIndividualPositionsCampfire?.Count ?? m_oHumanTeamSpawnPointCampfire.childCount;
     }
     public Vector2 getCampfireIndividualPositions(bool bFollower, int _iIndex)
     {
