@@ -68,7 +68,7 @@ public static class DatabaseUtils
     /// <returns>A double</returns>
     public static double toDouble(this string _oValue)
     {
-        return Double.Parse(_oValue.Replace('.', ','));
+        return Double.Parse(_oValue.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -376,10 +376,12 @@ public static class DatabaseUtils
 
     public static (start_campfire, end_campfire)[] getCampfireNodePairEntries(this run _oRunEntry)
     {
-        string sFrom = "start_campfires,end_campfires,runs";
+        string sFrom = "start_campfires,end_campfires,runs,new_sessions";
         string sWhere =
             "start_campfires.session_id = end_campfires.session_id AND " +
-            $"start_campfires.entry_id = {_oRunEntry.ID} AND " +
+            $"new_sessions.entry_id = start_campfires.session_id AND " +
+            $"new_sessions.run_id = {_oRunEntry.ID} AND " +
+            $"runs.entry_id = {_oRunEntry.ID} AND " +
             "start_campfires.node_number = end_campfires.node_number";
         var endCampfireTuple = MySQLiteManager.getEntriesConditional<start_campfire, end_campfire>(sFrom, sWhere);
 
@@ -1222,7 +1224,7 @@ public static class DatabaseUtils
         return getNumberOfEntries($"SELECT DISTINCT users.entry_id FROM users " +
             $"JOIN runs ON runs.user_id = users.entry_id " +
             $"JOIN new_sessions ON new_sessions.run_id = runs.entry_id {sVersionCondition}" +
-            $"JOIN errors ON errors.session_id = new_sessions.entry_id WHERE new_sessions.version = '{escapeSqlString(_sVersion)}'");
+            $"JOIN errors ON errors.session_id = new_sessions.entry_id");
     }
 
     /// <summary>
