@@ -228,7 +228,7 @@ public class MapInfoController : MonoBehaviour
                 float fMinRange = _oData.m_eMapInfo == eMapInfo.Quest ? l_oQuestSO.SpawnRange.x : 0f;
                 float fMaxRange = _oData.m_eMapInfo == eMapInfo.Quest ? l_oQuestSO.SpawnRange.y : 1f;
 
-                l_vCreatedNodePos = RandomUtils.getRandomElement(this.getAvailablePositionsForNewNodes(fMinRange, fMaxRange, false, l_oQuestSO.DestinyNodeSO), "MAP", "[HiddenNode] Select available position (init)");
+                l_vCreatedNodePos = RandomUtils.getRandomElement(this.getAvailablePositionsForNewNodes(fMinRange, fMaxRange, false, l_oQuestSO != null ? l_oQuestSO.DestinyNodeSO : null), "MAP", "[HiddenNode] Select available position (init)");
 
                 _oData.m_vNodePosition = l_vCreatedNodePos;
             }
@@ -1054,7 +1054,7 @@ public class MapInfoController : MonoBehaviour
         {
             if (_mapInfo.m_eMapInfo == eMapInfo.HiddenNode || _mapInfo.m_eMapInfo == eMapInfo.Quest)
             {
-                if (_mapInfo.isValid())
+                if (_mapInfo.isValid() && !l_oNodesMapping.ContainsKey(_mapInfo.m_vNodePosition))
                     l_oNodesMapping.Add(_mapInfo.m_vNodePosition, null);
             }
         }
