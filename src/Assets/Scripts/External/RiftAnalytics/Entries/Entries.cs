@@ -178,7 +178,7 @@ public class select_dialogue_option : rift_event
     public override void init(IDataReader _oDataReader, int _iOffSet = 0)
     {
         base.init(_oDataReader, _iOffSet);
-        int iIndexOffset = base.NumberOfEntries;
+        int iIndexOffset = base.NumberOfEntries + _iOffSet;
 
         db_option_selected = _oDataReader.GetInt32(iIndexOffset);
     }
@@ -232,7 +232,7 @@ public class select_equipment : rift_event
     public override void init(IDataReader _oDataReader, int _iOffSet = 0)
     {
         base.init(_oDataReader, _iOffSet);
-        int iIndexOffset = base.NumberOfEntries;
+        int iIndexOffset = base.NumberOfEntries + _iOffSet;
 
         db_equipment_id = _oDataReader.GetString(iIndexOffset);
     }
@@ -298,7 +298,7 @@ public class select_skill : rift_event
     public override void init(IDataReader _oDataReader, int _iOffSet = 0)
     {
         base.init(_oDataReader, _iOffSet);
-        int iIndexOffset = base.NumberOfEntries;
+        int iIndexOffset = base.NumberOfEntries + _iOffSet;
 
         db_skill_id = _oDataReader.GetString(iIndexOffset);
         db_character_instance_id = _oDataReader.GetString(iIndexOffset + 1);
@@ -370,7 +370,7 @@ public class select_stat : rift_event
     public override void init(IDataReader _oDataReader, int _iOffSet = 0)
     {
         base.init(_oDataReader, _iOffSet);
-        int iIndexOffset = base.NumberOfEntries;
+        int iIndexOffset = base.NumberOfEntries + _iOffSet;
 
         db_stat_id = _oDataReader.GetString(iIndexOffset);
         db_character_instance_id = _oDataReader.GetString(iIndexOffset + 1);
@@ -434,7 +434,7 @@ public class sos_message : rift_event
     public override void init(IDataReader _oDataReader, int _iOffSet = 0)
     {
         base.init(_oDataReader, _iOffSet);
-        int iIndexOffset = base.NumberOfEntries;
+        int iIndexOffset = base.NumberOfEntries + _iOffSet;
         db_message = _oDataReader.GetString(iIndexOffset);
     }
 
@@ -580,8 +580,8 @@ public class start_combat : start_node
     // inits
     public override void init(IDataReader _oDataReader, int _iOffSet = 0)
     {
-        base.init(_oDataReader, 0);
-        int iIndexOffset = base.NumberOfEntries;
+        base.init(_oDataReader, _iOffSet);
+        int iIndexOffset = base.NumberOfEntries + _iOffSet;
 
         db_array_enemies = _oDataReader.GetString(iIndexOffset);
         db_bool_anomalous = _oDataReader.GetInt32(iIndexOffset + 1);

@@ -52,7 +52,7 @@ public class end_campfire : end_node
     public override void init(IDataReader _oDataReader, int _iOffSet = 0)
     {
         base.init(_oDataReader, _iOffSet);
-        int iNextEntry = base.NumberOfEntries;
+        int iNextEntry = _iOffSet + base.NumberOfEntries;
         db_array_skills_used = _oDataReader.GetString(iNextEntry++);
         db_array_actions = _oDataReader.GetString(iNextEntry++);
     }
