@@ -84,7 +84,7 @@ public class error : rift_event
 
     protected override string Values
     {
-        get { return base.Values + ",\"" + db_exception.Replace("'", "\n") + "\",\"" + db_message.Replace("'","\n") + "\",\"" + m_version + "\""; }
+        get { return base.Values + ",\"" + db_exception.Replace("'", "\n").Replace("\"", "\"\"") + "\",\"" + db_message.Replace("'","\n").Replace("\"", "\"\"") + "\",\"" + m_version + "\""; }
     }
 
     public string Exception
