@@ -39,6 +39,7 @@ public class exit_game : rift_event
         base.init(_oDataReader, _iOffSet);
         int iNextEntry = base.NumberOfEntries + _iOffSet;
         db_game_location = _oDataReader.GetString(iNextEntry++);
+        db_type = _oDataReader.GetString(iNextEntry++);
     }
 
     #region database_table
