@@ -94,11 +94,11 @@ public class CheckSkillEvents : Behavior
 		{
 			if(m_UpdateSkill)
 			{
-				if(m_oCurrentSkill.hasFinishedSequence()||!m_oCurrentSkill.isActiveAndEnabled)
+				if(m_oCurrentSkill==null||m_oCurrentSkill.hasFinishedSequence()||!m_oCurrentSkill.isActiveAndEnabled)
 				{
 					if(!m_oTimer.isActive()||m_oTimer.isFinished())
 					{
-						m_oCurrentSkill.cleanAllSteps();
+						if(m_oCurrentSkill!=null) m_oCurrentSkill.cleanAllSteps();
 						if(m_aoActorEvents.Count>0)
 						{
 							m_oTimer.start(m_fTimeBetweenApply);
