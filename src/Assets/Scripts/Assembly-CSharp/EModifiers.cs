@@ -9,6 +9,7 @@ public class EModifiers : EComponent
 	{
 		base.initialize();
 		this.m_aoInitialModifiers.AddRange(this.m_aoModifiers);
+		this.m_aoModifiers.Clear();
 	}
 
 	public override void afterInitialized()
@@ -81,7 +82,11 @@ public class EModifiers : EComponent
 		List<ImpassModifier> allSavedModifiers = base.GameEntity.m_oCharacter.getAllSavedModifiers();
 		for (int i = 0; i < allSavedModifiers.Count; i++)
 		{
-			this.addModifier(allSavedModifiers[i], false, true, this.m_aoModifiersParty).m_iCurrentDuration = allSavedModifiers[i].m_iCurrentDuration;
+			ImpassModifier impassModifier = this.addModifier(allSavedModifiers[i], false, true, this.m_aoModifiersParty);
+			if (impassModifier != null)
+			{
+				impassModifier.m_iCurrentDuration = allSavedModifiers[i].m_iCurrentDuration;
+			}
 		}
 	}
 
@@ -619,7 +624,7 @@ public class EModifiers : EComponent
 			return false;
 		}
 		bool flag = true;
-		if (eStatus == eStatus.Oiled || eStatus == eStatus.None)
+		if (eStatus == eStatus.Oiled || eStatus == eStatus.Burning)
 		{
 			if (this.hasStatus(eStatus.Wet, _bPreview))
 			{
@@ -1245,7 +1250,7 @@ public class EModifiers : EComponent
 
 	public void deleteModifiers(List<ImpassModifier> _aoModifiers)
 	{
-		for (int i = 0; i < _aoModifiers.Count; i++)
+		for (int i = _aoModifiers.Count - 1; i >= 0; i--)
 		{
 			this.deleteModifier(_aoModifiers[i], false, "", false);
 		}
