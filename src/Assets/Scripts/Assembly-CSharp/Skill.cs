@@ -2840,6 +2840,7 @@ public class Skill : SequencedState, ILevelUpReward, IIdentifiable
             destroyColliders();
         }
         m_aoSpawns.Clear();
+        m_abDestroySpawned.Clear();
         m_aoColliders.Clear();
         m_aoFXs.Clear();
     }
