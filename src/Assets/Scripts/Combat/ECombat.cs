@@ -1000,7 +1000,7 @@ public class ECombat : EComponent
                     GameEntity.m_oSkills.m_oMultiturnSkill.previewAfterMultiturn();
                 }
             }
-            if (oOnHit.m_oSkillPerformer != null)
+            if (oOnHit.m_oSkillPerformer != null && (oOnHit.m_oSkillPerformer.m_oSkills?.inMultiturn() ?? false))
             {
                 if (oOnHit.m_eOnPerformerHitAction == eMultiturnAction.EXECUTE ||
                     (oOnHit.m_eOnPerformerDieAction == eMultiturnAction.EXECUTE && oOnHit.m_oSkillPerformer.m_oCombat.isDead(true)))
