@@ -701,7 +701,7 @@ public class StepMove : Step
 
                     if (m_oPerformer == null)
                     {
-                        bEnd = true;
+                        m_bEnd = true;
                         return;
                     }
 
@@ -717,7 +717,10 @@ public class StepMove : Step
                             {
                                 m_oPerformer.showTrace(true);
                             }
-                            m_oPerformer.m_oSkills.checkOnEventSkill(eOnEventSkillType.OnEndMove);
+                            if (m_oPerformer.m_oSkills != null)
+                            {
+                                m_oPerformer.m_oSkills.checkOnEventSkill(eOnEventSkillType.OnEndMove);
+                            }
                         }
                         
                         if (oMove.m_bDodgedOrMiss && m_bMissSetsTargetEmpty)
@@ -787,7 +790,10 @@ public class StepMove : Step
                         m_oPerformer.showTrace(true);
                     }
 
-                    m_oPerformer.m_oSkills.checkOnEventSkill(eOnEventSkillType.OnEndMove);
+                    if (m_oPerformer.m_oSkills != null)
+                    {
+                        m_oPerformer.m_oSkills.checkOnEventSkill(eOnEventSkillType.OnEndMove);
+                    }
                 }
 
                 if (oMove.m_bDodgedOrMiss && m_bMissSetsTargetEmpty)
