@@ -130,7 +130,7 @@ public class EntityStatePlanAI : EntityBehavior
 
 				if (m_oAICalculation.m_oBestSkill != null)
 				{
-					if (SceneSingleton<AIManager>.Instance.isSkillAvailableInPosition(m_oAICalculation.m_oBestSkill, Entity, iActionPoints - 1 - i, vLocalPreviewPosition))
+					if (SceneSingleton<AIManager>.Instance.isSkillAvailableInPosition(m_oAICalculation.m_oBestSkill, Entity, iActionPoints - 1, vLocalPreviewPosition))
 						break;
 					else
 					{
@@ -290,7 +290,8 @@ public class EntityStatePlanAI : EntityBehavior
 		List<Vector2> vClosestCircularPoints = GameUtils.getCircularPoints(Utils.posXZ(Entity), fStepDist, fStepDist, 1, 20);
 		for (int j = 0; j < vClosestCircularPoints.Count; j++)
 		{
-			vClosestCircularPoints[j] = GameUtils.getPathInterpolator(vClosestCircularPoints[j], Entity, fStepDist, 1, 0).endPoint;
+			var oCircularPath = GameUtils.getPathInterpolator(vClosestCircularPoints[j], Entity, fStepDist, 1, 0);
+			vClosestCircularPoints[j] = oCircularPath != null ? oCircularPath.endPoint : Entity.getPosition(false);
 		}
 		vClosestCircularPoints.Sort(sortFarthestPosFromOpponentsFirst);
 		return vClosestCircularPoints[0];
