@@ -180,9 +180,10 @@ public class MapNode : MonoBehaviour, SelectableTarget {
     }
 
     private void setScene(string _sSceneName) {
-        if (this.m_oNodeName != null) {
-            this.m_oNodeName.text = _sSceneName;
+        if (this.m_oNodeName == null) {
+            return;
         }
+        this.m_oNodeName.text = _sSceneName;
         
         if (_sSceneName.StartsWith("scn_moor_")) {
             this.m_oNodeName.text = _sSceneName.Replace("scn_moor_", "M_");
