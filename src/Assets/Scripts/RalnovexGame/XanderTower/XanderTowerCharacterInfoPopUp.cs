@@ -103,7 +103,13 @@ public class XanderTowerCharacterInfoPopUp : MonoBehaviour
         int iSkillIndex = -1;
         for (int i = 0; i < m_aoSkillVisuals.Length; i++)
         {
-            bool bActive = i < aoSkills.Count;
+            iSkillIndex++;
+            while (iSkillIndex < aoSkills.Count && aoSkills[iSkillIndex].getID() == StateMachineSingleton<CombatManager>.Instance.m_oEscapeGrabSkill.getID())
+            {
+                iSkillIndex++;
+            }
+
+            bool bActive = iSkillIndex < aoSkills.Count;
             m_aoSkillVisuals[i].gameObject.SetActive(bActive);
 
             if (!bActive)
@@ -111,12 +117,6 @@ public class XanderTowerCharacterInfoPopUp : MonoBehaviour
                 continue;
             }
 
-            if (aoSkills[i].getID() == StateMachineSingleton<CombatManager>.Instance.m_oEscapeGrabSkill.getID())
-            {
-                continue;
-            }
-
-            iSkillIndex++;
             m_aoSkillVisuals[i].initializeReward(aoSkills[iSkillIndex]);
         }
 
