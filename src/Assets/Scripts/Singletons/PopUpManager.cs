@@ -385,6 +385,7 @@ public class PopUpManager : SceneSingleton<PopUpManager>
 
     public void hidePopUp()
     {
+        m_oTimerExtraInfo?.deactivate();
         m_oLastExtraInfoTransform = null;
         m_bShowed = false;
         m_bVulnerableShown = false;
@@ -414,6 +415,7 @@ public class PopUpManager : SceneSingleton<PopUpManager>
             m_oLastExtraInfoAddedTargeted = null;
         }
         m_oLastPopUpFatherCreated = null;
+        m_oLastExtraInfoAddedFather = null;
     }
 
     public void clearIgnoredPopUps()
@@ -1383,6 +1385,7 @@ public class PopUpManager : SceneSingleton<PopUpManager>
 
     void showZoneInfo(Zone _oZone)
     {
+        if (m_oLastExtraInfoAddedFather == null) return;
         PopUpCheckScreenSpace oColl = m_oLastExtraInfoAddedFather.GetComponent<PopUpCheckScreenSpace>();
 
         List<ImpassStatus> aoStatus = new List<ImpassStatus>();
