@@ -102,7 +102,7 @@ namespace SpriteMerger
             m_oMergedSprite.sprite = Sprite.Create(_oSpriteData.m_oDiffuse, _oSpriteData.m_oRect, _oSpriteData.m_v2PivotPoint, _oSpriteData.m_fPixelPerUnit, m_uMinimumBlankPixelsAroundSprite, m_bUseFullRect ? SpriteMeshType.FullRect : SpriteMeshType.Tight);
 
             if (_oSpriteData.m_oDiffuse.isReadable)
-                _oSpriteData.m_oDiffuse.Apply(false, true);
+                _oSpriteData.m_oDiffuse.Apply(false, m_oParticleSystemsToUpdate == null || m_oParticleSystemsToUpdate.Length == 0);
 
             Material oMergedSpriteMaterial = m_oMergedSprite.material;
             Quaternion rotation = m_oMergedSprite.transform.rotation;
