@@ -1079,7 +1079,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
 
     public void dieAndDestroy()
     {
-        m_oCombat.doDieStuff();
+        m_oCombat?.doDieStuff();
         destroyGameEntity();
     }
 

@@ -46,7 +46,7 @@ public class EntityStateFalling : EntityBehavior
             {
                 case eZoneType.Hole:
                     Damage oDa;
-                    if (Entity.checkDeathWard(false))
+                    if (Entity.m_oCombat && Entity.checkDeathWard(false))
                     {
                         oDa = new Damage(SceneSingleton<CommonStats>.Instance.m_fDamageFallingHole, eDamageType.NORMAL, 1, 1, (true, Entity.m_oCombat ? Entity.m_oCombat.m_fCurrentLife : 0f));
                     }
@@ -54,17 +54,17 @@ public class EntityStateFalling : EntityBehavior
                         oDa = new Damage(SceneSingleton<CommonStats>.Instance.m_fDamageFallingHole, eDamageType.NORMAL);
                     Attack oAttack = new Attack(null, Entity, oDa);
                     oAttack.doAttack(Entity.getDefaultAttackDirection(), true, false, true);
-                    Entity.m_oCombat.fallInHole();
+                    Entity.m_oCombat?.fallInHole();
                     break;
                 case eZoneType.Precipice:
                 case eZoneType.BlightedFlux:
-                    float fD = Entity.m_oCombat.m_fCurrentLife * (m_eFallsTo == eZoneType.Precipice ? 2 : 1);
+                    float fD = (Entity.m_oCombat ? Entity.m_oCombat.m_fCurrentLife : 0f) * (m_eFallsTo == eZoneType.Precipice ? 2 : 1);
                     Attack oAtt = new Attack(null, Entity, new Damage(fD, eDamageType.NORMAL));
                     oAtt.doAttack(Entity.getDefaultAttackDirection(), true, false, true);
                     Entity.dieAndDestroy();
                     break;
                 case eZoneType.QuickSand:
-                    Attack oA = new Attack(null, Entity, new Damage(Entity.m_oCombat.m_fCurrentLife, eDamageType.NORMAL));
+                    Attack oA = new Attack(null, Entity, new Damage(Entity.m_oCombat ? Entity.m_oCombat.m_fCurrentLife : 0f, eDamageType.NORMAL));
                     oA.doAttack(Entity.getDefaultAttackDirection(), true, false, true);
                     Entity.dieAndDestroy();
                     break;
