@@ -34,7 +34,7 @@ public class EntityStateSkill : EntityBehavior
                 _oE.m_oSkills.m_oActiveSkill = null;
             }
         }
-        List<Skill> l_aoLeft = _oE.m_oSkills.getEntityActiveSkills(true, true, true, true, true);
+        List<Skill> l_aoLeft = _oE.m_oSkills != null ? _oE.m_oSkills.getEntityActiveSkills(true, true, true, true, true) : new List<Skill>();
         l_aoLeft.Remove(_oSkill);
         bool l_bAlive = _oE.m_oCombat == null || _oE.m_oCombat.isAlive();
         if (l_bAlive && l_aoLeft.Count == 0 && _oE.m_oMachine.isActive(EMachine.Skill))
