@@ -131,7 +131,7 @@ public class SkillVisual : ItemVisual, SelectableTarget
 
         setupTexts(m_oCurrentRarityUI, m_oReward);
 
-        if (m_oActionsPointsContainer != null || m_oSwiftActionPointContainer != null)
+        if (m_oActionsPointsContainer != null && m_oSwiftActionPointContainer != null)
         {
             for (int i = 0; i < m_oActionsPointsContainer.childCount; ++i)
             {
