@@ -1122,7 +1122,7 @@ public class CinematicEvent : Behavior
 
 					float fDelay = m_dEntityIDToDelay[m_aoTargets[i].InstanceID];
 
-					if (_fTimePassed < fDelay + m_fDuration)
+					if (_fTimePassed < fDelay + m_dEntityIDToDuration[m_aoTargets[i].InstanceID])
 					{
 						return false;
 					}
@@ -1168,6 +1168,7 @@ public class CinematicEvent : Behavior
 		private void setEntityTargets()
 		{
 			m_aoTargets.Clear();
+			m_aoSpawnModeTargets.Clear();
 
 			if (m_eTarget == eTarget.EntityReference)
 			{
