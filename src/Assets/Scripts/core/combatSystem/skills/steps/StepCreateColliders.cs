@@ -156,7 +156,7 @@ public class StepCreateColliders : Step
     {
         if (hasLength())
         {
-            Vector2 p = (m_oOrigin.getPosition() + m_oDestiny.getPosition()) / 2;
+            Vector2 p = (m_oOrigin.getPosition() + getDestinyPosition()) / 2;
             m_oCurrentPerformer.setPosition(p, false, false);
         }
         else
@@ -324,6 +324,7 @@ public class StepCreateColliders : Step
             }
             go.layer = (int)Mathf.Log(m_iLayer.value, 2);
             col = go.AddComponent<CapsuleCollider>();
+            col.height = _iSize;
             col.radius = getWidth(false);
             col.center = Vector3.up * _iSize / 2;
             col.material = StateMachineSingleton<CombatManager>.Instance.getMaterial(_iSize);
