@@ -107,9 +107,9 @@ public class ShapePolygon: Shape // this is 2d shape. Combat shape should be cir
 
     public override bool circleContactsShape(Vector2 _vOrigin, RadiusRange _oRadius)
     {
-        for (int i = 1; i < m_avPoints.Length; i++)
+        for (int i = 1; i <= m_avPoints.Length; i++)
         {
-            Vector2 _vIntersection = Utils.getClosestPointToSegment(_vOrigin, m_avPoints[i - 1], m_avPoints[i]);
+            Vector2 _vIntersection = Utils.getClosestPointToSegment(_vOrigin, m_avPoints[i - 1], m_avPoints[i % m_avPoints.Length]);
             float _fDistance = Utils.distance(_vOrigin, _vIntersection);
             if (_oRadius.m_afRadius.Length > 1)
             {
@@ -136,9 +136,9 @@ public class ShapePolygon: Shape // this is 2d shape. Combat shape should be cir
 
     public override bool circleContactsShape(Vector2 _vOrigin, float _fRadius)
     {
-        for (int i = 1; i < m_avPoints.Length; i++)
+        for (int i = 1; i <= m_avPoints.Length; i++)
         {
-            Vector2 _vIntersection = Utils.getClosestPointToSegment(_vOrigin, m_avPoints[i - 1], m_avPoints[i]);
+            Vector2 _vIntersection = Utils.getClosestPointToSegment(_vOrigin, m_avPoints[i - 1], m_avPoints[i % m_avPoints.Length]);
             float _fDistance = Utils.distance(_vOrigin, _vIntersection);
             if (_fDistance <= _fRadius)
             {
@@ -731,11 +731,11 @@ public class ShapePolygon: Shape // this is 2d shape. Combat shape should be cir
 
             Vector2 _vIntersection = Vector2.zero;
 
-            for (int j = 1; j < _avInputShapePoints.Length; j++)
+            for (int j = 1; j <= _avInputShapePoints.Length; j++)
             {
-                for (int i = 1; i < m_avPoints.Length; i++)
+                for (int i = 1; i <= m_avPoints.Length; i++)
                 {
-                    if (Utils.isIntersecting(_avInputShapePoints[j - 1], _avInputShapePoints[j], m_avPoints[i - 1], m_avPoints[i], ref _vIntersection))
+                    if (Utils.isIntersecting(_avInputShapePoints[j - 1], _avInputShapePoints[j % _avInputShapePoints.Length], m_avPoints[i - 1], m_avPoints[i % m_avPoints.Length], ref _vIntersection))
                     {
                         return 0;
                     }
