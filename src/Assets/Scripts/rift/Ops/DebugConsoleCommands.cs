@@ -556,13 +556,13 @@ public class ObtainUnlock : ConsoleCommand
 		for (int i = 0; i < aoUnlocks.Length; i++)
 		{
 			oUnlock = aoUnlocks[i];
-			sUnlockId = oUnlock.ID;
 			// Is it obtained?
-			if (!DataManager.SaveDataProgression.m_asUnlocks.Contains(sUnlockId))
+			if (!DataManager.SaveDataProgression.m_asUnlocks.Contains(oUnlock.ID))
 			{
 				// Is the name matching?
 				if (oUnlock.getName().ToLower() == sUnlockName)
 				{
+					sUnlockId = oUnlock.ID;
 					sUnlockName = oUnlock.getName();
 					break;
 				}
