@@ -54,6 +54,7 @@ public class Move
     public GameEntity m_oObstacleHit;//Only with 3-1 Ray, when a move touches an obstacle (cover or entity).
     public bool m_bEndedMove;
     public bool m_bStopSkills;
+    private bool m_bRepelExecuted;
     
     public void setEntity(GameEntity _oEntity) => m_oPerformer = _oEntity;
 
@@ -649,11 +650,11 @@ public class Move
             GameEntity oEntity = aoRaycastHitsCast[i].m_oHit.collider.GetComponentInParent<GameEntity>();
             if (!aoRaycastHitsCast[i].m_bCollisionOrSphereCast)
             {
-                m_oPerformer.setPreviewPosition((Vector2)aoRaycastHitsCast[i].m_oHit.point);
+                m_oPerformer.setPreviewPosition(aoRaycastHitsCast[i].m_oHit.point.xz());
                 if(!oEntity.m_oCombat.isDead(true))
                 {
                     m_oSphereCast.m_oSkillActionOnSphereCast.calculateTarget(m_oPerformer, oEntity, isUndodgeable());
-                    m_aoSphereCastedTargets.Add(new SphereCastTarget(oEntity, m_iMoveCalculations, aoRaycastHitsCast[i].m_oHit.distance, (Vector2)aoRaycastHitsCast[i].m_oHit.point));
+                    m_aoSphereCastedTargets.Add(new SphereCastTarget(oEntity, m_iMoveCalculations, aoRaycastHitsCast[i].m_oHit.distance, aoRaycastHitsCast[i].m_oHit.point.xz()));
                 }
             }
         }
@@ -1156,6 +1157,7 @@ public class Move
         m_bDontFace = _bDontFace;
         m_bDontCalculateCovers = _bDontCalculateCovers;
         m_bEndedMove = false;
+        m_bRepelExecuted = false;
         if (m_oPerformer.m_oSkills != null)
         {
             for(int i = 0; i < m_oPerformer.m_oSkills.m_aoAllSkills.Count; i++)
@@ -1243,8 +1245,9 @@ public class Move
             if (m_oPerformer.m_oTracesRoot != null)
                 m_oPerformer.showTrace(false);
 
-            if (m_oPathInterpolator.segmentIndex == 0 && isRepelValid())
+            if (!m_bRepelExecuted && m_oPathInterpolator.segmentIndex == 0 && isRepelValid())
             {
+                m_bRepelExecuted = true;
                 executeRepel(false);
             }
             
