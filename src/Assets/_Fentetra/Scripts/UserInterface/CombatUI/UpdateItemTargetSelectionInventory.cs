@@ -167,11 +167,14 @@ public class UpdateItemTargetSelectionInventory : Behavior
                 }
             }
         }
+
+        if (_bValue)
+            m_oEntitySelected = m_aoEntitiesAvailable.Count > 0 ? m_aoEntitiesAvailable[0] : null;
     }
 
     private void checkGamepadEntities()
     {
-        if (RewiredManager.USING_GAMEPAD)
+        if (RewiredManager.USING_GAMEPAD && m_oEntitySelected != null)
         {
             if (SceneSingleton<RewiredManager>.Instance.GetActionDownAnyPlayer("RB"))
             {
@@ -373,7 +376,8 @@ public class UpdateItemTargetSelectionInventory : Behavior
             setItemMarkersTo(false);
             setEntitiesMarkersTo(true, eSelectionTarget.Adventurer);
 
-            SceneSingleton<MenuManager>.Instance.m_oCurrentMenu.m_bBlock = true;
+            if (SceneSingleton<MenuManager>.Instance.m_oCurrentMenu != null)
+                SceneSingleton<MenuManager>.Instance.m_oCurrentMenu.m_bBlock = true;
 
             return true;
         }
