@@ -82,6 +82,7 @@ public class LootVisual : MonoBehaviour
         if (_iPositionInQueue == 0)
         {
             onAppear();
+            return;
         }
 
         this.m_fLimeTime = _iPositionInQueue * this.m_fTimeToAppear;
