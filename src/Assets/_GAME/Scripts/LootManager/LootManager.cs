@@ -173,7 +173,7 @@ public class LootManager : SceneSingleton<LootManager>
         int iNodeKey = StateMachineSingleton<MapManager>.Instance.CurrentNode.m_iIndexInMap;
         if (DataManager.SaveDataRun.m_dNodeToSpecialLoot.ContainsKey(iNodeKey))
         {
-            DataManager.SaveDataRun.m_dNodeToSpecialLoot[iNodeKey].m_aeSpecialLootTypes.Add(_eSpecialLootType);
+            DataManager.SaveDataRun.m_dNodeToSpecialLoot[iNodeKey].m_aeSpecialLootTypes.Remove(_eSpecialLootType);
         }
         else
         {
