@@ -23,6 +23,7 @@ public class UpdateInventoryEquipAction : State
 		if (m_oItemVisual == null)
 		{
 			m_oTransitionTo.changeToMe();
+			return;
 		}
 
 		if (RewiredManager.USING_GAMEPAD)
@@ -31,7 +32,11 @@ public class UpdateInventoryEquipAction : State
 
 			if (!m_oTeamScreen.getSelectedGameEntity().m_oCharacter.canEquip(m_oItemVisual.m_oItem))
 			{
-				autoSelectCharacter();
+				if (!autoSelectCharacter())
+				{
+					m_oTransitionTo.changeToMe();
+					return;
+				}
 			}
 
 			unequipItem();
@@ -67,7 +72,7 @@ public class UpdateInventoryEquipAction : State
 	{
 		base.deactivate();
 
-		if (!RewiredManager.USING_GAMEPAD)
+		if (!RewiredManager.USING_GAMEPAD && m_oItemVisual != null)
 		{
 			enableOnMouseExitEvents();
 			checkIfMouseOver();
