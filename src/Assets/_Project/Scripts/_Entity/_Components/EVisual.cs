@@ -587,7 +587,7 @@ public class EVisual : EComponent
             showHidden(true);
             foreach (KeyValuePair<GameObject, int> o in m_aoLayersAndObjects)
             {
-                if (o.Key != null && canChangeLayerXray(o.Key))
+                if (o.Key != null && canChangeLayerXray(o.Key) && !m_aoDontChangeToHiddenLayer.Exists(x => x != null && (o.Key == x || o.Key.transform.IsChildOf(x.transform))))
                 {
                     o.Key.layer = Layers.ms_iHidden;
                 }
@@ -1059,7 +1059,7 @@ public class EVisual : EComponent
 
     public void returnAnimation(float _fDuration)
     {
-        startEvent(m_oReturningCurve, _fDuration, 1f, Vector3.zero - this.GameEntity.m_oCharacterVisual.localPosition);
+        startEvent(m_oReturningCurve, _fDuration, 1f, new Vector2(-this.GameEntity.m_oCharacterVisual.localPosition.x, -this.GameEntity.m_oCharacterVisual.localPosition.z));
     }
 
     public void startEvent(AnimationCurve _oCurve, float _fDuration, float _fAmount, Vector2 _vDirection, bool _bResetPos = true)
