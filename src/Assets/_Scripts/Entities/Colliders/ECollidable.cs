@@ -138,7 +138,7 @@ public class ECollidable : EComponent
                             // Mantiene los colliders ya existentes en la transform.
                             Instantiate(m_oCollisionPointsParentRotator.GetChild(0).gameObject, m_oCollisionPointsParentRotator);
                         }
-                        m_aoHitPositions[i, j] = m_oCollisionPointsParentRotator.GetChild(m_oCollisionPointsParentRotator.childCount - 1).GetComponent<Colliders3dEntity>();
+                        m_aoHitPositions[i, j] = m_oCollisionPointsParentRotator.GetChild((j != 0 || i != 0) ? m_oCollisionPointsParentRotator.childCount - 1 : 0).GetComponent<Colliders3dEntity>();
                         m_aoHitPositions[i, j].initialize();
 
                         m_aoHitPositions[i, j].transform.localPosition = new Vector3( vPointerPos.x + j* X_HITPOINTS_SEPARATION, 0, 0 );
@@ -242,7 +242,10 @@ public class ECollidable : EComponent
                 }
 
                 // Material que actďż˝a al chocar con otras entidades.
-                m_oColliderRanged.material = StateMachineSingleton<CombatManager>.Instance.getMaterial(getSize());
+                if (m_oColliderRanged != null)
+                {
+                    m_oColliderRanged.material = StateMachineSingleton<CombatManager>.Instance.getMaterial(getSize());
+                }
             }
         }
     }
