@@ -182,6 +182,7 @@ public class MapNodeGenerator : MonoBehaviour
         {
             iY = m_iStartNodeRowIndex - (iInitialNodes - 1) / 2;
         }
+        iY = Mathf.Max(iY, 0);
         Vector2 vTopPos = new Vector2(m_vFirstNodePos.x + m_fNodeDistanceBetweenColumns, m_vFirstNodePos.y - Mathf.Abs(m_iStartNodeRowIndex - iY) * m_fNodeDistanceBetweenRows);
         int iting = 0;
         for (int i = 0; iting < iInitialNodes; i++)
@@ -535,13 +536,13 @@ public class MapNodeGenerator : MonoBehaviour
             {
                 float iUp = distanceToCenterRow(_iRow + 1);
                 float iDown = distanceToCenterRow(_iRow - 1);
-                if (iUp < iDown)
+                if (_iRow + 1 < getRows() && (_iRow == 0 || Mathf.Abs(iUp) < Mathf.Abs(iDown)))
                 {
                     vNodes.Add(_iRow + 1);
                 }
                 else
                 {
-                    vNodes.Add(_iRow + 1);
+                    vNodes.Add(_iRow - 1);
                 }
             }
         }
