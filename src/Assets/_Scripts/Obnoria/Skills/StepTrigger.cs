@@ -99,6 +99,7 @@ public class StepTrigger : Step
         m_sTriggerID = RandomUtils.getInt(logReason: "[StepTrigger] Trigger ID").ToString();
         m_iTriggeredTimes = 0;
         m_iTriggeredTurns = 0;
+        m_iTriggeredUsedBy = 0;
 
         for (int i = 0; i < m_aoModifiers.Count; i++)
         {
@@ -458,7 +459,7 @@ public class StepTrigger : Step
     public void removeEntitiesFromTrigger(bool _bPreview = false, bool _bForce = false, GameEntity _oExcept = null)
     {
         if (m_bDeletePerksWhenCancelled)
-            removeEntityFromTrigger(m_aoTriggeredEntities, _bPreview, _bForce, _oExcept);
+            removeEntityFromTrigger(new List<GameEntity>(m_aoTriggeredEntities), _bPreview, _bForce, _oExcept);
     }
     //-----------------------------------------------------------------------------
     public void removeEntityFromTrigger(List<GameEntity> _aoEntities, bool _bPreview, bool _bForce = false, GameEntity _oExcept = null)
@@ -495,7 +496,10 @@ public class StepTrigger : Step
                 }
             }
         }
-        m_aoTriggeredEntities.Remove(_oEntity);
+        if (_bPreview)
+            m_aoTriggeredPreviewEntities.Remove(_oEntity);
+        else
+            m_aoTriggeredEntities.Remove(_oEntity);
     }
     //-----------------------------------------------------------------------------
     public bool isIDInTrigger(string _iID, GameEntity _oE)
@@ -584,7 +588,7 @@ public class StepTrigger : Step
         {
             m_iTempTriggeredUsedBy++;
 
-            if (m_iTempTriggeredUsedBy == m_iTriggeredUsedBy)
+            if (m_iTempTriggeredUsedBy == m_iUsedBy)
                 removeEntitiesFromTrigger(true, true, _oExcept);
         }
         else
