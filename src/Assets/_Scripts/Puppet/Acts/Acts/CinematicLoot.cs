@@ -156,6 +156,11 @@ public class CinematicLoot : Behavior
         {            
             m_fTime = SceneSingleton<DialogueManager>.Instance.showVisualLoot(m_aoGuaranteedItems, false);
         }    
+
+        if (m_fTime == 0f && m_bFollowUpWithPlayerChoice)
+        {
+            activatePlayerChoice();
+        }
     }
 
     private void updateGuaranteedLoot()
@@ -172,12 +177,12 @@ public class CinematicLoot : Behavior
                 if (m_aoGuaranteedItems.Count > 0)
                 {
                     m_fTime = SceneSingleton<DialogueManager>.Instance.showVisualLoot(m_aoGuaranteedItems, true);
-                    if (m_fTime == 0f)
+                    while (m_fTime == 0f && m_aoGuaranteedItems.Count > 0)
                     {
                         m_fTime = SceneSingleton<DialogueManager>.Instance.showVisualLoot(m_aoGuaranteedItems, false);
                     }
                 }
-                else
+                if (m_fTime <= 0f)
                 {
                     if (m_bFollowUpWithPlayerChoice)
                     {
