@@ -54,7 +54,7 @@ public class DialoguePick : Behavior
             m_bFinished = true;
         }
 
-        if (CursorManager.TargetClicked == m_oRerollCursor)
+        if (m_oRerollCursor != null && CursorManager.TargetClicked == m_oRerollCursor)
         {
             SceneSingleton<DialogueManager>.Instance.reRoll(calculateItems());
             GameCommon.CurrentRun.consumeReroll();
