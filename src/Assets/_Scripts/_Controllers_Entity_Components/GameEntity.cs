@@ -2294,7 +2294,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
     {
         foreach (GameEntity oGe in m_oPathfinding.getEntitiesWithPath())
         {
-            if (oGe.m_oPathfinding.hasPathTo(oGe) && _aoTargetsAvailable.Contains(oGe) && !oGe.isCollider())
+            if (oGe.m_oPathfinding.hasPathTo(this) && _aoTargetsAvailable.Contains(oGe) && !oGe.isCollider())
             {
                 return false;
             }
@@ -2318,7 +2318,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
         }
 
         return m_oElementSource.m_eSource.HasFlag(_eSource) ||
-               (_eSource.HasFlag(eSource.FIRE) && (m_oZone.isBurning() || m_oModifiers.hasStatus(eStatus.Burning)));
+               (_eSource.HasFlag(eSource.FIRE) && ((m_oZone != null && m_oZone.isBurning()) || m_oModifiers.hasStatus(eStatus.Burning)));
     }
 
     public void reduceSource()
