@@ -158,7 +158,17 @@ public class DialogueManager : SceneSingleton<DialogueManager>
         {
             for (int i = 0; i < 3; i++)
             {
-                m_oPickPopup.m_aoPick3Items[i].GetComponent<ItemVisual>().initialize(_aoItemPool[i], 1);
+                ItemVisual oPickItem = m_oPickPopup.m_aoPick3Items[i].GetComponent<ItemVisual>();
+
+                if (i < _aoItemPool.Count)
+                {
+                    oPickItem.gameObject.SetActive(true);
+                    oPickItem.initialize(_aoItemPool[i], 1);
+                }
+                else
+                {
+                    oPickItem.gameObject.SetActive(false);
+                }
             }
         }
 
