@@ -81,6 +81,12 @@ public class ImpassEffect : ImpassModifier
         oEffect.m_eSkillRarity = m_eSkillRarity;
         oEffect.m_eEquipmentTier = m_eEquipmentTier;
         oEffect.m_bTemporaryArmor = m_bTemporaryArmor;
+        oEffect.m_bApplyToAllSkills = m_bApplyToAllSkills;
+        oEffect.m_eDeathWardType = m_eDeathWardType;
+        oEffect.m_bEndsAction = m_bEndsAction;
+        oEffect.m_bJustInCampfire = m_bJustInCampfire;
+        oEffect.m_bGenericCampfireSkill = m_bGenericCampfireSkill;
+        oEffect.m_oGenericEntityToDeathWard = m_oGenericEntityToDeathWard;
 
         copyBaseValues(oEffect, _oObj);
         return oEffect;
@@ -317,7 +323,8 @@ public class ImpassEffect : ImpassModifier
 
     public string getType()
     {
-        return m_eModifierType.ToString()[6..].Replace("_", " ").ToLower();
+        string sType = m_eModifierType.ToString();
+        return sType[Math.Min(6, sType.Length)..].Replace("_", " ").ToLower();
     }
     public string getPercentageSign()
     {
