@@ -160,7 +160,7 @@ public class NodeModification
     }
     public bool doesApplyInCurrentMap(eMapPart _eMapPart)
     {
-        return DataManager.SaveDataRun.m_eMapPart.contains(_eMapPart);
+        return m_eMapPart.contains(DataManager.SaveDataRun.m_eMapPart);
     }
     public uint NumberOfNodesInbetween { get => m_iNumberOfNodesInbetween; }
     public uint MaxNumberOfNodesPerPath { get => m_iMaxNumberOfNodesPerPath; }
