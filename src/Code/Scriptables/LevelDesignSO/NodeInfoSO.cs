@@ -25,7 +25,7 @@ public class NodeInfoSO : ScriptableObject
     public string getDescription()
     {
         string[] asSceneParts = getSceneName().Split('_');
-        if (!asSceneParts.isNullOrEmpty())
+        if (asSceneParts.Length > 1)
         {
             string sDialogueBase = "";
             for(int i = 2;i < asSceneParts.Length; ++i)
@@ -38,10 +38,12 @@ public class NodeInfoSO : ScriptableObject
             }
             string sLanguage = asSceneParts[1];
 
-            if (Utils.getTranslation(sDialogueBase + "_info", sLanguage).isNullOrEmpty())
+            string sDescription = Utils.getTranslation(sDialogueBase + "_info", sLanguage);
+            if (sDescription.isNullOrEmpty())
             {
                 Deb.log("Empty description in NodeInfoSO asset: " + name);
             }
+            return sDescription;
         }
         else
         {
