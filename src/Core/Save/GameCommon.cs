@@ -550,6 +550,7 @@ public class GameCommon : SceneSingleton<GameCommon>
         }
         m_aoEquippedRunes.Add(_oRune);
         Progression.m_asCrystalRunesEquippedIDs.Add(_oRune.ID);
+        setGenericModifiers();
     }
 
     public void removeEquippedRune(CrystalRune _oRune)
@@ -560,6 +561,7 @@ public class GameCommon : SceneSingleton<GameCommon>
         }
         m_aoEquippedRunes.RemoveAll(t => t.ID == _oRune.ID);
         Progression.m_asCrystalRunesEquippedIDs.Remove(_oRune.ID);
+        setGenericModifiers();
     }
 
     public int getNumberOfRunesEquippedFromBranch(eEarthglassSkillBranch _eBranch)
