@@ -1494,7 +1494,7 @@ public static class GameUtils
         {
             return _fWeight;
         }
-        foreach (RaycastHit l_oHit in Physics.RaycastAll(_vOrigin.toVector3xz(0.01f), l_vDirection.toVector3xz().normalized, l_fDistance, Layers.ms_maskCombatColliders))
+        foreach (RaycastHit l_oHit in Physics.RaycastAll(_vOrigin.toVector3xz(0.01f), l_vDirection.toVector3xz().normalized, l_fDistance, Layers.ms_maskCombatColliders).OrderBy(h => h.distance))
         {
             GameEntity l_oEntity = l_oHit.collider != null ? l_oHit.collider.GetComponentInParent<GameEntity>() : null;
             if (l_oEntity == null || l_oEntity == _oShooter || l_oEntity == _oTarget)
