@@ -89,8 +89,18 @@ public static class ProbabilityUtils
         {
             return getRandom(_aoPairs, _sRandom, _sLogReason, _fLuck);
         }
+        List<float> l_afSaved = new List<float>();
+        foreach (ProbabilityPair<T> l_oPair in l_aoPairs)
+        {
+            l_afSaved.Add(l_oPair.p.m_fProbability);
+        }
         normalizeProbabilities(l_aoPairs);
-        return getRandom(l_aoPairs, _sRandom, _sLogReason, _fLuck);
+        T l_oResult = getRandom(l_aoPairs, _sRandom, _sLogReason, _fLuck);
+        for (int i = 0; i < l_aoPairs.Count; i++)
+        {
+            l_aoPairs[i].p.m_fProbability = l_afSaved[i];
+        }
+        return l_oResult;
     }
 
     public static void applyLuckModifier<T>(List<ProbabilityPair<T>> _aoPairs, T _oValue, float _fModifier)
