@@ -14,6 +14,7 @@ public class ZoneOnBuildData
         public Quaternion m_oLocalRotation;
         public VisualZoneCreator(GameObject _oObjectPrefab, Zone _oZone)
         {
+            m_oObjectPrefab = _oObjectPrefab;
             m_vLocalScale = _oObjectPrefab.transform.localScale;
             m_vLocalPos = _oObjectPrefab.transform.localPosition;
             m_oLocalRotation = _oObjectPrefab.transform.localRotation;
