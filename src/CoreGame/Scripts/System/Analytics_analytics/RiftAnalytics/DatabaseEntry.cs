@@ -71,7 +71,7 @@ public class start_run : rift_event
     {
         return base.toString() + "," + string.Format("difficulty: {0},", db_difficulty) + "array_formation_position_x: " + db_array_formation_position + ",array_crystal_runes: " + db_array_crystal_runes + "," + string.Format("seed: {0}", db_seed);
     }
-    public override int NumberOfEntries { get { return base.NumberOfEntries + 3; } }
+    public override int NumberOfEntries { get { return base.NumberOfEntries + 4; } }
     #endregion
 
     #region getters/setters
@@ -102,7 +102,7 @@ public class start_store : start_node
     public override void init(IDataReader _oDataReader, int _iOffSet = 0)
     {
         base.init(_oDataReader,_iOffSet);
-        int iOffSet = base.NumberOfEntries;
+        int iOffSet = base.NumberOfEntries + _iOffSet;
         db_array_items = _oDataReader.GetString(iOffSet);
     }
 
@@ -163,7 +163,7 @@ public class upgrade_item : rift_event
     public override void init(IDataReader _oDataReader, int _iOffSet = 0)
     {
         base.init(_oDataReader,_iOffSet);
-        int iOffSet = base.NumberOfEntries;
+        int iOffSet = base.NumberOfEntries + _iOffSet;
         db_item_instance_id = _oDataReader.GetString(iOffSet);
     }
 
@@ -258,7 +258,7 @@ public class user : database_entry
     public override string TableName { get { return _sTableName; } }
     protected override string CreateTableStart { get { return base.CreateTableStart + ",'local_generated_guid' TEXT NOT NULL,'steam_name' TEXT"; } }
     protected override string Fields { get { return "local_generated_guid,steam_name"; } }
-    protected override string Values { get { return "\"" + db_local_generated_guid + "\",\"" + db_steam_name + "\"" ; } }
+    protected override string Values { get { return "\"" + db_local_generated_guid + "\",\"" + (db_steam_name ?? "").Replace("\"", "\"\"") + "\"" ; } }
     public override int NumberOfEntries { get { return base.NumberOfEntries+2;} }
     public string Local_generated_guid { get {  return db_local_generated_guid; } }
     public string getName() {
