@@ -318,7 +318,7 @@ public class SpriteMergerCache : SceneSingleton<SpriteMergerCache>
             { m_bHasColorOverlay: true,  m_bHasNormal: true,  m_bHasEmissive: true  } => m_oSpriteMergerDifusseColorNormalEmissiveMaterial,
             { m_bHasColorOverlay: false, m_bHasNormal: true,  m_bHasEmissive: false } => m_oSpriteMergerDifusseNormalMaterial,
             { m_bHasColorOverlay: false, m_bHasNormal: true,  m_bHasEmissive: true  } => m_oSpriteMergerDifusseNormalEmissiveMaterial,
-            _ => null,
+            _ => getSpriteRendererMaterial(_bHasColorOverlay, _bHasNormal, false),
         };
     }
 
