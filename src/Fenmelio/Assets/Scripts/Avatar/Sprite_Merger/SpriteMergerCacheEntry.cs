@@ -86,7 +86,7 @@ public class SpriteMergerCacheEntry
             m_oFollowerData = (m_oFollowerData?.isInParty() ?? false) ? m_oFollowerData : null;
         }
 
-        return !m_oAdventurerData.HasValue && !m_oFollowerData.HasValue && (m_aoRegisteredReferences.Count == 0);
+        return !m_oCrystalEntryData.HasValue && !m_oAdventurerData.HasValue && !m_oFollowerData.HasValue && (m_aoRegisteredReferences.Count == 0);
     }
 
     public void updatePersistentData(GameEntity _oGameEntity)
