@@ -37,7 +37,8 @@ public class SetCharacterShake : SkillTimedEvent
         }
         else
         {
-            m_oSkill.cancelEntityEventShakes();
+            if (m_oSkill != null)
+                m_oSkill.cancelEntityEventShakes();
         }
     }
     public void cancelShakes()
