@@ -110,7 +110,8 @@ public class ProbabilityTable : MonoBehaviour {
 			return l_oResults;
 		} else {
 			for (int c = 0; c < l_oResults.getCount(); c++) {
-				float l_fLerpValue = Mathf.Lerp(l_aoResults[0].getProbIndex(c), l_aoResults[1].getProbIndex(c), m_fRowProgression);
+				float l_fRowT = Mathf.InverseLerp(l_aoResults[0].m_fProb, l_aoResults[1].m_fProb, m_fRowProgression);
+				float l_fLerpValue = Mathf.Lerp(l_aoResults[0].getProbIndex(c), l_aoResults[1].getProbIndex(c), l_fRowT);
 
 				l_oResults.setProbIndex(c, l_fLerpValue);
 
