@@ -112,7 +112,7 @@ public class ItemSpawner {
 		//use the pool & if there is no item availabe in the pool use another pool
 		while (l_oUsedInterfaceClass.Count < m_aoItemLists.Count && Utils.isNull(l_oItem))
 		{
-			l_oInterfaceClass = ProbabilityUtils.getRandom(m_aoItemLists, "NODE", "[ItemSpawner] Select item interface", 0);
+			l_oInterfaceClass = ProbabilityUtils.getRandomWithoutRepeating(m_aoItemLists, l_oUsedInterfaceClass, "NODE", "[ItemSpawner] Select item interface", 0);
 			l_oUsedInterfaceClass.Add(l_oInterfaceClass);
 
 
