@@ -424,7 +424,7 @@ public class ESkills : EComponent
         }
         else if (m_oMultiturnSkill != null && m_oMultiturnSkill.enabled)
         {
-            StateMachineSingleton<CombatManager>.Instance.getCurrentTeam().m_oStateInterruption.checkDeactivationOfSkill(m_oActiveSkill);
+            StateMachineSingleton<CombatManager>.Instance.getCurrentTeam().m_oStateInterruption.checkDeactivationOfSkill(m_oMultiturnSkill);
             m_oMultiturnSkill.cleanAllSteps();
             m_oMultiturnSkill.cancelVisuals();
             m_oMultiturnSkill.clearDictionaries(true);
@@ -757,7 +757,7 @@ public class ESkills : EComponent
         for (int i = 0; i < m_aeEventSkillTriggeredPreview.Count; i++)
         {
             var aTuple = m_aeEventSkillTriggeredPreview[i];
-            if (aTuple.Item1 == _eType && oSkill != null && aTuple.Item2 != null && aTuple.Item2 != oSkill)
+            if (aTuple.Item1 == _eType && oSkill != null && aTuple.Item2 != null && aTuple.Item2 == oSkill)
             {
                 //We SHOULD repeat events of the same events when having two different skills.
                 return; //We are executing this already!
@@ -788,7 +788,7 @@ public class ESkills : EComponent
         for (int i = 0; i < m_aeEventSkillTriggeredExecuted.Count; i++)
         {
             var aTuple = m_aeEventSkillTriggeredExecuted[i];
-            if (aTuple.Item1 == _eType && oSkill != null && aTuple.Item2 != null && aTuple.Item2 != oSkill)
+            if (aTuple.Item1 == _eType && oSkill != null && aTuple.Item2 != null && aTuple.Item2 == oSkill)
             {
                 //We SHOULD repeat events of the same events when having two different skills.
                 return false; //We are executing this already!
