@@ -446,6 +446,7 @@ public class Item : MonoBehaviour, ItemInterface,IIdentifiable
                 if (rewards[i].getUpgradedVersion() != null)
                     return true;
             }
+            return false;
         }
         else if (m_iType == emItem.UpgradeJewel)
         {

@@ -68,7 +68,13 @@ public class TeamScreenTests : GameTest
     [Fact]
     public void anElixirClickedThenTheCrystalWhichCannotTakeItIsRefusedAndKept()
     {
-        fighterAndSword();
+        PartyCharacterData l_oHero = fighterAndSword();
+        // The fighter's learnt skill has an upgraded version: the elixir can be used
+        Skill l_oSkill = inactive<Skill>();
+        l_oSkill.ID = "cleave";
+        l_oSkill.m_oSkillVersions = new SkillRarityVersions { m_oUpgradedVersion = inactive<Skill>() };
+        SceneSingleton<ContentManager>.Instance.m_aoAllRewards.Add(l_oSkill);
+        l_oHero.m_asLevelUpRewardsObtained.Add(l_oSkill.ID);
         PartyCharacterData l_oCrystal = PartyCharacterData.createCharacter(crystal(), true, true);
         DataManager.SaveDataRun.addCharacter(l_oCrystal);
         inventoryItem("skill_elixir", emItem.SkillElixir, eSelectionTarget.Adventurer);
