@@ -266,7 +266,7 @@ public class StepAction : Step
 
         m_oSkillAction.calculateFixRandom();
 
-        if(m_bRepositionTargetsInArea)
+        if(m_bRepositionTargetsInArea && m_oArea != null)
         {
             m_oArea.m_oOrigin.updatePerformerPosition();
         }
