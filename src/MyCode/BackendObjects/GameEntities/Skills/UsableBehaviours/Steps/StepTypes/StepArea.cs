@@ -212,12 +212,12 @@ public class StepArea : Step
                 {
                     PathInterpolator oPathInterpolator = GameUtils.getPathInterpolator(oLastTarget.m_aoTargetsAvailable[i].getPosition(), m_oPerformer, m_oPerformer.m_oPathfinding.getDistancePerAP(), m_oPerformer.m_oCombat.getActionPointsLeft() + m_oPerformer.m_oCombat.getSkillConditionedAPs(m_oSkill) - m_oSkill.m_iActionPoints);
                     if (oPathInterpolator == null)
-                        return false;
+                        continue;
                     m_oArea.checkTargetsInCircle(oPathInterpolator.endPoint);
                 }
                 else
                 {
-                    m_oArea.checkTargetsInCircle(oLastTarget.getPosition());
+                    m_oArea.checkTargetsInCircle(oLastTarget.m_aoTargetsAvailable[i].getPosition());
                 }
 
                 if (m_oArea.m_oTargetFilter.m_aoTargets.Count > 0)
