@@ -151,6 +151,11 @@ public class CampfireEvent : MonoBehaviour
             GameCommon.CurrentRun.selectRandomEquipment(this.m_bOnlyEquipped);
         }
 
+        if (this.m_oSkillOwner == null)
+        {
+            this.setSkillOwner(SceneSingleton<Campfire>.Instance.m_aoMembers[0]);
+        }
+
         string sText = this.getRawText();
         this.m_oCurrentEventTargets = new EventTargets(this.m_oSkillOwner, sText);
         this.setTargets(this.m_oCurrentEventTargets);
@@ -165,7 +170,7 @@ public class CampfireEvent : MonoBehaviour
         }
 
         GameEntity oRandomAdventurer = _oEventTargets.m_oRandomAdventurer;
-        if (oRandomAdventurer != null)
+        if (oRandomAdventurer != null && this.m_oInitializedSkill != null)
         {
             this.m_oInitializedSkill.addTarget("self", oRandomAdventurer);
         }
@@ -177,13 +182,13 @@ public class CampfireEvent : MonoBehaviour
         }
 
         GameEntity oTarget2 = _oEventTargets.m_oTarget2;
-        if (oTarget2 != null)
+        if (oTarget2 != null && this.m_oInitializedSkill != null)
         {
             this.m_oInitializedSkill.addTarget("t1", oTarget2);
         }
 
         GameEntity oRandomAdventurerTarget = _oEventTargets.m_oRandomAdventurerTarget;
-        if (oRandomAdventurerTarget != null)
+        if (oRandomAdventurerTarget != null && this.m_oInitializedSkill != null)
         {
             this.m_oInitializedSkill.addTarget("t1", oRandomAdventurerTarget);
         }
