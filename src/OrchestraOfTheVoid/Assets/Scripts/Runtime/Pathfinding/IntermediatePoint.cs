@@ -188,9 +188,7 @@ public class IntermediatePoint
 			     fDistance
 			   )
 			{
-				var index = m_iClosestSegmentIndex == -1
-					? 0
-					: m_iClosestSegmentIndex;
+				var index = tempSegmentSelected;
 
 				var segmentOne = _aoPathSegments[index][1] -
 				                 _aoPathSegments[index][0];
