@@ -25,11 +25,13 @@ using UnityEngine;
 
 		public void setNavMeshObstacleChanged()
 		{
+			updateIfNeeded();
 			m_bPositionOrRadiusChanged = true;
 		}
 
 		public bool? getPendingEnabledValue( ECombat _oCombat )
 		{
+			updateIfNeeded();
 			bool? bPending = null;
 
 			if ( m_doPendingEnabledValues.TryGetValue( _oCombat, out bool bPendingValue ) )
