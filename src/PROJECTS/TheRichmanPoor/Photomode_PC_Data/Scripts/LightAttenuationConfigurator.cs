@@ -26,6 +26,7 @@ public class LightAttenuationConfigurator : MonoBehaviour
 	private void OnEnable()
 	{
 		tryInitializeAttenuationTexture();
+		applyAttenuationTexture();
 	}
 
 	private void OnDisable()
@@ -102,6 +103,7 @@ public class LightAttenuationConfigurator : MonoBehaviour
 			if ( UseLightAttenuationCurve && m_oLightAttenuationTexture )
 			{
 				Shader.SetGlobalTexture( "_LightAttenuationTexture", m_oLightAttenuationTexture );
+				Shader.SetGlobalInteger("_UseLightAttenuationTexture", 1);
 			}
 		}
 	}
