@@ -1281,7 +1281,7 @@ public class StepTarget : Step
 
         m_oPerformer.setPosition(_vNewPosition, _bFinished);
 
-        if (((int)(m_oPathInterpolator.distance / m_fPerformerDistancePerAP * (m_iAPsConsumed + 1))) == m_iAPsConsumed && m_iAPsToConsume > m_iAPsConsumed)
+        if (((int)(m_oPathInterpolator.distance / m_fPerformerDistancePerAP)) == m_iAPsConsumed && m_iAPsToConsume > m_iAPsConsumed)
         {
             m_iAPsConsumed++;
 
