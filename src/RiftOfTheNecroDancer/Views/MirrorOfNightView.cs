@@ -329,7 +329,7 @@ public class MirrorOfNight : MonoBehaviour
             HOCUtils.playHOCEvents(m_oOnMaxSquareEquipped);
         }
 
-        if (l_bIsMaxAlcanzado || l_bIsMaxAlcanzado)
+        if (!l_bIsMaxAlcanzado && m_iSelectedRunesCircle >= SceneSingleton<GameCommon>.Instance.getTotalCrystalRunesCircle())
         {
             HOCUtils.playHOCEvents(m_onMaxRunesEquipped);
         }
