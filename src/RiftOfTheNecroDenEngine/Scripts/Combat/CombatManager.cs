@@ -533,7 +533,7 @@ public class CombatManager : StateMachineSingleton<CombatManager>
 
         _oEntity.m_oSelectable?.showMarkers(_bActive);
 
-        if (_bActive)
+        if (_bActive && _oEntity.m_oElementUI != null)
         {
             _oEntity.m_oElementUI.m_oUIScreenDependant.transform.position = _oEntity.getUIPosition(true);
         }
