@@ -200,6 +200,7 @@ public class SaveDataRun : AutoSerializableData, ISave
         {
             m_aoDeathWardsLeft.Add(new DeathWardsUses(DeathWardsUses.eDeathWardType.Heroes));
         }
+        m_iGenericDeathWardLeft = 0;
     }
 
     //Prepare save
