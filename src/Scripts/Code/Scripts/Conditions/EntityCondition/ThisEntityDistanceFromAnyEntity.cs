@@ -21,17 +21,17 @@ public class ThisEntityDistanceFromAnyEntity : GameEntityCondition
                 switch (m_eComparison)
                 {
                     case CompareFunction.GreaterEqual:
-                        return distance >= m_fMinDistance;
+                        if (distance >= m_fMinDistance) return true; break;
                     case CompareFunction.Greater:
-                        return distance > m_fMinDistance;
+                        if (distance > m_fMinDistance) return true; break;
                     case CompareFunction.Less:
-                        return distance < m_fMinDistance;
+                        if (distance < m_fMinDistance) return true; break;
                     case CompareFunction.LessEqual:
-                        return distance <= m_fMinDistance;
+                        if (distance <= m_fMinDistance) return true; break;
                     case CompareFunction.Equal:
-                        return distance == m_fMinDistance;
+                        if (distance == m_fMinDistance) return true; break;
                     case CompareFunction.NotEqual:
-                        return distance != m_fMinDistance;
+                        if (distance != m_fMinDistance) return true; break;
                 }
             }
         }
