@@ -7,6 +7,6 @@ public class RunsPlayedSinceKarantosKilledFirstTimeComparisonCondition : ValueCo
 
 	public override object Clone()
     {
-        return new RunsPlayedSinceKarantosKilledFirstTimeComparisonCondition();
+        return MemberwiseClone();
     }
 }
