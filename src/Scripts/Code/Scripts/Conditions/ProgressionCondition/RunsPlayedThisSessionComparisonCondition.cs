@@ -7,6 +7,6 @@ public class RunsPlayedThisSessionComparisonCondition : ValueComparison
 
     public override object Clone()
     {
-        return new RunsPlayedThisSessionComparisonCondition();
+        return MemberwiseClone();
     }
 }

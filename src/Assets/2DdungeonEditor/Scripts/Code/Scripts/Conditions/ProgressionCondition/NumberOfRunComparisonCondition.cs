@@ -9,6 +9,6 @@ public class NumberOfRunComparisonCondition : ValueComparison
 
     public override object Clone()
     {
-        return new NumberOfRunComparisonCondition();
+        return MemberwiseClone();
     }
 }
