@@ -69,8 +69,10 @@ namespace RiftAnalytics {
 						}
 					} // for
 
-					this.m_aoActions.Insert(0, oCancelAction);
-					this.m_oCurrentAction = oCancelAction;
+					if (oCancelAction != null) {
+						this.m_aoActions.Insert(0, oCancelAction);
+						this.m_oCurrentAction = oCancelAction;
+					}
 				}
 			}
 		}
