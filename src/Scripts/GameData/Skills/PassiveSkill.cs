@@ -226,14 +226,16 @@ public class PassiveSkill : MonoBehaviour, ILevelUpReward, IIdentifiable
             if (oOnEventSkill != null)
             {
                 Skill oSkill = oOnEventSkill.getSkill();
-                return _oSkill.ID.Equals(oSkill.ID);
+                if (oSkill != null && _oSkill.ID.Equals(oSkill.ID))
+                    return true;
             }
             else
             {
                 ImpassEffect oEffect = m_aoModifiers[i] as ImpassEffect;
                 if (oEffect != null && oEffect.addsSkill())
                 {
-                    return _oSkill.ID.Equals(oEffect.m_oSkill.ID);
+                    if (_oSkill.ID.Equals(oEffect.m_oSkill.ID))
+                        return true;
                 }
             }
         }
