@@ -489,7 +489,7 @@ public static class DescriptionParser {
 
 			if (isTriggerSkillParser(sKeyNew, out string keyWordNew))
 			{
-				int iOrder = keyWordNew[0];
+				int iOrder = (int)(keyWordNew[0] - '0');
 				string sResult = "";
 				string sKeyNew2 = keyWordNew.Substring(2);
 				if (isModifierParser(sKeyNew2, out keyWordNew))
@@ -499,20 +499,20 @@ public static class DescriptionParser {
 				else if (isOnEventSkillParser(sKeyNew2, out keyWordNew))
 				{
 					StepTrigger[] aoTriggers = getOnEventSkill().getSkill().GetComponentsInChildren<StepTrigger>();
-					if (iPosition < 0 || iPosition >= aoTriggers.Length)
+					if (iOrder < 0 || iOrder >= aoTriggers.Length)
 					{
-						Deb.logWarning(string.Format("Invalid StepTrigger index: {0} for skill {1}", iPosition, getOnEventSkill().getSkill().name));
+						Deb.logWarning(string.Format("Invalid StepTrigger index: {0} for skill {1}", iOrder, getOnEventSkill().getSkill().name));
 						sResult = "(invalid trigger index)";
 					}
 					else
 					{
-						StepTrigger oStepTrigger = aoTriggers[iPosition];
+						StepTrigger oStepTrigger = aoTriggers[iOrder];
 						
 						// Cerca ImpassOnEventSkill nello StepTrigger
 						var oOnEventSkillInTrigger = oStepTrigger.m_aoModifiers.OfType<ImpassOnEventSkill>().FirstOrDefault();
 						if (oOnEventSkillInTrigger == null)
 						{
-							Deb.logWarning(string.Format("No ImpassOnEventSkill found in StepTrigger[{0}] for skill {1}", iPosition, getOnEventSkill().getSkill().name));
+							Deb.logWarning(string.Format("No ImpassOnEventSkill found in StepTrigger[{0}] for skill {1}", iOrder, getOnEventSkill().getSkill().name));
 							sResult = "(no OnEventSkill found)";
 						}
 						else
