@@ -97,7 +97,7 @@ public class LayoutUI : MonoBehaviour {
         float fPrevPos = m_fInitialOffset; // la posicion inicial no tiene offset
         for (int i = 0; i < m_aoLayoutChilds.Count; i++) {
 
-            if (m_aoLayoutChilds[i].gameObject.activeSelf == false) {
+            if (m_aoLayoutChilds[i] == null || m_aoLayoutChilds[i].gameObject.activeSelf == false) {
                 continue;
             }
 
