@@ -71,7 +71,7 @@ public class Area
             {
                 m_oUIPool = SceneSingleton<CombatUI>.Instance.getConeFromPool(false).GetComponent<UISkillPreview>();
                 float fDistance = m_oTargetFilter.m_oRadius.getLastRadius();
-                float fAngle = m_bFixed ? Vector2.SignedAngle(Vector2.right, m_oOrigin.getPosition() + directionToVector2()) : Vector2.SignedAngle(Vector2.right, m_oDestiny.getPosition() - m_oOrigin.getPosition());
+                float fAngle = -Vector2.SignedAngle(Vector2.right, m_bFixed ? directionToVector2() : m_oDestiny.getPosition() - m_oOrigin.getPosition());
                 GameUtils.setCone(m_oUIPool.GetComponent<UICone>(), fDistance, fAngle, m_fConeAngle);
             }
 
@@ -105,11 +105,11 @@ public class Area
     {
         if (_oA.isBlighted() || _oA.isDemon())
         {
-            return -1;
+            return (_oB.isBlighted() || _oB.isDemon()) ? 0 : -1;
         }
         else
         {
-            return 1;
+            return (_oB.isBlighted() || _oB.isDemon()) ? 1 : 0;
         }
     }
     public void checkTargetsInCircle(Vector2 _vOrigin)
