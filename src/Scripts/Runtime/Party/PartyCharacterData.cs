@@ -420,9 +420,8 @@ public class PartyCharacterData : IIdentifiable
   {
     if (this.m_eStatusHunger == eStatusHunger.HUNGRY)
       this.m_eStatusHunger = eStatusHunger.OK;
-    else if (this.m_eStatusHunger != eStatusHunger.STARVING)
-      return;
-    this.m_eStatusHunger = eStatusHunger.HUNGRY;
+    else if (this.m_eStatusHunger == eStatusHunger.STARVING)
+      this.m_eStatusHunger = eStatusHunger.HUNGRY;
   }
 
   public eStatus getCorruptionStatus()
@@ -450,9 +449,8 @@ public class PartyCharacterData : IIdentifiable
       this.m_eStatusIllness = eStatusIllness.OK;
     else if (this.m_eStatusIllness == eStatusIllness.ILL)
       this.m_eStatusIllness = eStatusIllness.SICK;
-    else if (this.m_eStatusIllness != eStatusIllness.DELIRIUM)
-      return;
-    this.m_eStatusIllness = eStatusIllness.SICK;
+    else if (this.m_eStatusIllness == eStatusIllness.DELIRIUM)
+      this.m_eStatusIllness = eStatusIllness.ILL;
   }
 
   public string getLifeText() => Mathf.CeilToInt(this.m_fPercentageLife).ToString();
