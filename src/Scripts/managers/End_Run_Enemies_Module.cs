@@ -87,7 +87,7 @@ public class EndRunEnemiesModule : MonoBehaviour {
 
 	private bool setNextTargetIndex() {
 		int iOldTargetIndex = m_iTargetIndex;
-		for(int i = m_iTargetIndex + 1; i < DataManager.SaveDataRun.m_asEnemiesKilled.Count; i++) {
+		for(int i = Math.Max(0, m_iTargetIndex + m_iNumberOfEmptyEntriesFound); i < DataManager.SaveDataRun.m_asEnemiesKilled.Count; i++) {
 			if(Utils.isNullOrEmpty(DataManager.SaveDataRun.m_asEnemiesKilled[i])) {
 				m_iTargetIndex = i - m_iNumberOfEmptyEntriesFound;
 				m_iNumberOfEmptyEntriesFound++;
@@ -149,7 +149,7 @@ public class EndRunEnemiesModule : MonoBehaviour {
 	public void setDuration(float _fDuration) {
 		m_fDuration = _fDuration;
 		if(m_bIsUpdating) {
-			m_fDeltaDuration = m_fDuration / (m_iTargetIndex - m_iCurrentIndex);
+			m_fDeltaDuration = (m_iTargetIndex == m_iCurrentIndex) ? m_fDuration : m_fDuration / (m_iTargetIndex - m_iCurrentIndex);
 		} else {
 			m_fDeltaDuration = 0.0f;
 		}
