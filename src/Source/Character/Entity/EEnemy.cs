@@ -56,7 +56,7 @@ public class EEnemy : EComponent
 	public void setVariant(eDemonicStatus _eDemonicStatus)
 	{
 		m_bVariant = true;
-		m_eEntityDemonicStatus = _eDemonicStatus;
+		m_eVariantEntityDemonicStatus = _eDemonicStatus;
 	}
 
     public void equipBasicItemsNonHero()
