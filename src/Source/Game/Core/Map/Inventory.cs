@@ -91,7 +91,10 @@ public class Inventory : MonoBehaviour
                 if (pCursor == m_aoItemButtons[i].m_oCursorTarget)
                 {
                     m_oFocusItem = m_aoItemButtons[i].m_oItem;
-                    SceneSingleton<GameCommon>.Instance.removeNewItem(m_oFocusItem.InstanceID);
+                    if (m_oFocusItem != null)
+                    {
+                        SceneSingleton<GameCommon>.Instance.removeNewItem(m_oFocusItem.InstanceID);
+                    }
                     if (CursorManager.TargetClicked == pCursor)
                     {
                         m_oClickedItemVisual = m_aoItemButtons[i];
