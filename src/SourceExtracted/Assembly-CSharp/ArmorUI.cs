@@ -5,6 +5,7 @@ public class ArmorUI : MonoBehaviour
 {
     [SerializeField] private GameObject m_oIconArmorNormal; //icon for if the armor is visible on the character
     [SerializeField] private GameObject m_oIconArmorShredded;   //icon for if the armor is shredded
+    private float? m_fNormalAlpha;  //original alpha of the normal armor icon
     
     //function for activating UI stuff
     public void activateArmorUIGameobject(bool _bActivate, bool _bShred, bool _bTransparent)
@@ -23,10 +24,14 @@ public class ArmorUI : MonoBehaviour
             {
                 StateChangeCollapse.GameObjectStateContextUtils.setActiveDelayed(m_oIconArmorNormal, true);
                 StateChangeCollapse.GameObjectStateContextUtils.setActiveDelayed(m_oIconArmorShredded, false);
-                if (_bTransparent && m_oIconArmorNormal.GetComponent<Image>())
+                if (m_oIconArmorNormal.GetComponent<Image>())
                 {
-                    //set the alpha to be more transparant
-                    m_oIconArmorNormal.GetComponent<Image>().setAlpha(0.1f);
+                    if (m_fNormalAlpha == null)
+                    {
+                        m_fNormalAlpha = m_oIconArmorNormal.GetComponent<Image>().color.a;
+                    }
+                    //set the alpha to be more transparant, or back to the original
+                    m_oIconArmorNormal.GetComponent<Image>().setAlpha(_bTransparent ? 0.1f : m_fNormalAlpha.Value);
                 }
             }
         }
