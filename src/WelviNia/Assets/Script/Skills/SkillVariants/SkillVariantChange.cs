@@ -82,6 +82,7 @@ public class SkillVariantChange
     private float m_fBaseHealthReceived;
     private eOnEventSkillType m_eBaseOnEventSkillType;
     private State m_oBaseTimeline;
+    private bool m_bBaseTimedEventEnabled;
     private Skill m_oCachedSkill;
     private ImpassOnEventSkill m_oCachedOES;
 
@@ -102,12 +103,7 @@ public class SkillVariantChange
                 if (m_oStep != null) m_bBaseStepActive = m_oStep.gameObject.activeSelf;
                 break;
             case eObject.TimedEvent:
-                if (m_oTimedEvent != null)
-                {
-                    m_oTimedEvent.enabled = m_bValue;
-                    State _oState = m_oTimedEvent.GetComponent<State>();
-                    if (_oState != null) _oState.setAllTimedEvents();
-                }
+                if (m_oTimedEvent != null) m_bBaseTimedEventEnabled = m_oTimedEvent.enabled;
                 break;
             case eObject.SkillAction:
                 if (m_oSkillAction != null)
@@ -254,6 +250,14 @@ public class SkillVariantChange
                     }
                 }
                 break;
+            case eObject.TimedEvent:
+                if (m_oTimedEvent != null)
+                {
+                    m_oTimedEvent.enabled = m_bValue;
+                    State _oState = m_oTimedEvent.GetComponent<State>();
+                    if (_oState != null) _oState.setAllTimedEvents();
+                }
+                break;
             case eObject.OnEventChange:
                 if (_oOES != null) _oOES.m_eOnEventSkillType = m_eOnEventSkillType;
                 break;
@@ -358,6 +362,14 @@ public class SkillVariantChange
                     {
                         oSkillStep.m_oTimeline = m_oBaseTimeline;
                     }
+                }
+                break;
+            case eObject.TimedEvent:
+                if (m_oTimedEvent != null)
+                {
+                    m_oTimedEvent.enabled = m_bBaseTimedEventEnabled;
+                    State _oState = m_oTimedEvent.GetComponent<State>();
+                    if (_oState != null) _oState.setAllTimedEvents();
                 }
                 break;
         }
