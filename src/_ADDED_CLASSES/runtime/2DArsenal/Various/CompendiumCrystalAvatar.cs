@@ -19,6 +19,7 @@ public class CompendiumCrystalAvatar : MonoBehaviour {
             m_oCurrentAvatar.gameObject.SetActive(false);
         }
         m_oCurrentAvatar = null;
+        m_oCurrentAvatarPrefab = null;
     }
 
     public void setup(CrystalBody _oAvatarPrefab) {
