@@ -15,9 +15,12 @@ public abstract class FadeMoveCinematicEvent : Behavior
     public override void activate()
     {
         base.activate();
+        m_fTimePassed = 0;
 
         setEntities();
         setTransformToMove();
+        for (int i = 0; i < m_aoTransformsToMove.Length; i++)
+            setDirection(m_aoTransformsToMove[i]);
         setInitialPosition();
         playMovingAnimation();
 

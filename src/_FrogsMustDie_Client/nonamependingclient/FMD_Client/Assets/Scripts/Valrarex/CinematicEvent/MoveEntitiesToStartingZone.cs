@@ -35,6 +35,7 @@ public class MoveEntitiesToStartingZone : FadeMoveCinematicEvent
     {
         for (int i = 0; i < m_aoTransformsToMove.Length; i++)
         {
+            setDirection(m_aoTransformsToMove[i]);
             if (m_eReferencePosition == eReferencePosition.Forward)
                 m_aoTransformsToMove[i].position -= m_vDirection * m_fDistance;
         }
