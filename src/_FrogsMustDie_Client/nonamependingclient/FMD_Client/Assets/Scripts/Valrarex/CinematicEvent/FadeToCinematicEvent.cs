@@ -59,7 +59,10 @@ public class FadeToCinematicEvent : Behavior
 
     private void updateEntitiesTP()
     {
-        CinematicEventUtils.repositionTargetTo(m_oEntity, Utils.posXZ(m_oTargetPosition));
+        for (int i = 0; i < m_aoTargets.Count; i++)
+        {
+            CinematicEventUtils.repositionTargetTo(m_aoTargets[i], Utils.posXZ(m_oTargetPosition));
+        }
 
         m_iCurrentIndex += 1;
         m_fTime = 0;
