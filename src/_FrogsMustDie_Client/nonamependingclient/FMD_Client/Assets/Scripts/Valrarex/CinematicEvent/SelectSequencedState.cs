@@ -40,10 +40,13 @@ public class SelectSequencedState : Behavior
         }
 
         // Put the GameObject first on the children list so it's processed first by the state machine
-        SequencedState oState = m_aoOptions[iOptionActive].getSequencedState();
-        oState.transform.SetAsFirstSibling();
+        if (iOptionActive >= 0)
+        {
+            SequencedState oState = m_aoOptions[iOptionActive].getSequencedState();
+            oState.transform.SetAsFirstSibling();
 
-        oState.m_oParentState.recalculateStates();
+            oState.m_oParentState.recalculateStates();
+        }
 
         m_bFinished = true;
     }
