@@ -325,7 +325,7 @@ public class Campfire : SceneSingleton<Campfire>
 
                 // setting selected element with analog sticks / buttons
                 if (m_oCurrentGameEntity == null)
-                    selecteEntity(m_aoMembers[1]);
+                    selectNextGameEntity(false);
                 else if (SceneSingleton<RewiredManager>.Instance.GetActionDownAnyPlayer("RB", true))
                     selectNextGameEntity(false);
                 else if (SceneSingleton<RewiredManager>.Instance.GetActionDownAnyPlayer("LB", true))
