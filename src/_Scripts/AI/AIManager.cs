@@ -651,17 +651,17 @@ public class AIManager : SceneSingleton<AIManager>
 
                     if (oTarget.m_oArea != null && oTarget.m_oArea.m_bSortByClosestPointsToOrigin)
                     {
-                        GameUtils.removeFarthestScoresPositionsFrom(aoAIScores, oTarget.m_oArea.m_oOrigin.getPosition());
+                        GameUtils.removeFarthestScoresPositionsFrom(_aoScores, oTarget.m_oArea.m_oOrigin.getPosition());
                     }
 
                     if (oTarget.m_bFarthestFromOpponentsOrRandom)
                     {
-                        GameUtils.sortPositionsToFarthestOpponent(aoAIScores, m_oAIMainEntity, oTarget, m_oAIMainSkill);
+                        GameUtils.sortPositionsToFarthestOpponent(_aoScores, m_oAIMainEntity, oTarget, m_oAIMainSkill);
                     }
 
                     if (oStepTarget.m_bJustGetCenteredPoints)
                     {
-                        GameUtils.sortPositionsToCenteredToOriginWithEntityAngle(aoAIScores, m_oAIMainEntity);
+                        GameUtils.sortPositionsToCenteredToOriginWithEntityAngle(_aoScores, m_oAIMainEntity);
                     }
                 }
                 else
@@ -684,9 +684,10 @@ public class AIManager : SceneSingleton<AIManager>
                         // recursion
                         if (bMustCheckNextStepTarget)
                         {
-                            bHasScored = getPossibleTargetsOfSkill(iNextStepTargetIndex, score.m_aoAIScores, ref fAccScore);
+                            bool bBranchScored = getPossibleTargetsOfSkill(iNextStepTargetIndex, score.m_aoAIScores, ref fAccScore);
+                            bHasScored |= bBranchScored;
 
-                            if (bHasScored)
+                            if (bBranchScored)
                             {
                                 ProbabilityUtils.Add(_aoScores, score);
                             }
@@ -729,12 +730,12 @@ public class AIManager : SceneSingleton<AIManager>
 
                     if (oTarget.m_oArea != null && oTarget.m_oArea.m_bSortByClosestPointsToOrigin)
                     {
-                        GameUtils.removeFarthestScoresPositionsFrom(aoAIScores, oTarget.m_oArea.m_oOrigin.getPosition());
+                        GameUtils.removeFarthestScoresPositionsFrom(_aoScores, oTarget.m_oArea.m_oOrigin.getPosition());
                     }
 
                     if (oTarget.m_bFarthestFromOpponentsOrRandom)
                     {
-                        GameUtils.sortPositionsToFarthestOpponent(aoAIScores, m_oAIMainEntity, oTarget, m_oAIMainSkill);
+                        GameUtils.sortPositionsToFarthestOpponent(_aoScores, m_oAIMainEntity, oTarget, m_oAIMainSkill);
                     }
                 }
 
@@ -772,8 +773,9 @@ public class AIManager : SceneSingleton<AIManager>
                             // recursion
                             if (bMustCheckNextStepTarget)
                             {
-                                bHasScored = getPossibleTargetsOfSkill(iNextStepTargetIndex, score.m_aoAIScores, ref fAccScore);
-                                if (bHasScored)
+                                bool bBranchScored = getPossibleTargetsOfSkill(iNextStepTargetIndex, score.m_aoAIScores, ref fAccScore);
+                                bHasScored |= bBranchScored;
+                                if (bBranchScored)
                                 {
                                     ProbabilityUtils.Add(_aoScores, score);
                                 }
@@ -925,7 +927,7 @@ public class AIManager : SceneSingleton<AIManager>
             }
             for (int i = 0; i < oAIScores.Count; i++)
             {
-                oAIScores[i].p.m_fProbability /= fTotalThreat;
+                oAIScores[i].p.m_fProbability = fTotalThreat > 0f ? oAIScores[i].p.m_fProbability / fTotalThreat : 1f / oAIScores.Count;
                 Deb.log((i + 1) + " - Prob: " + oAIScores[i].p.m_fProbability, eLogFlags.AI);
             }
         }
