@@ -31,7 +31,8 @@ public class Attack
     {
         m_oAttacker = _oAttacker;
         m_oTarget = _oTarget;
-        m_oDamage = _oDamage;
+        m_oDamage = new Damage(_oDamage);
+        m_oDamage.m_fVitalLink = _oDamage.m_fVitalLink;
 
         if (m_oTarget.m_oCombat != null)
         {
@@ -416,7 +417,7 @@ public class Attack
                         m_oTarget.m_oSkills?.checkOnEventSkill(eOnEventSkillType.OnContact, m_oSkill);
 
                         m_oAttacker.m_oLastContacted = m_oTarget;
-                        m_oAttacker.m_oSkills.checkOnEventSkill(eOnEventSkillType.OnContact, m_oSkill);
+                        m_oAttacker.m_oSkills?.checkOnEventSkill(eOnEventSkillType.OnContact, m_oSkill);
                     }
 
                     if (m_oAttacker.m_oModifiers.hasEffectOfType(eModifierStat.BlightPerDamage100))
