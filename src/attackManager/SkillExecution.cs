@@ -8,12 +8,17 @@ public class SkillExecution : System.IComparable<SkillExecution>
 
     public int CompareTo(SkillExecution other)
     {
-        if (m_fLastScore >= other.m_fLastScore)
+        if (m_fLastScore > other.m_fLastScore)
         {
             return -1;
         }
 
-        return 1;
+        if (m_fLastScore < other.m_fLastScore)
+        {
+            return 1;
+        }
+
+        return 0;
     }
 
     public void reset()
