@@ -658,9 +658,31 @@ public class CustomAttackDirection
 			}
 		}
 
-		return selectClosestPointToCursor(
-			avClosestPoints
-		);
+		if ( selectClosestPointToCursor(
+			     avClosestPoints
+		     )
+		   )
+		{
+			return true;
+		}
+
+		GameEntity oEntity = PathfindingManager.Instance.CurrentPathfinding.GameEntity;
+
+		m_vCustom_AttackDirection_TargetPoint =
+			GameUtils.isEntityInContactWith(
+				oEntity,
+				_oTarget
+				)
+				? oEntity.getPosition(
+					false
+				)
+				: _oTarget.getPosition(
+					false
+				);
+
+		PathfindingManager.Instance.calculatePath();
+
+		return false;
 	}
 
 
