@@ -72,7 +72,10 @@ public class ZoneVegetationBehaviour : MonoBehaviour
             {
                 for (int i = 0; i < m_aoPlants.Count; ++i)
                 {
-                    checkEntitiesHit(Utils.posXZ(m_aoPlants[i]));
+                    if (!Utils.isNullOrDestroyed(m_aoPlants[i]))
+                    {
+                        checkEntitiesHit(Utils.posXZ(m_aoPlants[i]));
+                    }
                 }
                 m_bStarted = false;
 
