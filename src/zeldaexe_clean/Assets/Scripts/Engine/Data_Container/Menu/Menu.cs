@@ -110,7 +110,8 @@ public class Menu : MonoBehaviour
 
             this.m_oCurrentModulesStacked.RemoveAt(this.m_oCurrentModulesStacked.Count - 1);
 
-            this.m_oCurrentModulesStacked[this.m_oCurrentModulesStacked.Count - 1].startModule(false);
+            if (this.m_oCurrentModulesStacked.Count > 0)
+                this.m_oCurrentModulesStacked[this.m_oCurrentModulesStacked.Count - 1].startModule(false);
         }
     }
 
@@ -133,7 +134,7 @@ public class Menu : MonoBehaviour
         {
             if (this.m_aoMenusModule[i].m_bSetThisModuleFirst || this.m_aoMenusModule[i].m_bForceFocus)
             {
-                this.startOnlyModule(this.m_aoMenusModule[i], _bSelectPreviousButton);
+                this.startOnlyModule(this.m_aoMenusModule[i], _bSelectPreviousButton: _bSelectPreviousButton);
                 bModuleSelected = true;
             }
         }
@@ -142,7 +143,7 @@ public class Menu : MonoBehaviour
         {
             if (this.m_aoMenusModule.Count > 0)
             {
-                this.startOnlyModule(this.m_aoMenusModule[0], _bSelectPreviousButton);
+                this.startOnlyModule(this.m_aoMenusModule[0], _bSelectPreviousButton: _bSelectPreviousButton);
             }
         }
     }
