@@ -29,6 +29,27 @@ public class MapRunTests : GameTest
     }
 
     [Fact]
+    public void aSavedGenericDeathWardStaysOneWardThroughContinuedRunsSavedAgain()
+    {
+        MapScene oScene = new MapScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        DataManager.SaveDataRun.m_iGenericDeathWardLeft = 1;
+        SceneSingleton<DataManager>.Instance.saveGame();
+
+        for (int i = 0; i < 2; i++)
+        {
+            EngineLoop.reset();
+            oScene = new MapScene();
+            oScene.startRun(true);
+            Assert.True(oScene.m_oUpdateMap.enabled);
+            Assert.Equal(DeathWardsUses.eDeathWardType.Heroes, Assert.Single(DataManager.SaveDataRun.m_aoDeathWardsLeft).m_eDeathWardType);
+            SceneSingleton<DataManager>.Instance.saveGame();
+        }
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void aClickOnAConnectedNodeTakesThePartyThereAndIntoItsSceneAndOtherNodesAreRefused()
     {
         MapScene oScene = new MapScene();

@@ -173,6 +173,22 @@ public class CampfireTests : GameTest
     }
 
     [Fact]
+    public void theDinnerTakesAHungryHeroBackToFedAndAStarvingOneToHungry()
+    {
+        State l_oEnd = night(0, 2, 0f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);
+        l_aoHeroes[0].m_eStatusHunger = eStatusHunger.HUNGRY;
+        l_aoHeroes[1].m_eStatusHunger = eStatusHunger.STARVING;
+
+        click(l_oCombatUI.m_oCampfireSleepButton);
+        EngineLoop.runFrames(600);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.True(l_oEnd.enabled);
+        Assert.Equal(0, GameCommon.CurrentRun.getMaterialQuantity(emItem.Food));
+        Assert.Equal(new[] { eStatusHunger.OK, eStatusHunger.HUNGRY }, System.Array.ConvertAll(l_aoHeroes, h => h.m_eStatusHunger));
+        NodeInfo.NodeInfoMap = null;
+    }
+
+    [Fact]
     public void aRiskyNightDrawsARiskEventWhoseSkillPlaysAfterItsContinueButton()
     {
         State l_oEnd = night(0, 4, 1f, out CombatUI l_oCombatUI, out PartyCharacterData[] l_aoHeroes);

@@ -66,6 +66,21 @@ public class TeamScreenTests : GameTest
     }
 
     [Fact]
+    public void anElixirWhenNoHeroHasASkillToUpgradeIsRefusedAndKept()
+    {
+        PartyCharacterData l_oHero = fighterAndSword();
+        inventoryItem("skill_elixir", emItem.SkillElixir, eSelectionTarget.Adventurer);
+        TeamScreenNS l_oTeam = openTeamScreen(hud());
+
+        click(inventoryButton("skill_elixir"), 3);
+        clickEntity(l_oTeam, l_oHero);
+        Assert.Single(CursorManager.Instance.GetComponentsInChildren<NumbersUI>(true));
+        Assert.Contains(SceneSingleton<GameCommon>.Instance.getInventory(), i => i.ID == "skill_elixir");
+        Assert.True(l_oTeam.GetComponentInChildren<UpdateInventoryIdle>().m_oState.enabled);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void anElixirClickedThenTheCrystalWhichCannotTakeItIsRefusedAndKept()
     {
         PartyCharacterData l_oHero = fighterAndSword();
