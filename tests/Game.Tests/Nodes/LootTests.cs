@@ -75,4 +75,66 @@ public class LootTests : GameTest
         Assert.Equal(new[] { "tome", "elixir" }, DataManager.SaveDataRun.m_asInventory.ConvertAll(i => i.ID));
         Assert.True(l_oAct.m_bFinished);
     }
+
+    [Fact]
+    public void aLootActWhoseCardsAppearAtOnceStillOffersItsChoice()
+    {
+        managers();
+        hud();
+        fill(inactive<SoundManager>()).m_oLootWindowAppearSound = ScriptableObject.CreateInstance<SoundUnit>();
+        LootManager l_oLoot = inactive<LootManager>();
+        l_oLoot.m_oGoldItem = item("gold", emItem.Gold);
+        DialogueManager l_oDialogue = fill(SceneSingleton<DialogueManager>.Instance);
+        set(l_oDialogue, "m_oDialogueCanvas", l_oDialogue.gameObject.AddComponent<Canvas>());
+        l_oDialogue.m_oDialoguePopupsContainer = new GameObject("DialoguePopups").transform;
+        RectTransform l_oRow = inactive<RectTransform>();
+        l_oRow.sizeDelta = new Vector2(10f, 2f);
+        set(l_oDialogue, "m_oSpecialRowTemplate", l_oRow.gameObject);
+        LootVisual l_oCard = card("item");
+        set(l_oCard, "m_fTimeToAppear", 0f);
+        set(l_oDialogue, "m_oItemTemplate", l_oCard.gameObject);
+        set(l_oDialogue, "m_oCinematicPickButtonPrefab", card("pick").gameObject);
+        set(l_oDialogue, "m_oCinematicLootPopPrefab", fill(inactive<LootPopVisual>()).gameObject);
+
+        // Gold for sure, its card shown at once, then the elixir to choose
+        StateMachine l_oNode = inactive<StateMachine>();
+        CinematicLoot l_oAct = child<Dialogue>(l_oNode, "Chest").gameObject.AddComponent<CinematicLoot>();
+        l_oAct.m_aoGuaranteedItemSpawners.Add(spawner(l_oLoot.m_oGoldItem, 15));
+        l_oAct.m_bFollowUpWithPlayerChoice = true;
+        l_oAct.m_aoChoiceItemSpawners.Add(spawner(item("elixir", emItem.HeroElixir)));
+        l_oNode.gameObject.SetActive(true);
+        EngineLoop.runFrames(30);
+        LootVisual l_oChoice = System.Array.Find(l_oDialogue.m_oDialoguePopupsContainer.GetComponentsInChildren<LootVisual>(), c => c.m_oItem.ID == "elixir");
+        Assert.NotNull(l_oChoice);
+        click(l_oChoice.GetComponentInChildren<CursorTarget>());
+        EngineLoop.runFrames(60);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.Equal("elixir", Assert.Single(DataManager.SaveDataRun.m_asInventory).ID);
+        Assert.True(l_oAct.m_bFinished);
+    }
+
+    [Fact]
+    public void aLootSpawnerWhoseLikelyPoolIsEmptyGivesAnItemOfItsOtherPool()
+    {
+        managers();
+        hud();
+        fill(inactive<SoundManager>()).m_oLootWindowAppearSound = ScriptableObject.CreateInstance<SoundUnit>();
+        inactive<LootManager>().m_oGoldItem = item("gold", emItem.Gold);
+        DialogueManager l_oDialogue = fill(SceneSingleton<DialogueManager>.Instance);
+        set(l_oDialogue, "m_oDialogueCanvas", l_oDialogue.gameObject.AddComponent<Canvas>());
+        l_oDialogue.m_oDialoguePopupsContainer = new GameObject("DialoguePopups").transform;
+        set(l_oDialogue, "m_oSpecialRowTemplate", inactive<RectTransform>().gameObject);
+        set(l_oDialogue, "m_oItemTemplate", card("item").gameObject);
+
+        // A chest whose tome pool is far less likely than a pool left empty
+        ItemSpawner l_oSpawner = spawner(item("tome", emItem.SkillTome));
+        l_oSpawner.m_aoItemLists.Insert(0, new ProbabilityPair<ItemInterfaceClass>(new ItemInterfaceClass { m_oItemInterface = inactive<ItemPool>() }, 1000f));
+        StateMachine l_oNode = inactive<StateMachine>();
+        child<Dialogue>(l_oNode, "Chest").gameObject.AddComponent<CinematicLoot>().m_aoGuaranteedItemSpawners.Add(l_oSpawner);
+        RandomUtils.initializeSeed("NODE", 4242);
+        l_oNode.gameObject.SetActive(true);
+        EngineLoop.runFrames(2);
+        Assert.Empty(EngineLoop.exceptions);
+        Assert.Equal("tome", Assert.Single(DataManager.SaveDataRun.m_asInventory).ID);
+    }
 }
