@@ -76,4 +76,24 @@ public class RulesTests : GameTest
 
         Assert.Equal("Deals 25 damage (+25%), push 3, then non.", l_oSkill.getSkillDescription());
     }
+
+    [Fact]
+    public void descriptionParserReadsTheNamedTriggerOfAnOnEventSkill()
+    {
+        new GameObject("Common").AddComponent<GameCommon>();
+        Skill l_oSkill = new GameObject("Skill").AddComponent<Skill>();
+        Skill l_oEventSkill = new GameObject("EventSkill").AddComponent<Skill>();
+        GameObject l_oStep = new GameObject("Action");
+        l_oStep.transform.SetParent(l_oSkill.transform);
+        l_oStep.AddComponent<SkillAction>().m_aoModifiers.Add(new ImpassOnEventSkill { m_oSkill = l_oEventSkill });
+        foreach (int l_iDuration in new[] { 2, 5 })
+        {
+            GameObject l_oTrigger = new GameObject("Trigger" + l_iDuration);
+            l_oTrigger.transform.SetParent(l_oEventSkill.transform);
+            l_oTrigger.AddComponent<StepTrigger>().m_aoModifiers.Add(new ImpassOnEventSkill { m_oSkill = l_oEventSkill, m_iDuration = l_iDuration });
+        }
+        l_oSkill.m_sActionDescription = "Lasts {oes0_trigger1_oes0_duration} turns.";
+
+        Assert.Equal("Lasts 5 turns.", l_oSkill.getSkillDescription());
+    }
 }
