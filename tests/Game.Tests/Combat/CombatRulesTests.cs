@@ -115,6 +115,17 @@ public class CombatRulesTests : GameTest
     }
 
     [Fact]
+    public void fireOnAWetBanditDriesItInsteadOfSettingItAlight()
+    {
+        m_oBandit.m_oModifiers.addStatus(new ImpassStatus(eStatus.Wet, 2));
+        Assert.True(m_oBandit.m_oModifiers.hasStatus(eStatus.Wet));
+        m_oBandit.m_oModifiers.addStatus(new ImpassStatus(eStatus.Burning, 2));
+        Assert.False(m_oBandit.m_oModifiers.hasStatus(eStatus.Burning));
+        Assert.False(m_oBandit.m_oModifiers.hasStatus(eStatus.Wet));
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void theCrystalFallingIsADefeatThatTheNodeAnswersWithItsDefeatDialogue()
     {
         Dialogue l_oDefeat = CombatScene.add<Dialogue>(m_oScene.m_oDialogueCombat.transform.parent, "Defeat");
