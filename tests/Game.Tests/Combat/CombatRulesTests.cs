@@ -96,6 +96,39 @@ public class CombatRulesTests : GameTest
     }
 
     [Fact]
+    public void aPolygonRockWithNoRangedColliderWakesWholeAndCoversTheBandit()
+    {
+        SceneSingleton<CommonStats>.Instance.m_oStatusCoveredFromObstacles = new ImpassStatus(eStatus.Covered);
+        ShapePolygon l_oSquare = new ShapePolygon();
+        Vector2 l_vAt = m_oBandit.getPosition() + Vector2.up;
+        l_oSquare.setPoints(new[] { l_vAt + new Vector2(-0.5f, -0.5f), l_vAt + new Vector2(-0.5f, 0.5f), l_vAt + new Vector2(0.5f, 0.5f), l_vAt + new Vector2(0.5f, -0.5f) });
+        m_oScene.m_oEnemyPrefab.m_oShapeC.m_oShape = l_oSquare;
+        GameEntity l_oRock = Object.Instantiate(m_oScene.m_oEnemyPrefab, m_oScene.m_oSubScene.m_oPropsTransform);
+        l_oRock.m_eEntityType = eEntityType.OBJECT;
+        l_oRock.transform.position = l_vAt.toVector3xz();
+        Assert.Empty(EngineLoop.exceptions);
+        l_oRock.initializeEntity();
+        m_oScene.m_oCombat.addProp(l_oRock);
+        m_oScene.m_oCombat.reCalculateCovers();
+        Assert.True(m_oBandit.m_oModifiers.hasStatus(eStatus.Covered));
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void aDistanceFromAnyEntityConditionHoldsWhenALaterOneOfThemIsNear()
+    {
+        ThisEntityDistanceFromAnyEntity l_oNearABandit = new ThisEntityDistanceFromAnyEntity { m_fMinDistance = 2f, m_oEntityPrefab = m_oScene.m_oEnemyPrefab };
+        l_oNearABandit.initialize(m_oFighter.gameObject);
+        Assert.False(l_oNearABandit.isMet(null));
+
+        GameEntity l_oSecond = Object.Instantiate(m_oScene.m_oEnemyPrefab, m_oScene.m_oSubScene.m_oEnemiesTransform);
+        l_oSecond.transform.position = m_oFighter.transform.position + Vector3.right;
+        m_oScene.m_oCombat.addOther(l_oSecond);
+        Assert.True(l_oNearABandit.isMet(null));
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void poisonHurtsAtEachEnemyTurnAndRunsOut()
     {
         SceneSingleton<CommonStats>.Instance.m_fDamagePoison = 1f;
