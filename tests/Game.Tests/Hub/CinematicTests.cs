@@ -43,6 +43,39 @@ public class CinematicTests : GameTest
         Assert.Empty(EngineLoop.exceptions);
     }
 
+    [Fact]
+    public void aHubCinematicWhoseBranchesAreAllUnmetSkipsThemAndHandsOnToTheHub()
+    {
+        HubScene.boot();
+        HubScene.fadeManager();
+        StateMachine l_oHub = HubScene.add<StateMachine>("hub", null, false);
+        PlayInGameCinematicState l_oCinematics = HubScene.add<PlayInGameCinematicState>("cinematics", l_oHub);
+        l_oCinematics.m_aoComponents = new List<Component>();
+        InGameCinematic l_oCinematic = HubScene.cinematic("ayanur_arrives", l_oCinematics);
+        // After its fades, one of two branches by the party's size; neither is met by an empty party
+        SelectSequencedState l_oSelect = l_oCinematic.gameObject.AddComponent<SelectSequencedState>();
+        System.Type l_oOptionType = typeof(SelectSequencedState).GetNestedType("SequencedStateOption", System.Reflection.BindingFlags.NonPublic);
+        System.Array l_aoOptions = System.Array.CreateInstance(l_oOptionType, 2);
+        SequencedState[] l_aoBranches = new SequencedState[2];
+        for (int i = 0; i < 2; i++)
+        {
+            l_aoBranches[i] = HubScene.add<SequencedState>("branch" + i, l_oCinematic);
+            object l_oOption = System.Activator.CreateInstance(l_oOptionType);
+            set(l_oOption, "m_oSequencedState", l_aoBranches[i]);
+            set(l_oOption, "m_oCondition", new PartySizeCondition { m_bMinSize = true, m_iMinSize = 2 + i });
+            l_aoOptions.SetValue(l_oOption, i);
+        }
+        set(l_oSelect, "m_aoOptions", l_aoOptions);
+        HubScene.add<HubScreenState>("xanderTower", null, false);
+        State l_oTower = HubScene.add<State>("towerIdle", l_oHub);
+        set(l_oCinematics, "m_oTransitionTo", l_oTower);
+        l_oHub.gameObject.SetActive(true);
+
+        Assert.True(HubScene.runUntil(() => l_oTower.enabled, 300));
+        Assert.False(l_aoBranches[0].gameObject.activeSelf || l_aoBranches[1].gameObject.activeSelf);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
     // The intro scene: the intro (one fragment of the given length), the analytics consent, then the main menu
     private static (CinematicFragment, State) introScene(float _fDuration)
     {
