@@ -71,4 +71,41 @@ public class LevelUpTests : GameTest
         Assert.True(l_oTeam.GetComponentInChildren<UpdateInventoryIdle>().m_oState.enabled);
         Assert.Empty(EngineLoop.exceptions);
     }
+
+    [Fact]
+    public void withAGamepadATomeGoesToTheHeroPickedByTheShoulderButtonAndConfirmedByTheAcceptButton()
+    {
+        managers();
+        inactive<CombatUI>();
+        ManagementUI l_oUI = hud();
+        l_oUI.m_oLevelUpSkillsRerollPick3 = button(null, "Reroll");
+        SkillProbabilityTable l_oTable = inactive<SkillProbabilityTable>();
+        l_oTable.m_aoTableRows = new List<ProbabilityTable.TableRow> { new ProbabilityTable.TableRow { m_f1 = 1f } };
+        LevelUpManager l_oLevelUp = new GameObject("LevelUpManager").AddComponent<LevelUpManager>();
+        set(l_oLevelUp, "m_oSkillProbabilityTable", l_oTable);
+        card(0);
+        card(1);
+        card(2);
+        PartyCharacterData l_oHero = PartyCharacterData.createCharacter(hero("hero_fighter", skill("cleave"), skill("parry"), skill("shout"), skill("charge")), true, true);
+        DataManager.SaveDataRun.addCharacter(l_oHero);
+        inventoryItem("skill_tome", emItem.SkillTome, eSelectionTarget.Adventurer);
+        openTeamScreen(l_oUI);
+
+        click(inventoryButton("skill_tome"), 3);
+        try
+        {
+            EngineLoop.hold("JoystickButton5", "RB");
+            EngineLoop.runFrames(2);
+            EngineLoop.hold("JoystickButton0", "UISubmit");
+            EngineLoop.runFrames(3);
+        }
+        finally
+        {
+            EngineLoop.hold("Space");
+            EngineLoop.runFrame();
+        }
+        Assert.True(l_oLevelUp.isPickingSkill());
+        Assert.DoesNotContain(SceneSingleton<GameCommon>.Instance.getInventory(), i => i.ID == "skill_tome");
+        Assert.Empty(EngineLoop.exceptions);
+    }
 }
