@@ -887,11 +887,11 @@ public class ECombat : EComponent
         {
             return;
         }
-        GameEntity[] aCusto = m_aoGrabActionTargets.Values.ToArray();
-        for (int i = 0; i < aCusto.Length; i++)
+        GameEntity[] aoGrabActionTargets = m_aoGrabActionTargets.Values.ToArray();
+        for (int i = 0; i < aoGrabActionTargets.Length; i++)
         {
-            aCusto[i].m_oCombat?.resetGrabFrom(GameEntity, _bPreview);
-            resetGrabFrom(aCusto[i], _bPreview);
+            aoGrabActionTargets[i].m_oCombat?.resetGrabFrom(GameEntity, _bPreview);
+            resetGrabFrom(aoGrabActionTargets[i], _bPreview);
         }
     }
 

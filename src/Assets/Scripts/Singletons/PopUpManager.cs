@@ -792,9 +792,9 @@ public class PopUpManager : SceneSingleton<PopUpManager>
 
         foreach(ImpassModifier oIM in _oPassive.m_aoModifiers)
         {
-            if (oIM is ImpassOnEventSkill oIOill && oIOill.m_oSkill != null) // Not everything has skill
+            if (oIM is ImpassOnEventSkill oIOES && oIOES.m_oSkill != null) // Not everything has skill
             {
-                showSkillExtraInfoPopups(oIOill.m_oSkill, oTEx);
+                showSkillExtraInfoPopups(oIOES.m_oSkill, oTEx);
             }
             else if(oIM is ImpassEffect oIE)
             {
