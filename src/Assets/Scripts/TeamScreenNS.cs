@@ -205,28 +205,28 @@ public class TeamScreenNS : StateMachine
         if (!m_oSelectedGameEntity.m_oCharacter.canEquip(_oEquipment))
             return;
 
-        InventoryItemVisual oWeapon = null;
+        InventoryItemVisual oEquipmentVisual = null;
 
         switch (_oEquipment.m_iType)
         {
             case emItem.Weapon:
-                oWeapon = m_oWeapon;
+                oEquipmentVisual = m_oWeapon;
                 break;
             case emItem.Robes:
-                oWeapon = m_oRobes;
+                oEquipmentVisual = m_oRobes;
                 break;
             case emItem.Artifact:
-                oWeapon = m_oArtifact;
+                oEquipmentVisual = m_oArtifact;
                 break;
         }
 
-        if (Utils.isNull(oWeapon))
+        if (Utils.isNull(oEquipmentVisual))
             return;
 
         if (_bHighlight)
-            oWeapon.playOnEquipmentTargetHocEvents();
+            oEquipmentVisual.playOnEquipmentTargetHocEvents();
         else
-            HOCUtils.playHOCEvents(oWeapon.m_oCursorTarget.m_oOnCursorExit);
+            HOCUtils.playHOCEvents(oEquipmentVisual.m_oCursorTarget.m_oOnCursorExit);
     }
 
     public void selectBigCharacter(GameEntity _oActor, bool _bForce = false)

@@ -2290,10 +2290,10 @@ public class Skill : SequencedState, ILevelUpReward, IIdentifiable
 
     public void cancelCameraEventsShakes()
     {
-        SetCameraShake[] aoSetCharacterShakes = GetComponentsInChildren<SetCameraShake>();
-        foreach (SetCameraShake oSetCharacterShake in aoSetCharacterShakes)
+        SetCameraShake[] aoSetCameraShakes = GetComponentsInChildren<SetCameraShake>();
+        foreach (SetCameraShake oSetCameraShake in aoSetCameraShakes)
         {
-            oSetCharacterShake.cancelShakes();
+            oSetCameraShake.cancelShakes();
         }
     }
 

@@ -11,9 +11,9 @@ public class FillSkillGridEvent : TimedEvent
     private List<ILevelUpReward> m_aoSkills;
     private int m_iVisibleCellsCount;
 
-    public void setup(List<ILevelUpReward> _aoItems, int _iVisibleCellsCount)
+    public void setup(List<ILevelUpReward> _aoSkills, int _iVisibleCellsCount)
     {
-        m_aoSkills = _aoItems;
+        m_aoSkills = _aoSkills;
         m_iVisibleCellsCount = _iVisibleCellsCount;
     }
 
