@@ -8,7 +8,7 @@ public class InventoryItemDraggable : Draggable
 {
 	public bool hasMoved()
 	{
-		return this.m_vInitialPosition != this.m_vDropPosition && Utils.distance(this.m_vInitialPosition, this.m_vDropPosition) > 0.5f;
+		return this.m_vInitialPosition != this.m_vDropPosition && Utils.distance(this.m_vInitialPosition, this.m_vDropPosition) > DISTANCE_TO_CONSIDERED_MOVED;
 	}
 
 	private void Start()

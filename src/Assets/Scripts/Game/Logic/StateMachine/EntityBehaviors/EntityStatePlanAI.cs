@@ -329,7 +329,7 @@ public class EntityStatePlanAI : EntityBehavior
 				if (GameUtils.getTeamTypeWith(_oE, oOpponentGameEntities[i]) == eTeam.OPPONENT)
 				{
 					Vector2 vClosestPoint = oOpponentGameEntities[i].m_oShapeC.m_oShape.getClosestPointFromShape(_oE.getPosition(false));
-					if (Utils.distance(_oE.getPosition(false), vClosestPoint) < 2f) //Hardcode
+					if (Utils.distance(_oE.getPosition(false), vClosestPoint) < AIManager.METERS_UNTIL_RANGED_ARE_NEAR_OTHERS)
 					{
 						return true;
 					}

@@ -382,7 +382,7 @@ public class StepCreateColliders : Step
 
     float getWidth(bool _bSkinWidth = false)
     {
-        return m_fWidth + (_bSkinWidth ? 0.01f : 0);
+        return m_fWidth + (_bSkinWidth ? CombatManager.SKIN_WIDTH : 0);
     }
 
     bool hasLength()
