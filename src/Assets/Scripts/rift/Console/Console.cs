@@ -126,7 +126,8 @@ namespace Rift
                 m_bHasInputChanged = true;
                 m_iLastCommandIndex = -1;
             }
-            if (m_eState == eState.OpenedSOS) checkIfInputContainsSOSPrefix();
+            if (m_eState == eState.OpenedSOS)
+                checkIfInputContainsSOSPrefix();
 
             m_sInputLastFrame = m_oInputField.text;
         }
