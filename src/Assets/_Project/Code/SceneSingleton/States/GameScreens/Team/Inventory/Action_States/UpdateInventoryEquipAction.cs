@@ -28,7 +28,7 @@ public class UpdateInventoryEquipAction : State
 
 		if (RewiredManager.USING_GAMEPAD)
 		{
-			bool bPassedByThisWall = m_oTeamScreen.getSelectedGameEntity().m_oCharacter.hasItemEquipped(m_oItemVisual.m_oItem);
+			bool bWasEquipped = m_oTeamScreen.getSelectedGameEntity().m_oCharacter.hasItemEquipped(m_oItemVisual.m_oItem);
 
 			if (!m_oTeamScreen.getSelectedGameEntity().m_oCharacter.canEquip(m_oItemVisual.m_oItem))
 			{
@@ -40,7 +40,7 @@ public class UpdateInventoryEquipAction : State
 			}
 
 			unequipItem();
-			if (!bPassedByThisWall)
+			if (!bWasEquipped)
 			{
 				m_oTeamScreen.getSelectedGameEntity().m_oCharacter.equipItem(m_oItemVisual.m_oItem);
 				m_oItemVisual.showIconEquipped(m_oTeamScreen.getSelectedGameEntity(), m_oTeamScreen.getSelectedGameEntity().m_oCharacter);
