@@ -22,7 +22,7 @@ public class LootVisual : MonoBehaviour
     private GameObject m_oOnAppearEvent;
 
 
-    private float m_fLimeTime = -1;
+    private float m_fTimeLeftToAppear = -1;
     private bool m_bAppeared;
     private Animator m_oAnimator;
     public PopupContainers m_oPopupContainer;
@@ -70,8 +70,8 @@ public class LootVisual : MonoBehaviour
         if (this.m_bAppeared)
             return;
 
-        this.m_fLimeTime -= Time.deltaTime;
-        if (this.m_fLimeTime <= 0.0f)
+        this.m_fTimeLeftToAppear -= Time.deltaTime;
+        if (this.m_fTimeLeftToAppear <= 0.0f)
         {
             onAppear();
         }
@@ -85,7 +85,7 @@ public class LootVisual : MonoBehaviour
             return;
         }
 
-        this.m_fLimeTime = _iPositionInQueue * this.m_fTimeToAppear;
+        this.m_fTimeLeftToAppear = _iPositionInQueue * this.m_fTimeToAppear;
         this.m_bAppeared = false;
     }
 
