@@ -98,7 +98,8 @@ public class CheckSkillEvents : Behavior
 				{
 					if(!m_oTimer.isActive()||m_oTimer.isFinished())
 					{
-						if(m_oCurrentSkill!=null) m_oCurrentSkill.cleanAllSteps();
+						if(m_oCurrentSkill!=null)
+							m_oCurrentSkill.cleanAllSteps();
 						if(m_aoActorEvents.Count>0)
 						{
 							m_oTimer.start(m_fTimeBetweenApply);
