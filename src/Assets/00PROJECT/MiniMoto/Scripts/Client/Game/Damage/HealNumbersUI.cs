@@ -15,9 +15,9 @@ public class HealNumbersUI : NumbersUI
         setNumbers(_sHeal, "");
     }
 
-    public void setHeal(float m_fHealAmount)
+    public void setHeal(float _fHealAmount)
     {
-        m_aoHealType = new HealTypesNumbers(m_fHealAmount, false);
+        m_aoHealType = new HealTypesNumbers(_fHealAmount, false);
     }
 
     public void addHeal(HealTypesNumbers _oD)

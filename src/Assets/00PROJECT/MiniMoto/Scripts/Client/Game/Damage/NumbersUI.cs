@@ -38,16 +38,16 @@ public class NumbersUI : MonoBehaviour
             m_oTimer = new Timer(eType.StopWhenPaused);
         }
     }
-    public void start(float m_fInitialDelay = 0){
+    public void start(float _fInitialDelay = 0){
         init();
         GameUtils.setActive(gameObject, true);
-        if (m_fInitialDelay == 0)
+        if (_fInitialDelay == 0)
         {
             showNumbers();
         }
         else
         {
-            m_oTimer.start(m_fInitialDelay);
+            m_oTimer.start(_fInitialDelay);
         }
     }
 
