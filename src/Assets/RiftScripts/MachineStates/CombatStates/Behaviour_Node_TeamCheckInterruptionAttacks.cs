@@ -9,10 +9,10 @@ public class TeamCheckInterruptionAttacks:Behavior
     {
         public GameEntity m_oActor;
         public Skill m_oInterruptionSkill;
-        public EntityInterruptionAttackApply(GameEntity _oActor,Skill _aoInterruptionSkill)
+        public EntityInterruptionAttackApply(GameEntity _oActor,Skill _oInterruptionSkill)
         {
             m_oActor=_oActor;
-            m_oInterruptionSkill=_aoInterruptionSkill;
+            m_oInterruptionSkill=_oInterruptionSkill;
         }
         public EntityInterruptionAttackApply(EntityInterruptionAttackApply _oApply)
         {
@@ -165,20 +165,20 @@ public class TeamCheckInterruptionAttacks:Behavior
         m_oCurrentInterruption=_oInterruption;
     }
 
-    public void setTutorialAction(GameEntity _oActor,Skill _aoInterruptionSkill,Vector2 _vPos,bool _bForceApplyTutorialAction=false)
+    public void setTutorialAction(GameEntity _oActor,Skill _oInterruptionSkill,Vector2 _vPos,bool _bForceApplyTutorialAction=false)
     {
         m_bForceApplyTutorialAction=_bForceApplyTutorialAction;
-        m_oTutorialApply=new EntityInterruptionAttackApply(_oActor,_aoInterruptionSkill);
+        m_oTutorialApply=new EntityInterruptionAttackApply(_oActor,_oInterruptionSkill);
 
         AIManager.AICalculation oCalculation=new AIManager.AICalculation();
         SceneSingleton<AIManager>.Instance.m_aoCurrentCalculations.Add(oCalculation);
 
-        _aoInterruptionSkill.setIsAI(true);
-        _aoInterruptionSkill.getStepTargets()[0].setup();
-        _aoInterruptionSkill.getStepTargets()[0].setIndividualTarget(_vPos);
-        _aoInterruptionSkill.calculateAllSteps();
-        _aoInterruptionSkill.cancelStepsAndEvents();
-        _aoInterruptionSkill.clearDictionaries();
+        _oInterruptionSkill.setIsAI(true);
+        _oInterruptionSkill.getStepTargets()[0].setup();
+        _oInterruptionSkill.getStepTargets()[0].setIndividualTarget(_vPos);
+        _oInterruptionSkill.calculateAllSteps();
+        _oInterruptionSkill.cancelStepsAndEvents();
+        _oInterruptionSkill.clearDictionaries();
 
         SceneSingleton<AIManager>.Instance.m_aoCurrentCalculations.Remove(oCalculation);
 
