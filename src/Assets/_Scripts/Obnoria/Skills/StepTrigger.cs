@@ -502,9 +502,9 @@ public class StepTrigger : Step
             m_aoTriggeredEntities.Remove(_oEntity);
     }
     //-----------------------------------------------------------------------------
-    public bool isIDInTrigger(string _iID, GameEntity _oE)
+    public bool isIDInTrigger(string _sID, GameEntity _oE)
     {
-        if (m_aoTriggeredEntities.Contains(_oE) && m_sTriggerID == _iID)
+        if (m_aoTriggeredEntities.Contains(_oE) && m_sTriggerID == _sID)
             return true;   
         return false;
     }

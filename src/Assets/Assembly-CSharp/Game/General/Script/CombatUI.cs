@@ -847,18 +847,18 @@ public class CombatUI : SceneSingleton<CombatUI>
 		return oHitPoint.gameObject;
 	}
 
-	public GameObject getObstacleWarningFromPool(Vector3 _vPosition, int _fHitChance)
+	public GameObject getObstacleWarningFromPool(Vector3 _vPosition, int _iHitChance)
 	{
 		UIHitPoint oHitPoint = m_aoPreviewObstaclaWarningPool.getPoolObject().GetComponent<UIHitPoint>();
 		oHitPoint.transform.setPositionXY(_vPosition);
 		oHitPoint.gameObject.SetActive(true);
-		if (_fHitChance < 0)
+		if (_iHitChance < 0)
 		{
 			oHitPoint.m_oText.text = "";
 		}
 		else
 		{
-			oHitPoint.m_oText.text = _fHitChance.ToString() + "%";
+			oHitPoint.m_oText.text = _iHitChance.ToString() + "%";
 		}
 		return oHitPoint.gameObject;
 	}

@@ -69,14 +69,14 @@ public class ImpassModifier
         return m_fChance * (_bPreview ? m_fPreviewMultiplierChance : 1);
     }
 
-    public bool hasTheSameID(string _iID)
+    public bool hasTheSameID(string _sID)
     {
-        return m_sID == _iID;
+        return m_sID == _sID;
     }
 
-    public virtual void setID(string _iID)
+    public virtual void setID(string _sID)
     {
-        m_sID = _iID;
+        m_sID = _sID;
     }
 
     public bool isInfinite()

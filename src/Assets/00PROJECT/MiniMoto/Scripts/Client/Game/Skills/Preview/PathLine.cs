@@ -55,7 +55,7 @@ public class PathLine : UISkillPreview
         m_aoLines[_iIndex].gameObject.setActiveDelayed(true);
     }
 
-    public void setPoints(List<Vector2> _aoPoints, float _fLengthPerMarker, float _oEndPointRadius, float _fEndMargin = 0, bool _bLinePerSegment = false)
+    public void setPoints(List<Vector2> _aoPoints, float _fLengthPerMarker, float _fEndPointRadius, float _fEndMargin = 0, bool _bLinePerSegment = false)
     {
 
         if (!Utils.isNullOrEmpty(m_aoLines))
@@ -76,7 +76,7 @@ public class PathLine : UISkillPreview
         {
             m_oEndPoint.transform.localPosition = new Vector3(_aoPoints.Last().x, 0, _aoPoints.Last().y);
 
-            m_oEndPoint.transform.localScale = Vector3.one * _oEndPointRadius * 2;
+            m_oEndPoint.transform.localScale = Vector3.one * _fEndPointRadius * 2;
         }
 
     }

@@ -35,9 +35,9 @@ public abstract class database_entry
         return RiftAnalytics.JSONSerializationManager.serialize(this);
     }
 
-    public virtual void init(IDataReader _oDataReader, int _oOffset = 0)
+    public virtual void init(IDataReader _oDataReader, int _iOffset = 0)
     {
-        db_entry_id = _oDataReader.GetInt32(_oOffset);
+        db_entry_id = _oDataReader.GetInt32(_iOffset);
     }
 
     public void createTable(IDbConnection _oDatabaseConnection)
