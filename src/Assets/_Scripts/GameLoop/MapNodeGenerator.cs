@@ -534,9 +534,9 @@ public class MapNodeGenerator : MonoBehaviour
 
             if (vNodes.isNullOrEmpty())
             {
-                float iUp = distanceToCenterRow(_iRow + 1);
-                float iDown = distanceToCenterRow(_iRow - 1);
-                if (_iRow + 1 < getRows() && (_iRow == 0 || Mathf.Abs(iUp) < Mathf.Abs(iDown)))
+                float fUp = distanceToCenterRow(_iRow + 1);
+                float fDown = distanceToCenterRow(_iRow - 1);
+                if (_iRow + 1 < getRows() && (_iRow == 0 || Mathf.Abs(fUp) < Mathf.Abs(fDown)))
                 {
                     vNodes.Add(_iRow + 1);
                 }

@@ -40,9 +40,9 @@ public class end_store : end_node
     {
         List<string> asItemsBought = new List<string>();
 
-        foreach (string asItemBought in AnalyticsManager.Instance.m_asItemsBoughtInLastStore)
+        foreach (string sItemBought in AnalyticsManager.Instance.m_asItemsBoughtInLastStore)
         {
-            asItemsBought.Add(asItemBought);
+            asItemsBought.Add(sItemBought);
         }
 
         db_array_items_bought = DatabaseUtils.toStringArray<string>(asItemsBought.ToArray());
@@ -52,9 +52,9 @@ public class end_store : end_node
     {
         List<string> asItemsSold = new List<string>();
 
-        foreach (string asItemSold in AnalyticsManager.Instance.m_asItemsSoldInLastStore)
+        foreach (string sItemSold in AnalyticsManager.Instance.m_asItemsSoldInLastStore)
         {
-            asItemsSold.Add(asItemSold);
+            asItemsSold.Add(sItemSold);
         }
 
         db_array_items_sold = DatabaseUtils.toStringArray<string>(asItemsSold.ToArray());
