@@ -1434,8 +1434,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
 
     public float getStrength()
     {
-        float fItemsStrength = m_oModifiers.getEffectValue(eModifierStat.Strength);
-        return fItemsStrength;
+        return m_oModifiers.getEffectValue(eModifierStat.Strength);
     }
 
     public float getStrengthDamage()
