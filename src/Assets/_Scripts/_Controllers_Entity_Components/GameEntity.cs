@@ -466,7 +466,7 @@ public class GameEntity : MonoBehaviour, IIdentifiable
 
         m_oModifiers?.resetModifiers();
 
-        //[3] Reset the position of the UI
+        //Reset the position of the UI
         if (m_oElementUI != null)
         {
             m_oElementUI.transform.eulerAngles = Vector3.zero;
