@@ -21,17 +21,41 @@ public class ThisEntityDistanceFromAnyEntity : GameEntityCondition
                 switch (m_eComparison)
                 {
                     case CompareFunction.GreaterEqual:
-                        if (distance >= m_fMinDistance) return true; break;
+                        if (distance >= m_fMinDistance)
+                        {
+                            return true;
+                        }
+                        break;
                     case CompareFunction.Greater:
-                        if (distance > m_fMinDistance) return true; break;
+                        if (distance > m_fMinDistance)
+                        {
+                            return true;
+                        }
+                        break;
                     case CompareFunction.Less:
-                        if (distance < m_fMinDistance) return true; break;
+                        if (distance < m_fMinDistance)
+                        {
+                            return true;
+                        }
+                        break;
                     case CompareFunction.LessEqual:
-                        if (distance <= m_fMinDistance) return true; break;
+                        if (distance <= m_fMinDistance)
+                        {
+                            return true;
+                        }
+                        break;
                     case CompareFunction.Equal:
-                        if (distance == m_fMinDistance) return true; break;
+                        if (distance == m_fMinDistance)
+                        {
+                            return true;
+                        }
+                        break;
                     case CompareFunction.NotEqual:
-                        if (distance != m_fMinDistance) return true; break;
+                        if (distance != m_fMinDistance)
+                        {
+                            return true;
+                        }
+                        break;
                 }
             }
         }
