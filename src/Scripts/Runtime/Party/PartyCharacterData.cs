@@ -250,7 +250,7 @@ public class PartyCharacterData : IIdentifiable
     if (this.canEquipItems() && (UnityEngine.Object) _oItem != (UnityEngine.Object) null && _oItem is Equipment equipment)
     {
       eAdventurerClass iRestriction = equipment.m_iRestriction;
-      return (uint) iRestriction == 0U || (UnityEngine.Object) this.m_oEntityPrefab.m_oHero != (UnityEngine.Object) null && iRestriction.HasFlag((System.Enum) this.m_oEntityPrefab.m_oHero.m_eAdventurerClass);
+      return (uint) iRestriction == 0U || (UnityEngine.Object) this.m_oEntityPrefab.m_oHero != (UnityEngine.Object) null && iRestriction.HasFlag(this.m_oEntityPrefab.m_oHero.m_eAdventurerClass);
     }
     return false;
   }
@@ -316,7 +316,7 @@ public class PartyCharacterData : IIdentifiable
   public Item getEquipedItem(emItem _iType)
   {
     ItemData equipedItemInstance = this.getEquipedItemInstance(_iType);
-    return equipedItemInstance != null ? equipedItemInstance.Item : (Item) null;
+    return equipedItemInstance != null ? equipedItemInstance.Item : null;
   }
 
   public bool isEquipped(Item _oItem)
@@ -338,7 +338,7 @@ public class PartyCharacterData : IIdentifiable
       case emItem.Artifact:
         return this.m_oArtifact;
       default:
-        return (ItemData) null;
+        return null;
     }
   }
 
@@ -356,9 +356,9 @@ public class PartyCharacterData : IIdentifiable
   public List<ImpassModifier> getAllSavedModifiers()
   {
     List<ImpassModifier> allSavedModifiers = new List<ImpassModifier>();
-    allSavedModifiers.AddRange((IEnumerable<ImpassModifier>) this.m_aoSavedEffects);
-    allSavedModifiers.AddRange((IEnumerable<ImpassModifier>) this.m_aoSavedOnEvents);
-    allSavedModifiers.AddRange((IEnumerable<ImpassModifier>) this.m_aoSavedStatus);
+    allSavedModifiers.AddRange(this.m_aoSavedEffects);
+    allSavedModifiers.AddRange(this.m_aoSavedOnEvents);
+    allSavedModifiers.AddRange(this.m_aoSavedStatus);
     return allSavedModifiers;
   }
 
@@ -395,14 +395,14 @@ public class PartyCharacterData : IIdentifiable
   public void deleteSavedEntityEffectIfAny(ImpassModifier _oE)
   {
     if (_oE is ImpassStatus)
-      this.m_aoSavedStatus.RemoveAll((Predicate<ImpassStatus>) (t => t.m_sID == _oE.m_sID));
+      this.m_aoSavedStatus.RemoveAll(t => t.m_sID == _oE.m_sID);
     else if (_oE is ImpassEffect)
-      this.m_aoSavedEffects.RemoveAll((Predicate<ImpassEffect>) (t => t.m_sID == _oE.m_sID));
+      this.m_aoSavedEffects.RemoveAll(t => t.m_sID == _oE.m_sID);
     else
     {
       if (!(_oE is ImpassOnEventSkill))
         return;
-      this.m_aoSavedOnEvents.RemoveAll((Predicate<ImpassOnEventSkill>) (t => t.m_sID == _oE.m_sID));
+      this.m_aoSavedOnEvents.RemoveAll(t => t.m_sID == _oE.m_sID);
     }
   }
 
@@ -426,11 +426,11 @@ public class PartyCharacterData : IIdentifiable
 
   public eStatus getCorruptionStatus()
   {
-    if ((double) this.m_fBlight >= (double) SceneSingleton<CommonStats>.Instance.MinToStatusInsane)
+    if (this.m_fBlight >= SceneSingleton<CommonStats>.Instance.MinToStatusInsane)
       return eStatus.Fractured;
-    if ((double) this.m_fBlight >= (double) SceneSingleton<CommonStats>.Instance.MinToStatusMad)
+    if (this.m_fBlight >= SceneSingleton<CommonStats>.Instance.MinToStatusMad)
       return eStatus.Deranged;
-    return (double) this.m_fBlight >= (double) SceneSingleton<CommonStats>.Instance.MinToStatusTainted ? eStatus.Tainted : eStatus.Burning;
+    return this.m_fBlight >= SceneSingleton<CommonStats>.Instance.MinToStatusTainted ? eStatus.Tainted : eStatus.Burning;
   }
 
   public void increaseIllness()
