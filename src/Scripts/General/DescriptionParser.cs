@@ -47,19 +47,19 @@ public static class DescriptionParser {
 
 			if (isCommandSkillParser(_sKeyword, out newKeyword))
 			{
-				int iPosition = (int)(newKeyword[0] - '0');
+				int iPosition = newKeyword[0] - '0';
 				string sKeyNew = newKeyword.Substring(2);
 				sDescriptionParsed = parseRewardDescription(skill.GetComponentsInChildren<StepCommand>()[iPosition].m_oCommandSkill, sKeyNew, _oGameEntity);
 			}
 			else if (isSpawnSkillParser(_sKeyword, out newKeyword))
 			{
-				int iPosition = (int)(newKeyword[0] - '0');
+				int iPosition = newKeyword[0] - '0';
 				string sKeyNew = newKeyword.Substring(2);
 				sDescriptionParsed = parseRewardDescription(skill.GetComponentsInChildren<StepSpawn>()[iPosition].getSpawnSkill(true), sKeyNew, _oGameEntity);
 			}
 			else if (isAddSkillParser(_sKeyword, out newKeyword))
 			{
-				int iPosition = (int)(newKeyword[0] - '0');
+				int iPosition = newKeyword[0] - '0';
 				string sKeyNew = newKeyword.Substring(2);
 				ILevelUpReward iluAddedSkill = skill.GetComponentsInChildren<StepAddSkill>()[iPosition].m_oAddedSkill as ILevelUpReward;
 				if (iluAddedSkill != null)
@@ -67,7 +67,7 @@ public static class DescriptionParser {
 			}
 			else if (isTriggerSkillParser(_sKeyword, out newKeyword))
 			{
-				int iTriggerPosition = (int)(newKeyword[0] - '0');
+				int iTriggerPosition = newKeyword[0] - '0';
 				string sKeyNew = newKeyword.Substring(2);
 				if (isModifierParser(sKeyNew, out newKeyword))
 				{
@@ -372,7 +372,7 @@ public static class DescriptionParser {
 
 	public static string getModifierParsed(this List<ImpassModifier> _aoEffects, string _sKeyWord, GameEntity _oGameEntity)
     {
-		int iPosition = (int)(_sKeyWord[0] - '0');
+		int iPosition = _sKeyWord[0] - '0';
 		string keyWordNew = _sKeyWord.Substring(2);
 		if (System.Enum.TryParse(keyWordNew, true, out eDescriptionKeywords eKeyEnum))
 		{
@@ -431,7 +431,7 @@ public static class DescriptionParser {
 
 	public static string getStatusParsed(this List<ImpassModifier> _aoEffects,string _sKeyWord)
     {
-		int iPosition = (int)(_sKeyWord[0] - '0');
+		int iPosition = _sKeyWord[0] - '0';
 		string keyWordNew = _sKeyWord.Substring(2);
 		eDescriptionKeywords eKeyEnum = (eDescriptionKeywords)System.Enum.Parse(typeof(eDescriptionKeywords), keyWordNew, true);
 
@@ -461,7 +461,7 @@ public static class DescriptionParser {
 	}
     public static string getOnEventSkillParsed(this List<ImpassModifier> _aoEffects, string _sKeyWord, GameEntity _oGameEntity)
     {
-		int iPosition = (int)(_sKeyWord[0] - '0');
+		int iPosition = _sKeyWord[0] - '0';
 
 		ImpassOnEventSkill getOnEventSkill()
         {
@@ -489,7 +489,7 @@ public static class DescriptionParser {
 
 			if (isTriggerSkillParser(sKeyNew, out string keyWordNew))
 			{
-				int iOrder = (int)(keyWordNew[0] - '0');
+				int iOrder = keyWordNew[0] - '0';
 				string sResult = "";
 				string sKeyNew2 = keyWordNew.Substring(2);
 				if (isModifierParser(sKeyNew2, out keyWordNew))
