@@ -90,7 +90,7 @@ public class ActManager : SceneSingleton<ActManager>
 
     public float getDifficulty(float _fProgression)
     {
-        float extraDifficulty = isAnomalousNode() ? 1f + SceneSingleton<GameCommon>.Instance.DifficultyIncreaseInAnomalousNodes : (float)1;
+        float extraDifficulty = isAnomalousNode() ? 1f + SceneSingleton<GameCommon>.Instance.DifficultyIncreaseInAnomalousNodes : 1f;
 
         int mapNumber = StateMachineSingleton<MapManager>.Instance.getCurrentMapIndex();
 
