@@ -71,11 +71,11 @@ public class GameObjectData
 
         Component[] aoComponents = _oInstance.GetComponents<Component>();
 
-        Dictionary<Type, Component> yDictionary = new Dictionary<Type, Component>();
+        Dictionary<Type, Component> dComponents = new Dictionary<Type, Component>();
         foreach (Component oComponent in aoComponents)
         {
-            Type iType = oComponent.GetType();
-            yDictionary[iType] = oComponent;
+            Type oComponentType = oComponent.GetType();
+            dComponents[oComponentType] = oComponent;
         }
         
         foreach (ComponentData oCData in m_aoComponents)
@@ -83,7 +83,7 @@ public class GameObjectData
             try
             {
                 Type oType = Type.GetType(oCData.m_sAssemblyQualifiedName);
-                if (oType != null && yDictionary.TryGetValue(oType, out Component oComponent))
+                if (oType != null && dComponents.TryGetValue(oType, out Component oComponent))
                 {
                     if (oComponent is Behaviour oBehaviour && oBehaviour.enabled != oCData.m_bEnabled)
                     {
