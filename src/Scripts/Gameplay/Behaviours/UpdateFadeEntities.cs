@@ -57,14 +57,14 @@ public class UpdateFadeEntities : Behavior
 
                 for (int i = 0; i < m_aoEntities.Length; i++)
                 {
-                    GameEntity t = m_aoEntities[i];
+                    GameEntity oEntity = m_aoEntities[i];
 
-                    t.gameObject.SetActive(false);
-                    t.m_oVisual.setSpritesAlphaTo(fAlpha);
+                    oEntity.gameObject.SetActive(false);
+                    oEntity.m_oVisual.setSpritesAlphaTo(fAlpha);
 
-                    for (int j = 0; j < t.m_aoCurrentFollowersAdded.Count; j++)
+                    for (int j = 0; j < oEntity.m_aoCurrentFollowersAdded.Count; j++)
                     {
-                        GameEntity oFollower = t.m_aoCurrentFollowersAdded[j];
+                        GameEntity oFollower = oEntity.m_aoCurrentFollowersAdded[j];
                         oFollower.gameObject.SetActive(false);
                         oFollower.m_oVisual.setSpritesAlphaTo(fAlpha);
                     }
@@ -93,17 +93,17 @@ public class UpdateFadeEntities : Behavior
 
         private void resetDragEntitiesComponents()
         {
-            foreach (GameEntity aoEntity in m_aoEntities)
+            foreach (GameEntity oEntity in m_aoEntities)
             {
-                aoEntity.m_oSelectable.m_oCursorTarget.enabled = true;
+                oEntity.m_oSelectable.m_oCursorTarget.enabled = true;
 
-                foreach (var oEntityFollower in aoEntity.m_aoCurrentFollowersAdded)
+                foreach (var oEntityFollower in oEntity.m_aoCurrentFollowersAdded)
                 {
                     oEntityFollower.m_oSelectable.m_oCursorTarget.enabled = true;
                 }
                 
-                tryResettingDragFormationComponent(aoEntity);
-                tryResettingDragTowerComponent(aoEntity);
+                tryResettingDragFormationComponent(oEntity);
+                tryResettingDragTowerComponent(oEntity);
             }
         }
 
