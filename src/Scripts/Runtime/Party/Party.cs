@@ -31,8 +31,8 @@ public class Party
   {
     for (int index = 0; index < DataManager.SaveDataRun.m_aoCharacters.Count; ++index)
     {
-      PartyCharacterData aoCharacter = DataManager.SaveDataRun.m_aoCharacters[index];
-      if ((bool) (Object) aoCharacter.EntityPrefab.m_oHero && aoCharacter.EntityPrefab.m_oHero.m_eAdventurerClass == _eClass)
+      PartyCharacterData oCharacter = DataManager.SaveDataRun.m_aoCharacters[index];
+      if ((bool) (Object) oCharacter.EntityPrefab.m_oHero && oCharacter.EntityPrefab.m_oHero.m_eAdventurerClass == _eClass)
         return true;
     }
     return false;
@@ -46,10 +46,10 @@ public class Party
     {
       for (int index = 0; adventurerPartyData == null && index < saveDataRun.m_aoCharacters.Count; ++index)
       {
-        PartyCharacterData aoCharacter = saveDataRun.m_aoCharacters[index];
-        EHero oHero = aoCharacter.EntityPrefab.m_oHero;
+        PartyCharacterData oCharacter = saveDataRun.m_aoCharacters[index];
+        EHero oHero = oCharacter.EntityPrefab.m_oHero;
         if ((Object) oHero != (Object) null && oHero.m_eAdventurerClass == _eClass)
-          adventurerPartyData = aoCharacter;
+          adventurerPartyData = oCharacter;
       }
     }
     return adventurerPartyData;
@@ -63,14 +63,14 @@ public class Party
     {
       for (int index1 = 0; leaderPartyData == null && index1 < saveDataRun.m_aoCharacters.Count; ++index1)
       {
-        PartyCharacterData aoCharacter = saveDataRun.m_aoCharacters[index1];
-        List<PartyCharacterData> aoSavedFollowers = aoCharacter.m_aoSavedFollowers;
+        PartyCharacterData oCharacter = saveDataRun.m_aoCharacters[index1];
+        List<PartyCharacterData> aoSavedFollowers = oCharacter.m_aoSavedFollowers;
         int count = aoSavedFollowers.Count;
         int index2;
         for (index2 = 0; leaderPartyData == null && index2 < count; ++index2)
         {
           if (aoSavedFollowers[index2].ID == _sFollowerID)
-            leaderPartyData = aoCharacter;
+            leaderPartyData = oCharacter;
         }
       }
     }
@@ -82,12 +82,12 @@ public class Party
     List<Vector2> vector2List = new List<Vector2>();
     for (int index1 = 0; index1 < DataManager.SaveDataRun.m_aoCharacters.Count; ++index1)
     {
-      PartyCharacterData aoCharacter = DataManager.SaveDataRun.m_aoCharacters[index1];
-      vector2List.Add(aoCharacter.m_vFormationPosition);
-      if (!Utils.isNullOrEmpty<PartyCharacterData>(aoCharacter.m_aoSavedFollowers))
+      PartyCharacterData oCharacter = DataManager.SaveDataRun.m_aoCharacters[index1];
+      vector2List.Add(oCharacter.m_vFormationPosition);
+      if (!Utils.isNullOrEmpty<PartyCharacterData>(oCharacter.m_aoSavedFollowers))
       {
-        for (int index2 = 0; index2 < aoCharacter.m_aoSavedFollowers.Count; ++index2)
-          vector2List.Add(aoCharacter.m_aoSavedFollowers[index2].m_vFormationPosition);
+        for (int index2 = 0; index2 < oCharacter.m_aoSavedFollowers.Count; ++index2)
+          vector2List.Add(oCharacter.m_aoSavedFollowers[index2].m_vFormationPosition);
       }
     }
     return vector2List.ToArray();
@@ -115,8 +115,8 @@ public class Party
       {
         for (int index = 0; index < DataManager.SaveDataRun.m_aoCharacters.Count; ++index)
         {
-          PartyCharacterData aoCharacter = DataManager.SaveDataRun.m_aoCharacters[index];
-          size += aoCharacter.getEffectValueAsInt(eModifierStat.MaxPartySize);
+          PartyCharacterData oCharacter = DataManager.SaveDataRun.m_aoCharacters[index];
+          size += oCharacter.getEffectValueAsInt(eModifierStat.MaxPartySize);
         }
       }
       return size;
