@@ -6,7 +6,7 @@ public class Party
 {
   public void removeCharacter(PartyCharacterData _oCharacter)
   {
-    Deb.log("removeCharacter", eLogFlags.None, (GameObject) null);
+    Deb.log("removeCharacter", eLogFlags.None, null);
     if (_oCharacter == null)
       return;
     DataManager.SaveDataRun.m_asAddedCharacters.Remove(_oCharacter.InstanceID);
@@ -22,7 +22,7 @@ public class Party
     PartyCharacterData _oLeaderCharacter,
     PartyCharacterData _oCompanionToRemoveCharacter)
   {
-    Deb.log("removeFollower", eLogFlags.None, (GameObject) null);
+    Deb.log("removeFollower", eLogFlags.None, null);
     DataManager.SaveDataRun.m_asAddedCharacters.Remove(_oCompanionToRemoveCharacter.InstanceID);
     _oLeaderCharacter.m_aoSavedFollowers.Remove(_oCompanionToRemoveCharacter);
   }
@@ -40,7 +40,7 @@ public class Party
 
   public PartyCharacterData getAdventurerPartyData(eAdventurerClass _eClass)
   {
-    PartyCharacterData adventurerPartyData = (PartyCharacterData) null;
+    PartyCharacterData adventurerPartyData = null;
     SaveDataRun saveDataRun = DataManager.SaveDataRun;
     if (saveDataRun != null)
     {
@@ -57,7 +57,7 @@ public class Party
 
   public PartyCharacterData getLeaderPartyData(string _sFollowerID)
   {
-    PartyCharacterData leaderPartyData = (PartyCharacterData) null;
+    PartyCharacterData leaderPartyData = null;
     SaveDataRun saveDataRun = DataManager.SaveDataRun;
     if (saveDataRun != null)
     {
@@ -98,7 +98,7 @@ public class Party
     get
     {
       int size = SceneSingleton<CommonStats>.Instance.m_iMaxCharactersIncludingCrystal;
-      GameEntity[] gameEntityArray = (GameEntity[]) null;
+      GameEntity[] gameEntityArray = null;
       if (StateMachineSingleton<CombatManager>.Instance.isInCombat())
         gameEntityArray = StateMachineSingleton<CombatManager>.Instance.getAllAllies().ToArray();
       else if (SceneSingleton<Campfire>.Instance.isInCampfire())
