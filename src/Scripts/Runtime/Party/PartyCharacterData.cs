@@ -54,11 +54,11 @@ public class PartyCharacterData : IIdentifiable
 
   private void initializeCharacterFromEntity(
     GameEntity _oEntity,
-    bool bIsFromInitialParty,
+    bool _bIsFromInitialParty,
     bool _bFromRun = true,
     bool _bInitiateFollowers = true)
   {
-    this.m_bIsFromInitialParty = bIsFromInitialParty;
+    this.m_bIsFromInitialParty = _bIsFromInitialParty;
     this.m_sID = _oEntity.ID;
     this.m_sKey = this.EntityPrefab.getKeyName(this.m_bIsFromInitialParty);
     this.m_fPercentageLife = 1f;
@@ -83,15 +83,15 @@ public class PartyCharacterData : IIdentifiable
       this.addAvailableRewards(_oEntity.m_oSkills.m_aoLevelUpRewards.getRewards());
     if (!_bInitiateFollowers)
       return;
-    for (int _index = 0; _index < this.EntityPrefab.m_aoFollowersPrefabs.Count; ++_index)
+    for (int index = 0; index < this.EntityPrefab.m_aoFollowersPrefabs.Count; ++index)
     {
-      PartyCharacterData partyCharacterData = PartyCharacterData.createCharacter(this.EntityPrefab.m_aoFollowersPrefabs[_index], bIsFromInitialParty, _bFromRun);
+      PartyCharacterData partyCharacterData = PartyCharacterData.createCharacter(this.EntityPrefab.m_aoFollowersPrefabs[index], _bIsFromInitialParty, _bFromRun);
       this.m_aoSavedFollowers.Add(partyCharacterData);
       partyCharacterData.m_bIsFollower = true;
     }
   }
 
-  public void addInitialReward(ILevelUpReward _aoRewardToAdd) => this.m_asInitialRewards.Add(_aoRewardToAdd.getID());
+  public void addInitialReward(ILevelUpReward _oRewardToAdd) => this.m_asInitialRewards.Add(_oRewardToAdd.getID());
 
   public void addInitialRewards(List<ILevelUpReward> _aoListToAdd)
   {
@@ -257,13 +257,13 @@ public class PartyCharacterData : IIdentifiable
 
   private bool canEquipItems() => !this.isFollower() && !this.isCrystal();
 
-  public void unEquipType(emItem eEquipmentType)
+  public void unEquipType(emItem _eEquipmentType)
   {
-    if (eEquipmentType == emItem.Weapon && this.m_oInitialWeapon != null)
+    if (_eEquipmentType == emItem.Weapon && this.m_oInitialWeapon != null)
       this.equipItem(this.m_oInitialWeapon);
-    else if (eEquipmentType == emItem.Robes && this.m_oInitialRobes != null)
+    else if (_eEquipmentType == emItem.Robes && this.m_oInitialRobes != null)
       this.equipItem(this.m_oInitialRobes);
-    else if (eEquipmentType == emItem.Artifact)
+    else if (_eEquipmentType == emItem.Artifact)
       this.equipItem(this.m_oInitialArtifact);
     SceneSingleton<SoundManager>.Instance.m_oUnEquipSound.play();
   }
@@ -284,8 +284,8 @@ public class PartyCharacterData : IIdentifiable
 
   public void equipItem(ItemData _oItemData, bool _bManualEquipping = false)
   {
-    emItem emItem = _oItemData == null ? emItem.Artifact : _oItemData.Item.m_iType;
-    switch (emItem)
+    emItem eItemType = _oItemData == null ? emItem.Artifact : _oItemData.Item.m_iType;
+    switch (eItemType)
     {
       case emItem.Weapon:
         this.m_oWeapon = _oItemData;
@@ -306,7 +306,7 @@ public class PartyCharacterData : IIdentifiable
     }
     else
     {
-      GameUtils.unequipItemFromCharacter(this, emItem);
+      GameUtils.unequipItemFromCharacter(this, eItemType);
       if (!_bManualEquipping)
         return;
       SceneSingleton<SoundManager>.Instance.m_oUnEquipSound.play();
@@ -484,7 +484,7 @@ public class PartyCharacterData : IIdentifiable
       if (Utils.isNullOrEmpty(this.m_sKey))
         return "";
     }
-    string _sDictionary = this.m_bIsFromInitialParty ? "UI" : "other";
-    return Utils.getTranslation(this.m_sKey, _sDictionary);
+    string sDictionary = this.m_bIsFromInitialParty ? "UI" : "other";
+    return Utils.getTranslation(this.m_sKey, sDictionary);
   }
 }
