@@ -14,7 +14,7 @@ using Debug = UnityEngine.Debug;
 
 public class MapConfiguration : MonoBehaviour
 {
-    private List<bool> m_bGrid;
+    private List<bool> m_abGrid;
 
     [Range(0.0f, 1.0f)]
     [SerializeField]
@@ -59,11 +59,11 @@ public class MapConfiguration : MonoBehaviour
 
     public void handleArray()
     {
-        m_bGrid = new List<bool>();
+        m_abGrid = new List<bool>();
 
         for (int i = 0; i < m_vGridSize.x * m_vGridSize.y; ++ i)
         {
-            m_bGrid.Add(false);
+            m_abGrid.Add(false);
         }
     }
 
@@ -71,24 +71,24 @@ public class MapConfiguration : MonoBehaviour
     {
         get
         {
-            if (m_bGrid == null)
+            if (m_abGrid == null)
             {
                 handleArray();
             }
 
-            return m_bGrid;
+            return m_abGrid;
         }
 
         set
         {
-            m_bGrid = value;
+            m_abGrid = value;
         }
     }
 
     public bool GetGridElement(int _x, int _y)
     {
         int index = _y * m_vGridSize.x + _x;
-        return m_bGrid[index];
+        return m_abGrid[index];
     }
 
     public Vector2Int GridSize
