@@ -686,13 +686,13 @@ public class WeatherManager : SceneSingleton<WeatherManager>
 
         resetIcons();
         resetMaterials();
-        foreach (ImpassModifier iModifier in m_aoWindyModifiers)
+        foreach (ImpassModifier oModifier in m_aoWindyModifiers)
         {
-            iModifier.initialize(gameObject);
+            oModifier.initialize(gameObject);
         }
-        foreach (ImpassModifier iModifier in m_aoRainyModifiers)
+        foreach (ImpassModifier oModifier in m_aoRainyModifiers)
         {
-            iModifier.initialize(gameObject);
+            oModifier.initialize(gameObject);
         }
     }
 
@@ -800,26 +800,26 @@ public class WeatherManager : SceneSingleton<WeatherManager>
         List<ImpassModifier> aoWeatherEffecs = getWeatherEffects();
         for (int j = 0; j < aoWeatherEffecs.Count; j++)
         {
-            List<ImpassModifier> iModifiers = _oEntity.m_oModifiers.getAllModifiers();
-            for (int i = 0; i < iModifiers.Count; i++)
+            List<ImpassModifier> aoModifiers = _oEntity.m_oModifiers.getAllModifiers();
+            for (int i = 0; i < aoModifiers.Count; i++)
             {
-                if (iModifiers[i].hasTheSameID(aoWeatherEffecs[j].m_sID))
+                if (aoModifiers[i].hasTheSameID(aoWeatherEffecs[j].m_sID))
                 {
-                    ImpassStatus oStatus = iModifiers[i] as ImpassStatus;
+                    ImpassStatus oStatus = aoModifiers[i] as ImpassStatus;
                     if (oStatus != null)
                     {
                         _oEntity.m_oModifiers.deleteStatus(oStatus, false, true);
                     }
                     else
                     {
-                        ImpassEffect oEffect = iModifiers[i] as ImpassEffect;
+                        ImpassEffect oEffect = aoModifiers[i] as ImpassEffect;
                         if (oEffect != null)
                         {
                             _oEntity.m_oModifiers.deleteEffect(oEffect, false, true);
                         }
                         else
                         {
-                            ImpassOnEventSkill oOnEvent = iModifiers[i] as ImpassOnEventSkill;
+                            ImpassOnEventSkill oOnEvent = aoModifiers[i] as ImpassOnEventSkill;
                             if (oOnEvent != null)
                             {
                                 _oEntity.m_oSkills.deleteOnEventSkill(oOnEvent, false, false);
