@@ -22,10 +22,10 @@ namespace RiftAnalytics {
 			return null;
 		} // getEntity
 
-		public static AdventurerStat[] teamToAdventurerStats(System.Collections.Generic.List<PartyCharacterData> m_aoEntities) {
+		public static AdventurerStat[] teamToAdventurerStats(System.Collections.Generic.List<PartyCharacterData> _aoEntities) {
 			System.Collections.Generic.List<AdventurerStat> l = new System.Collections.Generic.List<AdventurerStat>();
-			for(int i = 0; i < m_aoEntities.Count; i++) {
-				PartyCharacterData o = m_aoEntities[i];
+			for(int i = 0; i < _aoEntities.Count; i++) {
+				PartyCharacterData o = _aoEntities[i];
 				l.Add(new AdventurerStat(o, ""));
 
 				for(int j = 0; j < o.m_aoSavedFollowers.Count; j++) {
