@@ -104,8 +104,7 @@ namespace RiftAnalytics {
 		} // numberOfAppearances
 
 		public static long getUnixTime() {
-			DateTimeOffset iCurrentTimestampSeconds = DateTimeOffset.UtcNow;
-			return iCurrentTimestampSeconds.ToUnixTimeSeconds();
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		} // getUnixTime
 
 		public static int compareTime(this rift_event _a, rift_event _b) {
