@@ -35,8 +35,8 @@ public class JewelScreenController : MonoBehaviour
     {
         hideAllUnlockedJewels();
         initInitialSkills();
-        int l_iValue = initDefaultSkills(0);
-        initUnlockableSkills(l_iValue);
+        int l_iIndex = initDefaultSkills(0);
+        initUnlockableSkills(l_iIndex);
     }
 
     public bool checkBackButtonClicked()
