@@ -40,8 +40,8 @@ public class LevelUpManager : SceneSingleton<LevelUpManager>
             List<ILevelUpReward> aoRewards = new List<ILevelUpReward>();
             for (int i = 0; i < m_aoRewards.Count; i++)
             {
-                ILevelUpReward d = m_aoRewards[i] as ILevelUpReward;
-                aoRewards.Add(d);
+                ILevelUpReward oReward = m_aoRewards[i] as ILevelUpReward;
+                aoRewards.Add(oReward);
             }
             return aoRewards;
         }
