@@ -319,8 +319,8 @@ public class MirrorOfNight : MonoBehaviour
             HOCUtils.playHOCEvents(m_oOnMaxCircleEquipped);
         }
 
-        bool l_bIsMaxAlcanzado = m_iSelectedRunesSquare < SceneSingleton<GameCommon>.Instance.getTotalCrystalRunesSquare();
-        if (l_bIsMaxAlcanzado)
+        bool l_bSquareRunesBelowMax = m_iSelectedRunesSquare < SceneSingleton<GameCommon>.Instance.getTotalCrystalRunesSquare();
+        if (l_bSquareRunesBelowMax)
         {
             HOCUtils.playHOCEvents(m_oOnUnequipSquare);
         }
@@ -329,7 +329,7 @@ public class MirrorOfNight : MonoBehaviour
             HOCUtils.playHOCEvents(m_oOnMaxSquareEquipped);
         }
 
-        if (!l_bIsMaxAlcanzado && m_iSelectedRunesCircle >= SceneSingleton<GameCommon>.Instance.getTotalCrystalRunesCircle())
+        if (!l_bSquareRunesBelowMax && m_iSelectedRunesCircle >= SceneSingleton<GameCommon>.Instance.getTotalCrystalRunesCircle())
         {
             HOCUtils.playHOCEvents(m_onMaxRunesEquipped);
         }
