@@ -263,11 +263,11 @@ public class MirrorOfNight : MonoBehaviour
         }
         else
         {
-            bool l_bMaxCircleSelectedNotReached = _oItem.getCurrentItem().Type == eEarthglassSkillType.Square ? m_iSelectedRunesSquare < SceneSingleton<GameCommon>.Instance.getTotalCrystalRunesSquare() : m_iSelectedRunesCircle < SceneSingleton<GameCommon>.Instance.getTotalCrystalRunesCircle();
+            bool l_bMaxOfTypeNotReached = _oItem.getCurrentItem().Type == eEarthglassSkillType.Square ? m_iSelectedRunesSquare < SceneSingleton<GameCommon>.Instance.getTotalCrystalRunesSquare() : m_iSelectedRunesCircle < SceneSingleton<GameCommon>.Instance.getTotalCrystalRunesCircle();
 
             bool l_bCriteriaMet = _oItem.isUnlocked();
 
-            if (l_bMaxCircleSelectedNotReached && l_bCriteriaMet)
+            if (l_bMaxOfTypeNotReached && l_bCriteriaMet)
             {
                 if (_oItem.getCurrentReward().Type == eEarthglassSkillType.Square)
                 {
