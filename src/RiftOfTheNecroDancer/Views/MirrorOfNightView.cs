@@ -292,8 +292,8 @@ public class MirrorOfNight : MonoBehaviour
             }
             else
             {
-                string l_oMessage = !l_bCriteriaMet ? "Conditions not met" : "Maximum runes already selected";
-                instantiatePopUpMessage(l_oMessage);
+                string l_sMessage = !l_bCriteriaMet ? "Conditions not met" : "Maximum runes already selected";
+                instantiatePopUpMessage(l_sMessage);
             }
         }
 
@@ -372,8 +372,8 @@ public class MirrorOfNight : MonoBehaviour
         RectTransform l_oFill = m_aoBackgroundFill[(int)_eBranch];
         int l_iBranchIndex = (int)_eBranch;
 
-        float l_iEquippedRunes = SceneSingleton<GameCommon>.Instance.getNumberOfRunesEquippedFromBranch(_eBranch) / 10f;
-        Utils.setAlpha(m_aoBackgroundImage[l_iBranchIndex], l_iEquippedRunes);
+        float l_fEquippedRunes = SceneSingleton<GameCommon>.Instance.getNumberOfRunesEquippedFromBranch(_eBranch) / 10f;
+        Utils.setAlpha(m_aoBackgroundImage[l_iBranchIndex], l_fEquippedRunes);
         m_aoBackgroundFillTop[l_iBranchIndex].gameObject.SetActive(true);
         float l_fMax = m_aoLevelsFillValue[m_aoLevelsFillValue.Length - 1];
         l_oFill.sizeDelta = new Vector2(l_oFill.sizeDelta.x, l_fMax);
