@@ -86,16 +86,16 @@ public class UpdateDialogue : StateMachineSingleton<UpdateDialogue>
 	{
 		if(!StateMachineSingleton<CombatManager>.Instance.isInCombat())
 		{
-			bool bGameOver = false;
+			bool bAnyAdventurerStanding = false;
 			foreach(GameEntity oAlly in StateMachineSingleton<CombatManager>.Instance.getAllAllies())
 			{
 				if(oAlly.m_oHero != null && oAlly.m_oCombat.m_fCurrentLife > 0 && oAlly.m_oHero.m_fBlight < 100)
 				{
-					bGameOver = true;
+					bAnyAdventurerStanding = true;
 					break;
 				}
 			}
-			if(!bGameOver)
+			if(!bAnyAdventurerStanding)
 			{
 				SceneSingleton<GameplayManager>.Instance.m_bAbandonRun = true;
 				resetToDialogue(m_oDefeatAdventurersDialogue);
