@@ -46,15 +46,15 @@ public class LoadMap : SequentialBehavior
 	{
 		if (DataManager.SaveDataRun.m_asAssignedScenesMapNode.Count > 0)
 		{
-			List<MapNodeIDAndSceneName> m_asListToSave = new List<MapNodeIDAndSceneName>();
+			List<MapNodeIDAndSceneName> aoListToSave = new List<MapNodeIDAndSceneName>();
 			while (DataManager.SaveDataRun.m_asAssignedScenesMapNode.Count > 0 && DataManager.SaveDataRun.m_asAssignedScenesMapNode[DataManager.SaveDataRun.m_asAssignedScenesMapNode.Count - 1].m_iNodeID != -1)
 			{
 				int iAssignedMapScenesCount = DataManager.SaveDataRun.m_asAssignedScenesMapNode.Count;
 				MapNodeIDAndSceneName oID = DataManager.SaveDataRun.m_asAssignedScenesMapNode[iAssignedMapScenesCount - 1];
-				m_asListToSave.Insert(0, oID);
+				aoListToSave.Insert(0, oID);
 				DataManager.SaveDataRun.m_asAssignedScenesMapNode.RemoveAt(iAssignedMapScenesCount - 1);
 			}
-			m_aoMapNodeIDAndSceneNameInLastMap = m_asListToSave.ToArray();
+			m_aoMapNodeIDAndSceneNameInLastMap = aoListToSave.ToArray();
 		}
 		else
 		{
