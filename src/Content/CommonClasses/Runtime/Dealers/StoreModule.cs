@@ -25,7 +25,7 @@ public class StoreModule : MonoBehaviour
 
 		int iNumberOfDiscounted = RandomUtils.rangeInt("NODE", m_vNumberOfDiscountedTotal.x, m_vNumberOfDiscountedTotal.y, "[StoreModule] Select number of discounted items");
 
-		int iNumberOfSlots = (int)RandomUtils.rangeInt(m_vSlots, "NODE", "[StoreModule] Select number of slots");
+		int iNumberOfSlots = RandomUtils.rangeInt(m_vSlots, "NODE", "[StoreModule] Select number of slots");
 		m_aoUsedItemVisuals.Clear();
 		ItemSpawner.cleanUsedItems();
 		for(int i = 0; i < iNumberOfSlots; i++)

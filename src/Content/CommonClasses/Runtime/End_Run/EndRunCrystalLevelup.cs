@@ -213,9 +213,9 @@ public class EndRunCrystalLevelup : Behavior
 					SceneSingleton<ManagementUI>.Instance.updateEndrunCrystalExpBar(m_fInitialExperience + m_fExperience);
 					if(iAmount > 0)
 					{
-						m_fAddedExp += (int)iAmount;
-						DataManager.SaveDataRun.m_iEarthglassPieces -= (int)iAmount;
-						m_fEarthglassPiecesLeft = m_fEarthglassPiecesLeft - (int)iAmount;
+						m_fAddedExp += iAmount;
+						DataManager.SaveDataRun.m_iEarthglassPieces -= iAmount;
+						m_fEarthglassPiecesLeft = m_fEarthglassPiecesLeft - iAmount;
 						if(SceneSingleton<GameCommon>.Instance.addCrystalExp(iAmount))
 						{
 							m_bAnyJewelUnlockCurrentLevel = false;
