@@ -14,24 +14,22 @@ public class CampfireLight : MonoBehaviour
     {
         m_iLastWood = Mathf.Min(_iWood, m_asAnimations.Count - 1);
 
-        Animator oAnimator = m_oFireAnimator;
-        if (oAnimator == null)
+        if (m_oFireAnimator == null)
         {
             return;
         }
 
-        Utils.play(oAnimator, m_asAnimations[m_iLastWood]);
+        Utils.play(m_oFireAnimator, m_asAnimations[m_iLastWood]);
     }
 
     public void switchOff()
     {
-        Animator oAnimator = m_oFireAnimator;
-        if (oAnimator == null)
+        if (m_oFireAnimator == null)
         {
             return;
         }
 
-        Utils.play(oAnimator, m_sSwitchOffAnimation);
+        Utils.play(m_oFireAnimator, m_sSwitchOffAnimation);
     }
     #endregion
 }
