@@ -883,10 +883,10 @@ public class SkillAction : MonoBehaviour
                     {
                         if (iDecreasedValue > 0)
                         {
-                            ImpassStatus iml = oAction.m_eChangeToImpassStatus.duplicate(m_oDuplicatedHolder) as ImpassStatus;
-                            iml.setLevel(iDecreasedValue);
+                            ImpassStatus oNewStatus = oAction.m_eChangeToImpassStatus.duplicate(m_oDuplicatedHolder) as ImpassStatus;
+                            oNewStatus.setLevel(iDecreasedValue);
 
-                            _oTarget.m_oModifiers.addStatus(iml, _bCalculate, false, eStatusAddingType.Default);
+                            _oTarget.m_oModifiers.addStatus(oNewStatus, _bCalculate, false, eStatusAddingType.Default);
                         }
                     }
                     break;
