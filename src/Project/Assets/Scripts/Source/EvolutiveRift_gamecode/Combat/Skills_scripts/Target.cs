@@ -724,8 +724,8 @@ public class Target
 
 	public bool checkThisTargetAsFilter(GameEntity _oEntity)
 	{
-		List<GameEntity> testing = new List<GameEntity>(1);
-		testing.Add(_oEntity);
+		List<GameEntity> aoEntityToCheck = new List<GameEntity>(1);
+		aoEntityToCheck.Add(_oEntity);
 
 		m_aoTempFilters.Clear();
 		if (!m_bFree)
@@ -735,7 +735,7 @@ public class Target
 				addExtraFilters();
 		}
 		
-		return GameUtils.filterTargets(testing, m_oPerformer, m_oStepTargetUsed.m_oOwner, m_aoTempFilters, m_oSkill).Count > 0;
+		return GameUtils.filterTargets(aoEntityToCheck, m_oPerformer, m_oStepTargetUsed.m_oOwner, m_aoTempFilters, m_oSkill).Count > 0;
 	}
 	
 	private void addExtraFilters()
