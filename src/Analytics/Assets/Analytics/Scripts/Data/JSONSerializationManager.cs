@@ -5,12 +5,12 @@ namespace RiftAnalytics
 
 	public class JSONSerializationManager
 	{
-		public static string serialize(object _sRawData, bool _bDebug = false)
+		public static string serialize(object _oRawData, bool _bDebug = false)
 		{
-			string l_sSerializedString = JsonUtility.ToJson(_sRawData);
+			string l_sSerializedString = JsonUtility.ToJson(_oRawData);
 
 			if (_bDebug)
-				Debug.Log("Serialized JSON: " + JsonUtility.ToJson(_sRawData, true));
+				Debug.Log("Serialized JSON: " + JsonUtility.ToJson(_oRawData, true));
 
 			return l_sSerializedString;
 		}
