@@ -719,14 +719,14 @@ public class CommonStats : SceneSingleton<CommonStats>
     public GameEntity instiantiateEntityFromPool(GameEntity _o, out bool _bFromPool)
     {
         _bFromPool = true;
-        GameEntity oKin = null;
-        oKin = SceneSingleton<CommonStats>.Instance.getEntityPoolOf(_o);
-        if (oKin == null)
+        GameEntity oEntity = null;
+        oEntity = SceneSingleton<CommonStats>.Instance.getEntityPoolOf(_o);
+        if (oEntity == null)
         {
-            oKin = Instantiate<GameEntity>(_o);
+            oEntity = Instantiate<GameEntity>(_o);
             _bFromPool = false;
         }
-        return oKin;
+        return oEntity;
     }
 
 }
