@@ -276,13 +276,13 @@ public static class MySQLiteManager
 	/// </summary>
 	public static void handleData(bool _bIsLocalData, eDatabaseType _eType, string _sPath)
 	{
-		Fragment[] asEventRawData = null;
+		Fragment[] aoEventRawData = null;
 		int createdTables = 0;
 		List<(rift_event oEntry, string sGUID)> aoDelayedEntries = new List<(rift_event oEntry, string sGUID)>();
 
 		if (_bIsLocalData)
 		{
-			asEventRawData = getEventRawData(Utils.readFile(_sPath), _bIsLocalData, _sPath);
+			aoEventRawData = getEventRawData(Utils.readFile(_sPath), _bIsLocalData, _sPath);
 		}
 		else
 		{
@@ -293,13 +293,13 @@ public static class MySQLiteManager
 				DebugLog("No text assets found at " + _sPath + ".");
 				return;
 			}
-			asEventRawData = getEventRawData(asTextAssets, _bIsLocalData);
+			aoEventRawData = getEventRawData(asTextAssets, _bIsLocalData);
 		}
 
-		asEventRawData = combineFragmentedData(asEventRawData);
+		aoEventRawData = combineFragmentedData(aoEventRawData);
 
 		createdTables = 0;
-		float fPercentage = 0f, fChange = 1f / asEventRawData.Length;
+		float fPercentage = 0f, fChange = 1f / aoEventRawData.Length;
 		System.Diagnostics.Stopwatch oStopWatch = new System.Diagnostics.Stopwatch();
 
 		oStopWatch.Start();
@@ -313,26 +313,26 @@ public static class MySQLiteManager
 			{
 				using (IDbTransaction dbTransaction = dbConnection.BeginTransaction())
 				{
-					for (int i = 0; i < asEventRawData.Length; i++)
+					for (int i = 0; i < aoEventRawData.Length; i++)
 					{
-						Fragment sData = asEventRawData[i];
+						Fragment oFragment = aoEventRawData[i];
 
-						if (Utils.isNullOrEmpty(sData.Data) && !_bIsLocalData)
+						if (Utils.isNullOrEmpty(oFragment.Data) && !_bIsLocalData)
 							continue;
 
-						if (sData.Data == "\r" || Utils.isNullOrEmpty(sData.Data))
+						if (oFragment.Data == "\r" || Utils.isNullOrEmpty(oFragment.Data))
 							continue;
 
-						rift_event oEntry = createDatabaseEntry(sData.Data, sData.EventName) as rift_event;
+						rift_event oEntry = createDatabaseEntry(oFragment.Data, oFragment.EventName) as rift_event;
 						if (oEntry == null)
 						{
-							Deb.logError("[Analytics] Failed when trying to create a MySQLite entry of type " + sData.EventName +
-								" from : " + sData.Data);
+							Deb.logError("[Analytics] Failed when trying to create a MySQLite entry of type " + oFragment.EventName +
+								" from : " + oFragment.Data);
 							continue;
 						}
 
-						oEntry.AmplitudeDate = sData.Date;
-						oEntry.AmplitudeID = sData.InsertID;
+						oEntry.AmplitudeDate = oFragment.Date;
+						oEntry.AmplitudeID = oFragment.InsertID;
 
 						new_session oNewSession = oEntry as new_session;
 						user oUser = user.getEntryWithGUID(dbConnection, oEntry.UserGUID);
@@ -518,39 +518,39 @@ public static class MySQLiteManager
 		return aoData.ToArray();
 	}
 
-	private static Fragment[] combineFragmentedData(Fragment[] _asEventRawData)
+	private static Fragment[] combineFragmentedData(Fragment[] _aoEventRawData)
 	{
-		Dictionary<string, List<Fragment>> asFragmented = new Dictionary<string, List<Fragment>>();
-		List<Fragment> asCorrectData = new List<Fragment>();
+		Dictionary<string, List<Fragment>> doFragmented = new Dictionary<string, List<Fragment>>();
+		List<Fragment> aoCorrectData = new List<Fragment>();
 
-		float fPercentage = 0f, fChange = 1f/ _asEventRawData.Length;
-		for (int i = 0; i < _asEventRawData.Length; i++)
+		float fPercentage = 0f, fChange = 1f/ _aoEventRawData.Length;
+		for (int i = 0; i < _aoEventRawData.Length; i++)
 		{
-			Fragment oFragment = new Fragment(_asEventRawData[i], true, true);
-			if (asFragmented.ContainsKey(oFragment.ID))
+			Fragment oFragment = new Fragment(_aoEventRawData[i], true, true);
+			if (doFragmented.ContainsKey(oFragment.ID))
 			{
-				asFragmented[oFragment.ID].Add(oFragment);
+				doFragmented[oFragment.ID].Add(oFragment);
 			}
 			else
 			{
-				asFragmented.Add(oFragment.ID, new List<Fragment>() { oFragment });
+				doFragmented.Add(oFragment.ID, new List<Fragment>() { oFragment });
 			}
 		}
 
-		fPercentage = 0f; fChange = 1f / asFragmented.Keys.Count;
-		foreach (KeyValuePair<string, List<Fragment>> aoFragments in asFragmented)
+		fPercentage = 0f; fChange = 1f / doFragmented.Keys.Count;
+		foreach (KeyValuePair<string, List<Fragment>> aoFragments in doFragmented)
 		{
 			List<Fragment> aoFragmentsList = aoFragments.Value;
 			if (isDataValid(aoFragmentsList.ToArray()))
-				asCorrectData.Add(getDataFromFragments(aoFragmentsList.ToArray()));
+				aoCorrectData.Add(getDataFromFragments(aoFragmentsList.ToArray()));
 		}
 
-		foreach (var oFragment in asCorrectData)
+		foreach (var oFragment in aoCorrectData)
 		{
 			oFragment.correctFragment();
 		}
 
-		return asCorrectData.ToArray();
+		return aoCorrectData.ToArray();
 	}
 
 	private static bool isDataValid(Fragment[] _aoFragments)
@@ -649,13 +649,13 @@ public static class MySQLiteManager
 		}
 	}
 
-	public static generate_map getLastMapGenerated(string _fTime, run _oRun)
+	public static generate_map getLastMapGenerated(string _sTime, run _oRun)
 	{
 		string sCondition = "SELECT * FROM generate_maps " +
 			"JOIN new_sessions ON new_sessions.entry_id = generate_maps.session_id " +
 			"JOIN runs ON runs.entry_id = new_sessions.run_id " +
 			string.Format("WHERE runs.entry_id = {0} ", _oRun.ID) +
-			"AND generate_maps.time < " + _fTime;
+			"AND generate_maps.time < " + _sTime;
 
 		MySQLiteManager.openDatabase(m_eType);
 

@@ -20,15 +20,15 @@ public class CursorTarget : MonoBehaviour
 
 	private bool m_bEnabled = true;
 
-	private int m_sID = -1;
+	private int m_iID = -1;
 
 	private BoxCollider m_oBoxCollider = null;
 	private TMP_Text m_oText = null;
 
 	public int ID
 	{
-		get => m_sID;
-		set => m_sID = value;
+		get => m_iID;
+		set => m_iID = value;
 	}
 
 	public void setID(int i)

@@ -29,7 +29,7 @@ public class UpdateCheckRecruit : SequentialBehavior
             DataManager.SaveDataRun.m_iRuneOfReplacementUses--;
 
             GameCommon.CurrentRun.addItem(m_oRecruitItem, 1);
-            string iAdventurerID = (m_oRecruitItem as Adventurer).ID;
+            string sAdventurerID = (m_oRecruitItem as Adventurer).ID;
             toNextState();
         }
         else

@@ -132,11 +132,11 @@ public class ZoneManager : SceneSingleton<ZoneManager>
                 aoZones.Add(m_aoZones[i]);
         return aoZones;
     }
-    public bool isAnyIDFromEntityInZone(string _iID, GameEntity _oEntity)
+    public bool isAnyIDFromEntityInZone(string _sID, GameEntity _oEntity)
     {
         for (int i = 0; i < m_aoZones.Count; ++i)
         {
-            if (m_aoZones[i].isEntityAndIDInZone(_iID, _oEntity))
+            if (m_aoZones[i].isEntityAndIDInZone(_sID, _oEntity))
                 return true;
         }
         return false;
