@@ -43,8 +43,8 @@ public class ObstacleLevel : MonoBehaviour
         if (lCurrentTeam == null || m_oOwnerTeam == null)
             return;
 
-        var _bIsOurTurn = lCurrentTeam == m_oOwnerTeam;
-        var lActive = m_bActiveIfEnemyTeam ? !_bIsOurTurn : _bIsOurTurn; 
+        var bIsOurTurn = lCurrentTeam == m_oOwnerTeam;
+        var lActive = m_bActiveIfEnemyTeam ? !bIsOurTurn : bIsOurTurn; 
         lActive = _bEndTurn ? !lActive : lActive;
         m_oObstacle.SetActive(lActive);
     }

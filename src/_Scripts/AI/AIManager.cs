@@ -1183,15 +1183,15 @@ public class AIManager : SceneSingleton<AIManager>
         // Recursive function to get the maximum score of all branches
         static private float getMaxChildScore(in List<ProbabilityPair<AIScores>> _aoAIScores, in float _fAccumulatedScore)
         {
-            float _fMaxScore = _fAccumulatedScore;
+            float fMaxScore = _fAccumulatedScore;
 
             foreach (var aiScore in _aoAIScores)
             {
                 float childMaxScore = getMaxChildScore(aiScore.value.m_aoAIScores, _fAccumulatedScore + aiScore.value.allScore());
-                _fMaxScore = Math.Max(_fMaxScore, childMaxScore);
+                fMaxScore = Math.Max(fMaxScore, childMaxScore);
             }
 
-            return _fMaxScore;
+            return fMaxScore;
         }
 
         /// <summary>

@@ -115,15 +115,15 @@ public class CursorManager : SceneSingleton<CursorManager>
 		updateCursorVisuals();
 	}
 
-	private Texture2D _oCursorLastTexture = null;
+	private Texture2D m_oCursorLastTexture = null;
 	private void setCursor(Texture2D _oCursorTexture, Vector2 _vOffset)
 	{
-		if (_oCursorTexture == _oCursorLastTexture)
+		if (_oCursorTexture == m_oCursorLastTexture)
 		{
 			return;
 		}
 		Cursor.SetCursor(_oCursorTexture, _vOffset, m_oCursorMode);
-		_oCursorLastTexture = _oCursorTexture;
+		m_oCursorLastTexture = _oCursorTexture;
 
 	}
 	public void debugCurrentTarget(bool _bSet)

@@ -373,11 +373,11 @@ public class MapParty : MonoBehaviour
     
     public Vector3 getStoppingPosition()
     {
-        var m_oCurrentNode = StateMachineSingleton<MapManager>.Instance.CurrentNode;
-        var vDir = (m_oNodeDestiny.transform.position - m_oCurrentNode.transform.position).normalized;
+        var oCurrentNode = StateMachineSingleton<MapManager>.Instance.CurrentNode;
+        var vDir = (m_oNodeDestiny.transform.position - oCurrentNode.transform.position).normalized;
 
-        var fDistance = Utils.distance(m_oNodeDestiny.transform.position, m_oCurrentNode.transform.position) * m_fPercentageDistanceToInstantiateNode;
-        return m_oCurrentNode.transform.position + (vDir * fDistance);
+        var fDistance = Utils.distance(m_oNodeDestiny.transform.position, oCurrentNode.transform.position) * m_fPercentageDistanceToInstantiateNode;
+        return oCurrentNode.transform.position + (vDir * fDistance);
     }
 
     //GETTERS AND SETTERS

@@ -141,12 +141,12 @@ public class SkillVariantChange
             case eObject.StepRevive:
                 if (m_oStep != null)
                 {
-                    StepRevive _oRevive = m_oStep.GetComponent<StepRevive>();
-                    if (_oRevive != null)
+                    StepRevive oRevive = m_oStep.GetComponent<StepRevive>();
+                    if (oRevive != null)
                     {
-                        m_bBaseUsePercentage = _oRevive.m_bUsePercentage;
-                        m_fBaseHealthReceivedPercentage = _oRevive.m_fHealthReceivedPercentage;
-                        m_fBaseHealthReceived = _oRevive.m_fHealthReceived;
+                        m_bBaseUsePercentage = oRevive.m_bUsePercentage;
+                        m_fBaseHealthReceivedPercentage = oRevive.m_fHealthReceivedPercentage;
+                        m_fBaseHealthReceived = oRevive.m_fHealthReceived;
                     }
                 }
                 break;
@@ -159,10 +159,10 @@ public class SkillVariantChange
             case eObject.Timeline:
                 if (m_oStep != null)
                 {
-                    Step _oSkillStep = m_oStep.GetComponent<Step>();
-                    if (_oSkillStep != null)
+                    Step oSkillStep = m_oStep.GetComponent<Step>();
+                    if (oSkillStep != null)
                     {
-                        m_oBaseTimeline = _oSkillStep.m_oTimeline;
+                        m_oBaseTimeline = oSkillStep.m_oTimeline;
                     }
                 }
                 break;
@@ -254,8 +254,8 @@ public class SkillVariantChange
                 if (m_oTimedEvent != null)
                 {
                     m_oTimedEvent.enabled = m_bValue;
-                    State _oState = m_oTimedEvent.GetComponent<State>();
-                    if (_oState != null) _oState.setAllTimedEvents();
+                    State oState = m_oTimedEvent.GetComponent<State>();
+                    if (oState != null) oState.setAllTimedEvents();
                 }
                 break;
             case eObject.OnEventChange:
@@ -368,8 +368,8 @@ public class SkillVariantChange
                 if (m_oTimedEvent != null)
                 {
                     m_oTimedEvent.enabled = m_bBaseTimedEventEnabled;
-                    State _oState = m_oTimedEvent.GetComponent<State>();
-                    if (_oState != null) _oState.setAllTimedEvents();
+                    State oState = m_oTimedEvent.GetComponent<State>();
+                    if (oState != null) oState.setAllTimedEvents();
                 }
                 break;
         }
