@@ -313,13 +313,13 @@ public class Attack
                     laoLinkedEntities.AddRange(m_oTarget.m_oModifiers.getLinkedEntities());
                     Damage loDamage = new Damage(m_oDamage);
                     loDamage.m_fVitalLink = m_oDamage.m_fVitalLink;
-                    float v_fVitalLink = loDamage.m_fVitalLink;
+                    float lfVitalLink = loDamage.m_fVitalLink;
 
                     for (int liLink = 0; liLink < laoLinkedEntities.Count; liLink++)
                     {
                         if (!laoLinkedEntities[liLink].m_oCombat.m_bVitalLinkedChecked)
                         {
-                            loDamage.m_fVitalLink = v_fVitalLink * m_oTarget.m_oModifiers.getLinkStatusFromEntity(laoLinkedEntities[liLink]).m_iLevel / 100;
+                            loDamage.m_fVitalLink = lfVitalLink * m_oTarget.m_oModifiers.getLinkStatusFromEntity(laoLinkedEntities[liLink]).m_iLevel / 100;
                             Attack loAttack = new Attack(m_oAttacker, laoLinkedEntities[liLink], loDamage);
                             loAttack.calculate();
                             laoLinkedEntities[liLink].usedInPreview();
@@ -441,13 +441,13 @@ public class Attack
                 laoLinkedEntities.AddRange(m_oTarget.m_oModifiers.getLinkedEntities());
                 Damage loDamage = new Damage(m_oDamage);
                 loDamage.m_fVitalLink = m_oDamage.m_fVitalLink;
-                float v_fVitalLink = loDamage.m_fVitalLink;
+                float lfVitalLink = loDamage.m_fVitalLink;
 
                 for (int liLink = 0; liLink < laoLinkedEntities.Count; liLink++)
                 {
                     if (!laoLinkedEntities[liLink].m_oCombat.m_bVitalLinkedChecked)
                     {
-                        loDamage.m_fVitalLink = v_fVitalLink * m_oTarget.m_oModifiers.getLinkStatusFromEntity(laoLinkedEntities[liLink]).m_iLevel / 100;
+                        loDamage.m_fVitalLink = lfVitalLink * m_oTarget.m_oModifiers.getLinkStatusFromEntity(laoLinkedEntities[liLink]).m_iLevel / 100;
                         Attack loAttack = new Attack(m_oAttacker, laoLinkedEntities[liLink], loDamage);
                         loAttack.doAttack(_vHitPoint, _bHideFX, false);
                     }

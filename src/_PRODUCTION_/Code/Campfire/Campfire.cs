@@ -206,9 +206,9 @@ public class Campfire : SceneSingleton<Campfire>
 
         for (int i = 0; i < _oCharacter.m_aoSavedFollowers.Count; i++)
         {
-            var f = createAdventurer(_oCharacter.m_aoSavedFollowers[i]);
-            f.m_oLeader = oAdventurer;
-            oAdventurer.m_aoCurrentFollowersAdded.Add(f);
+            var oFollower = createAdventurer(_oCharacter.m_aoSavedFollowers[i]);
+            oFollower.m_oLeader = oAdventurer;
+            oAdventurer.m_aoCurrentFollowersAdded.Add(oFollower);
         }
         return oAdventurer;
 

@@ -56,17 +56,17 @@ public static class MySQLiteManager
 			AdventurerStat[] aoAdventurerStats =
 				DatabaseUtils.fromStringArray<AdventurerStat>(dataReader.GetString(0));
 
-			bool bDruidWona = false;
+			bool bHasDruid = false;
 			foreach (AdventurerStat oAdventurerStat in aoAdventurerStats)
 			{
 				if (oAdventurerStat.ClassID == "509505a64760f77478fc5934ff8918b4")
 				{
-					bDruidWona = true;
+					bHasDruid = true;
 					break;
 				}
 			}
 
-			if(!bDruidWona || aoAdventurerStats.Length == 1)
+			if(!bHasDruid || aoAdventurerStats.Length == 1)
 				losses++;
 		}
 
@@ -695,10 +695,10 @@ public static class MySQLiteManager
 	{
         openDatabase(m_eType);
 
-		var df = DatabaseUtils.getEntriesConditional<T>(m_oDatabaseConnection, "", "");
+		var aoEntries = DatabaseUtils.getEntriesConditional<T>(m_oDatabaseConnection, "", "");
 		closeDatabase();
 
-		return df;
+		return aoEntries;
 	}
 
     public static T[] getEntriesConditional<T>(string _sCondition) where T : database_entry, new()

@@ -91,8 +91,8 @@ public class MapParty : MonoBehaviour
 
     private void highlightOnlyCurrentTravelledConnection(MapNode _oNode)
     {
-        var nodes = StateMachineSingleton<MapManager>.Instance.CurrentNode.m_aoConnections.Count;
-        for (int i = 0; i < nodes; i++)
+        var connections = StateMachineSingleton<MapManager>.Instance.CurrentNode.m_aoConnections.Count;
+        for (int i = 0; i < connections; i++)
         {
             var connection = StateMachineSingleton<MapManager>.Instance.CurrentNode.m_aoConnections[i];
             

@@ -43,22 +43,22 @@ public class MoveEntitiesToStartingZone : FadeMoveCinematicEvent
 
     protected override void setTransformToMove()
     { 
-        GameEntity[] aoTransforms;
+        GameEntity[] aoEntities;
 
         if (m_eTarget == eTarget.Enemies)
         {
-            aoTransforms = StateMachineSingleton<CombatManager>.Instance.m_aoTeams[1].getMembers().ToArray();
+            aoEntities = StateMachineSingleton<CombatManager>.Instance.m_aoTeams[1].getMembers().ToArray();
         }
         else
         {
-            aoTransforms = m_aoReferenceEntities;
+            aoEntities = m_aoReferenceEntities;
         }
 
-        m_aoTransformsToMove = new Transform[aoTransforms.Length];
+        m_aoTransformsToMove = new Transform[aoEntities.Length];
 
-        for (int i = 0; i < aoTransforms.Length; i++)
+        for (int i = 0; i < aoEntities.Length; i++)
         {
-            m_aoTransformsToMove[i] = aoTransforms[i].transform;
+            m_aoTransformsToMove[i] = aoEntities[i].transform;
         }
     }
 
