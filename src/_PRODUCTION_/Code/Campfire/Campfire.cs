@@ -199,8 +199,7 @@ public class Campfire : SceneSingleton<Campfire>
         // initialize the values depending on the createEntity
         oAdventurer.initializeEntity(m_oTeam, _oCharacter, null, true);
 
-        GameEntity entityForModifier = oAdventurer;
-        SceneSingleton<CommonStats>.Instance.m_oStatusBlight100Event.createEventSkill(entityForModifier, entityForModifier, false);
+        SceneSingleton<CommonStats>.Instance.m_oStatusBlight100Event.createEventSkill(oAdventurer, oAdventurer, false);
 
         m_dCharactersGameEntities[_oCharacter] = oAdventurer;
 

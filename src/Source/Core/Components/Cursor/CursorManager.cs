@@ -642,9 +642,7 @@ public class CursorManager : SceneSingleton<CursorManager>
     }
 	public void addOnlyTargetAvailable(int _iID, List<CursorTarget> _aoTarget)
     {
-		(int, List<CursorTarget>) kTuple = (_iID, _aoTarget);
-
-		m_aoOnlyClickable.Add(kTuple);
+		m_aoOnlyClickable.Add((_iID, _aoTarget));
 	}
 
 	public void removeOnlyTargetAvailable(int _iID)
