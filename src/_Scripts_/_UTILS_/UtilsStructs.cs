@@ -32,10 +32,10 @@ public class RadiusRange {
             if (Utils.approximately(fDistance, 0f))
                 return _vOrigin + (Vector2.right * (getFirstRadius() - _fPointRadius));
             if (fDistance + _fPointRadius > fLastRad) {
-                return _vOrigin + (Vector2)((_vPoint - _vOrigin)
+                return _vOrigin + ((_vPoint - _vOrigin)
                     .normalized * (fLastRad - _fPointRadius));
             } else if (fDistance - _fPointRadius < getFirstRadius()) {
-                return _vOrigin + (Vector2)((_vPoint - _vOrigin)
+                return _vOrigin + ((_vPoint - _vOrigin)
                     .normalized * (getFirstRadius() + _fPointRadius));
             }
         } else if (m_afRadius.Length == 1)
