@@ -31,22 +31,30 @@ public class LevelUpTests : GameTest
         return l_oVisual;
     }
 
-    [Fact]
-    public void aTomeUsedOnAHeroFromTheTeamScreenOffersThreeSkillsARerollOffersAgainAndTheClickedOneIsLearnt()
+    // The HUD with the level-up screen (reroll button, skill table, three cards), a fighter with four skills in the
+    // run's party and a tome in the inventory
+    private static PartyCharacterData fighterAndTome(out ManagementUI _oUI, out LevelUpManager _oLevelUp, out SkillVisual[] _aoCards)
     {
         managers();
         inactive<CombatUI>();
-        ManagementUI l_oUI = hud();
-        l_oUI.m_oLevelUpSkillsRerollPick3 = button(null, "Reroll");
+        _oUI = hud();
+        _oUI.m_oLevelUpSkillsRerollPick3 = button(null, "Reroll");
         SkillProbabilityTable l_oTable = inactive<SkillProbabilityTable>();
         l_oTable.m_aoTableRows = new List<ProbabilityTable.TableRow> { new ProbabilityTable.TableRow { m_f1 = 1f } };
-        LevelUpManager l_oLevelUp = new GameObject("LevelUpManager").AddComponent<LevelUpManager>();
-        set(l_oLevelUp, "m_oSkillProbabilityTable", l_oTable);
-        SkillVisual[] l_aoCards = { card(0), card(1), card(2) };
+        _oLevelUp = new GameObject("LevelUpManager").AddComponent<LevelUpManager>();
+        set(_oLevelUp, "m_oSkillProbabilityTable", l_oTable);
+        _aoCards = new[] { card(0), card(1), card(2) };
 
         PartyCharacterData l_oHero = PartyCharacterData.createCharacter(hero("hero_fighter", skill("cleave"), skill("parry"), skill("shout"), skill("charge")), true, true);
         DataManager.SaveDataRun.addCharacter(l_oHero);
         inventoryItem("skill_tome", emItem.SkillTome, eSelectionTarget.Adventurer);
+        return l_oHero;
+    }
+
+    [Fact]
+    public void aTomeUsedOnAHeroFromTheTeamScreenOffersThreeSkillsARerollOffersAgainAndTheClickedOneIsLearnt()
+    {
+        PartyCharacterData l_oHero = fighterAndTome(out ManagementUI l_oUI, out LevelUpManager l_oLevelUp, out SkillVisual[] l_aoCards);
         TeamScreenNS l_oTeam = openTeamScreen(l_oUI);
 
         // The tome clicked in the inventory, then the hero
@@ -75,20 +83,7 @@ public class LevelUpTests : GameTest
     [Fact]
     public void withAGamepadATomeGoesToTheHeroPickedByTheShoulderButtonAndConfirmedByTheAcceptButton()
     {
-        managers();
-        inactive<CombatUI>();
-        ManagementUI l_oUI = hud();
-        l_oUI.m_oLevelUpSkillsRerollPick3 = button(null, "Reroll");
-        SkillProbabilityTable l_oTable = inactive<SkillProbabilityTable>();
-        l_oTable.m_aoTableRows = new List<ProbabilityTable.TableRow> { new ProbabilityTable.TableRow { m_f1 = 1f } };
-        LevelUpManager l_oLevelUp = new GameObject("LevelUpManager").AddComponent<LevelUpManager>();
-        set(l_oLevelUp, "m_oSkillProbabilityTable", l_oTable);
-        card(0);
-        card(1);
-        card(2);
-        PartyCharacterData l_oHero = PartyCharacterData.createCharacter(hero("hero_fighter", skill("cleave"), skill("parry"), skill("shout"), skill("charge")), true, true);
-        DataManager.SaveDataRun.addCharacter(l_oHero);
-        inventoryItem("skill_tome", emItem.SkillTome, eSelectionTarget.Adventurer);
+        fighterAndTome(out ManagementUI l_oUI, out LevelUpManager l_oLevelUp, out _);
         openTeamScreen(l_oUI);
 
         click(inventoryButton("skill_tome"), 3);
