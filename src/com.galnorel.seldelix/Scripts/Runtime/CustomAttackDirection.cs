@@ -314,12 +314,21 @@ public class CustomAttackDirection
 			return true;
 		}
 
+		return selectEntityOrTargetPosition(
+			oEntity,
+			_oTarget
+		);
+	}
+
+	// No point found: the performer's own position if it touches the target, else the target's
+	private bool selectEntityOrTargetPosition( GameEntity _oEntity, GameEntity _oTarget )
+	{
 		m_vCustom_AttackDirection_TargetPoint =
 			GameUtils.isEntityInContactWith(
-				oEntity,
+				_oEntity,
 				_oTarget
 				)
-				? oEntity.getPosition(
+				? _oEntity.getPosition(
 					false
 				)
 				: _oTarget.getPosition(
@@ -666,23 +675,10 @@ public class CustomAttackDirection
 			return true;
 		}
 
-		GameEntity oEntity = PathfindingManager.Instance.CurrentPathfinding.GameEntity;
-
-		m_vCustom_AttackDirection_TargetPoint =
-			GameUtils.isEntityInContactWith(
-				oEntity,
-				_oTarget
-				)
-				? oEntity.getPosition(
-					false
-				)
-				: _oTarget.getPosition(
-					false
-				);
-
-		PathfindingManager.Instance.calculatePath();
-
-		return false;
+		return selectEntityOrTargetPosition(
+			PathfindingManager.Instance.CurrentPathfinding.GameEntity,
+			_oTarget
+		);
 	}
 
 
