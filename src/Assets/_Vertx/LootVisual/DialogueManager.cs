@@ -134,22 +134,7 @@ public class DialogueManager : SceneSingleton<DialogueManager>
         oLootButton.setText(_sPickText);
 
         showPick3(true);
-        for (int i = 0; i < 3; i++)
-        {
-            ItemVisual oPickItem = m_oPickPopup.m_aoPick3Items[i].GetComponent<ItemVisual>();
-
-            if (i < _aoItemPool.Count)
-            {
-                oPickItem.gameObject.SetActive(true);
-                oPickItem.initialize(_aoItemPool[i], 1);
-            }
-            else
-            {
-                oPickItem.gameObject.SetActive(false);
-            }
-        }
-
-        MenuManager.Instance.recalculateCurrentModule();
+        reRoll(_aoItemPool);
     }
 
     public void reRoll(List<Item> _aoItemPool)
