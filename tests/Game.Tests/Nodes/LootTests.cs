@@ -31,25 +31,32 @@ public class LootTests : GameTest
         return l_oCard;
     }
 
-    [Fact]
-    public void aLootActGivesItsGuaranteedLootAndTheClickedChoiceToTheRunSave()
+    // The node's managers and HUD, the loot manager with its gold, and the dialogue manager with its canvas, pop-ups
+    // container and templates (loot row, the given item card, pick button, loot pop)
+    private static DialogueManager lootDialogue(LootVisual _oItemCard)
     {
         managers();
         hud();
         fill(inactive<SoundManager>()).m_oLootWindowAppearSound = ScriptableObject.CreateInstance<SoundUnit>();
-        LootManager l_oLoot = inactive<LootManager>();
-        l_oLoot.m_oGoldItem = item("gold", emItem.Gold);
-        DialogueManager l_oDialogue = SceneSingleton<DialogueManager>.Instance;
-        fill(l_oDialogue);
+        inactive<LootManager>().m_oGoldItem = item("gold", emItem.Gold);
+        DialogueManager l_oDialogue = fill(SceneSingleton<DialogueManager>.Instance);
         set(l_oDialogue, "m_oDialogueCanvas", l_oDialogue.gameObject.AddComponent<Canvas>());
         l_oDialogue.m_oDialoguePopupsContainer = new GameObject("DialoguePopups").transform;
         RectTransform l_oRow = inactive<RectTransform>();
         l_oRow.sizeDelta = new Vector2(10f, 2f);
         set(l_oDialogue, "m_oSpecialRowTemplate", l_oRow.gameObject);
-        set(l_oDialogue, "m_oItemTemplate", card("item").gameObject);
-        set(l_oDialogue, "m_oElixirAndAStonesItemTemplate", card("elixir").gameObject);
+        set(l_oDialogue, "m_oItemTemplate", _oItemCard.gameObject);
         set(l_oDialogue, "m_oCinematicPickButtonPrefab", card("pick").gameObject);
         set(l_oDialogue, "m_oCinematicLootPopPrefab", fill(inactive<LootPopVisual>()).gameObject);
+        return l_oDialogue;
+    }
+
+    [Fact]
+    public void aLootActGivesItsGuaranteedLootAndTheClickedChoiceToTheRunSave()
+    {
+        DialogueManager l_oDialogue = lootDialogue(card("item"));
+        set(l_oDialogue, "m_oElixirAndAStonesItemTemplate", card("elixir").gameObject);
+        LootManager l_oLoot = SceneSingleton<LootManager>.Instance;
 
         // A chest of the node scene: gold and a tome for sure, then one of two elixirs to choose
         Item l_oTome = item("tome", emItem.SkillTome);
@@ -79,22 +86,10 @@ public class LootTests : GameTest
     [Fact]
     public void aLootActWhoseCardsAppearAtOnceStillOffersItsChoice()
     {
-        managers();
-        hud();
-        fill(inactive<SoundManager>()).m_oLootWindowAppearSound = ScriptableObject.CreateInstance<SoundUnit>();
-        LootManager l_oLoot = inactive<LootManager>();
-        l_oLoot.m_oGoldItem = item("gold", emItem.Gold);
-        DialogueManager l_oDialogue = fill(SceneSingleton<DialogueManager>.Instance);
-        set(l_oDialogue, "m_oDialogueCanvas", l_oDialogue.gameObject.AddComponent<Canvas>());
-        l_oDialogue.m_oDialoguePopupsContainer = new GameObject("DialoguePopups").transform;
-        RectTransform l_oRow = inactive<RectTransform>();
-        l_oRow.sizeDelta = new Vector2(10f, 2f);
-        set(l_oDialogue, "m_oSpecialRowTemplate", l_oRow.gameObject);
         LootVisual l_oCard = card("item");
         set(l_oCard, "m_fTimeToAppear", 0f);
-        set(l_oDialogue, "m_oItemTemplate", l_oCard.gameObject);
-        set(l_oDialogue, "m_oCinematicPickButtonPrefab", card("pick").gameObject);
-        set(l_oDialogue, "m_oCinematicLootPopPrefab", fill(inactive<LootPopVisual>()).gameObject);
+        DialogueManager l_oDialogue = lootDialogue(l_oCard);
+        LootManager l_oLoot = SceneSingleton<LootManager>.Instance;
 
         // Gold for sure, its card shown at once, then the elixir to choose
         StateMachine l_oNode = inactive<StateMachine>();
@@ -116,15 +111,7 @@ public class LootTests : GameTest
     [Fact]
     public void aLootSpawnerWhoseLikelyPoolIsEmptyGivesAnItemOfItsOtherPool()
     {
-        managers();
-        hud();
-        fill(inactive<SoundManager>()).m_oLootWindowAppearSound = ScriptableObject.CreateInstance<SoundUnit>();
-        inactive<LootManager>().m_oGoldItem = item("gold", emItem.Gold);
-        DialogueManager l_oDialogue = fill(SceneSingleton<DialogueManager>.Instance);
-        set(l_oDialogue, "m_oDialogueCanvas", l_oDialogue.gameObject.AddComponent<Canvas>());
-        l_oDialogue.m_oDialoguePopupsContainer = new GameObject("DialoguePopups").transform;
-        set(l_oDialogue, "m_oSpecialRowTemplate", inactive<RectTransform>().gameObject);
-        set(l_oDialogue, "m_oItemTemplate", card("item").gameObject);
+        lootDialogue(card("item"));
 
         // A chest whose tome pool is far less likely than a pool left empty
         ItemSpawner l_oSpawner = spawner(item("tome", emItem.SkillTome));
