@@ -67,6 +67,11 @@ public class CinematicFade : Behavior
             }
             this.m_bFadeFinished = false;
         }
+        else
+        {
+            Singleton<EventManager>.Instance.StartListening(this.m_eFade == eFade.ShowScreen ? "fade_from_black_finished" : "fade_to_black_finished", onFadeFinished);
+            this.m_bFadeFinished = false;
+        }
     }
     public override void update()
     {
@@ -97,6 +102,10 @@ public class CinematicFade : Behavior
 
     private void setEntities()
     {
+        if (this.m_oHubScreen == null)
+        {
+            return;
+        }
         int iAlpha = this.m_eShowEntities == eState.Show ? 0 : 1;
 
         foreach (GameEntity oEntity in this.getEntities())
