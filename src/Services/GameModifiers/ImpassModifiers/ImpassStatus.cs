@@ -53,8 +53,8 @@ public class ImpassStatus  : ImpassModifier
     {
         ImpassStatus oStatus = new ImpassStatus();
         oStatus.m_sExtraID = m_sExtraID;
-        oStatus.setLevel(m_iLevel);
         oStatus.m_eStatus = m_eStatus;
+        oStatus.setLevel(m_iLevel);
         oStatus.m_eAddingStatusType = m_eAddingStatusType;
         oStatus.m_oLinkedEntity = m_oLinkedEntity;
         oStatus.m_bIsFromZone = m_bIsFromZone;
