@@ -256,15 +256,15 @@ public class CursorManager : SceneSingleton<CursorManager>
 
 			foreach (RaycastResult oResult in aResults)
 			{
-				oNew = oResult.gameObject.GetComponent<CursorTarget>();
-				if (oNew != null)
+				CursorTarget oOverlay = oResult.gameObject.GetComponent<CursorTarget>();
+				if (oOverlay != null)
 				{
-					if(oNew.isEnabled())
+					if(oOverlay.isEnabled())
                     {
+						oNew = oOverlay;
 						break;
 
 					}
-					oNew = null;
 				}
 			}
 		}
@@ -393,13 +393,13 @@ public class CursorManager : SceneSingleton<CursorManager>
 	{
 		if (IsForbidded)
 		{
-			setGamepadVisual(m_oGamepadCursorWarning);
-			m_oCursorWarning.setCursor();
+			setGamepadVisual(m_oGamepadCursorForbid);
+			m_oCursorForbid.setCursor();
 		}
 		else if (m_bWarning)
 		{
-			setGamepadVisual(m_oGamepadCursorForbid);
-			m_oCursorForbid.setCursor();
+			setGamepadVisual(m_oGamepadCursorWarning);
+			m_oCursorWarning.setCursor();
 		}
 		else if (m_bHeight)
 		{
