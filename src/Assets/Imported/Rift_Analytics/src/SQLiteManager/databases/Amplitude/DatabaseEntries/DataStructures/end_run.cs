@@ -1,4 +1,5 @@
 using Mono.Data.Sqlite;
+using System.Collections.Generic;
 using System.Data;
 using UnityEngine.SceneManagement;
 using RiftAnalytics;
@@ -76,7 +77,15 @@ public class end_run : rift_event
 
         AdventurerStat[] aoAdventurerStats = AnalyticsUtils.teamToAdventurerStats(DataManager.SaveDataRun.m_aoCharacters);
         db_array_adventurer_stats = DatabaseUtils.toStringArray<AdventurerStat>(aoAdventurerStats);
-        db_array_inventory = DatabaseUtils.toStringArray<AdventurerStat>(aoAdventurerStats);
+        List<ItemDB> aoInventory = new List<ItemDB>();
+        foreach (Item oItem in SceneSingleton<GameCommon>.Instance.getInventory())
+        {
+            if (oItem != null && !Utils.isNullOrEmpty(oItem.ID))
+            {
+                aoInventory.Add(new ItemDB(oItem));
+            }
+        }
+        db_array_inventory = DatabaseUtils.toStringArray<ItemDB>(aoInventory.ToArray());
     }
 
     #region database_table
