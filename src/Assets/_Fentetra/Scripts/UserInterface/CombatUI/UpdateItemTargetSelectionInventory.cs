@@ -246,6 +246,9 @@ public class UpdateItemTargetSelectionInventory : Behavior
                 return checkAdventurerTarget();
             case eSelectionTarget.Crystal:
                 return checkCrystalTarget();
+            case eSelectionTarget.AdventurerCrystal:
+                GameEntity oTarget = CursorManager.getClickedGameEntity() ?? m_oEntitySelected;
+                return oTarget != null && oTarget.isCrystal() ? checkCrystalTarget() : checkAdventurerTarget();
             case eSelectionTarget.Equipment:
             case eSelectionTarget.WeaponRobe:
                 return checkEquipmentTarget();
