@@ -302,9 +302,6 @@ public class MapManager : StateMachineSingleton<MapManager> {
 				DataManager.SaveDataRun.m_asAssignedScenesMapNode.Clear();
 			}
 		}
-		PassedNodes.Clear();
-		if(_bCreateNewMap) 
-			DataManager.SaveDataRun.m_asAssignedScenesMapNode.Add(new MapNodeIDAndSceneName(-1, "")); 
 		
 		
 		m_bIsGeneratingMap = true;
@@ -332,6 +329,9 @@ public class MapManager : StateMachineSingleton<MapManager> {
 		}
 		else
 			RandomUtils.initializeSeed("MAP", DataManager.SaveDataRun.m_iMapSeed);
+		PassedNodes.Clear();
+		if(_bCreateNewMap) 
+			DataManager.SaveDataRun.m_asAssignedScenesMapNode.Add(new MapNodeIDAndSceneName(-1, "")); 
 
 		sceneSeed = RandomUtils.getInt("MAP", "[MapManager] Scene seed");
 		RandomUtils.initializeSeed("SCENE", sceneSeed);
