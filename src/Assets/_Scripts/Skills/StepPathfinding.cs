@@ -154,7 +154,8 @@ public class StepPathfinding : Step
         else // TARGET CURSOR
         {
             m_oPathInterpolator = GameUtils.getPathInterpolator(m_oTarget.getPosition(), m_oPerformer, m_oPerformer.m_oPathfinding.getDistancePerAP(), m_oPerformer.m_oCombat.getActionPointsLeft() + m_oPerformer.m_oCombat.getSkillConditionedAPs(m_oSkill) - m_oSkill.m_iActionPoints, 0.3f);
-            m_oTarget.setCursorPosition(m_oPathInterpolator.endPoint);
+            if (m_oPathInterpolator != null)
+                m_oTarget.setCursorPosition(m_oPathInterpolator.endPoint);
         }
 
         if (m_oPathInterpolator != null)
@@ -162,9 +163,9 @@ public class StepPathfinding : Step
             m_avPath = m_oPathInterpolator.GetPath();
             if (!Utils.isNullOrEmpty(m_avPath))
                 GameUtils.calculateMovingBySteps(m_oPerformer, m_avPath);
+            m_oPerformer.setPreviewPosition(m_oPathInterpolator.endPoint);
         }
 
-        m_oPerformer.setPreviewPosition(m_oPathInterpolator.endPoint);
         CombatManager.Instance.reCalculateCovers(true);
     }
 
