@@ -283,7 +283,7 @@ public class SaveDataRun : AutoSerializableData, ISave
     }
     public void addQuestCompleted(QuestSO _oQuest)
     {
-        string sID = _oQuest.GetInstanceID().ToString();
+        string sID = _oQuest.ID;
         if (!m_dQuestCompleted.ContainsKey(sID))
         {
             m_dQuestCompleted.Add(sID, 1);
@@ -354,7 +354,7 @@ public class SaveDataRun : AutoSerializableData, ISave
     }
     public int getNumberOfQuestCompleted(QuestSO _oQuest)
     {
-        string sID = _oQuest.GetInstanceID().ToString();
+        string sID = _oQuest.ID;
         if (!m_dQuestCompleted.ContainsKey(sID))
         {
             return 0;

@@ -70,7 +70,7 @@ public class SaveDataProgression : AutoSerializableData, ISave
     public int getNumberOfQuestCompleted(QuestSO _oQuest, bool _bIgnoreCurrentRun = false)
     {
         int l_iCompleted;
-        m_dQuestCompleted.TryGetValue(_oQuest.GetInstanceID().ToString(), out l_iCompleted);
+        m_dQuestCompleted.TryGetValue(_oQuest.ID, out l_iCompleted);
         return l_iCompleted + (_bIgnoreCurrentRun ? 0 : DataManager.SaveDataRun.getNumberOfQuestCompleted(_oQuest));
     }
 
