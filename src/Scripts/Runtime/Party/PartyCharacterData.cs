@@ -453,7 +453,7 @@ public class PartyCharacterData : IIdentifiable
       this.m_eStatusIllness = eStatusIllness.ILL;
   }
 
-  public string getLifeText() => Mathf.CeilToInt(this.m_fPercentageLife).ToString();
+  public string getLifeText() => Mathf.CeilToInt(this.m_fPercentageLife * 100f).ToString();
 
   public string getCorruptionText() => Mathf.CeilToInt(this.m_fBlight).ToString() + "/100";
 
