@@ -74,7 +74,7 @@ public class Attack
             {
                 if (_bPreview && _oAttacker.m_oCombat.m_aoDamageDealtPreviewHistory.Count > 0)
                     m_oDamage.m_fValue = (_oAttacker.m_oCombat.m_aoDamageDealtPreviewHistory[_oAttacker.m_oCombat.m_aoDamageDealtPreviewHistory.Count - 1].m_fDamage);
-                else
+                else if (!_bPreview && _oAttacker.m_oCombat.m_aoDamageDealtHistory.Count > 0)
                     m_oDamage.m_fValue = (_oAttacker.m_oCombat.m_aoDamageDealtHistory[_oAttacker.m_oCombat.m_aoDamageDealtHistory.Count - 1].m_fDamage);
             }
         }
