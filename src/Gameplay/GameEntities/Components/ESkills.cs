@@ -798,9 +798,9 @@ public class ESkills : EComponent
         {
             if (m_aoOnEventSkillList[i].m_eOnEventSkillType == _eType)
             {
-                bResult = m_aoOnEventSkillList[i].executeSkill(GameEntity);
-                if (bResult)
+                if (m_aoOnEventSkillList[i].executeSkill(GameEntity))
                 {
+                    bResult = true;
                     m_aeEventSkillTriggeredExecuted.Add((_eType, oSkill));
                 }
             }
