@@ -37,8 +37,8 @@ public class CombatConsoleTests : GameTest
 
         EngineLoop.hold("LeftControl", "LeftShift", "LeftAlt", "M");
         EngineLoop.runFrame();
-        type("add poisoned hero_fighter turns 2 1");
-        Assert.True(l_oFighter.m_oModifiers.hasStatus(eStatus.Poisoned));
+        type("add poisoned hero_fighter turns 2 3");
+        Assert.Equal(3, l_oFighter.m_oModifiers.getStatus(eStatus.Poisoned, false).getLevel());
         type("add ap 1 hero_fighter");
         Assert.Equal(3, l_oFighter.m_oCombat.getActionPointsLeft());
         type("increase hunger hero_fighter");
