@@ -150,6 +150,30 @@ public class CombatTests : GameTest
     }
 
     [Fact]
+    public void aBanditThatCannotWalkStabsAndStaysPutWhenItsRetreatHasNoPath()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        // The stab ends with a retreat away from the one stabbed, but the bandit has no distance per AP to walk it
+        GameEntity l_oBandit = l_oScene.m_oSubScene.m_oEnemiesTransform.GetComponentInChildren<GameEntity>();
+        GameObject l_oRetreat = CombatScene.child((Skill)l_oBandit.m_oSkills.m_aoInitialSkills.getRewards()[0], "Retreat");
+        l_oRetreat.AddComponent<SequencedState>();
+        StepPathfinding l_oFlee = l_oRetreat.AddComponent<StepPathfinding>();
+        l_oFlee.m_bFlee = true;
+        l_oFlee.m_fDistance = 3f;
+        l_oScene.start();
+        CombatManager l_oCombat = l_oScene.m_oCombat;
+        GameEntity l_oFighter = l_oCombat.getAllAllies()[1], l_oArcher = l_oCombat.getAllAllies()[2];
+        Vector2 l_vBandit = l_oBandit.getPosition();
+
+        EngineLoop.hold("UIRandom");
+        EngineLoop.runFrames(300);
+        Assert.True(l_oCombat.getCurrentTeam().m_bHumanTeam);
+        Assert.True(l_oFighter.m_oCombat.m_fCurrentLife + l_oArcher.m_oCombat.m_fCurrentLife < 36f);
+        Assert.Equal(l_vBandit, l_oBandit.getPosition());
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void aHeroWithAPLeftActsAgainAfterASkillAndAfterCancellingOne()
     {
         CombatScene l_oScene = CombatScene.build();
