@@ -174,6 +174,18 @@ public class CombatTests : GameTest
     }
 
     [Fact]
+    public void aDeflectingSlashFromAHeroNotYetHitDealsItsOwnDamage()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        ((Skill)l_oScene.m_oHeroPrefab.m_oSkills.m_aoInitialSkills.getRewards()[0]).GetComponentInChildren<SkillAction>(true).m_aoActions[0].m_eActionTypeCombat = eActionTypeCombat.DEFLECT_DAMAGE;
+        l_oScene.start();
+        GameEntity l_oBandit = l_oScene.m_oCombat.getAllEnemies()[0];
+        attack(l_oScene, l_oBandit);
+        Assert.Equal(4f, l_oBandit.m_oCombat.m_fCurrentLife);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void aHeroWithAPLeftActsAgainAfterASkillAndAfterCancellingOne()
     {
         CombatScene l_oScene = CombatScene.build();
