@@ -205,6 +205,40 @@ public class CombatTests : GameTest
     }
 
     [Fact]
+    public void aBanditSlainRisesAgainByItsOnDieSkillThoughItsOtherOnDieSkillCannotRun()
+    {
+        CombatScene l_oScene = CombatScene.build();
+        // The bandit's passive: on dying it rises again, and spites, which no dead one can do
+        Transform l_oPrefabs = l_oScene.m_oEnemyPrefab.transform.parent;
+        SceneSingleton<CommonStats>.Instance.m_aSkillPoolTemplate = CombatScene.add<SkillPool>(l_oPrefabs, "SkillPool");
+        Skill l_oRise = CombatScene.add<Skill>(l_oPrefabs, "rise");
+        l_oRise.ID = "rise";
+        l_oRise.m_bProcessAllChildren = true;
+        l_oRise.enabled = false;
+        GameObject l_oRevive = CombatScene.child(l_oRise, "Revive");
+        l_oRevive.AddComponent<SequencedState>();
+        l_oRevive.AddComponent<StepRevive>().m_sTargets = "owner";
+        Skill l_oSpite = CombatScene.add<Skill>(l_oPrefabs, "spite");
+        l_oSpite.ID = "spite";
+        l_oSpite.m_bNotActiveOnDeath = true;
+        l_oSpite.enabled = false;
+        PassiveSkill l_oPassive = CombatScene.add<PassiveSkill>(l_oPrefabs, "undying");
+        l_oPassive.ID = "undying";
+        l_oPassive.m_aoModifiers.Add(new ImpassOnEventSkill { m_eOnEventSkillType = eOnEventSkillType.OnDie, m_oSkill = l_oRise });
+        l_oPassive.m_aoModifiers.Add(new ImpassOnEventSkill { m_eOnEventSkillType = eOnEventSkillType.OnDie, m_oSkill = l_oSpite });
+        GameEntity l_oBandit = l_oScene.m_oSubScene.m_oEnemiesTransform.GetComponentInChildren<GameEntity>();
+        set(l_oBandit.m_oSkills.m_aoInitialPassiveSkills, "m_aoRewards", new List<MonoBehaviour> { l_oPassive });
+        l_oScene.start();
+
+        attack(l_oScene, l_oBandit);
+        attack(l_oScene, l_oBandit);
+        Assert.Equal(5f, l_oBandit.m_oCombat.m_fCurrentLife);
+        Assert.Equal(EMachine.Idle, l_oBandit.m_oMachine.getActiveState().name);
+        Assert.True(l_oScene.m_oCombat.isInCombat());
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void aSkillWithTooFewAPAndATargetOutOfRangeAreRefusedAndChangeNothing()
     {
         CombatScene l_oScene = CombatScene.build();
