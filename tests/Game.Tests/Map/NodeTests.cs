@@ -425,6 +425,9 @@ public class NodeTests : GameTest
         travel(oScene, 4);
         camp(oScene);
         Assert.Equal(4, oManager.CurrentNode.m_iColumn);
+        // The scenes of the first map's nodes the party went through, the last one's too
+        List<string> asVisited = oManager.PassedNodes.Select(_iNode => oManager.MapNodes[_iNode].SceneName).ToList();
+        asVisited.Add(oManager.CurrentNode.getNextConnections()[0].SceneName);
         travel(oScene, 1);
 
         Assert.Equal(eMapPart.Second, DataManager.SaveDataRun.m_eMapPart);
@@ -434,6 +437,9 @@ public class NodeTests : GameTest
         Assert.True(oScene.m_oSecondMap.gameObject.activeInHierarchy);
         Assert.Equal(2, DataManager.SaveDataRun.m_aoVisitedMaps.Count);
         Assert.Equal(1, oManager.getCurrentMapIndex());
+        // The run keeps the scenes the party met in the first map, then the new map's placeholder
+        Assert.Equal(asVisited.Append(""), DataManager.SaveDataRun.m_asAssignedScenesMapNode.Select(_oNode => _oNode.m_sSceneName));
+        Assert.Equal(-1, DataManager.SaveDataRun.m_asAssignedScenesMapNode.Last().m_iNodeID);
         Assert.Empty(EngineLoop.exceptions);
 
         // Saved as it was made: the next session loads the same second map
