@@ -235,6 +235,7 @@ public class NodeTests : GameTest
         DataManager.SaveDataOptions.m_bSendAnalyticsData = true;
         set(DataManager.Instance, "m_sCurrentVersion", "1.1.0");
         oScene.startRun(true);
+        NodeScene.inventoryItem("skill_tome", emItem.SkillTome, eSelectionTarget.Adventurer);
         StateMachineSingleton<CombatManager>.Instance.m_oCombatData.setDefeat();
         travel(oScene, 1);
         Assert.Empty(EngineLoop.exceptions);
@@ -251,6 +252,10 @@ public class NodeTests : GameTest
             Assert.Contains("save_game", asEvents);
             Assert.Contains("apply_version_change", asEvents);
             Assert.Contains("end_run", asEvents);
+            // The end of the run lists the run's inventory in its inventory column
+            System.Data.IDbCommand oQuery = MySQLiteManager.DatabaseConnection.CreateCommand();
+            oQuery.CommandText = "SELECT array_inventory FROM " + end_run._sTableName;
+            Assert.Equal("skill_tome", Assert.Single(((string)oQuery.ExecuteScalar()).fromStringArray<ItemDB>()).ID);
         }
         finally
         {
