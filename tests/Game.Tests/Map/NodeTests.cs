@@ -459,6 +459,46 @@ public class NodeTests : GameTest
     }
 
     [Fact]
+    public void aQuestCompletedInANodeIsStillCompletedInTheNextSession()
+    {
+        MapScene oScene = mainScene();
+        RandomUtils.initializeSeed("RUN", 4242);
+        oScene.startRun(false);
+        QuestSO oQuest = ScriptableObject.CreateInstance<QuestSO>();
+        set(oQuest, "m_sID", "quest_lost_caravan");
+        // The next node's scene completes the quest as the party leaves it for the map
+        System.Action<Scene, LoadSceneMode> oCompleteQuest = (_oNodeScene, _eMode) =>
+        {
+            GameObject oFlow = System.Array.Find(_oNodeScene.GetRootGameObjects(), _oObject => _oObject.name == "NodeFlow");
+            set(oFlow.GetComponentInChildren<ToMap>().gameObject.AddComponent<CompleteQuestTimedEvent>(), "m_oQuest", oQuest);
+        };
+        SceneManager.sceneLoaded += buildNodeScene;
+        SceneManager.sceneLoaded += oCompleteQuest;
+        try
+        {
+            MapScene.click(oScene.m_oManager.CurrentNode.getNextConnections()[0]);
+            EngineLoop.runFrames(120);
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= buildNodeScene;
+            SceneManager.sceneLoaded -= oCompleteQuest;
+        }
+        Assert.True(oScene.m_oUpdateMap.enabled);
+
+        // The next session continues the run: the quest's asset, loaded again, reads as completed
+        EngineLoop.reset();
+        oScene = mainScene();
+        oScene.startRun(true);
+        QuestSO oLoaded = ScriptableObject.CreateInstance<QuestSO>();
+        set(oLoaded, "m_sID", "quest_lost_caravan");
+        HasQuestBeenCompleted oCompleted = new HasQuestBeenCompleted();
+        set(oCompleted, "m_oQuest", oLoaded);
+        Assert.True(oCompleted.isMet());
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void aContinuedRunIsPlayedInTheActOfTheProgressionSave()
     {
         MapScene oScene = mainScene();
