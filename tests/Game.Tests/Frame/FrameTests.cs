@@ -50,6 +50,13 @@ public class FrameTests : GameTest
 
         EngineLoop.runFrame();
         Assert.Null(CursorManager.TargetClicked);
+
+        // A UI panel without a target of its own over the button: the button stays the target with the overlay preferred
+        oManagers.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        UnityEngine.EventSystems.EventSystem.standInHits.Add(new GameObject("Panel"));
+        oCursor.PreferOverlay = true;
+        EngineLoop.runFrame();
+        Assert.Same(oTarget, CursorManager.TargetCurrent);
         Assert.Empty(EngineLoop.exceptions);
     }
 }
