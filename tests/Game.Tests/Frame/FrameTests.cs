@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -57,6 +58,29 @@ public class FrameTests : GameTest
         oCursor.PreferOverlay = true;
         EngineLoop.runFrame();
         Assert.Same(oTarget, CursorManager.TargetCurrent);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
+    public void aCursorForbiddenShowsTheForbidVisualAndAWarnedOneTheWarningVisual()
+    {
+        HubScene.boot();
+        CursorManager oCursor = CursorManager.Instance;
+        // As a skill step's preview does, after the cursor's own update of the frame
+        IEnumerator preview()
+        {
+            yield return null;
+            oCursor.setCursorForbid();
+            yield return null;
+            oCursor.setCursorWarning();
+        }
+        oCursor.StartCoroutine(preview());
+        EngineLoop.runFrame();
+        Assert.True(oCursor.m_oGamepadCursorForbid.activeSelf);
+        Assert.False(oCursor.m_oGamepadCursorWarning.activeSelf);
+        EngineLoop.runFrame();
+        Assert.True(oCursor.m_oGamepadCursorWarning.activeSelf);
+        Assert.False(oCursor.m_oGamepadCursorForbid.activeSelf);
         Assert.Empty(EngineLoop.exceptions);
     }
 }
