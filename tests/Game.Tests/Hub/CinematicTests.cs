@@ -44,6 +44,27 @@ public class CinematicTests : GameTest
     }
 
     [Fact]
+    public void anInGameCinematicOutsideThePreGameScenesEndsAfterItsFadesAndHandsOn()
+    {
+        // The game's main scene, where the map and the nodes run
+        new GameObject("SystemManager").AddComponent<SystemManager>();
+        HubScene.fadeManager();
+        EngineLoop.runFrame();
+        Assert.False(GameUtils.isInPreGameScenes());
+        StateMachine l_oMap = HubScene.add<StateMachine>("map", null, false);
+        PlayInGameCinematicState l_oCinematics = HubScene.add<PlayInGameCinematicState>("cinematics", l_oMap);
+        l_oCinematics.m_aoComponents = new List<Component>();
+        InGameCinematic l_oCinematic = HubScene.cinematic("map_intro", l_oCinematics);
+        State l_oMapIdle = HubScene.add<State>("mapIdle", l_oMap);
+        set(l_oCinematics, "m_oTransitionTo", l_oMapIdle);
+        l_oMap.gameObject.SetActive(true);
+
+        Assert.True(HubScene.runUntil(() => l_oMapIdle.enabled, 200));
+        Assert.False(l_oCinematic.enabled);
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void aHubCinematicWhoseBranchesAreAllUnmetSkipsThemAndHandsOnToTheHub()
     {
         HubScene.boot();
