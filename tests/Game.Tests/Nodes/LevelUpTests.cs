@@ -81,6 +81,21 @@ public class LevelUpTests : GameTest
     }
 
     [Fact]
+    public void aTomeForAHeroOrTheCrystalClickedThenTheHeroIsUsedOnTheHeroAndOffersItsSkills()
+    {
+        PartyCharacterData l_oHero = fighterAndTome(out ManagementUI l_oUI, out LevelUpManager l_oLevelUp, out _);
+        inventoryItem("any_tome", emItem.SkillTome, eSelectionTarget.AdventurerCrystal);
+        TeamScreenNS l_oTeam = openTeamScreen(l_oUI);
+
+        click(inventoryButton("any_tome"), 3);
+        clickEntity(l_oTeam, l_oHero);
+        Assert.True(l_oLevelUp.isPickingSkill());
+        Assert.DoesNotContain(SceneSingleton<GameCommon>.Instance.getInventory(), i => i.ID == "any_tome");
+        Assert.Contains(SceneSingleton<GameCommon>.Instance.getInventory(), i => i.ID == "skill_tome");
+        Assert.Empty(EngineLoop.exceptions);
+    }
+
+    [Fact]
     public void withAGamepadATomeGoesToTheHeroPickedByTheShoulderButtonAndConfirmedByTheAcceptButton()
     {
         fighterAndTome(out ManagementUI l_oUI, out LevelUpManager l_oLevelUp, out _);
