@@ -171,6 +171,7 @@ public class AnalyticsReportTests : GameTest, IDisposable
         string l_sWritten = m_oEndRun.serialize();
         string l_sRead = MySQLiteManager.getFromRun<end_run>(l_oRun.ID)[0].serialize();
         Assert.Contains(HUMAN_CRYSTAL + "_1", l_sRead);
+        Assert.Contains("\"db_array_formation_position\":\"{'x':0,'y':0}\"", l_sRead);
         Assert.Equal(l_sWritten.Substring(l_sWritten.IndexOf("\"db_scene\"")), l_sRead.Substring(l_sRead.IndexOf("\"db_scene\"")));
     }
 }

@@ -75,6 +75,7 @@ public class end_run : rift_event
             db_scene = StateMachineSingleton<MapManager>.Instance.CurrentNode.SceneName;
         }
 
+        db_array_formation_position = DatabaseUtils.toStringArray<Vector2>(GameCommon.CurrentRun.m_oParty.getTeamFormationPositions());
         AdventurerStat[] aoAdventurerStats = AnalyticsUtils.teamToAdventurerStats(DataManager.SaveDataRun.m_aoCharacters);
         db_array_adventurer_stats = DatabaseUtils.toStringArray<AdventurerStat>(aoAdventurerStats);
         List<ItemDB> aoInventory = new List<ItemDB>();
